@@ -1,0 +1,27 @@
+using UnityEngine;
+
+public class AnimationEffect : MonoBehaviour
+{
+	public Animation animation;
+
+	protected void Awake()
+	{
+		gameObject.SetActive(false);
+	}
+
+	public void Play()
+	{
+		gameObject.SetActive(true);
+		StopAllCoroutines();
+		// Stopping first rewinds the clip, so calling Play again restarts it from the beginning.
+		animation.Stop();
+		animation.Play();
+	}
+
+	protected System.Collections.IEnumerator DelayedDeactivate()
+	{
+		yield return new WaitForSeconds(animation[animation.clip.name].time);
+		animation.Stop();
+		gameObject.SetActive(false);
+	}
+}

@@ -1,0 +1,30 @@
+using System;
+
+public class FixedTimeTicker {
+	public float lastTickTime;
+	
+	protected float _tickInterval;
+	protected Action<float, float> _tickCallback;
+
+	public FixedTimeTicker(float tickInterval, Action<float, float> callback) {
+		_tickInterval = tickInterval;
+		_tickCallback = callback;
+	}
+
+	/// <summary>
+	/// Splits deltaTime into whole ticks of the same length, which together fill the whole delta.
+	/// For example, an interval of 0.02 and a delta of 0.05 give 2 ticks of 0.025 each.
+	/// </summary>
+	public void Tick(float time, float deltaTime) {
+		var start = time - deltaTime;
+
+		var tickCount = (int)(deltaTime / _tickInterval);
+		// When deltaTime is shorter than one interval, tickCount is 0; the loop then runs no
+		// ticks.
+		var tickDelta = deltaTime / tickCount;
+
+		for(var i = 0; i < tickCount; ++i) {
+			_tickCallback(start + i * tickDelta, tickDelta);
+		}
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[RequireComponent(typeof(PolygonCollider2D))]
+public class SceneLevelSectorComponentSurface : SceneLevelSectorComponent
+{
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[RequireComponent(typeof(EdgeCollider2D))]
+public class SceneLevelSectorComponentWall : SceneLevelSectorComponent
+{
+}

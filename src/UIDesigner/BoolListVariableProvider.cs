@@ -1,0 +1,40 @@
+using UnityEngine;
+
+namespace UIDesigner
+{
+	/// <summary>
+	/// A provider that returns a bool list variable's value.
+	/// </summary>
+	[AddComponentMenu("UI Designer/Providers/Bool/Bool List")]
+	public class BoolListVariableProvider : BoolProvider
+	{
+		[SerializeField]
+		protected BoolListSingleVariableReference _variable;
+
+		public override bool value
+		{
+			get
+			{
+				return _variable.value;
+			}
+		}
+
+		protected void Awake()
+		{
+			// Changes to the referenced element are forwarded to this provider's listeners.
+			_variable.AddValueChangeListener(OnValueChanged);
+		}
+
+		protected void OnDestroy()
+		{
+			_variable.RemoveValueChangeListener(OnValueChanged);
+		}
+
+		public override void SetValue(bool value)
+		{
+			// Writes through to the variable; listeners are told through the variable's own change
+			// notice.
+			_variable.SetValue(value);
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace UIDesigner
+{
+	/// <summary>
+	/// A collection of bool variables.
+	/// </summary>
+	[Serializable]
+	public class BoolListVariableTypeCollection : DatalessSerializedVariableTypeCollection<BoolListVariable>
+	{}
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace UIDesigner
+{
+	[Serializable]
+	public class BoolProviderReference : SettableValueProviderReference<bool, BoolProvider>
+	{
+		
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace UIDesigner
+{
+	/// <summary>
+	/// A date time variable.
+	/// </summary>
+	[Serializable]
+	public class DateTimeVariable : SettableSingleVariable<DateTime>
+	{ }
+}

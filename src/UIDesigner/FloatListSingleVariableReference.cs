@@ -1,0 +1,24 @@
+using UnityEngine;
+
+namespace UIDesigner
+{
+	/// <summary>
+	/// A reference to a specific float list variable.
+	/// </summary>
+	[System.Serializable]
+	public class FloatListSingleVariableReference : ListSettableVariableReference<string, StringVariable, StringListVariable>
+	{
+		/// <summary>
+		/// A null collection gives a null type collection instead of throwing.
+		/// </summary>
+		protected override VariableTypeCollection<StringListVariable> GetGenericVariableTypeCollection(VariableCollection variableCollection)
+		{
+			if (variableCollection == null)
+			{
+				return null;
+			}
+
+			return variableCollection.stringListVariables;
+		}
+	}
+}

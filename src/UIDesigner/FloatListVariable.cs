@@ -1,0 +1,11 @@
+using System;
+
+namespace UIDesigner
+{
+	/// <summary>
+	/// A list of float variables.
+	/// </summary>
+	[Serializable]
+	public class FloatListVariable : DatalessListVariable<float, FloatVariable>
+	{}
+}

@@ -1,0 +1,7 @@
+namespace UIDesigner
+{
+	public abstract class FloatProvider : SettableValueProvider<float>
+	{
+		
+	}
+}

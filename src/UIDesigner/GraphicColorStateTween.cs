@@ -1,0 +1,32 @@
+using System;
+using TweenParty;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace UIDesigner
+{
+    /// <summary>
+    /// Tweens a Graphic's colour.
+    /// </summary>
+    [AddComponentMenu("UI Designer/Tweening/Graphic/Color")]
+    [RequireComponent(typeof(GraphicColorTweenTypeReference))]
+    public class GraphicColorStateTween : StateTween<GraphicColorTweenTypeReference>
+    {
+        [SerializeField]
+        private SerializedGraphicColorTween _tween;
+
+        /// <summary>
+        /// The tween is started without being registered through OnTweenStarted.
+        /// </summary>
+        public override void Tween(Action callback)
+        {
+            _tween.Start(_tweenTypeReference.graphic, callback);
+        }
+
+        public override void Snap()
+        {
+            _tweenTypeReference.StopCurrentTween();
+            _tween.Snap(_tweenTypeReference.graphic);
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using TweenParty;
+using UnityEngine;
+
+namespace UIDesigner
+{
+    /// <summary>
+    /// Tweens a RectTransform's offsetMin.
+    /// </summary>
+    [AddComponentMenu("UI Designer/Tweening/RectTransform/Offset Min")]
+    [RequireComponent(typeof(OffsetMinTweenTypeReference))]
+    public class OffsetMinStateTween : StateTween<OffsetMinTweenTypeReference>
+    {
+        [SerializeField]
+        private SerializedRectTransformOffsetMinTween _tween;
+
+        public override void Tween(Action callback)
+        {
+            // Stops any earlier tween on the same type reference before starting this one.
+            _tweenTypeReference.OnTweenStarted(_tween);
+            _tween.Start(_tweenTypeReference.rectTransform, callback);
+        }
+
+        public override void Snap()
+        {
+            _tweenTypeReference.StopCurrentTween();
+            _tween.Snap(_tweenTypeReference.rectTransform);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using UnityEngine;
+using Utilities.Networking.Internal;
+
+namespace Utilities.Networking
+{
+    /// <summary>
+    /// Provides logic for sending and receiving messages over the network
+    /// </summary>
+    /// <remarks>
+    /// Messages of this type are written by the client and read by the server.
+    /// </remarks>
+    [NetworkTransportMessageIOType(NetworkTransportMessageIOType.WriteClientReadServer)]
+    public abstract class NetworkTransportMessageReceiveServerSingleton : NetworkTransportMessage
+    {
+        /// <summary>
+        /// Sends the message to the server
+        /// </summary>
+        public void Send()
+        {
+            // The message always goes over the client connection, so on a host it reaches the
+            // server through the local client rather than being dispatched directly.
+            NetworkTransportManager.instance.SendMessage(this, NetworkTransportManager.instance.clientConnection);
+        }
+    }
+}
