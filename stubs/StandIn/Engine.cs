@@ -151,7 +151,7 @@ namespace StandIn
 				Shutdown (c);
 				if (c.m_awoken) Messages.Call (c, Messages.Info (c).OnDestroy);
 				c.m_destroyed = true;
-				c.m_gameObject.m_components.Remove (c);
+				RemoveRef (c.m_gameObject.m_components, c);
 				return;
 			}
 			var so = obj as ScriptableObject;
@@ -159,7 +159,7 @@ namespace StandIn
 			{
 				if (so.m_live) { so.m_live = false; Messages.Send (so, "OnDisable"); }
 				Messages.Send (so, "OnDestroy");
-				scriptables.Remove (so);
+				RemoveRef (scriptables, so);
 			}
 			obj.m_destroyed = true;
 		}
@@ -183,9 +183,16 @@ namespace StandIn
 			{
 				foreach (var c in g.m_components) c.m_destroyed = true;
 				g.m_destroyed = true;
-				gameObjects.Remove (g);
+				RemoveRef (gameObjects, g);
 			}
 			root.m_transform.Attach (null);
+		}
+
+		/// <summary>List.Remove by reference: destroyed objects compare equal to each other (fake null).</summary>
+		internal static void RemoveRef<T> (List<T> list, T item) where T : class
+		{
+			int i = list.FindIndex (x => ReferenceEquals (x, item));
+			if (i >= 0) list.RemoveAt (i);
 		}
 
 		static void Collect (GameObject go, List<GameObject> into)

@@ -46,7 +46,6 @@ namespace StandIn
 			errors.Clear ();
 			exceptions.Clear ();
 			Hooks.RaiseReset ();
-			Time.Reset ();
 		}
 
 		/// <summary>BeforeSceneLoad hooks, the first scene (sceneLoading, then populate building its objects),

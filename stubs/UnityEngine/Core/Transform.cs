@@ -38,7 +38,7 @@ namespace UnityEngine
 		static float Div (float a, float b) { return b == 0f ? a : a / b; }
 		internal void Attach (Transform parent)
 		{
-			if (m_parent != null) m_parent.m_children.Remove (this);
+			if ((object)m_parent != null) Engine.RemoveRef (m_parent.m_children, this);
 			m_parent = parent;
 			if (parent != null) parent.m_children.Add (this);
 		}
@@ -50,7 +50,7 @@ namespace UnityEngine
 		{
 			if (m_parent == null) return;
 			var list = m_parent.m_children;
-			list.Remove (this);
+			Engine.RemoveRef (list, this);
 			list.Insert (Mathf.Clamp (index, 0, list.Count), this);
 		}
 		public void SetAsLastSibling () { SetSiblingIndex (int.MaxValue); }
