@@ -74,7 +74,8 @@ namespace StandIn
 			return x < y ? (x << 32) ^ (uint)y : (y << 32) ^ (uint)x;
 		}
 
-		/// <summary>Each side hears of the other, unless its object is gone or inactive.</summary>
+		/// <summary>Each side hears of the other (on the collider's GameObject and, if elsewhere, its body's),
+		/// unless its object is gone or inactive.</summary>
 		static void Raise (string message, KeyValuePair<Collider2D, Collider2D> pair)
 		{
 			Send (pair.Key, message, pair.Value);
@@ -83,8 +84,12 @@ namespace StandIn
 
 		static void Send (Collider2D to, string message, Collider2D other)
 		{
-			if (Object.IsNull (to.gameObject) || !to.gameObject.activeInHierarchy) return;
-			Messages.Send (to.gameObject, message, other);
+			var go = to.gameObject;
+			if (Object.IsNull (go) || !go.activeInHierarchy) return;
+			var rb = to.attachedRigidbody;
+			Messages.Send (go, message, other);
+			if (rb != null && rb.gameObject != go && rb.gameObject.activeInHierarchy)
+				Messages.Send (rb.gameObject, message, other);
 		}
 	}
 }
