@@ -32,7 +32,7 @@ namespace StandIn
 
 		#region fields
 		/// <summary>The state copied for a type: for the game's types their serialized fields; for the engine
-		/// stand-in's own types their plain state (every instance field below the core object classes).</summary>
+		/// stand-in's own types their plain state (every instance field below the core object classes but [NonSerialized] ones).</summary>
 		internal static FieldInfo[] Fields (Type type)
 		{
 			FieldInfo[] r;
@@ -40,7 +40,7 @@ namespace StandIn
 			var list = new List<FieldInfo> ();
 			for (var t = type; t != null && t != typeof (object) && t != typeof (ValueType) && !IsCore (t); t = t.BaseType)
 				foreach (var f in t.GetFields (Declared))
-					if (IsEngine (t) || IsSerialized (f)) list.Add (f);
+					if (IsEngine (t) ? !f.IsNotSerialized : IsSerialized (f)) list.Add (f);
 			return s_fields[type] = list.ToArray ();
 		}
 
@@ -243,10 +243,12 @@ namespace StandIn
 				}
 				return;
 			}
-			foreach (var f in Fields (t))
+			var fields = Fields (t);
+			foreach (var p in j.Properties ())
 			{
-				JToken tok;
-				if (j.TryGetValue (f.Name, out tok)) f.SetValue (obj, FromJson (tok, f.FieldType, depth + 1));
+				var f = Array.Find (fields, x => x.Name == p.Name);
+				if (f != null) f.SetValue (obj, FromJson (p.Value, f.FieldType, depth + 1));
+				else if (!p.Name.StartsWith ("$")) Debug.LogWarning ("Resources: " + t.FullName + " has no serialized field " + p.Name);
 			}
 			FillDefaults (obj);
 			AfterDeserialize (obj);

@@ -13,7 +13,7 @@ namespace UnityEngine.SceneManagement
 	{
 		internal int m_handle;
 		internal string m_name;
-		public string name { get { return m_name; } }
+		public string name { get { return m_name ?? ""; } }
 		public int handle { get { return m_handle; } }
 		public bool isLoaded { get { return SceneManager.s_loaded.Contains (this); } }
 		public bool IsValid () { return m_handle != 0; }
