@@ -16,6 +16,7 @@ public class AnimationEffect : MonoBehaviour
 		// Stopping first rewinds the clip, so calling Play again restarts it from the beginning.
 		animation.Stop();
 		animation.Play();
+		StartCoroutine(DelayedDeactivate());
 	}
 
 	protected System.Collections.IEnumerator DelayedDeactivate()

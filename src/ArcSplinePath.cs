@@ -1,6 +1,14 @@
 using System;
 using UnityEngine;
 
+/// <summary>
+/// Path whose points join their neighbours by pairs of circular arcs; the segment geometry comes
+/// from ArcSplinePathPoint.
+/// </summary>
+public class ArcSplinePath<T> : Path<T> where T : ArcSplinePathPoint<T>, new()
+{
+}
+
 [Serializable]
 public class ArcSplinePath : ArcSplinePath<ArcSplinePathPoint>
 {

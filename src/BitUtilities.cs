@@ -6,7 +6,7 @@ public static class BitUtilities {
 		return (1 << bits) - 1;
 	}
 
-	public static int GetBitsForValue(int value) {
+	public static int GetBitsForValue(this int value) {
 		if (value <= 0) { return 1; }
 		// Number of bits needed to hold value: 8 gives floor(log2 8 + 1) = 4, and 7 gives 3. Zero
 		// or negative gives 1.

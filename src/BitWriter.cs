@@ -60,7 +60,7 @@ public class BitWriter {
 	}
 	public void Write(sbyte value, int bits, bool writeSign = true) {
 		BitPacker.Write(buffer, value, bitIndex, bits, writeSign);
-		bitIndex += Mathf.Min(bits);
+		bitIndex += Mathf.Min(bits, 8);
 	}
 	public void Write(byte value) {
 		BitPacker.Write(buffer, value, bitIndex);

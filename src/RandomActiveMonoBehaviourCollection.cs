@@ -39,7 +39,7 @@ public class RandomActiveMonoBehaviourCollection<T> where T : MonoBehaviour, IRa
     protected int _targetActiveObjectCount;
     protected Func<T, bool> _validationFunction;
 
-    public RandomActiveMonoBehaviourCollection(Func<T, bool> validationFunction)
+    public RandomActiveMonoBehaviourCollection(Func<T, bool> validationFunction = null)
     {
         T[] objects = UnityEngine.Object.FindObjectsOfType<T>();
         Initialize(objects, validationFunction);
@@ -104,18 +104,22 @@ public class RandomActiveMonoBehaviourCollection<T> where T : MonoBehaviour, IRa
 
     protected void EvaluateActiveObjectCount()
     {
-        // Stops when the inactive list empties, so the target can exceed what is ever active.
+        // Stops when the inactive list empties or no inactive item passes validation, so the
+        // target can exceed what is ever active.
         while (_activeObjects.Count < _targetActiveObjectCount && _inactiveObjects.Count > 0)
         {
-            ActivateNextObject();
+            if (!ActivateNextObject())
+            {
+                break;
+            }
         }
     }
 
-    protected void ActivateNextObject()
+    protected bool ActivateNextObject()
     {
         if (_inactiveObjects.Count == 0)
         {
-            return;
+            return false;
         }
         LinkedListNode<T> activatedNode;
 
@@ -137,8 +141,14 @@ public class RandomActiveMonoBehaviourCollection<T> where T : MonoBehaviour, IRa
             }
         }
 
+        if (activatedNode == null)
+        {
+            return false;
+        }
+
         _inactiveObjects.Remove(activatedNode);
         _activeObjects.AddLast(activatedNode);
         activatedNode.Value.OnActivated();
+        return true;
     }
 }

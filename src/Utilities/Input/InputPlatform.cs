@@ -1,0 +1,11 @@
+namespace Utilities.Input
+{
+    /// <summary>
+    /// Platform an input configuration is built for.
+    /// </summary>
+    public enum InputPlatform
+    {
+        TOUCH,
+        PC
+    }
+}
