@@ -830,7 +830,7 @@ namespace Game.TankComponents
 
             // The objective indicator is a separate network object. It is destroyed when the tank
             // is destroyed or its player is removed.
-            _indicator = CreateNetworkObjectServer(objectiveIndicatorPrefab) as TankObjectiveIndicator;
+            _indicator = NetworkWorldRecycleableMonoBehaviour.CreateNetworkObjectServer(objectiveIndicatorPrefab) as TankObjectiveIndicator;
             _indicator.Create(this);
 
             _inputs.Clear();
@@ -1148,7 +1148,7 @@ namespace Game.TankComponents
 
             if (_indicator != null)
             {
-                DestroyNetworkObjectServer(_indicator);
+                NetworkWorldRecycleableMonoBehaviour.DestroyNetworkObjectServer(_indicator);
                 _indicator = null;
             }
         }
@@ -1165,7 +1165,7 @@ namespace Game.TankComponents
 
             if (_indicator != null)
             {
-                DestroyNetworkObjectServer(_indicator);
+                NetworkWorldRecycleableMonoBehaviour.DestroyNetworkObjectServer(_indicator);
                 _indicator = null;
             }
 

@@ -69,6 +69,7 @@ namespace Utilities.Networking
         protected bool _triedIPV6;
         protected bool _triedDNS;
         protected Peer _clientPeer;
+        protected List<Internal.NetworkTransportMessage> _pendingMessages = new List<Internal.NetworkTransportMessage>();
 
         #endregion
         #region Properties
@@ -302,6 +303,12 @@ namespace Utilities.Networking
 
             _acknowledgeConnectionMessage = new NetworkTransportManagerAcknowledgeConnectionMessage(
                 OnAcknowledgeConnectionMessageReceived);
+
+            for (int i = 0; i < _pendingMessages.Count; i++)
+            {
+                _pendingMessages[i].info = RegisterMessage(_pendingMessages[i]);
+            }
+            _pendingMessages.Clear();
         }
 
         public void Stop()
@@ -321,11 +328,16 @@ namespace Utilities.Networking
         
         /// <summary>
         /// Drops the peer immediately, with no graceful handshake, then removes its server-side
-        /// bookkeeping.
+        /// bookkeeping. A client drops its server (callers on a client may pass no connection).
         /// </summary>
         public void Disconnect(NetworkTransportConnection connection, string reason)
         {
-            if (_host != null)
+            if (_host != null && !isServer)
+            {
+                _clientPeer.DisconnectNow(0);
+                DisconnectClient(reason);
+            }
+            else if (_host != null)
             {
                 connection.peer.DisconnectNow(0);
                 DisconnectServer(connection.peer);
@@ -335,10 +347,16 @@ namespace Utilities.Networking
         /// <summary>
         /// Returns null for types that have no attribute-built info. Write-side messages are not
         /// stored; read-side ones fill their id slot, and only the first registration per id is
-        /// kept.
+        /// kept. Messages built before Initialize are registered at its end.
         /// </summary>
         public Internal.NetworkTransportMessageInfo RegisterMessage(Internal.NetworkTransportMessage message)
         {
+            if (_messageInfo == null)
+            {
+                _pendingMessages.Add(message);
+                return null;
+            }
+
             Internal.NetworkTransportMessageInfo info;
             if (!_messageInfo.TryGetValue(message.GetType(), out info))
             {

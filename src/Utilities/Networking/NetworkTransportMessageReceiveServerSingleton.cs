@@ -23,3 +23,29 @@ namespace Utilities.Networking
         }
     }
 }
+
+namespace Utilities.Networking
+{
+    /// <summary>
+    /// Client to server message whose reader hands each received message and its sender to a
+    /// callback.
+    /// </summary>
+    public abstract class NetworkTransportMessageReceiveServerSingleton<T> : NetworkTransportMessageReceiveServerSingleton
+        where T : NetworkTransportMessageReceiveServerSingleton<T>
+    {
+        private System.Action<T, NetworkTransportConnection> _readCallback;
+
+        public NetworkTransportMessageReceiveServerSingleton(System.Action<T, NetworkTransportConnection> readCallback)
+        {
+            _readCallback = readCallback;
+        }
+
+        protected override void OnValuesRead(NetworkTransportConnection connection)
+        {
+            if (_readCallback != null)
+            {
+                _readCallback((T)this, connection);
+            }
+        }
+    }
+}

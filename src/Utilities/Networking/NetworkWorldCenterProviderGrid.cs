@@ -61,12 +61,12 @@ namespace Utilities.Networking
 
         protected override void WriteState(BitWriter writer, NetworkTransportConnection connection)
         {
-            writer.Write(_connectionCenters[connection.id].centerId, centerIdBits);
+            writer.Write(_connectionCenters[connection.id].centerId, centerIdBits, false);
         }
 
         protected override void WritePreviousState(BitWriter writer, NetworkTransportConnection connection)
         {
-            writer.Write(GetPreviousCenterId(_connectionCenters[connection.id].centerId), centerIdBits);
+            writer.Write(GetPreviousCenterId(_connectionCenters[connection.id].centerId), centerIdBits, false);
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace Utilities.Networking
         /// </summary>
         protected override bool ReadAndSetState(BitReader reader)
         {
-            int centerId = reader.ReadInt(centerIdBits);
+            int centerId = reader.ReadInt(centerIdBits, false);
             if (centerId == _currentCenterState.centerId)
             {
                 _activeCenterState = _currentCenterState;

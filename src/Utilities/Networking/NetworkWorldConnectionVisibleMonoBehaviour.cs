@@ -402,7 +402,7 @@ namespace Utilities.Networking
             _visibility = null;
         }
 
-        protected static T CreateItem(NetworkTransportConnection connection)
+        protected static T CreateItem(NetworkTransportConnection connection = null)
         {
             return _factory.CreateItem(connection);
         }

@@ -55,6 +55,11 @@ namespace Utilities.Networking
                 _reliableUpdateMessage = new NetworkWorldReliableUpdateMessage();
                 _unreliableUpdateMessage = new NetworkWorldUnreliableUpdateMessage();
                 _updateOwnedObjectMessage = new NetworkedWorldUpdateOwnedObjectMessage();
+                _pingClientRequestMessage = new NetworkWorldPingClientRequestMessage(OnPingClientRequestMessageReceived);
+                _pingClientResponseMessage = new NetworkWorldPingClientResponseMessage(OnPingClientResponseMessageReceived);
+                _updateClientServerTimeMessage = new NetworkWorldUpdateClientServerTimeMessage(OnUpdateClientServerTimeMessageReceived);
+                NetworkTransportManager.onConnectionCreatedServer += AddConnection;
+                NetworkTransportManager.onConnectionDestroyedServer += RemoveConnection;
             }
             public void SetPositionProvider(INetworkWorldPositionProvider positionProvider)
             {
@@ -80,13 +85,13 @@ namespace Utilities.Networking
                 // Indices are shifted up by one so that -1 (no object) goes on the wire as 0 and
                 // fits in an unsigned 12-bit field. Index 0 is sent as 1 and index 4094 as 4095,
                 // the largest value 12 bits can hold.
-                writer.Write((index + 1), 12);
+                writer.Write((index + 1), 12, false);
             }
             public int DeserializeNetworkWorldIdIndex(BitReader reader)
             {
                 // Undoes the +1 shift from serialization, so a wire value of 0 comes back as -1.
                 // GetMonoBehaviourWithIndex turns -1 into null.
-                int index = (reader.ReadInt(12) - 1);
+                int index = (reader.ReadInt(12, false) - 1);
                 return index;
             }
             public void SerializeNetworkWorldIdReference(BitWriter writer, NetworkWorldId id)
@@ -108,7 +113,7 @@ namespace Utilities.Networking
                 {
                     // Example: with 5 factories the largest index is 4, and the field is as wide
                     // as GetBitsForValue(4) says.
-                    writer.Write(id.factory.index, BitUtilities.GetBitsForValue(_factories.Count - 1));
+                    writer.Write(id.factory.index, BitUtilities.GetBitsForValue(_factories.Count - 1), false);
                 }
                 // This flag is computed per recipient. It is true only for the connection that
                 // owns the object, so each client learns whether it is the owner.
@@ -120,7 +125,7 @@ namespace Utilities.Networking
                 int factoryIndex;
                 if(_factories.Count > 1)
                 {
-                    factoryIndex = reader.ReadInt(BitUtilities.GetBitsForValue(_factories.Count - 1));
+                    factoryIndex = reader.ReadInt(BitUtilities.GetBitsForValue(_factories.Count - 1), false);
                 } else
                 {
                     factoryIndex = 0;
@@ -340,12 +345,71 @@ namespace Utilities.Networking
             }
 
             /// <summary>
-            /// This runs after the frame's messages have been sent. It drops every queued outgoing
-            /// message first, and only then frees ids marked for removal. Removed ids stay valid
-            /// until this point, so they can still be referenced this frame.
+            /// Sends each connection its centre, the ids it stops and starts seeing, and the queued
+            /// messages of the ids it sees. It then drops every queued outgoing message, and only
+            /// then frees ids marked for removal. Removed ids stay valid until this point, so they
+            /// can still be referenced this frame.
             /// </summary>
             protected void ServerSendNetworkMessages()
             {
+                for (int i = 0; i < _factories.Count; i++)
+                {
+                    _factories[i].OnManagerServerUpdate();
+                }
+                for (int i = 0; i < _visibilities.Count; i++)
+                {
+                    _visibilities[i].Refresh();
+                }
+                bool sendPing = !_timeSinceServerClientTimeUpdated.IsRunning ||
+                    _timeSinceServerClientTimeUpdated.ElapsedMilliseconds >= NetworkWorld.instance.pingUpdateInterval * 1000;
+                if (sendPing)
+                {
+                    _timeSinceServerClientTimeUpdated.Restart();
+                }
+                for (LinkedListNode<NetworkWorldConnectionInfo> infoNode = _connectionInfo.firstActiveNode; infoNode != null; infoNode = infoNode.Next)
+                {
+                    NetworkWorldConnectionInfo info = infoNode.Value;
+                    if (sendPing)
+                    {
+                        _pingClientRequestMessage.Send(info.connection);
+                    }
+                    _centerProvider.UpdateConnectionCenter(info);
+                    _visibleConnectionMonoBehaviours.Clear();
+                    for (int i = 0; i < _visibilities.Count; i++)
+                    {
+                        _visibilities[i].UpdateConnectionInfo(info, _addVisibleObjectsMessage.addedIds, _visibleConnectionMonoBehaviours);
+                    }
+                    // Ids no visibility reported this pass leave the connection before any update
+                    // is sampled, so the client never gets updates for ids it has removed.
+                    for (int i = info.visibility.visibleObjects - 1; i >= 0; i--)
+                    {
+                        if (!_visibleConnectionMonoBehaviours.Contains(info.visibility[i]))
+                        {
+                            _removeVisibleObjectsMessage.removedIds.Add(info.visibility[i]);
+                            info.visibility.Remove(info.visibility[i]);
+                        }
+                    }
+                    if (_removeVisibleObjectsMessage.removedIds.Count > 0)
+                    {
+                        _removeVisibleObjectsMessage.Send(info.connection);
+                        _removeVisibleObjectsMessage.removedIds.Clear();
+                    }
+                    if (_addVisibleObjectsMessage.addedIds.Count > 0)
+                    {
+                        _addVisibleObjectsMessage.Send(info.connection);
+                        _addVisibleObjectsMessage.addedIds.Clear();
+                    }
+                    _reliableUpdateMessage.SampleData(info);
+                    if (_reliableUpdateMessage.shouldWriteData)
+                    {
+                        _reliableUpdateMessage.Send(info.connection);
+                    }
+                    _unreliableUpdateMessage.SampleData(info);
+                    if (_unreliableUpdateMessage.shouldWriteData)
+                    {
+                        _unreliableUpdateMessage.Send(info.connection);
+                    }
+                }
                 for (LinkedListNode<NetworkWorldId> idNode = _activeNetworkWorldMonoBehaviours.First; idNode != null; idNode = idNode.Next)
                 {
                     idNode.Value.ClearQueuedMessages();
@@ -358,6 +422,24 @@ namespace Utilities.Networking
                     RemoveMonoBehaviourImmediate(_removedMonoBehaviours[i]);
                 }
                 _removedMonoBehaviours.Clear();
+            }
+            /// <summary>
+            /// The round trip runs from the server's ping request to the client's response; the
+            /// client is told it and keeps it as its connection's ping.
+            /// </summary>
+            private void OnPingClientRequestMessageReceived(NetworkWorldPingClientRequestMessage message)
+            {
+                _pingClientResponseMessage.Send();
+            }
+            private void OnPingClientResponseMessageReceived(NetworkWorldPingClientResponseMessage message, NetworkTransportConnection connection)
+            {
+                connection.ping = (int)_timeSinceServerClientTimeUpdated.ElapsedMilliseconds;
+                _updateClientServerTimeMessage.latency = (ushort)connection.ping;
+                _updateClientServerTimeMessage.Send(connection);
+            }
+            private void OnUpdateClientServerTimeMessageReceived(NetworkWorldUpdateClientServerTimeMessage message)
+            {
+                NetworkTransportManager.instance.clientConnection.ping = message.latency;
             }
             protected void ClientSendNetworkMessages()
             {
@@ -410,6 +492,9 @@ namespace Utilities.Networking
             private NetworkWorldReliableUpdateMessage _reliableUpdateMessage;
             private NetworkWorldUnreliableUpdateMessage _unreliableUpdateMessage;
             private NetworkedWorldUpdateOwnedObjectMessage _updateOwnedObjectMessage;
+            private NetworkWorldPingClientRequestMessage _pingClientRequestMessage;
+            private NetworkWorldPingClientResponseMessage _pingClientResponseMessage;
+            private NetworkWorldUpdateClientServerTimeMessage _updateClientServerTimeMessage;
             #endregion
             #endregion
         }
@@ -433,6 +518,8 @@ namespace Utilities.Networking
         }
         public static void OnNetworkWorldDestroyed()
         {
+            NetworkTransportManager.onConnectionCreatedServer -= _manager.AddConnection;
+            NetworkTransportManager.onConnectionDestroyedServer -= _manager.RemoveConnection;
             _manager = null;
         }
         #endregion

@@ -132,7 +132,7 @@ namespace Utilities.Networking
             _factory = null;
         }
 
-        public static NetworkWorldRecycleableMonoBehaviour CreateNetworkObjectServer(NetworkWorldRecycleableMonoBehaviour prefab, NetworkTransportConnection connection)
+        public static NetworkWorldRecycleableMonoBehaviour CreateNetworkObjectServer(NetworkWorldRecycleableMonoBehaviour prefab, NetworkTransportConnection connection = null)
         {
             return _factory.CreateNetworkObjectServer(prefab, connection);
         }
@@ -268,12 +268,12 @@ namespace Utilities.Networking
 
         public virtual void WriteRecyclerIndex(BitWriter writer, int recyclerIndex)
         {
-            writer.Write(recyclerIndex, networkWorldObjectRecyclerIndexBits);
+            writer.Write(recyclerIndex, networkWorldObjectRecyclerIndexBits, false);
         }
 
         public virtual int ReadRecyclerIndex(BitReader reader)
         {
-            return reader.ReadInt(networkWorldObjectRecyclerIndexBits);
+            return reader.ReadInt(networkWorldObjectRecyclerIndexBits, false);
         }
 
         public virtual void WritePrefab(BitWriter writer, NetworkWorldRecycleableMonoBehaviour networkObject)
