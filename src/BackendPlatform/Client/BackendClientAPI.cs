@@ -1,6 +1,6 @@
 using System;
 using BackendPlatform.ClientModels;
-using BackendPlatform.Internal;
+using Utilities.Singletons;
 using Game.TankComponents.Settings;
 using System.Collections.Generic;
 using UnityEngine.Purchasing;

@@ -485,13 +485,17 @@ namespace Game.Matchmaking
             }
 
             /// <summary>
-            /// Unreachable games return without calling either callback, so a caller waiting on
-            /// them never hears back.
+            /// Unreachable games report failure at once, so the caller can move on to the next game.
             /// </summary>
             public void GetTicket(Action<Ticket> successCallback, Action<string> failureCallback)
             {
                 if (!valid)
+                {
+                    if (failureCallback != null)
+                        failureCallback("Server Unreachable");
+
                     return;
+                }
 
                 _remainingJoinAttempts = _maxJoinAttempts;
 
