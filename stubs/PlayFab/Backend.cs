@@ -106,10 +106,20 @@ namespace PlayFab.Internal
 			return game;
 		}
 
+		/// <summary>A title data value as JSON; a value that is no JSON is a plain string.</summary>
 		public JToken TitleJson (string key)
 		{
 			string value;
-			return TitleData.TryGetValue (key, out value) && !string.IsNullOrEmpty (value) ? JToken.Parse (value) : null;
+			if (!TitleData.TryGetValue (key, out value) || string.IsNullOrEmpty (value))
+				return null;
+			try
+			{
+				return JToken.Parse (value);
+			}
+			catch (JsonReaderException)
+			{
+				return new JValue (value);
+			}
 		}
 	}
 
