@@ -17,7 +17,9 @@ static class Program
 		{
 			if (args[i] == "--frames" && i + 1 < args.Length) frames = int.Parse (args[++i]);
 			else if (args[i] == "client" || args[i] == "server") mode = args[i];
-			else { Console.Error.WriteLine ("usage: Player [client|server] [--frames N]"); return 2; }
+			// A setting the game reads from the command line itself, e.g. a server's --port 7778.
+			else if (args[i].StartsWith ("--") && i + 1 < args.Length) i++;
+			else { Console.Error.WriteLine ("usage: Player [client|server] [--frames N] [--setting value]..."); return 2; }
 		}
 		bool client = mode == "client";
 		string scene = client ? "Main" : "Server";
