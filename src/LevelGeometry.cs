@@ -819,7 +819,7 @@ public class LevelGeometry : MonoBehaviour, ISerializationCallbackReceiver
 		long ILevelItemIdInternal.id { get { return GetId(); } }
 
 		int ILevelEdgeInternal.vertexIndex0 { get { return _vertexIndex0; } set { if( _vertexIndex0 == value ) return; long oldId = GetId(); long newId = _levelGeometry.GetEdgeId( value, _vertexIndex1 ); _levelGeometry.OnChangeEdgeId( oldId, newId ); if( _sectorIndex >= 0 ) ( _levelGeometry.GetSector( _sectorIndex ) as ILevelSectorInternal ).UpdateEdgeId( oldId, newId ); _vertexIndex0 = value; } }
-		int ILevelEdgeInternal.vertexIndex1 { get { return _vertexIndex1; } set { if( _vertexIndex0 == value ) return; long oldId = GetId(); long newId = _levelGeometry.GetEdgeId( _vertexIndex0, value ); _levelGeometry.OnChangeEdgeId( oldId, newId ); if( _sectorIndex >= 0 ) ( _levelGeometry.GetSector( _sectorIndex ) as ILevelSectorInternal ).UpdateEdgeId( oldId, newId ); _vertexIndex1 = value; } }
+		int ILevelEdgeInternal.vertexIndex1 { get { return _vertexIndex1; } set { if( _vertexIndex1 == value ) return; long oldId = GetId(); long newId = _levelGeometry.GetEdgeId( _vertexIndex0, value ); _levelGeometry.OnChangeEdgeId( oldId, newId ); if( _sectorIndex >= 0 ) ( _levelGeometry.GetSector( _sectorIndex ) as ILevelSectorInternal ).UpdateEdgeId( oldId, newId ); _vertexIndex1 = value; } }
 		int ILevelEdgeInternal.sectorIndex { get { return _sectorIndex; } set { _sectorIndex = value; } }
 		Material ILevelEdgeInternal.wallMaterial { get { return _wallMaterial; } set { _wallMaterial = value; } }
 
