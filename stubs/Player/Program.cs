@@ -42,6 +42,8 @@ static class Program
 			}
 			go.SetActive (true);
 		};
+		// A dedicated server has no graphics device: the game code tells a server by that.
+		if (!client) HostDevice.graphicsDeviceID = 0;
 		Host.Start (scene, null);
 		var clock = Stopwatch.StartNew ();
 		double due = 0;
