@@ -2,14 +2,9 @@
 
 using UnityEngine;
 using System.Collections.Generic;
-using DataUtilities;
 using Utilities;
-using Utilities.Techniques;
 using Utilities.Singletons;
-using Utilities.Pooling;
 using Utilities.Recycling;
-using Utilities.Pooling.Auto;
-using Utilities.Pooling.Particles;
 
 #endregion
 

@@ -2,7 +2,6 @@ using Utilities.Recycling;
 using Utilities.Extensions;
 using UnityEngine;
 using Utilities;
-using Utilities.Encryption;
 
 
 namespace Utilities.Networking

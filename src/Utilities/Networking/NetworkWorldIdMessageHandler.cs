@@ -4,7 +4,6 @@ using System;
 using UnityEngine;
 using System.Reflection;
 using Utilities;
-using Utilities.Encryption;
 
 
 namespace Utilities.Networking
