@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Rewrites the left-out ItemGroup of Game.csproj: builds with every src file, leaves out the files that
 fail (with their first error as the reason), and repeats until the rest builds. Run from the repo root."""
-import re, subprocess, sys
+import os, re, subprocess, sys
 
 PROJ = "Game.csproj"
 START = "  <!-- First-commit files still left out of the build, each with its reason. This list only shrinks. -->\n  <ItemGroup>\n"
@@ -29,11 +29,8 @@ def build():
         errs.setdefault(path[i:], reason[:140])
     return errs, out
 
+before = set(re.findall(r'<Compile Remove="([^"]+)" />', open(PROJ).read()))
 left = {}
-if "--keep" in sys.argv:
-    for m in re.finditer(r'<Compile Remove="([^"]+)" /><!-- (.*?) -->', open(PROJ).read()):
-        left[m.group(1)] = m.group(2)
-    cur = dict(left); left = {}
 while True:
     write(left)
     errs, out = build()
@@ -45,3 +42,7 @@ while True:
         left.setdefault(f, r)
     print("left out:", len(left), file=sys.stderr)
 print(len(left), "files left out")
+grown = sorted(f for f in left if f not in before and os.path.exists(f) and subprocess.run(
+    ["git", "cat-file", "-e", "HEAD:" + f], capture_output=True).returncode == 0)
+if before and grown:
+    print("NEWLY LEFT OUT (the list must only shrink):", *grown, sep="\n  ")
