@@ -1,9 +1,16 @@
 using System;
 using UnityEngine;
+using SelectableAnimationCurveType = SelectableAnimationCurve.Type;
 
 [Serializable]
 public class SelectableAnimationCurve
 {
+    /// <summary>
+    /// How the curve is used: not at all (None, also named unused), set by hand, as a constant or
+    /// a line, or applied once on creation (Delayed).
+    /// </summary>
+    public enum Type { None = 0, unused = None, Custom, Constant, Linear, Delayed }
+
     public AnimationCurve curve;
 
     /// <summary>

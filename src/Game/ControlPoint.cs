@@ -3,7 +3,7 @@ using System;
 using System.Collections;
 using Utilities;
 using Utilities.Networking;
-using TankPlayer;
+using static Game.TankPlayer;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -99,16 +99,16 @@ namespace Game
 			
 			_activeControlPointsCollection	= new RandomActiveMonoBehaviourCollection<ControlPoint>(_controlPoints, ValidateControlPoint);
 			
-			TankPlayer.TankPlayer.onPlayerAdded += OnPlayerAdded;
-			TankPlayer.TankPlayer.onPlayerRemoved += OnPlayerRemoved;
+			TankPlayer.onPlayerAdded += OnPlayerAdded;
+			TankPlayer.onPlayerRemoved += OnPlayerRemoved;
 		}
 
 		public static void	OnTankGameManagerDestroyed()
 		{
 			_activeControlPointsCollection	= null;
 
-			TankPlayer.TankPlayer.onPlayerAdded -= OnPlayerAdded;
-			TankPlayer.TankPlayer.onPlayerRemoved -= OnPlayerRemoved;
+			TankPlayer.onPlayerAdded -= OnPlayerAdded;
+			TankPlayer.onPlayerRemoved -= OnPlayerRemoved;
 		}
 
 		public static void	InitializeControlPoints()
@@ -117,12 +117,12 @@ namespace Game
 				_controlPoints[i].gameObject.SetActive(false);
 		}
 		
-		private static void	OnPlayerAdded(TankPlayer.TankPlayer player)
+		private static void	OnPlayerAdded(TankPlayer player)
 		{
 			RecalculateControlPointCount();
 		}
 		
-		private static void	OnPlayerRemoved(TankPlayer.TankPlayer player)
+		private static void	OnPlayerRemoved(TankPlayer player)
 		{
 			RecalculateControlPointCount();
 		}
@@ -132,7 +132,7 @@ namespace Game
 			// Only the server decides how many points are active; clients follow through network
 			// messages.
 			if (NetworkTransportManager.instance.isServer)
-				_activeControlPointsCollection.targetActiveObjectCount	= Mathf.Clamp(Mathf.FloorToInt(TankPlayer.TankPlayer.playerCount * controlPointsPerPlayer),
+				_activeControlPointsCollection.targetActiveObjectCount	= Mathf.Clamp(Mathf.FloorToInt(TankPlayer.playerCount * controlPointsPerPlayer),
 					minimumControlPoints, maximumControlPoints);
 		}
 		

@@ -1,6 +1,5 @@
-using Game.TankControls;
 using Game.TankComponents;
-using TankPlayer;
+using static Game.TankPlayer;
 using UnityEngine;
 
 namespace Game

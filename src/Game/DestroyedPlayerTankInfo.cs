@@ -1,5 +1,4 @@
 using Game;
-using Game.TankComponents.Weapon;
 using Utilities.Networking;
 using UnityEngine;
 

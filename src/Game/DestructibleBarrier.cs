@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using Game.TankComponents;
-using TankPlayer;
+using static Game.TankPlayer;
 using UnityEngine;
 
 namespace Game

@@ -794,7 +794,7 @@ namespace Game
 
         protected void AssignMaxShotsAndHoldTime(TankTurretFireCurve curve)
         {
-            if (curve.type == AnimationCurveType.None)
+            if (curve.type == TankTurretFireCurve.Type.None)
             {
                 return;
             }

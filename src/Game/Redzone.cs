@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Utilities;
-using Utilities.IO;
 using Utilities.Networking;
-using Utilities.Rendering;
 
 namespace Game
 {
@@ -137,11 +135,12 @@ namespace Game
 
             ControlPoint.onControlPointCaptured += OnControlPointCaptured;
 
+            // The center is chosen first, so the target counts that center's sectors.
+            // _targetSectorCount is still 0, so Mathf.Min caps the lower bound at 0 and only the
+            // player-count and active-point terms apply.
+            _currentState = new RedzoneState(UnityEngine.Random.Range(0, controlPointSectors.Length), 0);
             _targetSectorCount = GetTargetSectorCount();
-            // _targetSectorCount is computed while _currentState is still default, so centerIndex
-            // is 0 and _targetSectorCount is 0 at that moment. Mathf.Min caps the lower bound at
-            // 0, so only the player-count and active-point terms apply.
-            _currentState = new RedzoneState(UnityEngine.Random.Range(0, controlPointSectors.Length), _targetSectorCount);
+            _currentState.sectorCount = _targetSectorCount;
             // -1 means there is no previous center. It is serialized as byte 0.
             _previousState = new RedzoneState(-1, -1);
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Game.TankComponents;
 using Utilities;
-using Utilities.Rendering;
 
 namespace Game
 {

@@ -27,7 +27,7 @@ namespace Game
         {
             // Curves that are delayed, or that depend on hold time or shots, are applied once on
             // creation. Time curves are applied on every update.
-            if (scaleCurve.type == TankSpawnedItemCurveTriggerType.Delayed
+            if (scaleCurve.type == TankSpawnedItemCurve.Type.Delayed
                 || scaleCurve.curveType == TankSpawnedItemCurveType.HoldTime
                 || scaleCurve.curveType == TankSpawnedItemCurveType.Shots)
                 return type == TankSpawnedItemEventListenerType.OnCreated;

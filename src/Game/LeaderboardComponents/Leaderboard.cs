@@ -62,7 +62,7 @@ namespace Game.LeaderboardComponents
 		{
 			// Re-syncs every rank to the list index each frame, because
 			// UpdateLeaderboardParticipantRank moves entries without updating rank.
-			if (singletonNetworkTransportManager.isServer)
+			if (NetworkTransportManager.instance.isServer)
 			{
 				for (int i = 0; i < _participants.Count; i++)
 				{

@@ -95,8 +95,8 @@ namespace Game.LeaderboardComponents
 		protected void OnTeamRemoved(TankPlayerTeam team)
 		{
 			T data;
-			// A missing key means the team was never added or was already removed.
-			if (!_leaderboardTeamData.TryGetValue(team.id.index, out data))
+			// A missing key or a null value means the team was never added or was already removed.
+			if (!_leaderboardTeamData.TryGetValue(team.id.index, out data) || data == null)
 			{
 				//Already removed.
 				return;
@@ -105,8 +105,7 @@ namespace Game.LeaderboardComponents
 			team.RemoveVisibilityProvider(data.rankVisiblityProvider);
 
 			LeaderboardTeamData<T>.DestroyTeamData(data, team);
-			// The key stays with a null value; a second removal then reaches DestroyTeamData with
-			// null.
+			// The key stays with a null value.
 			_leaderboardTeamData[team.id.index] = null;
 
 			RemoveLeaderboardParticipant(data as ILeaderboardParticipant);

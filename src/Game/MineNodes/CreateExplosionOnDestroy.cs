@@ -1,10 +1,6 @@
 using UnityEngine;
 
-using Game.Networking;
-using Game.Networking.Utility;
 using Game.TankComponents;
-using Game.Utility.Damage;
-using Utilities.Math;
 using Utilities.Networking;
 using Utilities.Recycling;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Game.Utility.Damage;
 
 namespace Game.MineNodes
 {

@@ -1,7 +1,5 @@
-using BitStream;
 using UnityEngine;
 
-using Game.Networking.Utility;
 using Game.TankComponents;
 using Utilities.Networking;
 

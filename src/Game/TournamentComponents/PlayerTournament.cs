@@ -118,8 +118,8 @@ namespace Game.TournamentComponents
         protected void OnPlayerRemoved(TankPlayer player)
         {
             T data;
-            // TryGetValue can succeed with a null value left by an earlier removal.
-            if (_tournamentPlayerData.TryGetValue(player.id.index, out data))
+            // An earlier removal leaves the key with a null value.
+            if (_tournamentPlayerData.TryGetValue(player.id.index, out data) && data != null)
             {
                 player.RemoveVisibilityProvider(data.rankVisiblityProvider);
                 TournamentPlayerData<T>.DestroyPlayerData(data, player);

@@ -118,8 +118,8 @@ namespace Game.TournamentComponents
         protected void OnTeamRemoved(TankPlayerTeam team)
         {
             T data;
-            // TryGetValue can succeed with a null value left by an earlier removal.
-            if (_tournamentTeamData.TryGetValue(team.id.index, out data))
+            // An earlier removal leaves the key with a null value.
+            if (_tournamentTeamData.TryGetValue(team.id.index, out data) && data != null)
             {
                 team.RemoveVisibilityProvider(data.rankVisiblityProvider);
                 TournamentTeamData<T>.DestroyTeamData(data, team);

@@ -1,0 +1,10 @@
+namespace Game
+{
+	public enum CreateEffectOnContactOrientationType
+	{
+		None,
+		Rotation,
+		Normal,
+		Random
+	}
+}

@@ -1,0 +1,9 @@
+namespace Game
+{
+	public enum RedzoneSectorState
+	{
+		Open,
+		Closing,
+		Closed
+	}
+}
