@@ -1,7 +1,7 @@
 namespace Game
 {
     using UnityEngine;
-    using Tweening;
+    using static Tweening;
     using Game.TankComponents;
     using Utilities;
     using Utilities.Networking;

@@ -1,6 +1,6 @@
 namespace Game
 {
-    using Tweening;
+    using static Tweening;
     using UnityEngine;
     using Utilities;
     using Utilities.Networking;

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace TweenParty
 {
@@ -17,6 +18,62 @@ namespace TweenParty
 		/// </summary>
 		public void Start(RectTransform transform, Action completionHandler = null) { Start(transform, _values.values, completionHandler); }
 		public void Snap(RectTransform transform) { Snap(transform, _values.values); }
+	}
+
+	[Serializable]
+	public class SerializedRectTransformAnchorMinTween : RectTransformAnchorMinTween
+	{
+		[SerializeField, CustomScriptableObject] private Vector2TweenValuesScriptableObject _values;
+		public void Start(RectTransform transform, Action completionHandler = null) { Start(transform, _values.values, completionHandler); }
+		public void Snap(RectTransform transform) { Snap(transform, _values.values); }
+	}
+
+	[Serializable]
+	public class SerializedRectTransformAnchorMaxTween : RectTransformAnchorMaxTween
+	{
+		[SerializeField, CustomScriptableObject] private Vector2TweenValuesScriptableObject _values;
+		public void Start(RectTransform transform, Action completionHandler = null) { Start(transform, _values.values, completionHandler); }
+		public void Snap(RectTransform transform) { Snap(transform, _values.values); }
+	}
+
+	[Serializable]
+	public class SerializedRectTransformAnchoredPositionTween : RectTransformAnchoredPositionTween
+	{
+		[SerializeField, CustomScriptableObject] private Vector2TweenValuesScriptableObject _values;
+		public void Start(RectTransform transform, Action completionHandler = null) { Start(transform, _values.values, completionHandler); }
+		public void Snap(RectTransform transform) { Snap(transform, _values.values); }
+	}
+
+	[Serializable]
+	public class SerializedRectTransformOffsetMinTween : RectTransformOffsetMinTween
+	{
+		[SerializeField, CustomScriptableObject] private Vector2TweenValuesScriptableObject _values;
+		public void Start(RectTransform transform, Action completionHandler = null) { Start(transform, _values.values, completionHandler); }
+		public void Snap(RectTransform transform) { Snap(transform, _values.values); }
+	}
+
+	[Serializable]
+	public class SerializedRectTransformOffsetMaxTween : RectTransformOffsetMaxTween
+	{
+		[SerializeField, CustomScriptableObject] private Vector2TweenValuesScriptableObject _values;
+		public void Start(RectTransform transform, Action completionHandler = null) { Start(transform, _values.values, completionHandler); }
+		public void Snap(RectTransform transform) { Snap(transform, _values.values); }
+	}
+
+	[Serializable]
+	public class SerializedRectTransformPivotTween : RectTransformPivotTween
+	{
+		[SerializeField, CustomScriptableObject] private Vector2TweenValuesScriptableObject _values;
+		public void Start(RectTransform transform, Action completionHandler = null) { Start(transform, _values.values, completionHandler); }
+		public void Snap(RectTransform transform) { Snap(transform, _values.values); }
+	}
+
+	[Serializable]
+	public class SerializedGraphicColorTween : GraphicColorTween
+	{
+		[SerializeField, CustomScriptableObject] private ColorTweenValuesScriptableObject _values;
+		public void Start(Graphic graphic, Action completionHandler = null) { Start(graphic, _values.values, completionHandler); }
+		public void Snap(Graphic graphic) { Snap(graphic, _values.values); }
 	}
 
 	/// <summary>

@@ -11,7 +11,7 @@ namespace TweenParty
 	{
 		private Transform _transform;
 		private Vector3 _initialValue;
-		public void Start(Transform transform, TransformTweenValues values, Action completionHandler)
+		public void Start(Transform transform, TransformTweenValues values, Action completionHandler = null)
 		{
 			_transform = transform;
 			// The start point is captured once, so moving the transform during the tween is

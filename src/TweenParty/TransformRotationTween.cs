@@ -11,7 +11,7 @@ namespace TweenParty
 	{
 		private Transform _transform;
 		private Vector3 _initialValue;
-		public void Start(Transform transform, TransformTweenValues values, Action completionHandler)
+		public void Start(Transform transform, TransformTweenValues values, Action completionHandler = null)
 		{
 			_transform = transform;
 			// Euler angles read back from Unity are normalised to 0..360, so the start may differ

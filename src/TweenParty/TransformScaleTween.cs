@@ -11,7 +11,7 @@ namespace TweenParty
 	{
 		private Transform _transform;
 		private Vector3 _initialValue;
-		public void Start(Transform transform, Vector3TweenValues values, Action completionHandler)
+		public void Start(Transform transform, Vector3TweenValues values, Action completionHandler = null)
 		{
 			_transform = transform;
 			_initialValue = _transform.localScale;

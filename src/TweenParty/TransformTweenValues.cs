@@ -24,7 +24,7 @@ namespace TweenParty
 		public Easing easing { get { return _easing; } }
 		public float duration { get { return _duration; } }
 		public float delay { get { return _delay; } }
-		public TransformTweenValues(Vector3 value, bool local, Easing easing, float duration, float delay)
+		public TransformTweenValues(Vector3 value, bool local, Easing easing, float duration, float delay = 0f)
 		{
 			_value = value;
 			_local = local;

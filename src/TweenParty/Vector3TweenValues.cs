@@ -18,7 +18,7 @@ namespace TweenParty
 		public Easing easing { get { return _easing; } }
 		public float duration { get { return _duration; } }
 		public float delay { get { return _delay; } }
-		public Vector3TweenValues(Vector3 value, Easing easing, float duration, float delay)
+		public Vector3TweenValues(Vector3 value, Easing easing, float duration, float delay = 0f)
 		{
 			_value = value;
 			_easing = easing;

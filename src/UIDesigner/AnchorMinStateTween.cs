@@ -5,14 +5,14 @@ using UnityEngine;
 namespace UIDesigner
 {
     /// <summary>
-    /// Tween registered under the anchor-min type reference.
+    /// Tweens a RectTransform's anchorMin.
     /// </summary>
     [AddComponentMenu("UI Designer/Tweening/RectTransform/Anchor Min")]
     [RequireComponent(typeof(AnchorMinTweenTypeReference))]
     public class AnchorMinStateTween : StateTween<AnchorMinTweenTypeReference>
     {
         [SerializeField]
-        private SerializedRectTransformAnchorMaxTween _tween;
+        private SerializedRectTransformAnchorMinTween _tween;
 
         public override void Tween(Action callback)
         {

@@ -15,11 +15,10 @@ namespace UIDesigner
         [SerializeField]
         private SerializedGraphicColorTween _tween;
 
-        /// <summary>
-        /// The tween is started without being registered through OnTweenStarted.
-        /// </summary>
         public override void Tween(Action callback)
         {
+            // Stops any earlier tween on the same type reference before starting this one.
+            _tweenTypeReference.OnTweenStarted(_tween);
             _tween.Start(_tweenTypeReference.graphic, callback);
         }
 

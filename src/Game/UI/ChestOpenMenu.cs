@@ -223,7 +223,7 @@ namespace Game.UI
 		protected void OnChestOpened()
 		{
 			cardsParent.gameObject.SetActive(true);
-			Tweening.instance.ScaleTo(cardsParent, cardScaleDuration, Vector3.one, 0f, Quadratic.EaseOut, false, false);
+			Tweening.instance.ScaleTo(cardsParent, cardScaleDuration, Vector3.one, 0f, TweenEasing.Quadratic.EaseOut, false, false);
 			// Fan them out
 			Tweening.instance.CustomAction(cardsParent, cardFanDuration, UpdateCardPositions, 0f, Back.EaseOut, false).SetCompletionHandler(OnCardsFanned);
 		}

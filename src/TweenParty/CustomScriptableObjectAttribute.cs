@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace TweenParty
+{
+	/// <summary>
+	/// Editor hint: edit the referenced values asset inline in the inspector.
+	/// </summary>
+	public class CustomScriptableObjectAttribute : PropertyAttribute
+	{
+	}
+}

@@ -1,0 +1,12 @@
+namespace UI
+{
+    public enum AverageBytesTextType
+    {
+        AverageSentBytes,
+        AverageSentReliableSequencedBytes,
+        AverageSentUnreliableBytes,
+        MaxAverageBytes,
+        MaxAverageReliableSequencedBytes,
+        MaxAverageUnreliableBytes
+    }
+}

@@ -1,0 +1,8 @@
+namespace UIDesigner
+{
+	public enum BoolCombinationType
+	{
+		And,
+		Or
+	}
+}

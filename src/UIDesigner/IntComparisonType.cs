@@ -1,0 +1,12 @@
+namespace UIDesigner
+{
+	public enum IntComparisonType
+	{
+		NotEqual,
+		Equal,
+		LessThan,
+		GreaterThan,
+		LessThanOrEqualTo,
+		GreaterThanOrEqualTo
+	}
+}
