@@ -23,7 +23,10 @@ namespace TweenParty
 		protected override bool Update()
 		{
 			if (_graphic == null) { return true; }
-			_graphic.color = Color.LerpUnclamped(_initialValue, _tweenValues.value, GetNormalizedTime());
+			// Unclamped, so easings that go beyond 0..1 overshoot the target.
+			Color from = _initialValue, to = _tweenValues.value;
+			float t = GetNormalizedTime();
+			_graphic.color = new Color(from.r + (to.r - from.r) * t, from.g + (to.g - from.g) * t, from.b + (to.b - from.b) * t, from.a + (to.a - from.a) * t);
 			return GetFinished();
 		}
 	}

@@ -27,7 +27,8 @@ namespace TweenParty
 		{
 			// As with the scale tween, a destroyed transform ends the tween.
 			if (_transform == null) { return true; }
-			SetValue(_transform, Vector2.LerpUnclamped(_initialValue, _tweenValues.value, GetNormalizedTime()));
+			// Unclamped, so easings that go beyond 0..1 overshoot the target.
+			SetValue(_transform, _initialValue + (_tweenValues.value - _initialValue) * GetNormalizedTime());
 			return GetFinished();
 		}
 	}

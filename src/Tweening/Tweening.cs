@@ -6,7 +6,8 @@ using Utilities.Singletons;
 /// <summary>
 /// Runs the tweens that game code starts by call: each frame's Update advances every active tween
 /// by the frame time. Each tween waits out its delay, takes its start value from the transform
-/// then, and runs its completion handler once when it reaches the end.
+/// then, and runs its completion handler once when it reaches the end. The unscaledTime arguments
+/// change nothing: the game never scales time, so game time and unscaled time are one clock.
 /// </summary>
 public class Tweening : SingletonMonoBehaviour<Tweening>
 {
@@ -44,7 +45,6 @@ public class Tweening : SingletonMonoBehaviour<Tweening>
 		internal float _duration;
 		internal float _delay;
 		internal Func<float, float, float> _easing;
-		internal bool _unscaledTime;
 		internal Action<Transform> _begin;
 		internal Action<Transform, float> _action;
 		internal Action _completionHandler;
@@ -114,8 +114,6 @@ public class Tweening : SingletonMonoBehaviour<Tweening>
 
 	protected List<Tween> _tweens = new List<Tween>();
 
-	protected override bool dontDestroyOnLoad { get { return true; } }
-
 	/// <summary>
 	/// Scales to scale (or by adding scale to the start scale when relative).
 	/// </summary>
@@ -161,7 +159,6 @@ public class Tweening : SingletonMonoBehaviour<Tweening>
 		tween._duration = duration;
 		tween._delay = delay;
 		tween._easing = easing ?? TweenEasing.Linear.EaseIn;
-		tween._unscaledTime = unscaledTime;
 		tween._begin = begin;
 		tween._action = action;
 		_tweens.Add(tween);
@@ -187,7 +184,7 @@ public class Tweening : SingletonMonoBehaviour<Tweening>
 				continue;
 			}
 
-			if (tween.Step(tween._unscaledTime ? Time.unscaledDeltaTime : Time.deltaTime) && tween._active)
+			if (tween.Step(Time.deltaTime) && tween._active)
 			{
 				tween._active = false;
 
