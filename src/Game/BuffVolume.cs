@@ -75,7 +75,7 @@ namespace Game
 				if (!_buffReferences.ContainsKey(tank))
 				{
 					// If Not Already Buffed, Start Buff
-					_buffReferences.Add(tank, tank.tank.AddBuff(buff, TankPlayer.TankPlayerReference.nullReference));
+					_buffReferences.Add(tank, tank.tank.AddBuff(buff, TankPlayer.TankPlayerReference.nullReference, false));
 					_players.Add(tank);
 				}
 

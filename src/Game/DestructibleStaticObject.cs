@@ -156,6 +156,7 @@ namespace Game
             var damageMessage = this._damageMessageHandler.QueueMessage();
             damageMessage.player = player;
             damageMessage.health = this._pendingHealth;
+            damageMessage.predicted = predicted;
 
             // finally start the coroutine for handling the prediction when our pending health is set
             this.StartCoroutine(this.DelayedApplyPendingDamageState(pendingState));

@@ -124,14 +124,14 @@ namespace Game
 			TankPlayer.SerializeTankPlayerReference(writer, _player);
 			writer.Write(lastSyncedPosition.x);
 			writer.Write(lastSyncedPosition.y);
-			writer.Write(normalizedTankHealth, 1);
+			writer.Write(normalizedTankHealth, 1.0f, 8, false);
 		}
 
 		protected override void DeserializeNetworkState(BitReader reader, float messageDelay)
 		{
 			_player = TankPlayer.DeserializeTankPlayerReference(reader);
 			lastSyncedPosition = new Vector2(reader.ReadFloat(), reader.ReadFloat());
-			normalizedTankHealth = reader.ReadFloat(1);
+			normalizedTankHealth = reader.ReadFloat(1.0f, 8, false);
 		}
 
 		protected float GetNormalizedHealth()

@@ -14,13 +14,13 @@ namespace Game.ObjectiveIndicatorComponents.Messages
         //methods
         protected override void WriteData(BitWriter writer, NetworkTransportConnection connection)
         {
-            // The 1 is the maximum value used for quantizing, and the read side must pass the same
-            // value.
-            writer.Write(normalizedHealth, 1);
+            // The 1 is the maximum value used for quantizing into 8 bits, and the read side must
+            // pass the same values.
+            writer.Write(normalizedHealth, 1.0f, 8, false);
         }
         protected override void ReadData(BitReader reader, NetworkTransportConnection connection, float messageDelay)
         {
-            normalizedHealth = reader.ReadFloat(1);
+            normalizedHealth = reader.ReadFloat(1.0f, 8, false);
         }
     }
 }
