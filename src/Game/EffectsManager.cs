@@ -7,7 +7,7 @@ namespace Game
 {
 	/// <summary>
 	/// Keeps one pool per effect prefab. An effect is asked for by the id of its prefab's pool and
-	/// comes back active at the given pose.
+	/// comes back active at the given pose. A missing prefab has id -1, which makes no effect.
 	/// </summary>
 	public class EffectsManager : SingletonMonoBehaviour<EffectsManager>
 	{
@@ -23,6 +23,11 @@ namespace Game
 		{
 			int id;
 
+			if (prefab == null)
+			{
+				return -1;
+			}
+
 			if (!_effectIds.TryGetValue(prefab, out id))
 			{
 				id = _recyclers.Count;
@@ -35,16 +40,21 @@ namespace Game
 
 		public Effect CreateEffect(int id)
 		{
-			return _recyclers[id].ActivateObject();
+			return id < 0 ? null : _recyclers[id].ActivateObject();
 		}
 
 		public Effect CreateEffect(int id, Vector3 position)
 		{
-			return CreateEffect(id, position, _recyclers[id].prefab.transform.rotation);
+			return id < 0 ? null : CreateEffect(id, position, _recyclers[id].prefab.transform.rotation);
 		}
 
 		public Effect CreateEffect(int id, Vector3 position, Quaternion rotation)
 		{
+			if (id < 0)
+			{
+				return null;
+			}
+
 			Effect effect = _recyclers[id].ActivateObject();
 			effect.transform.position = position;
 			effect.transform.rotation = rotation;
