@@ -260,6 +260,30 @@ public class BackendTests
 	}
 
 	[Fact]
+	public void MatchmakerReportsFailureWhenNoGameOfTheRegionAnswers ()
+	{
+		Begin ();
+		PlayFabServerAPI.RegisterGame (new PFS.RegisterGameRequest {
+			Build = BuildSettings.settings.serverCompatabilityVersion, GameMode = "Standard", ServerHost = "far", ServerPort = 7794,
+			ServerIPV4Address = "unreachable.invalid", ServerPublicDNSName = "unreachable.invalid",
+			Tags = new Dictionary<string, string> { { "CustomRegion", "Far" }, { "Map", "Map_07" } }
+		}, null, e => Assert.Fail (e.ErrorMessage));
+		Host.Start ("Menu", () => { });
+		RestoreMatchmakerListener ();
+		LogIn ("player");
+		for (int i = 0; i < 600 && Matchmaker.refreshing; i++)
+			Host.Frame ();
+
+		Matchmaker.Ticket ticket = null;
+		string failure = null;
+		Matchmaker.GetBestTicket (t => ticket = t, e => failure = e, "Far");
+		for (int i = 0; i < 2000 && ticket == null && failure == null; i++)
+			Host.Frame ();
+		Assert.Null (ticket);
+		Assert.Equal ("All games in region failed: Server Unreachable", failure);
+	}
+
+	[Fact]
 	public void UserSettingsPersistAndTakeEffect ()
 	{
 		Begin ();
