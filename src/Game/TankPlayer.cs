@@ -11,7 +11,7 @@ using Game.TankComponents;
 using Game.TankComponents.Progression;
 using Game.TankComponents.Settings;
 using Game.TankPlayerComponents.Messages;
-using Tweening;
+using static Tweening;
 using TweenEasing;
 using UnityEngine;
 using Utilities;
@@ -1919,7 +1919,7 @@ namespace Game
             if (dist < maxSpectateSpawnRadius && dist > 0f)
             {
                 var normalizedDistance = dist / maxSpectateSpawnRadius;
-                _spectateTargetInterpolator.Interpolate(Quadratic.EaseOut, Mathf.Lerp(0.1f, 2f, normalizedDistance));
+                _spectateTargetInterpolator.Interpolate(TweenEasing.Quadratic.EaseOut, Mathf.Lerp(0.1f, 2f, normalizedDistance));
                 return normalizedDistance;
             }
             
@@ -1936,7 +1936,7 @@ namespace Game
             }
             else
             {
-                _spectateTargetInterpolator.Interpolate(Quadratic.EaseOut, Mathf.Lerp(0.1f, 2f, normalizedDistance));
+                _spectateTargetInterpolator.Interpolate(TweenEasing.Quadratic.EaseOut, Mathf.Lerp(0.1f, 2f, normalizedDistance));
             }
         }
         

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Social;
-using Utilities.UI;
 using Utilities.Input;
 using Game.Ads;
 

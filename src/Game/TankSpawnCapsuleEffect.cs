@@ -1,4 +1,4 @@
-using TankPlayer;
+using static Game.TankPlayer;
 using UnityEngine;
 
 namespace Game

@@ -2,18 +2,15 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Game.Emojis;
-using Game.Missions;
 using Game.TankComponents.Avatar;
 using Game.TankComponents.Messages;
 using Game.TankComponents.Settings;
-using Game.Teams;
 using UnityEngine;
 using UnityEngine.Analytics;
 using Utilities;
 using Utilities.Audio;
 using Utilities.Extensions;
 using Utilities.Networking;
-using Utilities.Serialization;
 using Utilities.Singletons;
 
 namespace Game.TankComponents

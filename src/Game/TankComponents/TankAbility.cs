@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using Game.Data;
-using Game.ScriptableSingletons;
 using Utilities.Recycling;
 
 namespace Game.TankComponents

@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 
-using Game.Networking.Utility;
 using Utilities.Networking;
 
 namespace Game.TankComponents

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Game.Utility.Damage;
 using Utilities.Networking;
 
 namespace Game.TankComponents

@@ -1,5 +1,4 @@
 using Utilities.Networking;
-using Game.Player;
 using UnityEngine;
 
 namespace Game.TankComponents.Messages

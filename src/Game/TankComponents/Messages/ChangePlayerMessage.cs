@@ -1,5 +1,4 @@
 using Utilities.Networking;
-using Game.Player;
 
 namespace Game.TankComponents.Messages
 {

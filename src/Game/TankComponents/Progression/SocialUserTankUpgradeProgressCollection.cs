@@ -14,6 +14,9 @@ using Game.Drops;
 
 namespace Game.TankComponents.Progression
 {
+	using Tank = Game.TankComponents.Settings.Tank;
+	using TankSettings = Game.TankComponents.Settings.Tank;
+
 	public class SocialUserTankUpgradeProgressCollection
 	{
 

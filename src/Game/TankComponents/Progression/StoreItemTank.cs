@@ -2,6 +2,8 @@ using Game.TankComponents.Settings;
 
 namespace Game.TankComponents.Progression
 {
+    using Tank = Game.TankComponents.Settings.Tank;
+
     /// <summary>
     /// One tank shop offer as sent by the backend; immutable, replaced on each store refresh.
     /// </summary>

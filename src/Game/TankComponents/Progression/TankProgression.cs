@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Game.TankComponents.Settings;
-using Game.TankComponents.Slots;
 using BackendPlatform.Client;
 using UnityEngine;
 

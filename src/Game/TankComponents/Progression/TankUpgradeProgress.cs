@@ -6,6 +6,8 @@ using UnityEngine;
 
 namespace Game.TankComponents.Progression
 {
+    using Tank = Game.TankComponents.Settings.Tank;
+
     /// <summary>
     /// Per-tank counts: collectionCount is spare copies and upgradeLevel is the current level.
     /// </summary>

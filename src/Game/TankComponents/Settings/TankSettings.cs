@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Game.BackendLogic;
-using Game.Player;
-using Game.TankComponents.Cosmetics;
 using Game.TankComponents.Progression;
 
 namespace Game.TankComponents.Settings
@@ -168,7 +165,7 @@ namespace Game.TankComponents.Settings
         [Header("Progression")]
         public UpgradeProgression upgradeProgression;
         public LevelProgression levelProgression;
-        public Slots.TankAbility abilityPrefab;
+        public TankAbility abilityPrefab;
 
         [Space]
         [Header("Cosmetic")]

@@ -1,7 +1,6 @@
 namespace Game.TankPlayerComponents.Messages
 {
 	using UnityEngine;
-	using Game.TankComponents.Upgrades;
 	using Utilities.Networking;
 
 	[NetworkWorldObjectMessage(NetworkWorldObjectMessageRecipientType.LocalAuthority, NetworkDeliveryType.ReliableSequenced)]

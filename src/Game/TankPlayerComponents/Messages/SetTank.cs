@@ -1,4 +1,4 @@
-using Game.TankComponents.PlayerTank;
+using static Game.TankComponents.PlayerTank;
 using Utilities.Networking;
 
 namespace Game.TankPlayerComponents.Messages

@@ -1,0 +1,11 @@
+namespace Game
+{
+	/// <summary>
+	/// The x axis of a TankTurretFireCurve.
+	/// </summary>
+	public enum TankTurretFireCurveType
+	{
+		HoldTime,
+		Shots
+	}
+}
