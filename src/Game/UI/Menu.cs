@@ -33,7 +33,7 @@ namespace Game.UI
 			this._defaultMusicVolume = this.music.volume;
 			this.OnMusicChanged(UserSettings.music);
 			// Cleared on each menu load so menu logic does not think a match is still running.
-			GlobalVariableCollection.variableCollections["MenuVariables"].Set<bool>("inGame", false);
+			GlobalVariableCollection.variableCollections["MenuVariables"].Set("inGame", false);
 		}
 
 		/// <summary>
@@ -49,7 +49,7 @@ namespace Game.UI
 				this.OnLocalUserLoggedIn();
 				this.OnLocalUserNameChanged();
 			}
-			GlobalVariableCollection.variableCollections["MenuVariables"].Set<bool>("tabsVisible", true);
+			GlobalVariableCollection.variableCollections["MenuVariables"].Set("tabsVisible", true);
 			MenuVariableUpdater.SetTopBarVisible(true);
 		}
 

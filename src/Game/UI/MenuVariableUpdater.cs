@@ -17,6 +17,7 @@ using Game.TankComponents.Progression;
 using Game.Drops;
 using Game.Matchmaking;
 using Game.UI.Tutorial;
+using Tank = Game.TankComponents.Settings.Tank;
 
 namespace Game.UI {
     public static class MenuVariableUpdater {
@@ -305,7 +306,7 @@ namespace Game.UI {
         private static void RefreshChests() {
             System.DateTime unlockTime = System.DateTime.MinValue;
             for(int i = 0; i < SocialUserTankUpgradeProgressCollection.chestInventory.chests; i++) {
-                ChestInventoryChest inventoryChest = SocialUserTankUpgradeProgressCollection.chestInventory.GetChest(i);
+                Game.Drops.ChestInventoryChest inventoryChest = SocialUserTankUpgradeProgressCollection.chestInventory.GetChest(i);
                 if(inventoryChest.chest != null && inventoryChest.state == ChestInventoryChestState.Unlocking) {
                     unlockTime = inventoryChest.unlockTime;
                     break;
@@ -513,7 +514,7 @@ namespace Game.UI {
             region.games[index].GetTicket(OnGetTicket, OnGetTicketFailed);
         }
 
-        private static void InitializeChest(ChestInventoryChest chest, CustomObject customObject) {
+        private static void InitializeChest(Game.Drops.ChestInventoryChest chest, CustomObject customObject) {
             if(chest.chest == null) {
                 customObject.Set(_occupiedVariable, false);
             }

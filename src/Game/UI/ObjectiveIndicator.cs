@@ -33,7 +33,7 @@ namespace Game.UI
         /// <summary>
         /// Update the arrow and name position to point towards the objective.
         /// </summary>
-        public virtual void UpdateIndicator(U indicator, TankPlayer player, UnityEngine.Vector2 direction)
+        public virtual void UpdateIndicator(U indicator, Game.TankPlayer player, UnityEngine.Vector2 direction)
         {
             // The name and colour are only refreshed when this pooled view is given a different
             // objective.

@@ -60,14 +60,14 @@ namespace Game.UI
 				// The first safe neighbour found replaces whatever unsafe point was best so far;
 				// after that only safe neighbours compete on distance.
 				if (safeNeighbor) {
-					if (Redzone.localPlayerSector.neighbors[i].neighbor.state == Redzone.SectorState.Safe) {
+					if (Redzone.localPlayerSector.neighbors[i].neighbor.state == RedzoneSectorState.Open) {
 						if (distanceSqr < closestDistanceSqr) {
 							closestDistanceSqr = distanceSqr;
 							closestPoint = neighborPoint;
 						}
 					}
 				} else {
-					if (Redzone.localPlayerSector.neighbors[i].neighbor.state == Redzone.SectorState.Safe) {
+					if (Redzone.localPlayerSector.neighbors[i].neighbor.state == RedzoneSectorState.Open) {
 						safeNeighbor = true;
 						closestPoint = neighborPoint;
 						closestDistanceSqr = distanceSqr;

@@ -28,7 +28,7 @@ namespace Game.UI
                 _playerButtons[i].Initialize(this);
         }
 
-        public void UpdatePlayers(TankPlayer player, TankPlayerTeam.TankPlayerTeamPlayersList players)
+        public void UpdatePlayers(Game.TankPlayer player, TankPlayerTeam.TankPlayerTeamPlayersList players)
         {
             // Walks the team list separately from the button index, so skipping the local player
             // does not leave a gap among the buttons.
@@ -51,7 +51,7 @@ namespace Game.UI
                 if (active)
                 {
                     // get player reference
-                    TankPlayer.TankPlayerReference playerReference = players[playerInlistTraverser];
+                    Game.TankPlayer.TankPlayerReference playerReference = players[playerInlistTraverser];
 
                     // determine if this button is spectating
                     bool isSpectating = player.currentSpectateTarget != null && player.currentSpectateTarget.id != null &&

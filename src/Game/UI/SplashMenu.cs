@@ -1,6 +1,5 @@
 using Game.TankComponents.Settings;
 using UnityEngine;
-using Module;
 
 namespace Game.UI
 {

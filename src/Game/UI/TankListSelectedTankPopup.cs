@@ -5,6 +5,8 @@ using Game.TankComponents;
 using Game.TankComponents.Progression;
 using Game.TankComponents.Settings;
 using System.Collections.Generic;
+using Tank = Game.TankComponents.Settings.Tank;
+using Stats = Game.TankComponents.Stats;
 
 namespace Game.UI
 {

@@ -27,7 +27,7 @@ namespace Game.UI
 		protected Color _currentColor;
 		protected float _normalizedTankHealth;
 
-		public override void UpdateIndicator(global::Game.TankObjectiveIndicator indicator, TankPlayer player, Vector2 direction) {
+		public override void UpdateIndicator(global::Game.TankObjectiveIndicator indicator, Game.TankPlayer player, Vector2 direction) {
 			base.UpdateIndicator(indicator, player, direction);
 
 			// The base call receives the indicator too, so this field may already match; the check

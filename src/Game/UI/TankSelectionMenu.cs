@@ -34,8 +34,8 @@ namespace Game.UI
 
         public void Show()
         {
-            // Passing null reads the level for the player's current settings.
-            levelSlider.value = _controller.player.GetUpgradeLevelForTankSettings(null);
+            // Reads the level for the player's current settings.
+            levelSlider.value = _controller.player.GetUpgradeLevelForTankSettings(_controller.player.tankSettings);
             gameObject.SetActive(true);
         }
 

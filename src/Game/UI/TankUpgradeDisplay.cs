@@ -7,6 +7,7 @@ using Game.TankComponents;
 using Game.TankComponents.Settings;
 using Game.TankComponents.Progression;
 using Social;
+using Tank = Game.TankComponents.Settings.Tank;
 
 namespace Game.UI
 {

@@ -7,6 +7,8 @@ using UnityEngine;
 using UIDesigner;
 
 using System;
+using Tank = Game.TankComponents.Settings.Tank;
+using Stats = Game.TankComponents.Stats;
 
 namespace Game.UI {
 	/// <summary>

@@ -140,12 +140,12 @@ namespace Game.UI
 
 		public void CreateTeam()
 		{
-			// CreateTeam never sets _requestingAddTeam, so this check only holds while that flag
-			// is set.
+			// Blocks repeat create requests until OnPlayerTeamChanged sees the player owning a team.
 			if (_requestingAddTeam)
 			{
 				return;
 			}
+			_requestingAddTeam = true;
 			addTeamButton.gameObject.SetActive(false);
 			controller.player.CreateTeam();
 		}

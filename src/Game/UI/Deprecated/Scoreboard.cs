@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Entities;
 using Utilities.Extensions;
 
 namespace Game.UI.Deprecated {
@@ -40,12 +39,12 @@ namespace Game.UI.Deprecated {
     protected void LateUpdate() {
     }
 
-    protected void OnControllerAdded(Entities.TankPlayerController controller) {
+    protected void OnControllerAdded(TankPlayerController controller) {
       // Only the local player is kept, for highlighting rows.
       _localPlayer = controller.player;
     }
 
-    protected void OnControllerRemoved(Entities.TankPlayerController controller) {
+    protected void OnControllerRemoved(TankPlayerController controller) {
       _localPlayer = null;
     }
 

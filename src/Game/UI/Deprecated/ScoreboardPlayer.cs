@@ -13,12 +13,12 @@ namespace Game.UI.Deprecated {
     public Color defaultColor;
     public Color localPlayerColor;
 
-    protected TankPlayer _player;
+    protected Game.TankPlayer _player;
     protected int _playerRank;
     protected string _playerName;
     protected int _playerScore;
 
-    public void UpdatePlayer(TankPlayer player, bool localPlayer) {
+    public void UpdatePlayer(Game.TankPlayer player, bool localPlayer) {
       // Texts are rewritten only when the player or their name changes. player must not be null,
       // because its name is read here.
       if (player == _player && player.name == _playerName) {

@@ -1,9 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Entities;
 using Game.TankComponents.Settings;
-using Game.UI.Menu;
 
 namespace Game.UI.Deprecated {
   /// <summary>
@@ -55,7 +53,7 @@ namespace Game.UI.Deprecated {
       _controller = controller;
     }
 
-    protected void OnControllerRemoved(Entities.TankPlayerController controller) {
+    protected void OnControllerRemoved(TankPlayerController controller) {
       _controller = null;
     }
   }

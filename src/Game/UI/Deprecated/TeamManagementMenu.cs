@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Entities;
-using Game.UI.Menu;
 
 namespace Game.UI.Deprecated {
   /// <summary>

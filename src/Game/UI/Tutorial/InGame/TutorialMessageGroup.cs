@@ -59,7 +59,7 @@ namespace Game.UI.Tutorial.InGame
                 if (TankPlayerController.localPlayerController.tank != null) return false;
                 // Only a TankPlayer target is compared by team; any other target type returns
                 // false.
-                if (!(TankPlayerController.localPlayerController.player.currentSpectateTarget is TankPlayer tankSpectateTarget)) return false;
+                if (!(TankPlayerController.localPlayerController.player.currentSpectateTarget is Game.TankPlayer tankSpectateTarget)) return false;
                 return tankSpectateTarget.team == TankPlayerController.localPlayerController.player.team;
             }
         }
