@@ -109,6 +109,7 @@ public partial class NetworkingTests
 		} finally {
 			NetworkTransportManager.onConnectionCreatedServer -= onCreated;
 			NetworkTransportManager.onConnectionDestroyedServer -= onDestroyed;
+			TankPartyServerVars.InitializeServerVars ();
 			client.Call ("StandIn.Host", "Reset");
 			StandIn.Host.Reset ();
 			client.Unload ();
