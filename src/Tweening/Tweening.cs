@@ -120,7 +120,7 @@ public class Tweening : SingletonMonoBehaviour<Tweening>
 	public Tween ScaleTo(Transform transform, float duration, Vector3 scale, float delay, Func<float, float, float> easing, bool relative = false, bool unscaledTime = false)
 	{
 		Vector3 from = Vector3.zero;
-		return Add(transform, duration, delay, easing, unscaledTime,
+		return Add(transform, duration, delay, easing,
 			t => { from = t.localScale; if (relative) { scale += from; } },
 			(t, v) => t.localScale = Vector3.LerpUnclamped(from, scale, v));
 	}
@@ -128,7 +128,7 @@ public class Tweening : SingletonMonoBehaviour<Tweening>
 	public Tween LocalPositionTo(Transform transform, float duration, Vector3 position, float delay, Func<float, float, float> easing, bool relative = false, bool unscaledTime = false)
 	{
 		Vector3 from = Vector3.zero;
-		return Add(transform, duration, delay, easing, unscaledTime,
+		return Add(transform, duration, delay, easing,
 			t => { from = t.localPosition; if (relative) { position += from; } },
 			(t, v) => t.localPosition = Vector3.LerpUnclamped(from, position, v));
 	}
@@ -139,7 +139,7 @@ public class Tweening : SingletonMonoBehaviour<Tweening>
 	public Tween LocalRotationTo(Transform transform, float duration, Vector3 eulerAngles, float delay, Func<float, float, float> easing, bool relative = false, bool unscaledTime = false)
 	{
 		Vector3 from = Vector3.zero;
-		return Add(transform, duration, delay, easing, unscaledTime,
+		return Add(transform, duration, delay, easing,
 			t => { from = t.localEulerAngles; if (relative) { eulerAngles += from; } },
 			(t, v) => t.localEulerAngles = Vector3.LerpUnclamped(from, eulerAngles, v));
 	}
@@ -149,10 +149,10 @@ public class Tweening : SingletonMonoBehaviour<Tweening>
 	/// </summary>
 	public Tween CustomAction(Transform transform, float duration, Action<Transform, float> action, float delay, Func<float, float, float> easing, bool unscaledTime = false)
 	{
-		return Add(transform, duration, delay, easing, unscaledTime, null, action);
+		return Add(transform, duration, delay, easing, null, action);
 	}
 
-	protected Tween Add(Transform transform, float duration, float delay, Func<float, float, float> easing, bool unscaledTime, Action<Transform> begin, Action<Transform, float> action)
+	protected Tween Add(Transform transform, float duration, float delay, Func<float, float, float> easing, Action<Transform> begin, Action<Transform, float> action)
 	{
 		Tween tween = new Tween();
 		tween._transform = transform;
