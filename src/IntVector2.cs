@@ -28,14 +28,6 @@ public struct IntVector2
 		y = Mathf.RoundToInt(point.y);
 	}
 
-	public IntVector2(ClipperLib.IntPoint point)
-	{
-		x = (int)point.X;
-		y = (int)point.Y;
-	}
-
-	public static explicit operator IntVector2(ClipperLib.IntPoint point) { return new IntVector2(point); }
-	public static explicit operator ClipperLib.IntPoint(IntVector2 point) { return new ClipperLib.IntPoint(point.x, point.y); }
 	public static explicit operator Vector2(IntVector2 point) { return new Vector2(point.x, point.y); }
 	public static implicit operator Vector3(IntVector2 point) { return new Vector3(point.x * gridToWorld, point.y * gridToWorld, 0f); }
 

@@ -24,7 +24,12 @@ namespace Utilities.Extensions
 
         public static Vector2 ClampMagnitude(this Vector2 value, float maxLength)
         {
-            return Vector2.ClampMagnitude(value, maxLength);
+            float sqrMagnitude = value.sqrMagnitude;
+            if (sqrMagnitude > maxLength * maxLength)
+            {
+                return value * (maxLength / Mathf.Sqrt(sqrMagnitude));
+            }
+            return value;
         }
     }
 }
