@@ -21,7 +21,7 @@ public class AnimationEffect : MonoBehaviour
 
 	protected System.Collections.IEnumerator DelayedDeactivate()
 	{
-		yield return new WaitForSeconds(animation[animation.clip.name].time);
+		yield return new WaitForSeconds(animation.clip.length);
 		animation.Stop();
 		gameObject.SetActive(false);
 	}

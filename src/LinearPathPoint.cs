@@ -10,8 +10,9 @@ public class LinearPathPoint<T> : PathPoint<T> where T : LinearPathPoint<T>, new
 	{
 		get
 		{
-			// The first point has no incoming line, so its length is zero.
-			if(_index == 0)
+			// A point with no previous point (the first, unless the path loops) has no incoming
+			// line, so its length is zero.
+			if(previousPoint == null)
 			{
 				return 0f;
 			}
@@ -26,7 +27,7 @@ public class LinearPathPoint<T> : PathPoint<T> where T : LinearPathPoint<T>, new
 
 	public override Vector3 GetPositionAtTime(float time)
 	{
-		if(_index == 0)
+		if(previousPoint == null)
 		{
 			return position;
 		}
