@@ -16,6 +16,17 @@ namespace Utilities.Networking
         public abstract Bounds bounds { get; }
 
         /// <summary>
+        /// Where the object stood when it woke; static objects do not move.
+        /// </summary>
+        protected Vector2 _position;
+
+        protected override void Awake()
+        {
+            base.Awake();
+            _position = transform.position;
+        }
+
+        /// <summary>
         /// Every static object in the scene must have run Awake before this, as its id is made
         /// there.
         /// </summary>
