@@ -30,9 +30,13 @@ namespace StandIn
 		/// <summary>Destroys every object and clears scenes, time, PlayerPrefs memory, resources and caches.</summary>
 		public static void Reset ()
 		{
-			foreach (var go in Engine.gameObjects.ToArray ())
-				if (go.m_transform.m_parent == null) Engine.DestroyNow (go);
-			foreach (var so in Engine.scriptables.ToArray ()) Engine.DestroyNow (so);
+			// Objects that OnDisable/OnDestroy create (a singleton's instance, say) go in a later pass.
+			for (int pass = 0; pass < 5 && (Engine.gameObjects.Count > 0 || Engine.scriptables.Count > 0); pass++)
+			{
+				foreach (var go in Engine.gameObjects.ToArray ())
+					if (go.m_transform.m_parent == null) Engine.DestroyNow (go);
+				foreach (var so in Engine.scriptables.ToArray ()) Engine.DestroyNow (so);
+			}
 			Engine.Clear ();
 			Coroutines.Clear ();
 			SceneManager.Reset ();

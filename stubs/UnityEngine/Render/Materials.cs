@@ -63,7 +63,9 @@ namespace UnityEngine
 			get { Vector4 st = MainTexST; return new Vector2 (st.z, st.w); }
 			set { Vector4 st = MainTexST; Set ("_MainTex_ST", new Vector4 (st.x, st.y, value.x, value.y)); }
 		}
-		Vector4 MainTexST { get { object st; return _values.TryGetValue (Shader.PropertyToID ("_MainTex_ST"), out st) ? (Vector4)st : new Vector4 (1f, 1f, 0f, 0f); } }
+		Vector4 MainTexST { get { return TextureST ("_MainTex"); } }
+		Vector4 TextureST (string name) { object st; return _values.TryGetValue (Shader.PropertyToID (name + "_ST"), out st) ? (Vector4)st : new Vector4 (1f, 1f, 0f, 0f); }
+		public Vector2 GetTextureScale (string name) { Vector4 st = TextureST (name); return new Vector2 (st.x, st.y); }
 
 		public float GetFloat (string name) { return Get<float> (name); }
 		public Color GetColor (string name) { return Get<Color> (name); }
