@@ -170,8 +170,8 @@ public class BitReader {
 	/// Reads a float value from the buffer using the given bits,
 	/// and increments the bit index by the given bits.
 	/// </summary>
-	public float ReadFloat(float maxValue, int bits, bool readSign = true) {
-		float value = BitPacker.ReadFloat(buffer, bitIndex, maxValue, bits, readSign);
+	public float ReadFloat(float max, int bits, bool signed = true) {
+		float value = BitPacker.ReadFloat(buffer, bitIndex, max, bits, signed);
 		// Capped at 32, matching the raw float read used for larger widths.
 		bitIndex += Mathf.Min(bits, 32);
 		return value;
@@ -191,9 +191,9 @@ public class BitReader {
 	/// Reads an int value from the buffer using the given bits,
 	/// and increments the bit index by the given bits.
 	/// </summary>
-	public int ReadInt(int bits, bool readSign = true) {
-		int value = BitPacker.ReadInt(buffer, bitIndex, bits, readSign);
-		bitIndex += Mathf.Min(bits, 32);
+	public int ReadInt(int maxBits, bool readSign = true) {
+		int value = BitPacker.ReadInt(buffer, bitIndex, maxBits, readSign);
+		bitIndex += Mathf.Min(maxBits, 32);
 		return value;
 	}
 
@@ -263,9 +263,10 @@ public class BitReader {
 	}
 
 	/// <summary>
-	/// The returned string holds no terminator, so the advance adds it back.
+	/// The returned string holds no terminator, so the advance adds it back. Strings are always
+	/// written whole, deduplicated or not.
 	/// </summary>
-	public string ReadString(bool unicode) {
+	public string ReadString(bool unicode = false, bool shouldDeduplicate = false) {
 		string value = BitPacker.ReadString(buffer, bitIndex, unicode);
 
 		int charSize = unicode ? 16 : 8;

@@ -91,11 +91,11 @@ public class BitWriter {
 		bitIndex += 32;
 	}
 	/// <summary>
-	/// Quantizes the value against maxValue into the given number of bits; the cursor advances by
+	/// Quantizes the value against max into the given number of bits; the cursor advances by
 	/// at most 32.
 	/// </summary>
-	public void Write(float value, float maxValue, int bits, bool writeSign = true) {
-		BitPacker.Write(buffer, value, bitIndex, maxValue, bits, writeSign);
+	public void Write(float value, float max, int bits, bool signed = true) {
+		BitPacker.Write(buffer, value, bitIndex, max, bits, signed);
 		bitIndex += Mathf.Min(bits, 32);
 	}
 	public void Write(float value, int bits) {
@@ -106,9 +106,9 @@ public class BitWriter {
 		BitPacker.Write(buffer, value, bitIndex);
 		bitIndex += 32;
 	}
-	public void Write(int value, int bits, bool writeSign = true) {
-		BitPacker.Write(buffer, value, bitIndex, bits, writeSign);
-		bitIndex += Mathf.Min(bits, 32);
+	public void Write(int value, int maxBits, bool writeSign = true) {
+		BitPacker.Write(buffer, value, bitIndex, maxBits, writeSign);
+		bitIndex += Mathf.Min(maxBits, 32);
 	}
 	public void Write(uint value) {
 		BitPacker.Write(buffer, value, bitIndex);
@@ -147,9 +147,9 @@ public class BitWriter {
 	/// <summary>
 	/// Advances by one more character than the string length, which leaves room for a terminator; a
 	/// null or empty string still takes one character, 8 bits, or 16 when unicode. For example,
-	/// "abc" in 8-bit mode takes 32 bits.
+	/// "abc" in 8-bit mode takes 32 bits. A string asked to be deduplicated is still written whole.
 	/// </summary>
-	public void Write(string value, bool unicode) {
+	public void Write(string value, bool unicode = false, bool shouldDeduplicate = false) {
 		BitPacker.Write(buffer, value, bitIndex, unicode);
 		int charSize = unicode ? 16 : 8;
 		bitIndex += string.IsNullOrEmpty(value) ? charSize : (value.Length + 1) * charSize;
