@@ -1,0 +1,287 @@
+// Backend, social, matchmaking and start-up jobs, driven through the game's own code with the PlayFab
+// stand-in keeping its state in a fresh file per test. Left out of the test build (see Game.Tests.csproj)
+// until the Game group compiles; BackendTests.cs holds the part that builds now.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using BackendPlatform.Client;
+using BackendPlatform.Server;
+using Game;
+using Game.Matchmaking;
+using PlayFab;
+using Social;
+using StandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Utilities.Networking;
+using Xunit;
+using PFS = PlayFab.ServerModels;
+
+public partial class BackendTests
+{
+	const string _deviceIdKey = "BackendDeviceId";
+
+	/// <summary>Fresh engine, fresh backend state, nobody logged in.</summary>
+	static List<string> Begin ()
+	{
+		Host.Reset ();
+		PlayFabSettings.StateFilePath = Path.Combine (Path.GetTempPath (), "backend-test-" + Guid.NewGuid ().ToString ("N") + ".json");
+		SocialUser.localUser.Reset ();
+		var loaded = new List<string> ();
+		SceneManager.sceneLoaded += (scene, mode) => loaded.Add (scene.name);
+		return loaded;
+	}
+
+	static string LogIn (string device)
+	{
+		PlayerPrefs.SetString (_deviceIdKey, device);
+		SocialUser.localUser.Reset ();
+		SocialUser.localUser.DeviceLogIn ();
+		Assert.True (SocialUser.localUser.loggedIn);
+		return SocialUser.localUser.playerId;
+	}
+
+	static void SetTitleData (string key, string value)
+	{
+		PlayFabServerAPI.SetTitleData (new PFS.SetTitleDataRequest { Key = key, Value = value }, null, e => Assert.Fail (e.ErrorMessage));
+	}
+
+	[Fact]
+	public void ClientBootLoadsGarageAndMenuDropsOverlayAndReloadsOnReset ()
+	{
+		var loaded = Begin ();
+		GameObject overlay = null;
+		Host.Start ("Main", () => {
+			overlay = new GameObject ("Overlay");
+			new GameObject ("Main").AddComponent<Main> ().overlay = overlay;
+		});
+		Host.Frames (5);
+		Assert.Equal (new[] { "Main", "Garage", "Menu" }, loaded);
+		Assert.True (overlay == null);
+
+		SocialUser.localUser.Reset ();
+		Host.Frames (2);
+		Assert.Equal ("Main", loaded.Last ());
+	}
+
+	[Fact]
+	public void ServerBootLoadsItsMapWithTitleDataAndTagsOnlyWhenTagged ()
+	{
+		var loaded = Begin ();
+		Environment.SetEnvironmentVariable ("SERVER_HOST_PORT", "7791");
+		Environment.SetEnvironmentVariable ("SERVER_HOST_REGION", "EUWest");
+		SetTitleData ("maps", "[\"Map_05\"]");
+		SetTitleData ("maxPlayers", "12");
+		Host.Start ("Server", () => new GameObject ("ServerLoader").AddComponent<ServerLoader> ());
+		Host.Frames (3);
+
+		Assert.Equal (12, TankPartyServerVars.vars.maxPlayers);
+		Assert.Equal ("Map_05", loaded.Last ());
+		Assert.Equal (NetworkTransportManagerState.Server, NetworkTransportManager.configuration.state);
+		Assert.Equal (7791, NetworkTransportManager.configuration.port);
+		LogIn ("viewer");
+		PlayFab.ClientModels.GameInfo game = null;
+		PlayFabClientAPI.GetCurrentGames (new PlayFab.ClientModels.CurrentGamesRequest (), r => game = r.Games.Single (), e => Assert.Fail (e.ErrorMessage));
+		Assert.Equal ("Map_05", game.Tags ["Map"]);
+		Assert.Equal ("EUWest", game.Tags ["CustomRegion"]);
+		Assert.Equal ("127.0.0.1", game.ServerIPV4Address);
+		Assert.Equal (7791, game.ServerPort);
+
+		// The backend no longer knows this server: tagging fails and no map is loaded.
+		BackendServerAPI.DeregisterServer ();
+		loaded.Clear ();
+		NetworkTransportManager.configuration = default (NetworkTransportManagerConfiguration);
+		new GameObject ("Loader").AddComponent<TestServerLoader> ().ReceiveTitleData (new Dictionary<string, string> ());
+		Host.Frames (2);
+		Assert.Empty (loaded);
+		Assert.Equal (NetworkTransportManagerState.Unknown, NetworkTransportManager.configuration.state);
+		Environment.SetEnvironmentVariable ("SERVER_HOST_PORT", null);
+		Environment.SetEnvironmentVariable ("SERVER_HOST_REGION", null);
+	}
+
+	class TestServerLoader : ServerLoader
+	{
+		public void ReceiveTitleData (Dictionary<string, string> data) { OnReceivedTitleData (data); }
+	}
+
+	[Fact]
+	public void LoginTakesTheDevicePathWhenGooglePlayFailsAndCopiesThePlayer ()
+	{
+		Begin ();
+		var id = LogIn ("device-1");
+		SocialUser.localUser.Reset ();
+		PlayerPrefs.SetInt ("GooglePlayGamesLoggedIn", 1);
+		var events = new List<string> ();
+		SocialUser.localUser.onLogInSuccess += () => events.Add ("login");
+		SocialUser.localUser.onInventoryRefreshed += () => events.Add ("inventory");
+		SocialUser.localUser.onCurrencyRefreshed += () => events.Add ("currency");
+		SocialUser.localUser.Initialize ();
+		Host.Frames (2);
+
+		Assert.True (SocialUser.localUser.loggedIn);
+		Assert.Equal (id, SocialUser.localUser.playerId);
+		Assert.True (SocialUser.localUser.linkedWithDevice);
+		Assert.Contains ("MatchmakingSettings", SocialUser.localUser.titleData.Keys);
+		Assert.Equal (100, SocialUser.localUser.currencies ["CN"]);
+		Assert.Equal (new[] { "login", "inventory", "currency" }, events.Intersect (new[] { "login", "inventory", "currency" }));
+	}
+
+	[Fact]
+	public void LoginReportsTheBackendsErrorOrAMissingAccount ()
+	{
+		Begin ();
+		PlayerPrefs.SetString (_deviceIdKey, "unknown-device");
+		bool noAccount = false;
+		string failure = null;
+		SocialUser.localUser.onGooglePlayLoginFailed += () => noAccount = true;
+		SocialUser.localUser.onLogInFailure += text => failure = text;
+		SocialUser.localUser.Initialize ();
+		Assert.True (noAccount);
+		Assert.False (SocialUser.localUser.loggedIn);
+
+		PlayFabSettings.StateFilePath = Path.GetTempPath ();
+		SocialUser.localUser.DeviceLogIn ();
+		Assert.False (string.IsNullOrEmpty (failure));
+		Assert.False (SocialUser.localUser.loggedIn);
+	}
+
+	[Fact]
+	public void SetNameChangesTheBackendNameOrReportsWhyNot ()
+	{
+		Begin ();
+		LogIn ("other");
+		Assert.True (SocialUser.localUser.SetName ("Taken", null));
+		LogIn ("me");
+		int changed = 0;
+		SocialUser.localUser.onNameChanged += () => changed++;
+		bool ok = false;
+		Assert.True (SocialUser.localUser.SetName ("Tanker", (success, error) => ok = success));
+		Assert.True (ok);
+		Assert.Equal (1, changed);
+		LogIn ("me");
+		Assert.Equal ("Tanker", SocialUser.localUser.name);
+
+		string refusal = null;
+		Assert.False (SocialUser.localUser.SetName ("", null));
+		Assert.True (SocialUser.localUser.SetName ("Taken", (success, error) => refusal = success ? null : error));
+		Assert.False (string.IsNullOrEmpty (refusal));
+		Assert.Equal ("Tanker", SocialUser.localUser.name);
+	}
+
+	[Fact]
+	public void FriendRequestIsReceivedAcceptedListedAndUnfriended ()
+	{
+		Begin ();
+		var b = LogIn ("b");
+		var a = LogIn ("a");
+		SocialUser.localUser.SendFriendRequest (b);
+		Assert.Equal (SocialUserFriendStatus.SentRequest, SocialUser.localUser.friends [b].friendStatus);
+
+		LogIn ("b");
+		var friend = SocialUser.localUser.friends [a];
+		Assert.Equal (SocialUserFriendStatus.ReceievedRequest, friend.friendStatus);
+		friend.AcceptFriendRequest ();
+		Assert.Equal (SocialUserFriendStatus.Friends, friend.friendStatus);
+		Assert.Equal (SocialUserOnlineStatus.Offline, friend.onlineStatus);
+
+		LogIn ("a");
+		Assert.Equal (SocialUserFriendStatus.Friends, SocialUser.localUser.friends [b].friendStatus);
+		SocialUser.localUser.friends [b].Unfriend ();
+		Assert.Equal (0, SocialUser.localUser.friends.count);
+	}
+
+	[Fact]
+	public void LeaderboardsAreFetchedOnLogin ()
+	{
+		Begin ();
+		var low = LogIn ("low");
+		var high = LogIn ("high");
+		foreach (var pair in new[] { Tuple.Create (low, 3), Tuple.Create (high, 9) })
+			PlayFabServerAPI.UpdatePlayerStatistics (new PFS.UpdatePlayerStatisticsRequest {
+				PlayFabId = pair.Item1, Statistics = new List<PFS.StatisticUpdate> { new PFS.StatisticUpdate { StatisticName = "Kills", Value = pair.Item2 } }
+			}, null, e => Assert.Fail (e.ErrorMessage));
+		var settings = ScriptableObject.CreateInstance<LeaderboardSettings> ();
+		settings.leaderboardName = "Kills";
+		settings.maxCount = 10;
+		Host.RegisterResource ("Leaderboards/Kills", settings);
+		Host.Start ("Menu", () => { });
+		int refreshed = 0;
+		Leaderboard.onLeaderboardsRefreshed = () => refreshed++;
+
+		LogIn ("low");
+		Assert.True (refreshed > 0);
+		var board = Leaderboard.leaderboards.Single ();
+		Assert.Equal (new[] { high, low }, board.usersList.Select (u => u.playerId));
+		Assert.Equal (9, board [0].score);
+	}
+
+	/// <summary>Host.Reset destroys the objects the Matchmaker made once, in its static constructor.</summary>
+	static void RestoreMatchmakerListener ()
+	{
+		var field = typeof (Matchmaker).GetField ("_sceneListener", BindingFlags.NonPublic | BindingFlags.Static);
+		var go = new GameObject ("_matchmakerSceneListener");
+		UnityEngine.Object.DontDestroyOnLoad (go);
+		field.SetValue (null, go.AddComponent<MatchmakerSceneListener> ());
+	}
+
+	[Fact]
+	public void MatchmakerTicketLeadsToTheRegisteredServerWhichAcceptsOnlyThatTicket ()
+	{
+		Begin ();
+		SetTitleData ("MatchmakingSettings", "{\"CustomMatchmakingEnabled\": 1, \"MaxPlayersPerServer\": 64, \"MinPreferredPlayersPerServer\": 10, \"MaxPreferredPlayersPerServer\": 52, \"AvailablePlayersPaddingPerServer\": 5, \"MaxAttemptedMatches\": 3, \"MaxJoinAttempts\": 3}");
+		Environment.SetEnvironmentVariable ("SERVER_HOST_PORT", "7792");
+		bool tagged = false;
+		BackendServerAPI.StartServer (lobby => BackendServerAPI.SetGameServerInstanceTags (
+			new Dictionary<string, string> { { "Map", "Map_07" }, { "CustomRegion", "USEast" }, { "ServerHostName", "localhost" } }, ok => tagged = ok));
+		Environment.SetEnvironmentVariable ("SERVER_HOST_PORT", null);
+		Assert.True (tagged);
+		Host.Start ("Menu", () => { });
+		RestoreMatchmakerListener ();
+		var player = LogIn ("player");
+
+		Matchmaker.Ticket ticket = null;
+		string failure = null;
+		Matchmaker.GetBestTicket (t => ticket = t, e => failure = e);
+		for (int i = 0; i < 2000 && ticket == null && failure == null; i++)
+			Host.Frame ();
+		Assert.Null (failure);
+		Assert.Equal ("127.0.0.1", ticket.ipV4);
+		Assert.Equal (7792, ticket.port);
+		Assert.Equal ("Map_07", ticket.map);
+
+		BackendPlatform.ServerModels.AddPlayerResult made = null, real = null;
+		BackendServerAPI.AddPlayer ("made-up", r => made = r);
+		BackendServerAPI.AddPlayer (ticket.ticket, r => real = r);
+		Assert.False (made.validPlayer);
+		Assert.True (real.validPlayer);
+		Assert.Equal (player, real.playerId);
+		BackendServerAPI.DeregisterServer ();
+	}
+
+	[Fact]
+	public void MatchmakerReportsFailureWhenNoGameOfTheRegionAnswers ()
+	{
+		Begin ();
+		PlayFabServerAPI.RegisterGame (new PFS.RegisterGameRequest {
+			Build = BuildSettings.settings.serverCompatabilityVersion, GameMode = "Standard", ServerHost = "far", ServerPort = 7794,
+			ServerIPV4Address = "unreachable.invalid", ServerPublicDNSName = "unreachable.invalid",
+			Tags = new Dictionary<string, string> { { "CustomRegion", "Far" }, { "Map", "Map_07" } }
+		}, null, e => Assert.Fail (e.ErrorMessage));
+		Host.Start ("Menu", () => { });
+		RestoreMatchmakerListener ();
+		LogIn ("player");
+		for (int i = 0; i < 600 && Matchmaker.refreshing; i++)
+			Host.Frame ();
+
+		Matchmaker.Ticket ticket = null;
+		string failure = null;
+		Matchmaker.GetBestTicket (t => ticket = t, e => failure = e, "Far");
+		for (int i = 0; i < 2000 && ticket == null && failure == null; i++)
+			Host.Frame ();
+		Assert.Null (ticket);
+		Assert.Equal ("All games in region failed: Server Unreachable", failure);
+	}
+
+}
