@@ -280,7 +280,7 @@ public class BitReader {
 		return value;
 	}
 
-	public float ReadRotation(int rotationBits, bool readSign = true) {
+	public float ReadRotation(int rotationBits = 9, bool readSign = true) {
 		float value = BitPacker.ReadRotation(buffer, bitIndex, rotationBits, readSign);
 		// Advances by rotationBits uncapped; the sign bit, if any, is inside that count.
 		bitIndex += rotationBits;

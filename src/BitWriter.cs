@@ -91,7 +91,7 @@ public class BitWriter {
 		bitIndex += 32;
 	}
 	/// <summary>
-	/// Quantizes the value against max into the given number of bits; the cursor advances by
+	/// Quantizes the value against maxValue into the given number of bits; the cursor advances by
 	/// at most 32.
 	/// </summary>
 	public void Write(float value, float max, int bits, bool signed = true) {
@@ -147,7 +147,8 @@ public class BitWriter {
 	/// <summary>
 	/// Advances by one more character than the string length, which leaves room for a terminator; a
 	/// null or empty string still takes one character, 8 bits, or 16 when unicode. For example,
-	/// "abc" in 8-bit mode takes 32 bits. A string asked to be deduplicated is still written whole.
+	/// "abc" in 8-bit mode takes 32 bits. Repeated strings are written in full: shouldDeduplicate is
+	/// accepted from callers but this writer keeps no strings to refer back to.
 	/// </summary>
 	public void Write(string value, bool unicode = false, bool shouldDeduplicate = false) {
 		BitPacker.Write(buffer, value, bitIndex, unicode);
@@ -173,7 +174,7 @@ public class BitWriter {
 		BitPacker.Write(buffer, value, bitIndex, rotationBits);
 		bitIndex += rotationBits;
 	}
-	public void WriteRotation(float rotation, int bits, bool writeSign = true) {
+	public void WriteRotation(float rotation, int bits = 9, bool writeSign = true) {
 		BitPacker.WriteRotation(buffer, rotation, bitIndex, bits, writeSign);
 		bitIndex += bits;
 	}
