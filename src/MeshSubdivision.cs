@@ -82,8 +82,16 @@ public class MeshSubdivision
 
         // The first startTriangleCount entries overwrite their input slots in place, so only
         // entries past them are appended.
-        for (var i = startTriangleCount; i < newTriangles.Count; i++)
+        for (var i = 0; i < newTriangles.Count; i++)
         {
+            if (i < startTriangleCount)
+            {
+                triangles[i * 3] = newTriangles[i].vertex0;
+                triangles[i * 3 + 1] = newTriangles[i].vertex1;
+                triangles[i * 3 + 2] = newTriangles[i].vertex2;
+                continue;
+            }
+
             triangles.Add(newTriangles[i].vertex0);
             triangles.Add(newTriangles[i].vertex1);
             triangles.Add(newTriangles[i].vertex2);
