@@ -136,6 +136,47 @@ public class LevelTests
 	}
 
 	[Fact]
+	public void RockRefreshBuildsSeededMesh()
+	{
+		StandIn.Host.Reset();
+		var rockObject = new GameObject("Rock");
+		MeshFilter filter = rockObject.AddComponent<MeshFilter>();
+		rockObject.AddComponent<MeshRenderer>();
+		Rock rock = rockObject.AddComponent<Rock>();
+		rock.path = new LinearPath { transform = rock.transform };
+		rock.path.Initialize();
+		rock.path[0].SetPosition(new Vector3(0, 0, 0));
+		rock.path[1].SetPosition(new Vector3(4, 0, 0));
+		rock.path.AddPointAtEnd(new Vector3(4, 4, 0));
+		rock.path.AddPointAtEnd(new Vector3(0, 4, 0));
+		rock.path.loop = true;
+		rock.height = 2;
+		rock.collisionHeight = 1;
+		var jitter = new RockSubdivisionConfiguration { perimeterPointHeightRange = new FloatRange(0, 0.1f), perimeterPointIndentRange = new FloatRange(0, 0.2f) };
+		rock.topConfiguration = jitter;
+		rock.bottomConfiguration = jitter;
+		rock.subdivisions = new List<RockSubdivisionConfiguration> { jitter };
+		rock.crackWidth = new FloatRange(0.5f, 1f);
+		rock.crackHeightPercentage = new FloatRange(0.3f, 0.6f);
+		rock.crackDepth = new FloatRange(0.3f, 0.5f);
+		rock.crackDensity = 1;
+		rock.randomSeed = 7;
+
+		rock.Refresh();
+		Mesh mesh = filter.sharedMesh;
+		Assert.Equal(3, mesh.subMeshCount);
+		Assert.NotEmpty(mesh.triangles);
+		Assert.Equal(4, rock.GetComponent<PolygonCollider2D>().points.Length);
+		Vector3[] first = mesh.vertices;
+
+		rock.Refresh();
+		Assert.Equal(first, filter.sharedMesh.vertices);
+		rock.randomSeed = 8;
+		rock.Refresh();
+		Assert.NotEqual(first, filter.sharedMesh.vertices);
+	}
+
+	[Fact]
 	public void SubdivideMeshCutsAlongGrid()
 	{
 		// A 2x2 square off the grid, with z = x so cut points must take z from the edge they cut.
