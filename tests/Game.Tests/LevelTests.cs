@@ -58,8 +58,7 @@ public class LevelTests
 		LevelSector outer = level.sectors[0];
 		SceneLevelSectorComponent floor = Floor(outer);
 		Assert.Equal(11, floor.gameObject.layer);
-		Mesh mesh = floor.GetComponent<MeshFilter>().sharedMesh;
-		Assert.Equal(16f, Area(mesh.vertices, mesh.triangles), 3);
+		AssertFloorArea(outer, 16f);
 		Assert.Equal(4, floor.GetComponent<PolygonCollider2D>().points.Length);
 
 		// A shape inside the sector becomes a sector of its own and a hole in the outer one.
@@ -68,9 +67,7 @@ public class LevelTests
 		LevelSector inner = level.sectors.First(s => s != outer);
 		Assert.Single(outer.holes);
 		Assert.Empty(inner.holes);
-		mesh = Floor(outer).GetComponent<MeshFilter>().sharedMesh;
-		Assert.Equal(15f, Area(mesh.vertices, mesh.triangles), 3);
-		Assert.NotNull(Physics2D.OverlapPoint(new Vector2(1.5f, 1.5f), 2048));
+		AssertFloorArea(outer, 15f);
 		Assert.Same(Floor(inner).GetComponent<Collider2D>(), Physics2D.OverlapPoint(new Vector2(1.5f, 1.5f), 2048));
 		Assert.Empty(Walls(outer));
 
@@ -87,8 +84,7 @@ public class LevelTests
 		level.AddShape(Square(96, 96, 160, 160));
 		Assert.Equal(4, level.sectors.Count);
 		Assert.Single(outer.holes);
-		mesh = Floor(outer).GetComponent<MeshFilter>().sharedMesh;
-		Assert.Equal(14f, Area(mesh.vertices, mesh.triangles), 3);
+		AssertFloorArea(outer, 14f);
 		Assert.Equal(1, level.sectors.Count(s => s.ContainsPoint(new IntVector2(112, 112))));
 		Assert.Equal(1, level.sectors.Count(s => s.ContainsPoint(new IntVector2(144, 144))));
 		AssertConsistent(level);
