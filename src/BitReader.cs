@@ -263,7 +263,8 @@ public class BitReader {
 	}
 
 	/// <summary>
-	/// The returned string holds no terminator, so the advance adds it back.
+	/// The returned string holds no terminator, so the advance adds it back. Strings are always
+	/// written whole, deduplicated or not.
 	/// </summary>
 	public string ReadString(bool unicode = false, bool shouldDeduplicate = false) {
 		string value = BitPacker.ReadString(buffer, bitIndex, unicode);
