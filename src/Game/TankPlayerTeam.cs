@@ -669,7 +669,7 @@ namespace Game
 
             // Register the item before OnTeamAdded, which reads its network id index to key the
             // lookup.
-            CreateItem(newTeam);
+            CreateItem(newTeam, null);
 
 			OnTeamAdded(newTeam);
 

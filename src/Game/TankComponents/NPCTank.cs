@@ -176,7 +176,7 @@ namespace Game.TankComponents
 		{
 			// The AI runs only with authority and in no special state; the base update always
 			// runs.
-			if (localAuthority && (_specialState == SpecialState.None))
+			if (localAuthority && (_specialState == TankSpecialState.None))
 			{
 				if (_target == null)
 				{

@@ -277,7 +277,7 @@ namespace Game.TankComponents
                 tank.SelfDestruct();
             }
 
-            public TankBuffManager.ActiveTankBuff AddBuff(TankBuff buff, TankPlayer.TankPlayerReference buffProvider, bool predictedOnLocalOwner)
+            public TankBuffManager.ActiveTankBuff AddBuff(TankBuff buff, TankPlayer.TankPlayerReference buffProvider, bool predictedOnLocalOwner = false)
             {
                 PlayerTank tank = GetTankForReference(this);
                 if (tank == null)
@@ -1182,11 +1182,11 @@ namespace Game.TankComponents
 
             // The current collection is read before the new one is applied. The avatar is replaced
             // only when the avatar prefab actually changes.
-            WeaponCollection currentCollection = weaponCollection.settings;
+            Settings.WeaponCollection currentCollection = weaponCollection.settings;
             
             _settings.SetStats(defaultStats, _level, _upgradeLevel);
 
-            WeaponCollection setCollection = _settings.GetWeaponCollection(_level, _upgradeLevel);
+            Settings.WeaponCollection setCollection = _settings.GetWeaponCollection(_level, _upgradeLevel);
 
             if (avatar == null || currentCollection == null || currentCollection.avatarPrefab != setCollection.avatarPrefab)
             {

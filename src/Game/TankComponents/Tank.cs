@@ -348,9 +348,9 @@ namespace Game.TankComponents
                 _capsuleEffect.recycler.DeactivateObject(_capsuleEffect);
 
 
-            // Remote copies learn of death through _deathState from the removal data, while the
-            // authority sees destroyed directly.
-            if (destroyed || _deathState != DeathState.Alive)
+            // Remote copies learn of death through _deathState from the removal data; the
+            // authority already played the effect in Damage.
+            if (!localAuthority && (destroyed || _deathState != DeathState.Alive))
                 PlayDestroyEffect();
 
             if (avatar != null)

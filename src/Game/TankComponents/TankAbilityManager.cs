@@ -146,7 +146,7 @@ namespace Game.TankComponents
 			if(reader.ReadBool() && ability == null)
 			{
 				ability = TankAbility.GetAbility(_abilityPrefab);
-				ParentAbility(player.tank.transform);
+				ParentAbility(tank.transform);
 			}
 		}
 		

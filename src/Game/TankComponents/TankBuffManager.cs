@@ -468,17 +468,13 @@ namespace Game.TankComponents
         protected void AddBuffToList(ActiveTankBuff buff)
         {
             int addBuffIndex = _buffs.Count;
-            while (addBuffIndex > 0)
+            while (addBuffIndex > 0 && _buffs[addBuffIndex - 1].buff.order > buff.buff.order)
             {
                 --addBuffIndex;
-                if (_buffs[addBuffIndex].buff.order <= buff.buff.order)
-                {
-                    break;
-                }
             }
 
             buff = CreateEffectForBuff(buff);
-            if (addBuffIndex < _buffs.Count - 1)
+            if (addBuffIndex < _buffs.Count)
             {
                 _buffs.Insert(buff, addBuffIndex);
             }

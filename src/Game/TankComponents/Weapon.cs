@@ -138,7 +138,7 @@ namespace Game.TankComponents
 					break;
 				
 				case WeaponState.Firing:
-					UpdateFiringInput(firingInput, replay);
+					UpdateFiringInput(firingInput, deltaTimeMS, replay);
 					break;
 				
 				case WeaponState.Reloading:
@@ -271,7 +271,7 @@ namespace Game.TankComponents
 
 			if(_fireAudioEffectId >= 0)
 			{
-				GameObject gameObject = EffectsManager.instance.CreateEffect(_fireAudioEffectId, tank.transform.position);
+				Effect gameObject = EffectsManager.instance.CreateEffect(_fireAudioEffectId, tank.transform.position);
 				gameObject.transform.parent = tank.transform;
 			}
 
@@ -281,16 +281,19 @@ namespace Game.TankComponents
 
 		protected void UpdateReadyInput(bool firingInput, bool replay)
 		{
-			if(firingInput)
+			// A single-shot weapon takes a press once its shot delay has passed.
+			if(firingInput && (settings.fireType != WeaponFireType.Single || _localState.nextShotCooldownMS == 0))
 				_localState.state = WeaponState.Firing;
 		}
 
-		protected void UpdateFiringInput(bool firingInput, bool replay)
+		protected void UpdateFiringInput(bool firingInput, int deltaTimeMS, bool replay)
 		{
-			if(_localState.nextShotCooldownMS == 0 && hasAmmo)
+			// A single-shot weapon fires on its first step in Firing only: one shot per press.
+			bool singleShot = settings.fireType == WeaponFireType.Single && _localState.currentStateTimeMS == deltaTimeMS;
+			if(_localState.nextShotCooldownMS == 0 && hasAmmo && (settings.fireType != WeaponFireType.Single || singleShot))
 			{
 				// During replay the state still advances, but no projectiles are spawned again.
-				if(settings.fireType == WeaponFireType.Continuous && !replay)
+				if((settings.fireType == WeaponFireType.Continuous || singleShot) && !replay)
 					Fire(_localState.shotNumber, _localState.currentStateTime);
 
 				// The shot count saturates at 255 to fit the byte state field.
@@ -486,7 +489,7 @@ namespace Game.TankComponents
 				if(tank.muzzleFlashEffects[i] == null)
 					continue;
 
-				GameObject vfxGameObject = EffectsManager.instance.CreateEffect(EffectsManager.instance.GetEffectId(tank.muzzleFlashEffects[i]), position, Quaternion.LookRotation(Vector3.forward, direction));
+				Effect vfxGameObject = EffectsManager.instance.CreateEffect(EffectsManager.instance.GetEffectId(tank.muzzleFlashEffects[i]), position, Quaternion.LookRotation(Vector3.forward, direction));
 				vfxGameObject.transform.parent = avatar.muzzles[_localState.muzzleIndex].transform;
 			}
 		}

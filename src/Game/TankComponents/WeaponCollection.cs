@@ -136,7 +136,7 @@ namespace Game.TankComponents
 				node.Value.ResetToRemoteState();
 		}
 
-		public void UpdateInput(Vector2 aimInput, bool firingInput, int deltaTimeMS, bool replay)
+		public void UpdateInput(Vector2 aimInput, bool firingInput, int deltaTimeMS, bool replay = false)
 		{
 			bool showAimingIndicators = !aimInput.IsNearlyZero();
 

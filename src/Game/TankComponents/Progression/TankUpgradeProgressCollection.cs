@@ -7,6 +7,8 @@ using UnityEngine;
 
 namespace Game.TankComponents.Progression
 {
+    using Tank = Game.TankComponents.Settings.Tank;
+
     /// <summary>
     /// Owns one progress entry per known tank plus coin and gem balances and the derived totals.
     /// </summary>

@@ -21,7 +21,7 @@ namespace Game.TankPlayerComponents.Messages
 		protected override float GetMessagePlaybackDelay(NetworkWorldIdMessageHandler handler)
 		{
 			//Delay to match playback delay of spectate target changes.
-			return singletonNetworkWorld.clientPlaybackDelay;
+			return NetworkWorld.instance.clientPlaybackDelay;
 		}
 	}
 }
