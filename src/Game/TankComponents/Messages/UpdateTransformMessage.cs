@@ -18,15 +18,15 @@ namespace Game.TankComponents.Messages
 			// Position goes through the base class helpers, and both rotations are sent as
 			// quantized z angles only.
 			WritePosition(writer, connection, position);
-			writer.WriteRotation(rotation.eulerAngles.z, Tank.moveRotationBits);
-			writer.WriteRotation(aimRotation.eulerAngles.z, Tank.moveRotationBits);
+			writer.WriteRotation(rotation.eulerAngles.z);
+			writer.WriteRotation(aimRotation.eulerAngles.z);
 		}
 
 		protected override void ReadData(BitReader reader, NetworkTransportConnection connection, float messageDelay)
 		{
 			position = ReadPosition(reader);
-			rotation = Quaternion.Euler(0, 0, reader.ReadRotation(Tank.moveRotationBits));
-			aimRotation = Quaternion.Euler(0, 0, reader.ReadRotation(Tank.moveRotationBits));
+			rotation = Quaternion.Euler(0, 0, reader.ReadRotation());
+			aimRotation = Quaternion.Euler(0, 0, reader.ReadRotation());
 		}
 	}
 }

@@ -28,7 +28,7 @@ namespace Game.TankPlayerComponents.Messages
             NetworkWorldId.SerializeReference(writer, target != null ? target.id : null);
 
             //write normalized distance
-            writer.Write(normalizedDistance, maxValue: 1.0f, bits: normalizedDistanceBits);
+            writer.Write(normalizedDistance, max: 1.0f, bits: normalizedDistanceBits);
         }
         protected override void ReadData(BitReader reader, NetworkTransportConnection connection, float messageDelay)
         {
@@ -39,7 +39,7 @@ namespace Game.TankPlayerComponents.Messages
             target = referencedId != null ? referencedId.networkObject as ISpectateTarget : null;
 
             //read normalized distance
-            normalizedDistance = reader.ReadFloat(maxValue: 1.0f, bits: normalizedDistanceBits);
+            normalizedDistance = reader.ReadFloat(max: 1.0f, bits: normalizedDistanceBits);
         }
 
         protected override float GetMessagePlaybackDelay(NetworkWorldIdMessageHandler handler)
