@@ -7,6 +7,6 @@ namespace Game
 	/// </summary>
 	public static class TankTurretShotDelayType
 	{
-		public const SelectableAnimationCurveType ReloadTime = SelectableAnimationCurveType.Constant;
+		public const SelectableAnimationCurve.Type ReloadTime = SelectableAnimationCurve.Type.Constant;
 	}
 }
