@@ -1,0 +1,324 @@
+// Tank gameplay jobs (players, teams, tanks, weapons, abilities, buffs, progression), driven through the game's own
+// code: TankWorld builds what the map scene and the prefabs hold, then a host (or a server with a client of its own,
+// see TankClient) runs frames and messages over this machine's loopback.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
+using Game;
+using Game.TankComponents;
+using Game.TankPlayerTeamComponents;
+using StandIn;
+using UnityEngine;
+using Utilities;
+using Utilities.Networking;
+using Xunit;
+using TankSettings = Game.TankComponents.Settings.Tank;
+using S = Game.TankComponents.Settings;
+
+/// <summary>The scene and prefabs of a small map, built the same on every peer (asset order is protocol).</summary>
+public static class TankWorld
+{
+	public static TankSettings tank;
+	public static S.Weapon weapon;
+
+	static T Asset<T> (string path) where T : ScriptableObject
+	{
+		var asset = ScriptableObject.CreateInstance<T> ();
+		asset.name = path.Substring (path.LastIndexOf ('/') + 1);
+		Host.RegisterResource (path, asset);
+		return asset;
+	}
+
+	static T Prefab<T> (string path, string name = null) where T : Component
+	{
+		var component = Host.NewPrefab (name ?? typeof (T).Name).AddComponent<T> ();
+		if (path != null)
+			Host.RegisterResource (path, component);
+		return component;
+	}
+
+	static AnimationCurve Constant (float value) { return new AnimationCurve (new Keyframe (0f, value)); }
+
+	/// <summary>Resets the engine, registers the assets and loads the map scene with the network world.</summary>
+	public static void Start (NetworkTransportManagerConfiguration configuration)
+	{
+		Host.Reset ();
+		TankPartyServerVars.InitializeServerVars (8, 8, 2f);
+		NetworkTransportManager.configuration = configuration;
+
+		var grid = Asset<GridVisibilitySettings> ("GridVisibilitySettings");
+		grid.gridSpaceSize = 50f;
+		grid.updateRange = 2;
+		Asset<TankPlayerTeamSettings> ("TeamSettings/Team0").teamName = "Red";
+		Asset<TankPlayerTeamSettings> ("TeamSettings/Team1").teamName = "Blue";
+
+		// The tank: two levels (10 resources to level up), one weapon on one muzzle.
+		var avatar = Prefab<Game.TankComponents.Avatar.Tank> ("Avatars/TestAvatar");
+		var movement = avatar.gameObject.AddComponent<TankMovementWalker> ();
+		movement.accelerationSettings = ScriptableObject.CreateInstance<S.Acceleration> ();
+		movement.accelerationSettings.timeToMaxVelocity = 0.1f;
+		movement.accelerationSettings.timeToZeroVelocity = 0.1f;
+		movement.accelerationSettings.accelerationExponent = 1f;
+		movement.accelerationSettings.decelerationExponent = 1f;
+		var avatarWeapon = new GameObject ("Weapon").AddComponent<Game.TankComponents.Avatar.Weapon> ();
+		avatarWeapon.transform.SetParent (avatar.transform, false);
+		var muzzle = new GameObject ("Muzzle").AddComponent<Game.TankComponents.Avatar.Muzzle> ();
+		muzzle.transform.SetParent (avatarWeapon.transform, false);
+		muzzle.projectileOffset = 1f;
+		avatarWeapon.muzzles = new[] { muzzle };
+		avatar.weapons = new[] { avatarWeapon };
+		avatar.turretTransforms = new[] { avatarWeapon.transform };
+		avatar.colliderRadius = 1f;
+
+		weapon = Asset<S.Weapon> ("Weapons/TestWeapon");
+		weapon.fireType = WeaponFireType.Continuous;
+		weapon.shotsPerMagazine = 3;
+		weapon.reloadTime = 0.5f;
+		weapon.shotDelay.curve = Constant (0.1f);
+		weapon.projectilesPerShot.curve = Constant (1f);
+		weapon.projectileSpreadPerShot.curve = Constant (0f);
+		weapon.randomConeAngle.curve = Constant (0f);
+		weapon.velocityInheritance.curve = Constant (0f);
+		weapon.releaseSpread.curve = Constant (0f);
+		weapon.projectilePrefab = Prefab<Projectile> ("NetworkWorldObjects/Projectile");
+		var collection = Asset<S.WeaponCollection> ("Collections/TestCollection");
+		collection.avatarPrefab = avatar;
+		collection.weapons = new[] { weapon };
+
+		var levels = new S.Level[2];
+		for (int i = 0; i < levels.Length; i++) {
+			levels[i] = Asset<S.Level> ("Levels/TestLevel" + i);
+			levels[i].stats = Asset<S.Stats> ("Stats/TestStats" + i);
+			levels[i].stats.stats = new Stats { maxHealth = 100 + 50 * i, maxShield = 20, maxOvershield = 20, damageMultiplier = 1f, maxVelocity = 5f, levelChargeMultiplier = 1f, abilityChargeMultiplier = 1f, healthPickupMultiplier = 1f };
+			levels[i].collections = new[] { collection };
+		}
+		var progression = Asset<S.LevelProgression> ("Progressions/TestProgression");
+		progression.template = Asset<S.LevelProgressionTemplate> ("Progressions/TestTemplate");
+		progression.template.levelCosts = new[] { 0, 10 };
+		progression.levels = levels;
+
+		tank = Asset<TankSettings> ("Tanks/TestTank");
+		tank.levelProgression = progression;
+		tank.upgradeProgression = Asset<S.UpgradeProgression> ("Progressions/TestUpgrades");
+		tank.upgradeProgression.upgrades = new S.Upgrade[0];
+
+		// The player tank prefab.
+		var playerTank = Prefab<PlayerTank> ("NetworkWorldObjects/PlayerTank");
+		playerTank.gameObject.AddComponent<TankMovementCollision> ().radius = 1f;
+		playerTank.localCollider = Collider (playerTank, "LocalCollider", 9);
+		playerTank.remoteCollider = Collider (playerTank, "RemoteCollider", 8);
+		playerTank.deathEffectPrefab = Prefab<TankDeathEffect> (null);
+		playerTank.shieldEffect = new GameObject ("Shield").AddComponent<TankShield> ();
+		playerTank.shieldEffect.gameObject.AddComponent<MeshRenderer> ();
+		playerTank.shieldEffect.transform.SetParent (playerTank.transform, false);
+		playerTank.levelUpIndicator = new GameObject ("LevelUp").AddComponent<TweenVisible> ();
+		playerTank.levelUpIndicator.transform.SetParent (playerTank.transform, false);
+		playerTank.resourceDropPrefab = Prefab<ResourceDrop> ("NetworkWorldObjects/ResourceDrop");
+		playerTank.objectiveIndicatorPrefab = Prefab<TankObjectiveIndicator> ("NetworkWorldObjects/TankObjectiveIndicator");
+		playerTank.emojiDuration = 1f;
+		playerTank.levelUpDuration = 0.5f;
+
+		// The local players' controllers: a scripted one stands in for the touch input device; the camera rig
+		// follows, shakes and tells camera listeners before it renders.
+		var camera = Prefab<TankPlayerControllerCamera> (null, "Camera");
+		camera.cameraFollow = camera.gameObject.AddComponent<Utilities.CameraFollow.CameraFollow> ();
+		camera.cameraFollow.camera = camera.gameObject.AddComponent<Camera> ();
+		camera.cameraFollow.targetRadiusScaleRange = new FloatRange (4f, 8f);
+		camera.cameraFollow.transform.position = new Vector3 (0f, 0f, -10f);
+		camera.listener = camera.gameObject.AddComponent<TankPlayerControllerCameraPreCullListener> ();
+		camera.cameraShake = camera.gameObject.AddComponent<Utilities.CameraFollow.TransformShake> ();
+		camera.tankDamagedShake = new Utilities.CameraFollow.TransformShakeSettings { duration = 0.2f, amplitude = 0.1f, frequency = 10f };
+		camera.tankDestroyedShake = new Utilities.CameraFollow.TransformShakeSettings { duration = 0.5f, amplitude = 0.3f, frequency = 10f };
+		Prefab<ScriptedController> ("TankPlayerControllerInput").cameraPrefab = camera;
+		var ai = Prefab<TankPlayerControllerAI> ("TankPlayerControllerAI");
+		ai.cameraPrefab = camera;
+
+		Host.Start ("Map", () => {
+			new GameObject ("AudioListener").AddComponent<AudioListener> ();
+			for (int i = 0; i < 2; i++)
+				new GameObject ("SpawnPoint" + i).AddComponent<SpawnPoint> ().transform.position = new Vector3 (10f * i, 0f, 0f);
+			var world = new GameObject ("NetworkWorld");
+			world.SetActive (false);
+			world.AddComponent<NetworkWorldCenterProviderGrid> ().settings = grid;
+			world.AddComponent<NetworkWorld> ();
+			world.SetActive (true);
+		});
+	}
+
+	static CircleCollider2D Collider (PlayerTank tank, string name, int layer)
+	{
+		var collider = new GameObject (name).AddComponent<CircleCollider2D> ();
+		collider.gameObject.layer = layer;
+		collider.radius = 1f;
+		collider.transform.SetParent (tank.transform, false);
+		collider.gameObject.AddComponent<TankDamageReceiverCollision> ().damageReceiver = tank;
+		return collider;
+	}
+}
+
+/// <summary>The input device of the first local player: what the test presses.</summary>
+public class ScriptedController : TankPlayerController
+{
+	public static Vector2 move, aim;
+	public static bool fire, ability, levelUp;
+
+	protected override bool IsMoveInput () { return move != Vector2.zero; }
+	protected override bool IsAimInput () { return aim != Vector2.zero; }
+	protected override bool IsFiringInput () { return fire; }
+	protected override bool IsAbilityInput () { return ability; }
+	protected override bool IsLevelUpInput () { return levelUp; }
+	protected override Vector2 UpdateMoveInput (Quaternion rotation) { return move; }
+	protected override Vector2 UpdateAimInput (Quaternion rotation) { return aim; }
+}
+
+/// <summary>
+/// A client in a process of its own: its Game, Stubs, LiteNetLib and these tests load again in a context of their own,
+/// so its engine and statics are its own; Call runs a static method of TankClientSide there.
+/// </summary>
+public sealed class TankClient : AssemblyLoadContext
+{
+	static readonly string dir = Path.GetDirectoryName (typeof (TankClient).Assembly.Location);
+
+	public TankClient () : base (true) { }
+
+	protected override Assembly Load (AssemblyName name)
+	{
+		return name.Name == "Game" || name.Name == "Stubs" || name.Name == "LiteNetLib" || name.Name == "Game.Tests" ? LoadFromAssemblyPath (Path.Combine (dir, name.Name + ".dll")) : null;
+	}
+
+	public object Call (string method, params object[] args)
+	{
+		return LoadFromAssemblyName (new AssemblyName ("Game.Tests")).GetType ("TankClientSide", true).GetMethod (method).Invoke (null, args);
+	}
+
+	public T Call<T> (string method, params object[] args) { return (T)Call (method, args); }
+}
+
+/// <summary>What the client process does and reads (runs inside TankClient).</summary>
+public static class TankClientSide
+{
+	public static void Start (int port, string ticket)
+	{
+		TankWorld.Start (ticket == null ? NetworkTransportManagerConfiguration.GetLocalClientConfiguration ()
+			: NetworkTransportManagerConfiguration.GetClientConfiguration (port, "127.0.0.1", "", "", ticket));
+	}
+
+	public static void Frame () { Host.Frame (); }
+	public static void Reset () { Host.Reset (); }
+	public static string Errors () { return string.Join ("\n", Host.exceptions); }
+	public static TankPlayer Local () { return TankPlayerController.localPlayerController != null ? TankPlayerController.localPlayerController.player : null; }
+	public static int LocalTeam () { return Local () == null ? -2 : Local ().team.teamId; }
+
+	public static TankPlayerTeam.TankPlayerTeamReference Team (int teamId)
+	{
+		for (int i = 0; i < TankPlayerTeam.teamsListCount; i++)
+			if (TankPlayerTeam.GetTeamsListItem (i).teamId == teamId)
+				return TankPlayerTeam.GetTeamsListItem (i);
+		return TankPlayerTeam.TankPlayerTeamReference.nullReference;
+	}
+
+	public static string TeamList ()
+	{
+		var ids = new List<int> ();
+		for (int i = 0; i < TankPlayerTeam.teamsListCount; i++)
+			ids.Add (TankPlayerTeam.GetTeamsListItem (i).teamId);
+		ids.Sort ();
+		return string.Join (",", ids);
+	}
+
+	public static void ViewTeams () { Local ().StartViewingTeamsList (); }
+	public static void CreateTeam () { Local ().CreateTeam (); }
+	public static void JoinTeam (int teamId) { Local ().JoinTeam (Team (teamId)); }
+	public static void LeaveTeam () { Local ().LeaveTeam (); }
+}
+
+public class TankTests
+{
+	/// <summary>Runs frames of this (server) engine and of the client until done, for at most seconds.</summary>
+	static void RunUntil (Func<bool> done, TankClient client, double seconds = 3)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew ();
+		while (!done () && clock.Elapsed.TotalSeconds < seconds) {
+			Host.Frame ();
+			client.Call ("Frame");
+			System.Threading.Thread.Sleep (2);
+		}
+	}
+
+	static TankPlayer Player (int index) { return TankPlayer.GetPlayer (index); }
+
+	static string TeamList ()
+	{
+		var ids = new List<int> ();
+		for (int i = 0; i < TankPlayerTeam.teamsListCount; i++)
+			ids.Add (TankPlayerTeam.GetTeamsListItem (i).teamId);
+		ids.Sort ();
+		return string.Join (",", ids);
+	}
+
+	/// <summary>A host with its local players, then a client of its own connected; run the test, then tear both down.</summary>
+	static void WithClient (int localPlayers, Action<TankClient> test)
+	{
+		ScriptedController.move = ScriptedController.aim = Vector2.zero;
+		ScriptedController.fire = ScriptedController.ability = ScriptedController.levelUp = false;
+		TankWorld.Start (NetworkTransportManagerConfiguration.GetLocalHostConfiguration ());
+		Host.Frames (2);
+		for (int i = 1; i < localPlayers; i++)
+			TankPlayer.CreateLocalPlayer ();
+		var client = new TankClient ();
+		try {
+			client.Call ("Start", 0, null);
+			RunUntil (() => TankPlayer.playerCount == localPlayers + 1 && client.Call<int> ("LocalTeam") >= 0, client);
+			test (client);
+			Assert.Empty (Host.exceptions);
+			Assert.Equal ("\n", client.Call ("Errors") + "\n");
+		} finally {
+			client.Call ("Reset");
+			Host.Reset ();
+			client.Unload ();
+		}
+	}
+
+	[Fact]
+	public void JoiningPlayerGetsTheBestTeamAndTeamChangesReachBothSides ()
+	{
+		// Three host players: the second founds a team of its own (only one existed), the third joins the first of two
+		// equal teams, so the joining client is put on the smaller second team.
+		WithClient (3, client => {
+			var remote = Player (3);
+			Assert.Equal (Player (0).team, Player (2).team);
+			Assert.Equal (Player (1).team, remote.team);
+			Assert.Equal (remote.team.teamId, client.Call<int> ("LocalTeam"));
+
+			client.Call ("ViewTeams");
+			RunUntil (() => client.Call<string> ("TeamList") == TeamList (), client);
+			Assert.Equal (2, TankPlayerTeam.teamsListCount);
+			Assert.Equal (TeamList (), client.Call<string> ("TeamList"));
+
+			// A team of its own: both sides see the new team and the list grows.
+			client.Call ("CreateTeam");
+			RunUntil (() => TankPlayerTeam.teamsListCount == 3 && client.Call<string> ("TeamList") == TeamList (), client);
+			Assert.Equal (3, TankPlayerTeam.teamsListCount);
+			Assert.True (remote.ownsTeam);
+			Assert.Equal (remote.team.teamId, client.Call<int> ("LocalTeam"));
+			Assert.Equal (TeamList (), client.Call<string> ("TeamList"));
+
+			// Joining the first team empties (and so removes) its own.
+			client.Call ("JoinTeam", Player (0).team.teamId);
+			RunUntil (() => client.Call<int> ("LocalTeam") == Player (0).team.teamId && client.Call<string> ("TeamList") == TeamList (), client);
+			Assert.Equal (Player (0).team, remote.team);
+			Assert.Equal (3, Player (0).team.playerCount);
+			Assert.Equal (2, TankPlayerTeam.teamsListCount);
+			Assert.Equal (TeamList (), client.Call<string> ("TeamList"));
+
+			client.Call ("LeaveTeam");
+			RunUntil (() => client.Call<int> ("LocalTeam") == -1, client);
+			Assert.True (remote.team.isNullReference);
+			Assert.Equal (-1, client.Call<int> ("LocalTeam"));
+			Assert.Equal (2, Player (0).team.playerCount);
+		});
+	}
+}
