@@ -9,7 +9,11 @@ using System.Reflection;
 using System.Runtime.Loader;
 using Game;
 using Game.TankComponents;
+using Game.TankPlayerComponents.Messages;
 using Game.TankPlayerTeamComponents;
+using Newtonsoft.Json.Linq;
+using PlayFab;
+using PlayFab.ClientModels;
 using StandIn;
 using UnityEngine;
 using Utilities;
@@ -40,12 +44,31 @@ public static class TankWorld
 		return component;
 	}
 
+	/// <summary>A child object of a prefab.</summary>
+	static T Child<T> (Component parent, string name) where T : Component
+	{
+		return Host.NewPrefab (name, parent.transform).AddComponent<T> ();
+	}
+
 	static AnimationCurve Constant (float value) { return new AnimationCurve (new Keyframe (0f, value)); }
+
+	/// <summary>
+	/// The game loads its asset lists once per process; each test builds its assets anew, so the lists of the last
+	/// test's (destroyed) assets are dropped.
+	/// </summary>
+	static void ForgetLoadedAssets ()
+	{
+		const BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
+		typeof (TankSettings).GetField ("_statics", statics).SetValue (null, null);
+		typeof (S.NPCTank).GetField ("_statics", statics).SetValue (null, null);
+		typeof (Game.Emojis.EmojiSettings).GetField ("_emojis", statics).SetValue (null, null);
+	}
 
 	/// <summary>Resets the engine, registers the assets and loads the map scene with the network world.</summary>
 	public static void Start (NetworkTransportManagerConfiguration configuration)
 	{
 		Host.Reset ();
+		ForgetLoadedAssets ();
 		TankPartyServerVars.InitializeServerVars (8, 8, 2f);
 		NetworkTransportManager.configuration = configuration;
 
@@ -55,6 +78,9 @@ public static class TankWorld
 		Asset<TankPlayerTeamSettings> ("TeamSettings/Team0").teamName = "Red";
 		Asset<TankPlayerTeamSettings> ("TeamSettings/Team1").teamName = "Blue";
 
+		Asset<Game.Emojis.EmojiSettings> ("Emojis/Frown");
+		Asset<Game.Emojis.EmojiSettings> ("Emojis/Smile");
+
 		// The tank: two levels (10 resources to level up), one weapon on one muzzle.
 		var avatar = Prefab<Game.TankComponents.Avatar.Tank> ("Avatars/TestAvatar");
 		var movement = avatar.gameObject.AddComponent<TankMovementWalker> ();
@@ -63,10 +89,8 @@ public static class TankWorld
 		movement.accelerationSettings.timeToZeroVelocity = 0.1f;
 		movement.accelerationSettings.accelerationExponent = 1f;
 		movement.accelerationSettings.decelerationExponent = 1f;
-		var avatarWeapon = new GameObject ("Weapon").AddComponent<Game.TankComponents.Avatar.Weapon> ();
-		avatarWeapon.transform.SetParent (avatar.transform, false);
-		var muzzle = new GameObject ("Muzzle").AddComponent<Game.TankComponents.Avatar.Muzzle> ();
-		muzzle.transform.SetParent (avatarWeapon.transform, false);
+		var avatarWeapon = Child<Game.TankComponents.Avatar.Weapon> (avatar, "Weapon");
+		var muzzle = Child<Game.TankComponents.Avatar.Muzzle> (avatarWeapon, "Muzzle");
 		muzzle.projectileOffset = 1f;
 		avatarWeapon.muzzles = new[] { muzzle };
 		avatar.weapons = new[] { avatarWeapon };
@@ -102,6 +126,7 @@ public static class TankWorld
 
 		tank = Asset<TankSettings> ("Tanks/TestTank");
 		tank.levelProgression = progression;
+		tank.tankSkin = new Material (Shader.Find ("Tank"));
 		tank.upgradeProgression = Asset<S.UpgradeProgression> ("Progressions/TestUpgrades");
 		tank.upgradeProgression.upgrades = new S.Upgrade[0];
 
@@ -111,11 +136,9 @@ public static class TankWorld
 		playerTank.localCollider = Collider (playerTank, "LocalCollider", 9);
 		playerTank.remoteCollider = Collider (playerTank, "RemoteCollider", 8);
 		playerTank.deathEffectPrefab = Prefab<TankDeathEffect> (null);
-		playerTank.shieldEffect = new GameObject ("Shield").AddComponent<TankShield> ();
-		playerTank.shieldEffect.gameObject.AddComponent<MeshRenderer> ();
-		playerTank.shieldEffect.transform.SetParent (playerTank.transform, false);
-		playerTank.levelUpIndicator = new GameObject ("LevelUp").AddComponent<TweenVisible> ();
-		playerTank.levelUpIndicator.transform.SetParent (playerTank.transform, false);
+		playerTank.shieldEffect = Child<TankShield> (playerTank, "Shield");
+		playerTank.shieldEffect.gameObject.AddComponent<MeshRenderer> ().sharedMaterial = new Material (Shader.Find ("Shield"));
+		playerTank.levelUpIndicator = Child<TweenVisible> (playerTank, "LevelUp");
 		playerTank.resourceDropPrefab = Prefab<ResourceDrop> ("NetworkWorldObjects/ResourceDrop");
 		playerTank.objectiveIndicatorPrefab = Prefab<TankObjectiveIndicator> ("NetworkWorldObjects/TankObjectiveIndicator");
 		playerTank.emojiDuration = 1f;
@@ -138,6 +161,7 @@ public static class TankWorld
 
 		Host.Start ("Map", () => {
 			new GameObject ("AudioListener").AddComponent<AudioListener> ();
+			new GameObject ("TankGameInitializer").AddComponent<TankGameInitializer> ();
 			for (int i = 0; i < 2; i++)
 				new GameObject ("SpawnPoint" + i).AddComponent<SpawnPoint> ().transform.position = new Vector3 (10f * i, 0f, 0f);
 			var world = new GameObject ("NetworkWorld");
@@ -150,10 +174,9 @@ public static class TankWorld
 
 	static CircleCollider2D Collider (PlayerTank tank, string name, int layer)
 	{
-		var collider = new GameObject (name).AddComponent<CircleCollider2D> ();
+		var collider = Child<CircleCollider2D> (tank, name);
 		collider.gameObject.layer = layer;
 		collider.radius = 1f;
-		collider.transform.SetParent (tank.transform, false);
 		collider.gameObject.AddComponent<TankDamageReceiverCollision> ().damageReceiver = tank;
 		return collider;
 	}
@@ -200,8 +223,10 @@ public sealed class TankClient : AssemblyLoadContext
 /// <summary>What the client process does and reads (runs inside TankClient).</summary>
 public static class TankClientSide
 {
-	public static void Start (int port, string ticket)
+	public static void Start (int port, string ticket, string backendState)
 	{
+		failure = null;
+		PlayFabSettings.StateFilePath = backendState;
 		TankWorld.Start (ticket == null ? NetworkTransportManagerConfiguration.GetLocalClientConfiguration ()
 			: NetworkTransportManagerConfiguration.GetClientConfiguration (port, "127.0.0.1", "", "", ticket));
 	}
@@ -229,6 +254,19 @@ public static class TankClientSide
 		return string.Join (",", ids);
 	}
 
+	public static string failure;
+	public static string Failure () { return failure; }
+	public static int Stars () { return Local ().stars; }
+	public static string Debug () { return Local ().name + " " + Local ().tankSettings + " " + Local ().id.localOwner + " " + Local ().id.localAuthority + " " + Errors (); }
+	public static int TankCount () { return TankSettings.tanks.Length; }
+	public static bool HasSettings () { return Local ().tankSettings == TankWorld.tank; }
+	public static bool HasSpawnPoint () { return Local ().currentSpectateTarget != null; }
+	public static void ChooseTank () { Local ().tankSettings = TankWorld.tank; Local ().onSpawnTankFailed += r => failure = r.ToString (); }
+	public static bool Spawn (float offset) { return Local ().SpawnTank ((Vector2)Local ().currentSpectateTarget.transform.position + new Vector2 (offset, 0f)); }
+	public static void RefreshUserData () { Local ().RefreshUserData (); }
+	public static PlayerTank Tank () { return PlayerTank.GetTankForReference (Local ().tank); }
+	public static int Health () { return Tank () == null ? -1 : Tank ().health; }
+
 	public static void ViewTeams () { Local ().StartViewingTeamsList (); }
 	public static void CreateTeam () { Local ().CreateTeam (); }
 	public static void JoinTeam (int teamId) { Local ().JoinTeam (Team (teamId)); }
@@ -237,18 +275,62 @@ public static class TankClientSide
 
 public class TankTests
 {
-	/// <summary>Runs frames of this (server) engine and of the client until done, for at most seconds.</summary>
-	static void RunUntil (Func<bool> done, TankClient client, double seconds = 3)
+	/// <summary>Runs frames of this (server) engine and of the client until done, for at most frames (1/60 s each).</summary>
+	static void RunUntil (Func<bool> done, TankClient client, int frames = 300)
 	{
-		var clock = System.Diagnostics.Stopwatch.StartNew ();
-		while (!done () && clock.Elapsed.TotalSeconds < seconds) {
+		for (int i = 0; i < frames && !done (); i++) {
 			Host.Frame ();
 			client.Call ("Frame");
-			System.Threading.Thread.Sleep (2);
+			System.Threading.Thread.Sleep (1);
 		}
 	}
 
 	static TankPlayer Player (int index) { return TankPlayer.GetPlayer (index); }
+
+	const int port = 7795;
+
+	/// <summary>
+	/// A fresh backend state whose catalog and coin store also hold the test tank and two emojis; the server
+	/// registers its game there.
+	/// </summary>
+	static string StartBackend ()
+	{
+		PlayFabSettings.StateFilePath = Path.Combine (Path.GetTempPath (), "tank-test-" + Guid.NewGuid ().ToString ("N") + ".json");
+		var title = JObject.Parse (File.ReadAllText (Path.Combine (AppContext.BaseDirectory, "PlayFab", "TitleData.json")));
+		foreach (var item in new[] { "TestTank", "Smile", "Frown" }) {
+			((JArray)title["Catalog"]).Add (new JObject { ["ItemId"] = item, ["ItemClass"] = item == "TestTank" ? "Tank" : "Emoji",
+				["CustomData"] = new JObject { ["Rarity"] = "Common", ["Tier"] = 0 } });
+			((JArray)title["Stores"]["CoinStore"]).Add (new JObject { ["ItemId"] = item, ["VirtualCurrencyPrices"] = new JObject { ["CN"] = 10 } });
+		}
+		PlayFabSettings.TitleDataFilePath = PlayFabSettings.StateFilePath + ".title.json";
+		File.WriteAllText (PlayFabSettings.TitleDataFilePath, title.ToString ());
+		Environment.SetEnvironmentVariable ("SERVER_HOST_PORT", port.ToString ());
+		BackendPlatform.Server.BackendServerAPI.StartServer (lobby => { });
+		Environment.SetEnvironmentVariable ("SERVER_HOST_PORT", null);
+		return PlayFabSettings.StateFilePath;
+	}
+
+	static void LogIn (string device)
+	{
+		PlayFabClientAPI.LoginWithAndroidDeviceID (new LoginWithAndroidDeviceIDRequest { AndroidDeviceId = device, CreateAccount = true }, r => { }, e => Assert.Fail (e.ErrorMessage));
+	}
+
+	/// <summary>Logs a player in on this device and gets it a ticket to the game.</summary>
+	static string Ticket (string device)
+	{
+		LogIn (device);
+		string ticket = null;
+		PlayFabClientAPI.Matchmake (new MatchmakeRequest { BuildVersion = BuildSettings.settings.serverCompatabilityVersion, GameMode = "Standard", Region = Region.USEast },
+			r => ticket = r.Ticket, e => Assert.Fail (e.ErrorMessage));
+		return ticket;
+	}
+
+	/// <summary>The player of this device buys an item of the coin store.</summary>
+	static void Buy (string device, string item)
+	{
+		LogIn (device);
+		PlayFabClientAPI.PurchaseItem (new PurchaseItemRequest { ItemId = item, StoreId = "CoinStore", VirtualCurrency = "CN", Price = 10 }, r => { }, e => Assert.Fail (e.ErrorMessage));
+	}
 
 	static string TeamList ()
 	{
@@ -260,18 +342,22 @@ public class TankTests
 	}
 
 	/// <summary>A host with its local players, then a client of its own connected; run the test, then tear both down.</summary>
-	static void WithClient (int localPlayers, Action<TankClient> test)
+	/// <summary>With a device name, the client is a backend player with a ticket, else a player of the local host.</summary>
+	static void WithClient (int localPlayers, Action<TankClient> test, string device = null)
 	{
 		ScriptedController.move = ScriptedController.aim = Vector2.zero;
 		ScriptedController.fire = ScriptedController.ability = ScriptedController.levelUp = false;
-		TankWorld.Start (NetworkTransportManagerConfiguration.GetLocalHostConfiguration ());
+		Host.Reset ();
+		string state = StartBackend (), ticket = device != null ? Ticket (device) : null;
+		TankWorld.Start (device != null ? NetworkTransportManagerConfiguration.GetHostConfiguration (port) : NetworkTransportManagerConfiguration.GetLocalHostConfiguration ());
 		Host.Frames (2);
 		for (int i = 1; i < localPlayers; i++)
 			TankPlayer.CreateLocalPlayer ();
 		var client = new TankClient ();
 		try {
-			client.Call ("Start", 0, null);
+			client.Call ("Start", port, ticket, state);
 			RunUntil (() => TankPlayer.playerCount == localPlayers + 1 && client.Call<int> ("LocalTeam") >= 0, client);
+			Assert.True (client.Call<int> ("LocalTeam") >= 0, "client joined: " + string.Join ("\n", Host.errors) + client.Call ("Errors"));
 			test (client);
 			Assert.Empty (Host.exceptions);
 			Assert.Equal ("\n", client.Call ("Errors") + "\n");
@@ -320,5 +406,39 @@ public class TankTests
 			Assert.Equal (-1, client.Call<int> ("LocalTeam"));
 			Assert.Equal (2, Player (0).team.playerCount);
 		});
+	}
+
+	[Fact]
+	public void ChosenTankReplicatesAndSpawnsOnlyWhenOwnedAndNearASpawnPoint ()
+	{
+		WithClient (1, client => {
+			var remote = Player (1);
+			client.Call ("ChooseTank");
+			RunUntil (() => client.Call<bool> ("HasSettings") && client.Call<bool> ("HasSpawnPoint"), client);
+			Assert.Equal (TankWorld.tank, remote.tankSettings);
+			Assert.True (client.Call<bool> ("HasSettings"));
+
+			// Too far from the spawn point: refused before any request.
+			Assert.False (client.Call<bool> ("Spawn", 30f));
+
+			// Not owned yet.
+			Assert.True (client.Call<bool> ("Spawn", 0f));
+			RunUntil (() => client.Call ("Failure") != null, client);
+			Assert.Equal (SpawnTankFailedReason.TankNotOwned.ToString (), client.Call ("Failure"));
+			Assert.True (remote.tank.isNullReference);
+
+			// Bought: the server fetches the inventory again and spawns the tank with its first level.
+			Buy ("spawner", "TestTank");
+			client.Call ("RefreshUserData");
+			RunUntil (() => false, client, 10);
+			Assert.True (client.Call<bool> ("Spawn", 0f));
+			RunUntil (() => client.Call<int> ("Health") > 0 && client.Call<int> ("Stars") == 1, client);
+			var tank = PlayerTank.GetTankForReference (remote.tank);
+			Assert.Equal (100, tank.health);
+			Assert.Equal (100, client.Call<int> ("Health"));
+			Assert.Equal (TankWorld.weapon, tank.weaponCollection.settings.weapons[0]);
+			Assert.Equal (1, remote.stars);
+			Assert.Equal (1, client.Call<int> ("Stars"));
+		}, "spawner");
 	}
 }

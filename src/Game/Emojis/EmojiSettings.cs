@@ -32,12 +32,12 @@ namespace Game.Emojis
 		/// </summary>
 		public static void WriteEmojiSettings(BitWriter writer, EmojiSettings settings)
 		{
-			writer.Write(settings == null ? 0 : settings.index + 1, BitUtilities.GetBitsForValue(emojis.Length));
+			writer.Write(settings == null ? 0 : settings.index + 1, BitUtilities.GetBitsForValue(emojis.Length), false);
 		}
 
 		public static EmojiSettings ReadEmojiSettings(BitReader reader)
 		{
-			int index = reader.ReadInt(BitUtilities.GetBitsForValue(emojis.Length)) - 1;
+			int index = reader.ReadInt(BitUtilities.GetBitsForValue(emojis.Length), false) - 1;
 			if (index < 0 || index >= emojis.Length)
 			{
 				return null;

@@ -998,7 +998,7 @@ namespace Game.TankComponents
 
             // The bit width comes from the array lengths in the settings. Both ends must have the
             // same settings, or the rest of the stream will be misread.
-            writer.Write(_upgradeLevel, _settings.upgradeProgression.upgrades.Length.GetBitsForValue());
+            writer.Write(_upgradeLevel, _settings.upgradeProgression.upgrades.Length.GetBitsForValue(), false);
             writer.Write(_tutorial);
 
             // The resources value is sent as a ushort, so it only arrives intact if it stays
@@ -1009,11 +1009,11 @@ namespace Game.TankComponents
             // client that receives this state sees the level the tank is about to reach.
             if (_specialState == TankSpecialState.PreparingToLevel)
             {
-                writer.Write(_level + 1, _settings.levelProgression.levels.Length.GetBitsForValue());
+                writer.Write(_level + 1, _settings.levelProgression.levels.Length.GetBitsForValue(), false);
             }
             else
             {
-                writer.Write(_level, _settings.levelProgression.levels.Length.GetBitsForValue());
+                writer.Write(_level, _settings.levelProgression.levels.Length.GetBitsForValue(), false);
             }
 
             _abilityManager.SerializeNetworkState(writer);
@@ -1028,7 +1028,7 @@ namespace Game.TankComponents
             // tutorial, resources, level, ability, then the base state.
             _settings = Settings.Tank.ReadTankSettings(reader);
 
-            _upgradeLevel = reader.ReadInt(_settings.upgradeProgression.upgrades.Length.GetBitsForValue());
+            _upgradeLevel = reader.ReadInt(_settings.upgradeProgression.upgrades.Length.GetBitsForValue(), false);
             _tutorial = reader.ReadBool();
 
             _abilityManager.abilityPrefab = _settings.GetAbility(_upgradeLevel);
@@ -1036,7 +1036,7 @@ namespace Game.TankComponents
             _buffManager.UpdateIgnoredBuffs(_settings, _upgradeLevel);
 
             _resources = reader.ReadUShort();
-            _level = reader.ReadInt(_settings.levelProgression.levels.Length.GetBitsForValue());
+            _level = reader.ReadInt(_settings.levelProgression.levels.Length.GetBitsForValue(), false);
 
             _abilityManager.DeserializeNetworkState(reader, _player);
 

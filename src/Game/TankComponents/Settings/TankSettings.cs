@@ -52,16 +52,16 @@ namespace Game.TankComponents.Settings
             if (_statics == null) _statics = new Statics();
             if (settings == null)
             {
-                writer.Write(0, BitUtilities.GetBitsForValue(_statics.tanks.Length));
+                writer.Write(0, BitUtilities.GetBitsForValue(_statics.tanks.Length), false);
                 return;
             }
-            writer.Write(settings._index + 1, BitUtilities.GetBitsForValue(_statics.tanks.Length));
+            writer.Write(settings._index + 1, BitUtilities.GetBitsForValue(_statics.tanks.Length), false);
         }
 
         public static NPCTank ReadTankSettings(BitReader reader)
         {
             if (_statics == null) _statics = new Statics();
-            int settingsIndex = reader.ReadInt(BitUtilities.GetBitsForValue(_statics.tanks.Length)) - 1;
+            int settingsIndex = reader.ReadInt(BitUtilities.GetBitsForValue(_statics.tanks.Length), false) - 1;
             if (settingsIndex < 0)
                 return null;
             return _statics.tanks[settingsIndex];
@@ -400,16 +400,16 @@ namespace Game.TankComponents.Settings
             if (_statics == null) _statics = new Statics();
             if (settings == null)
             {
-                writer.Write(0, BitUtilities.GetBitsForValue(_statics.tanks.Length));
+                writer.Write(0, BitUtilities.GetBitsForValue(_statics.tanks.Length), false);
                 return;
             }
-            writer.Write(settings._index + 1, BitUtilities.GetBitsForValue(_statics.tanks.Length));
+            writer.Write(settings._index + 1, BitUtilities.GetBitsForValue(_statics.tanks.Length), false);
         }
 
         public static Tank ReadTankSettings(BitReader reader)
         {
             if (_statics == null) _statics = new Statics();
-            int settingsIndex = reader.ReadInt(BitUtilities.GetBitsForValue(_statics.tanks.Length)) - 1;
+            int settingsIndex = reader.ReadInt(BitUtilities.GetBitsForValue(_statics.tanks.Length), false) - 1;
             if (settingsIndex < 0)
                 return null;
             return _statics.tanks[settingsIndex];

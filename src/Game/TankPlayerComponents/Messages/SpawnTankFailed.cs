@@ -16,11 +16,11 @@ namespace Game.TankPlayerComponents.Messages
         {
             // Timeout must remain the highest enum value; a larger reason would not fit in the bit
             // width.
-            writer.Write((int)reason, maxBits: BitUtilities.GetBitsForValue((int)SpawnTankFailedReason.Timeout));
+            writer.Write((int)reason, maxBits: BitUtilities.GetBitsForValue((int)SpawnTankFailedReason.Timeout), writeSign: false);
         }
         protected override void ReadData(BitReader reader, NetworkTransportConnection connection, float messageDelay)
         {
-            reason = (SpawnTankFailedReason)reader.ReadInt(maxBits: BitUtilities.GetBitsForValue((int)SpawnTankFailedReason.Timeout));
+            reason = (SpawnTankFailedReason)reader.ReadInt(maxBits: BitUtilities.GetBitsForValue((int)SpawnTankFailedReason.Timeout), readSign: false);
         }
     }
 }
