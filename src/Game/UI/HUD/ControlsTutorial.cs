@@ -16,7 +16,7 @@ namespace Game.UI.HUD
         public float minFireDuration = 0.5f;
 
         private TankPlayerControllerInput _controller;
-        private TankComponents.PlayerTank _tank;
+        private Game.TankComponents.PlayerTank _tank;
         private Vector2 _tankStartingPosition;
         private float _shootingStartTime;
         private bool _shown = false;
@@ -106,10 +106,10 @@ namespace Game.UI.HUD
             controller.onTankRemoved -= OnControllerTankRemoved;
         }
 
-        private void OnControllerTankAdded(TankComponents.PlayerTank tank)
+        private void OnControllerTankAdded(Game.TankComponents.PlayerTank tank)
         {
             // Shown at most once per component lifetime, and only while tutorialIndex is 0 or 1.
-            if (TankComponents.Progression.SocialUserTankUpgradeProgressCollection.playerProgress.tutorialIndex < 2 && !_shown)
+            if (Game.TankComponents.Progression.SocialUserTankUpgradeProgressCollection.playerProgress.tutorialIndex < 2 && !_shown)
             {
                 _shown = true;
                 _tank = tank;
@@ -130,7 +130,7 @@ namespace Game.UI.HUD
         /// Restores the hidden HUD objects if the tank goes away mid-tutorial; since _shown stays
         /// true, the tutorial does not restart for a later tank.
         /// </summary>
-        private void OnControllerTankRemoved(TankComponents.PlayerTank tank)
+        private void OnControllerTankRemoved(Game.TankComponents.PlayerTank tank)
         {
             if (gameObject.activeSelf)
             {

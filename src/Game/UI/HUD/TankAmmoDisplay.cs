@@ -15,7 +15,7 @@ namespace Game.UI.HUD
     {
         public TankAmmoIcon iconPrefab;
 
-        protected TankComponents.PlayerTank _tank;
+        protected Game.TankComponents.PlayerTank _tank;
         protected MonoBehaviourRecycler<TankAmmoIcon> _ammoIconRecycler;
         protected Vector2 _defaultIconSizeDelta;
         protected int _level;
@@ -91,7 +91,7 @@ namespace Game.UI.HUD
             controller.onTankRemoved -= OnControllerRemoveTank;
         }
 
-        protected void OnControllerAddTank(TankComponents.PlayerTank tank)
+        protected void OnControllerAddTank(Game.TankComponents.PlayerTank tank)
         {
             _tank = tank;
 
@@ -100,7 +100,7 @@ namespace Game.UI.HUD
             _level = -1;
         }
 
-        protected void OnControllerRemoveTank(TankComponents.PlayerTank tank)
+        protected void OnControllerRemoveTank(Game.TankComponents.PlayerTank tank)
         {
             _ammoIconRecycler.DeactivateAll();
             _tank = null;

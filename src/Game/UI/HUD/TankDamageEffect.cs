@@ -59,7 +59,7 @@ namespace Game.UI.HUD
             controller.onTankRemoved -= OnControllerRemoveTank;
         }
 
-        protected void OnControllerAddTank(TankComponents.PlayerTank tank)
+        protected void OnControllerAddTank(Game.TankComponents.PlayerTank tank)
         {
             // Sets alpha to full while the object is still inactive, as Awake left it, so the
             // first hit starts from 1.
@@ -67,7 +67,7 @@ namespace Game.UI.HUD
             tank.onDamaged += OnTankDamaged;
         }
 
-        protected void OnControllerRemoveTank(TankComponents.PlayerTank tank)
+        protected void OnControllerRemoveTank(Game.TankComponents.PlayerTank tank)
         {
             tank.onDamaged -= OnTankDamaged;
         }

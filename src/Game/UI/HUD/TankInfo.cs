@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Game.ObjectSpawning;
 using Game.TankComponents;
 using TMPro;
 using UI;
@@ -109,7 +108,7 @@ namespace Game.UI.HUD
       /// Called once per frame by TankInfoManager. The label hides when the tank is off screen, and
       /// fades out a while after the tank last moved or was hit.
       /// </summary>
-      public void UpdateTankInfo(Camera camera, RectTransform canvasTransform, TankPlayer player)
+      public void UpdateTankInfo(Camera camera, RectTransform canvasTransform, Game.TankPlayer player)
       {
          Vector2 position = camera.WorldToViewportPoint(_tank.transform.position);
          // Keeps a 10% margin around the viewport so labels of tanks near the edge stay shown

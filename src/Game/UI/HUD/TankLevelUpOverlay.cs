@@ -1,12 +1,10 @@
 using System.Collections.Generic;
-using Game.ObjectSpawning;
 using Game.TankComponents;
 using TMPro;
 using UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Utilities.Audio;
-using Utilities.IMGUI;
 using Utilities.Singletons;
 
 namespace Game.UI.HUD

@@ -1,6 +1,5 @@
 using Game.TankComponents;
 using UnityEngine;
-using Utilities.ObjectPooling;
 using Utilities.Singletons;
 
 namespace Game.UI.HUD

@@ -1,4 +1,3 @@
-using Entities;
 using UI;
 using Game.TournamentComponents;
 using UnityEngine;

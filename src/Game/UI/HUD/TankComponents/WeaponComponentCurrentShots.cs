@@ -10,7 +10,7 @@ namespace Game.UI.HUD.TankComponents {
       gameObject.SetActive(_weapon.state != Game.TankComponents.WeaponState.Done);
       var firingType = _weapon.settings.fireType;
       
-      if (firingType == Game.TankComponents.Settings.FireType.Simultaneous) {
+      if (firingType == Game.TankComponents.WeaponFireType.Simultaneous) {
         iconCollection.SetProjectileCount(_weapon.shotsRemaining);
       } else {
         iconCollection.SetProjectileCount(_weapon.shotNumber);
