@@ -130,6 +130,10 @@ public static class TankWorld
 		tank.upgradeProgression = Asset<S.UpgradeProgression> ("Progressions/TestUpgrades");
 		tank.upgradeProgression.upgrades = new S.Upgrade[0];
 
+		// The local user's progression (what the host's own players spawn with) is built from the tank list once.
+		typeof (Game.TankComponents.Progression.SocialUserTankUpgradeProgressCollection).GetProperty ("progressionCollection")
+			.SetValue (null, new Game.TankComponents.Progression.TankUpgradeProgressCollection ());
+
 		// The player tank prefab.
 		var playerTank = Prefab<PlayerTank> ("NetworkWorldObjects/PlayerTank");
 		playerTank.gameObject.AddComponent<TankMovementCollision> ().radius = 1f;
@@ -267,6 +271,11 @@ public static class TankClientSide
 	public static PlayerTank Tank () { return PlayerTank.GetTankForReference (Local ().tank); }
 	public static int Health () { return Tank () == null ? -1 : Tank ().health; }
 
+	public static void Press (float moveX, float moveY, bool fire) { ScriptedController.move = new Vector2 (moveX, moveY); ScriptedController.fire = fire; }
+	public static float[] Position (PlayerTank tank) { return tank == null ? null : new[] { tank.transform.position.x, tank.transform.position.y }; }
+	public static float[] TankPosition () { return Position (Tank ()); }
+	public static float[] OtherTankPosition () { return Position (UnityEngine.Object.FindObjectsOfType<PlayerTank> ().FirstOrDefault (t => !t.localOwner)); }
+
 	public static void ViewTeams () { Local ().StartViewingTeamsList (); }
 	public static void CreateTeam () { Local ().CreateTeam (); }
 	public static void JoinTeam (int teamId) { Local ().JoinTeam (Team (teamId)); }
@@ -286,6 +295,29 @@ public class TankTests
 	}
 
 	static TankPlayer Player (int index) { return TankPlayer.GetPlayer (index); }
+	static PlayerTank TankOf (TankPlayer player) { return PlayerTank.GetTankForReference (player.tank); }
+
+	/// <summary>The player takes the test tank and drops it near its spawn point.</summary>
+	static PlayerTank SpawnHostTank (TankPlayer player, float offsetY = -6f)
+	{
+		player.tankSettings = TankWorld.tank;
+		Assert.True (player.SpawnTank (player.currentSpectateTarget.transform.position + new Vector3 (0f, offsetY, 0f)));
+		Host.Frames (2);
+		return TankOf (player);
+	}
+
+	static void SpawnClientTank (TankClient client)
+	{
+		client.Call ("ChooseTank");
+		RunUntil (() => client.Call<bool> ("HasSettings") && client.Call<bool> ("HasSpawnPoint"), client);
+		Assert.True (client.Call<bool> ("Spawn", 0f));
+		RunUntil (() => client.Call<int> ("Health") > 0, client);
+	}
+
+	static void Near (Vector2 expected, float[] actual, float tolerance = 0.05f)
+	{
+		Assert.True (Vector2.Distance (expected, new Vector2 (actual[0], actual[1])) < tolerance, expected + " vs " + actual[0] + ", " + actual[1]);
+	}
 
 	const int port = 7795;
 
@@ -440,5 +472,42 @@ public class TankTests
 			Assert.Equal (1, remote.stars);
 			Assert.Equal (1, client.Call<int> ("Stars"));
 		}, "spawner");
+	}
+
+	[Fact]
+	public void DrivingMovesTheOwnTankAtOnceTheServerAgreesAndOthersFollow ()
+	{
+		WithClient (1, client => {
+			var hostTank = SpawnHostTank (Player (0));
+			SpawnClientTank (client);
+			var remoteTank = TankOf (Player (1));
+			var start = client.Call<float[]> ("TankPosition");
+			var serverStart = remoteTank.transform.position;
+
+			// The owner's tank moves with the input (the controller adds it after this frame's tank update, so the next
+			// frame applies it), before the server hears of it.
+			client.Call ("Press", 1f, 0f, false);
+			client.Call ("Frame");
+			client.Call ("Frame");
+			Assert.True (client.Call<float[]> ("TankPosition")[0] > start[0] + 0.01f);
+			Assert.Equal (serverStart, remoteTank.transform.position);
+
+			// The server replays the same inputs and ends where the owner predicted.
+			RunUntil (() => false, client, 30);
+			client.Call ("Press", 0f, 0f, false);
+			RunUntil (() => false, client, 60);
+			var moved = client.Call<float[]> ("TankPosition");
+			Assert.True (moved[0] > start[0] + 1f);
+			Near (remoteTank.transform.position, moved);
+
+			// The host drives its own tank; the client sees it follow.
+			var hostStart = hostTank.transform.position;
+			ScriptedController.move = Vector2.up;
+			Host.Frames (30);
+			ScriptedController.move = Vector2.zero;
+			RunUntil (() => false, client, 60);
+			Assert.True (hostTank.transform.position.y > hostStart.y + 1f);
+			Near (hostTank.transform.position, client.Call<float[]> ("OtherTankPosition"));
+		});
 	}
 }
