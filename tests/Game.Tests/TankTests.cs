@@ -231,8 +231,16 @@ public static class TankClientSide
 	{
 		failure = null;
 		PlayFabSettings.StateFilePath = backendState;
-		TankWorld.Start (ticket == null ? NetworkTransportManagerConfiguration.GetLocalClientConfiguration ()
-			: NetworkTransportManagerConfiguration.GetClientConfiguration (port, "127.0.0.1", "", "", ticket));
+		// The engine stand-in finds a JSON asset's type among every loaded Game assembly, so in this second copy it
+		// names the server's types: the client reads no Resources folder (its assets are the ones TankWorld makes).
+		var empty = Directory.CreateDirectory (Path.Combine (Path.GetTempPath (), "tank-test-no-resources")).FullName;
+		Environment.SetEnvironmentVariable ("UNITY_RESOURCES", empty);
+		try {
+			TankWorld.Start (ticket == null ? NetworkTransportManagerConfiguration.GetLocalClientConfiguration ()
+				: NetworkTransportManagerConfiguration.GetClientConfiguration (port, "127.0.0.1", "", "", ticket));
+		} finally {
+			Environment.SetEnvironmentVariable ("UNITY_RESOURCES", null);
+		}
 	}
 
 	public static void Frame () { Host.Frame (); }
