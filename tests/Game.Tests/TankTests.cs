@@ -50,7 +50,7 @@ public static class TankWorld
 		return Host.NewPrefab (name, parent.transform).AddComponent<T> ();
 	}
 
-	static AnimationCurve Constant (float value) { return new AnimationCurve (new Keyframe (0f, value)); }
+	public static AnimationCurve Constant (float value) { return new AnimationCurve (new Keyframe (0f, value)); }
 
 	/// <summary>
 	/// The game loads its asset lists once per process; each test builds its assets anew, so the lists of the last
@@ -107,7 +107,9 @@ public static class TankWorld
 		weapon.randomConeAngle.curve = Constant (0f);
 		weapon.velocityInheritance.curve = Constant (0f);
 		weapon.releaseSpread.curve = Constant (0f);
-		weapon.projectilePrefab = Prefab<Projectile> ("NetworkWorldObjects/Projectile");
+		var projectile = Prefab<Projectile> ("NetworkWorldObjects/Projectile");
+		projectile.fireVelocity.curve = Constant (10f);
+		weapon.projectilePrefab = projectile;
 		var collection = Asset<S.WeaponCollection> ("Collections/TestCollection");
 		collection.avatarPrefab = avatar;
 		collection.weapons = new[] { weapon };
@@ -382,6 +384,29 @@ public class TankTests
 	}
 
 	/// <summary>A host with its local players, then a client of its own connected; run the test, then tear both down.</summary>
+	/// <summary>A host with its local player and no client.</summary>
+	static void WithHost (Action test)
+	{
+		ScriptedController.move = ScriptedController.aim = Vector2.zero;
+		ScriptedController.fire = ScriptedController.ability = ScriptedController.levelUp = false;
+		Host.Reset ();
+		StartBackend ();
+		TankWorld.Start (NetworkTransportManagerConfiguration.GetLocalHostConfiguration ());
+		Host.Frames (2);
+		try {
+			test ();
+			Assert.Empty (Host.exceptions);
+		} finally {
+			Host.Reset ();
+		}
+	}
+
+	/// <summary>The live projectiles, by the angle of their direction from the x axis.</summary>
+	static List<float> Projectiles ()
+	{
+		return UnityEngine.Object.FindObjectsOfType<Projectile> ().Select (p => Mathf.Round (Mathf.Atan2 (p.direction.y, p.direction.x) * Mathf.Rad2Deg)).OrderBy (a => a).ToList ();
+	}
+
 	/// <summary>With a device name, the client is a backend player with a ticket, else a player of the local host.</summary>
 	static void WithClient (int localPlayers, Action<TankClient> test, string device = null)
 	{
@@ -516,6 +541,57 @@ public class TankTests
 			RunUntil (() => false, client, 60);
 			Assert.True (hostTank.transform.position.y > hostStart.y + 1f);
 			Near (hostTank.transform.position, client.Call<float[]> ("OtherTankPosition"));
+		});
+	}
+
+	[Fact]
+	public void HeldFireShootsAtTheWeaponsRateSpreadAndMagazineReloadsAndEachFireTypeKeepsItsWord ()
+	{
+		WithHost (() => {
+			var tank = SpawnHostTank (Player (0));
+			var weapon = tank.weaponCollection[0];
+			TankWorld.weapon.projectilesPerShot.curve = TankWorld.Constant (2f);
+			TankWorld.weapon.projectileSpreadPerShot.curve = TankWorld.Constant (20f);
+			ScriptedController.aim = Vector2.right;
+
+			// Continuous (frames of 1/30 s): a shot of two projectiles, 20 degrees apart about the aim, every 0.1 s until
+			// the magazine of three is spent, then a reload of 0.5 s, after which it fires on.
+			ScriptedController.fire = true;
+			Host.Frames (11);
+			Assert.Equal (new List<float> { -10f, -10f, -10f, 10f, 10f, 10f }, Projectiles ());
+			Assert.Equal (WeaponState.Reloading, weapon.state);
+			Host.Frames (14);
+			Assert.Equal (6, Projectiles ().Count);
+			Host.Frames (3);
+			Assert.Equal (8, Projectiles ().Count);
+
+			// Single: one shot per press, however long it is held.
+			ScriptedController.fire = false;
+			TankWorld.weapon.fireType = WeaponFireType.Single;
+			Host.Frames (30);
+			Assert.Equal (WeaponState.Ready, weapon.state);
+			int before = Projectiles ().Count;
+			ScriptedController.fire = true;
+			Host.Frames (30);
+			Assert.Equal (before + 2, Projectiles ().Count);
+			ScriptedController.fire = false;
+			Host.Frames (2);
+			ScriptedController.fire = true;
+			Host.Frames (5);
+			Assert.Equal (before + 4, Projectiles ().Count);
+
+			// Release: held, it charges a shot every 0.1 s and fires none; let go, it fires them all at once.
+			ScriptedController.fire = false;
+			TankWorld.weapon.fireType = WeaponFireType.Release;
+			Host.Frames (30);
+			before = Projectiles ().Count;
+			ScriptedController.fire = true;
+			Host.Frames (11);
+			Assert.Equal (before, Projectiles ().Count);
+			Assert.Equal (3, weapon.shotNumber);
+			ScriptedController.fire = false;
+			Host.Frames (2);
+			Assert.Equal (before + 6, Projectiles ().Count);
 		});
 	}
 }
