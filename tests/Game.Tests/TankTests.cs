@@ -69,7 +69,7 @@ public static class TankWorld
 	{
 		Host.Reset ();
 		ForgetLoadedAssets ();
-		TankPartyServerVars.InitializeServerVars (8, 8, 2f);
+		TankPartyServerVars.InitializeServerVars (8, 8, 6f);
 		NetworkTransportManager.configuration = configuration;
 
 		var grid = Asset<GridVisibilitySettings> ("GridVisibilitySettings");
@@ -146,6 +146,9 @@ public static class TankWorld
 		playerTank.shieldEffect.gameObject.AddComponent<MeshRenderer> ().sharedMaterial = new Material (Shader.Find ("Shield"));
 		playerTank.levelUpIndicator = Child<TweenVisible> (playerTank, "LevelUp");
 		playerTank.resourceDropPrefab = Prefab<ResourceDrop> ("NetworkWorldObjects/ResourceDrop");
+		playerTank.resourceDropPrefab.resourceDropIncrement = 1;
+		playerTank.resourceDropPrefab.dropPrefab = Prefab<ResourceDropItem> (null);
+		playerTank.resourceDropPrefab.dropPrefab.gameObject.AddComponent<CircleCollider2D> ().isTrigger = true;
 		playerTank.objectiveIndicatorPrefab = Prefab<TankObjectiveIndicator> ("NetworkWorldObjects/TankObjectiveIndicator");
 		playerTank.emojiDuration = 1f;
 		playerTank.levelUpDuration = 0.5f;
@@ -282,6 +285,7 @@ public static class TankClientSide
 	public static int Health () { return Tank () == null ? -1 : Tank ().health; }
 
 	public static void Press (float moveX, float moveY, bool fire) { ScriptedController.move = new Vector2 (moveX, moveY); ScriptedController.fire = fire; }
+	public static float RespawnIn () { return Local ().timeUntilNextRespawn; }
 	public static float[] Position (PlayerTank tank) { return tank == null ? null : new[] { tank.transform.position.x, tank.transform.position.y }; }
 	public static float[] TankPosition () { return Position (Tank ()); }
 	public static float[] OtherTankPosition () { return Position (UnityEngine.Object.FindObjectsOfType<PlayerTank> ().FirstOrDefault (t => !t.localOwner)); }
@@ -592,6 +596,51 @@ public class TankTests
 			ScriptedController.fire = false;
 			Host.Frames (2);
 			Assert.Equal (before + 6, Projectiles ().Count);
+		});
+	}
+
+	[Fact]
+	public void DamageTakesOvershieldShieldThenHealthAndAKillDropsCreditsTheKillerAndAllowsRespawnAfterTheDelay ()
+	{
+		WithClient (1, client => {
+			var killer = Player (0);
+			SpawnHostTank (killer);
+			SpawnClientTank (client);
+			var victim = TankOf (Player (1));
+			var by = new TankPlayer.TankPlayerReference (killer);
+			int destroyedEvents = 0;
+			victim.onDestroyed += tank => destroyedEvents++;
+			var credited = TankPlayer.TankPlayerReference.nullReference;
+			killer.onDestroyedPlayerTank += info => credited = info.player;
+
+			// A player new to the game plays its tutorial, where the shield is as large as the health.
+			victim.GiveOvershield (by, 10);
+			victim.Damage (by, 15);
+			Assert.Equal (new[] { 0, 95, 100 }, new[] { victim.overshield, victim.shield, victim.health });
+			victim.Damage (by, 105);
+			Assert.Equal (new[] { 0, 0, 90 }, new[] { victim.overshield, victim.shield, victim.health });
+			RunUntil (() => client.Call<int> ("Health") == 90, client);
+			Assert.Equal (90, client.Call<int> ("Health"));
+
+			// Destroyed: a third of its resources drop, the killer is credited, the death is played once.
+			victim.GiveResources (9);
+			victim.Damage (by, 500);
+			Assert.True (victim.destroyed);
+			Assert.Equal (2, UnityEngine.Object.FindObjectsOfType<ResourceDropItem> ().Length);
+			Assert.Equal (new TankPlayer.TankPlayerReference (Player (1)), credited);
+			Assert.True (Player (1).tank.isNullReference);
+			RunUntil (() => client.Call<int> ("Health") < 0, client, 10);
+			Assert.Equal (-1, client.Call<int> ("Health"));
+			Assert.Equal (1, destroyedEvents);
+
+			// A spawn point to watch comes back after 4 s; the respawn delay of 6 s must pass before the next spawn.
+			Assert.True (client.Call<float> ("RespawnIn") > 5f);
+			RunUntil (() => client.Call<bool> ("HasSpawnPoint"), client);
+			Assert.False (client.Call<bool> ("Spawn", 0f));
+			RunUntil (() => client.Call<float> ("RespawnIn") == 0f, client);
+			Assert.True (client.Call<bool> ("Spawn", 0f));
+			RunUntil (() => client.Call<int> ("Health") > 0, client);
+			Assert.Equal (100, client.Call<int> ("Health"));
 		});
 	}
 }
