@@ -62,6 +62,7 @@ public static class TankWorld
 		typeof (TankSettings).GetField ("_statics", statics).SetValue (null, null);
 		typeof (S.NPCTank).GetField ("_statics", statics).SetValue (null, null);
 		typeof (Game.Emojis.EmojiSettings).GetField ("_emojis", statics).SetValue (null, null);
+		typeof (UIDesigner.GlobalVariableCollection).GetField ("_variableCollections", statics).SetValue (null, null);
 	}
 
 	/// <summary>Resets the engine, registers the assets and loads the map scene with the network world.</summary>
