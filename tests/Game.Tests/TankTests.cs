@@ -50,7 +50,7 @@ public static class TankWorld
 		return Host.NewPrefab (name, parent.transform).AddComponent<T> ();
 	}
 
-	static AnimationCurve Constant (float value) { return new AnimationCurve (new Keyframe (0f, value)); }
+	public static AnimationCurve Constant (float value) { return new AnimationCurve (new Keyframe (0f, value)); }
 
 	/// <summary>
 	/// The game loads its asset lists once per process; each test builds its assets anew, so the lists of the last
@@ -62,6 +62,7 @@ public static class TankWorld
 		typeof (TankSettings).GetField ("_statics", statics).SetValue (null, null);
 		typeof (S.NPCTank).GetField ("_statics", statics).SetValue (null, null);
 		typeof (Game.Emojis.EmojiSettings).GetField ("_emojis", statics).SetValue (null, null);
+		typeof (UIDesigner.GlobalVariableCollection).GetField ("_variableCollections", statics).SetValue (null, null);
 	}
 
 	/// <summary>Resets the engine, registers the assets and loads the map scene with the network world.</summary>
@@ -69,7 +70,7 @@ public static class TankWorld
 	{
 		Host.Reset ();
 		ForgetLoadedAssets ();
-		TankPartyServerVars.InitializeServerVars (8, 8, 2f);
+		TankPartyServerVars.InitializeServerVars (8, 8, 6f);
 		NetworkTransportManager.configuration = configuration;
 
 		var grid = Asset<GridVisibilitySettings> ("GridVisibilitySettings");
@@ -107,7 +108,9 @@ public static class TankWorld
 		weapon.randomConeAngle.curve = Constant (0f);
 		weapon.velocityInheritance.curve = Constant (0f);
 		weapon.releaseSpread.curve = Constant (0f);
-		weapon.projectilePrefab = Prefab<Projectile> ("NetworkWorldObjects/Projectile");
+		var projectile = Prefab<Projectile> ("NetworkWorldObjects/Projectile");
+		projectile.fireVelocity.curve = Constant (10f);
+		weapon.projectilePrefab = projectile;
 		var collection = Asset<S.WeaponCollection> ("Collections/TestCollection");
 		collection.avatarPrefab = avatar;
 		collection.weapons = new[] { weapon };
@@ -130,6 +133,10 @@ public static class TankWorld
 		tank.upgradeProgression = Asset<S.UpgradeProgression> ("Progressions/TestUpgrades");
 		tank.upgradeProgression.upgrades = new S.Upgrade[0];
 
+		// The local user's progression (what the host's own players spawn with) is built from the tank list once.
+		typeof (Game.TankComponents.Progression.SocialUserTankUpgradeProgressCollection).GetProperty ("progressionCollection")
+			.SetValue (null, new Game.TankComponents.Progression.TankUpgradeProgressCollection ());
+
 		// The player tank prefab.
 		var playerTank = Prefab<PlayerTank> ("NetworkWorldObjects/PlayerTank");
 		playerTank.gameObject.AddComponent<TankMovementCollision> ().radius = 1f;
@@ -140,6 +147,9 @@ public static class TankWorld
 		playerTank.shieldEffect.gameObject.AddComponent<MeshRenderer> ().sharedMaterial = new Material (Shader.Find ("Shield"));
 		playerTank.levelUpIndicator = Child<TweenVisible> (playerTank, "LevelUp");
 		playerTank.resourceDropPrefab = Prefab<ResourceDrop> ("NetworkWorldObjects/ResourceDrop");
+		playerTank.resourceDropPrefab.resourceDropIncrement = 1;
+		playerTank.resourceDropPrefab.dropPrefab = Prefab<ResourceDropItem> (null);
+		playerTank.resourceDropPrefab.dropPrefab.gameObject.AddComponent<CircleCollider2D> ().isTrigger = true;
 		playerTank.objectiveIndicatorPrefab = Prefab<TankObjectiveIndicator> ("NetworkWorldObjects/TankObjectiveIndicator");
 		playerTank.emojiDuration = 1f;
 		playerTank.levelUpDuration = 0.5f;
@@ -227,8 +237,16 @@ public static class TankClientSide
 	{
 		failure = null;
 		PlayFabSettings.StateFilePath = backendState;
-		TankWorld.Start (ticket == null ? NetworkTransportManagerConfiguration.GetLocalClientConfiguration ()
-			: NetworkTransportManagerConfiguration.GetClientConfiguration (port, "127.0.0.1", "", "", ticket));
+		// The engine stand-in finds a JSON asset's type among every loaded Game assembly, so in this second copy it
+		// names the server's types: the client reads no Resources folder (its assets are the ones TankWorld makes).
+		var empty = Directory.CreateDirectory (Path.Combine (Path.GetTempPath (), "tank-test-no-resources")).FullName;
+		Environment.SetEnvironmentVariable ("UNITY_RESOURCES", empty);
+		try {
+			TankWorld.Start (ticket == null ? NetworkTransportManagerConfiguration.GetLocalClientConfiguration ()
+				: NetworkTransportManagerConfiguration.GetClientConfiguration (port, "127.0.0.1", "", "", ticket));
+		} finally {
+			Environment.SetEnvironmentVariable ("UNITY_RESOURCES", null);
+		}
 	}
 
 	public static void Frame () { Host.Frame (); }
@@ -267,6 +285,12 @@ public static class TankClientSide
 	public static PlayerTank Tank () { return PlayerTank.GetTankForReference (Local ().tank); }
 	public static int Health () { return Tank () == null ? -1 : Tank ().health; }
 
+	public static void Press (float moveX, float moveY, bool fire) { ScriptedController.move = new Vector2 (moveX, moveY); ScriptedController.fire = fire; }
+	public static float RespawnIn () { return Local ().timeUntilNextRespawn; }
+	public static float[] Position (PlayerTank tank) { return tank == null ? null : new[] { tank.transform.position.x, tank.transform.position.y }; }
+	public static float[] TankPosition () { return Position (Tank ()); }
+	public static float[] OtherTankPosition () { return Position (UnityEngine.Object.FindObjectsOfType<PlayerTank> ().FirstOrDefault (t => !t.localOwner)); }
+
 	public static void ViewTeams () { Local ().StartViewingTeamsList (); }
 	public static void CreateTeam () { Local ().CreateTeam (); }
 	public static void JoinTeam (int teamId) { Local ().JoinTeam (Team (teamId)); }
@@ -286,6 +310,29 @@ public class TankTests
 	}
 
 	static TankPlayer Player (int index) { return TankPlayer.GetPlayer (index); }
+	static PlayerTank TankOf (TankPlayer player) { return PlayerTank.GetTankForReference (player.tank); }
+
+	/// <summary>The player takes the test tank and drops it near its spawn point.</summary>
+	static PlayerTank SpawnHostTank (TankPlayer player, float offsetY = -6f)
+	{
+		player.tankSettings = TankWorld.tank;
+		Assert.True (player.SpawnTank (player.currentSpectateTarget.transform.position + new Vector3 (0f, offsetY, 0f)));
+		Host.Frames (2);
+		return TankOf (player);
+	}
+
+	static void SpawnClientTank (TankClient client)
+	{
+		client.Call ("ChooseTank");
+		RunUntil (() => client.Call<bool> ("HasSettings") && client.Call<bool> ("HasSpawnPoint"), client);
+		Assert.True (client.Call<bool> ("Spawn", 0f));
+		RunUntil (() => client.Call<int> ("Health") > 0, client);
+	}
+
+	static void Near (Vector2 expected, float[] actual, float tolerance = 0.05f)
+	{
+		Assert.True (Vector2.Distance (expected, new Vector2 (actual[0], actual[1])) < tolerance, expected + " vs " + actual[0] + ", " + actual[1]);
+	}
 
 	const int port = 7795;
 
@@ -342,6 +389,29 @@ public class TankTests
 	}
 
 	/// <summary>A host with its local players, then a client of its own connected; run the test, then tear both down.</summary>
+	/// <summary>A host with its local player and no client.</summary>
+	static void WithHost (Action test)
+	{
+		ScriptedController.move = ScriptedController.aim = Vector2.zero;
+		ScriptedController.fire = ScriptedController.ability = ScriptedController.levelUp = false;
+		Host.Reset ();
+		StartBackend ();
+		TankWorld.Start (NetworkTransportManagerConfiguration.GetLocalHostConfiguration ());
+		Host.Frames (2);
+		try {
+			test ();
+			Assert.Empty (Host.exceptions);
+		} finally {
+			Host.Reset ();
+		}
+	}
+
+	/// <summary>The live projectiles, by the angle of their direction from the x axis.</summary>
+	static List<float> Projectiles ()
+	{
+		return UnityEngine.Object.FindObjectsOfType<Projectile> ().Select (p => Mathf.Round (Mathf.Atan2 (p.direction.y, p.direction.x) * Mathf.Rad2Deg)).OrderBy (a => a).ToList ();
+	}
+
 	/// <summary>With a device name, the client is a backend player with a ticket, else a player of the local host.</summary>
 	static void WithClient (int localPlayers, Action<TankClient> test, string device = null)
 	{
@@ -440,5 +510,138 @@ public class TankTests
 			Assert.Equal (1, remote.stars);
 			Assert.Equal (1, client.Call<int> ("Stars"));
 		}, "spawner");
+	}
+
+	[Fact]
+	public void DrivingMovesTheOwnTankAtOnceTheServerAgreesAndOthersFollow ()
+	{
+		WithClient (1, client => {
+			var hostTank = SpawnHostTank (Player (0));
+			SpawnClientTank (client);
+			var remoteTank = TankOf (Player (1));
+			var start = client.Call<float[]> ("TankPosition");
+			var serverStart = remoteTank.transform.position;
+
+			// The owner's tank moves with the input (the controller adds it after this frame's tank update, so the next
+			// frame applies it), before the server hears of it.
+			client.Call ("Press", 1f, 0f, false);
+			client.Call ("Frame");
+			client.Call ("Frame");
+			Assert.True (client.Call<float[]> ("TankPosition")[0] > start[0] + 0.01f);
+			Assert.Equal (serverStart, remoteTank.transform.position);
+
+			// The server replays the same inputs and ends where the owner predicted.
+			RunUntil (() => false, client, 30);
+			client.Call ("Press", 0f, 0f, false);
+			RunUntil (() => false, client, 60);
+			var moved = client.Call<float[]> ("TankPosition");
+			Assert.True (moved[0] > start[0] + 1f);
+			Near (remoteTank.transform.position, moved);
+
+			// The host drives its own tank; the client sees it follow.
+			var hostStart = hostTank.transform.position;
+			ScriptedController.move = Vector2.up;
+			Host.Frames (30);
+			ScriptedController.move = Vector2.zero;
+			RunUntil (() => false, client, 60);
+			Assert.True (hostTank.transform.position.y > hostStart.y + 1f);
+			Near (hostTank.transform.position, client.Call<float[]> ("OtherTankPosition"));
+		});
+	}
+
+	[Fact]
+	public void HeldFireShootsAtTheWeaponsRateSpreadAndMagazineReloadsAndEachFireTypeKeepsItsWord ()
+	{
+		WithHost (() => {
+			var tank = SpawnHostTank (Player (0));
+			var weapon = tank.weaponCollection[0];
+			TankWorld.weapon.projectilesPerShot.curve = TankWorld.Constant (2f);
+			TankWorld.weapon.projectileSpreadPerShot.curve = TankWorld.Constant (20f);
+			ScriptedController.aim = Vector2.right;
+
+			// Continuous (frames of 1/30 s): a shot of two projectiles, 20 degrees apart about the aim, every 0.1 s until
+			// the magazine of three is spent, then a reload of 0.5 s, after which it fires on.
+			ScriptedController.fire = true;
+			Host.Frames (11);
+			Assert.Equal (new List<float> { -10f, -10f, -10f, 10f, 10f, 10f }, Projectiles ());
+			Assert.Equal (WeaponState.Reloading, weapon.state);
+			Host.Frames (14);
+			Assert.Equal (6, Projectiles ().Count);
+			Host.Frames (3);
+			Assert.Equal (8, Projectiles ().Count);
+
+			// Single: one shot per press, however long it is held.
+			ScriptedController.fire = false;
+			TankWorld.weapon.fireType = WeaponFireType.Single;
+			Host.Frames (30);
+			Assert.Equal (WeaponState.Ready, weapon.state);
+			int before = Projectiles ().Count;
+			ScriptedController.fire = true;
+			Host.Frames (30);
+			Assert.Equal (before + 2, Projectiles ().Count);
+			ScriptedController.fire = false;
+			Host.Frames (2);
+			ScriptedController.fire = true;
+			Host.Frames (5);
+			Assert.Equal (before + 4, Projectiles ().Count);
+
+			// Release: held, it charges a shot every 0.1 s and fires none; let go, it fires them all at once.
+			ScriptedController.fire = false;
+			TankWorld.weapon.fireType = WeaponFireType.Release;
+			Host.Frames (30);
+			before = Projectiles ().Count;
+			ScriptedController.fire = true;
+			Host.Frames (11);
+			Assert.Equal (before, Projectiles ().Count);
+			Assert.Equal (3, weapon.shotNumber);
+			ScriptedController.fire = false;
+			Host.Frames (2);
+			Assert.Equal (before + 6, Projectiles ().Count);
+		});
+	}
+
+	[Fact]
+	public void DamageTakesOvershieldShieldThenHealthAndAKillDropsCreditsTheKillerAndAllowsRespawnAfterTheDelay ()
+	{
+		WithClient (1, client => {
+			var killer = Player (0);
+			SpawnHostTank (killer);
+			SpawnClientTank (client);
+			var victim = TankOf (Player (1));
+			var by = new TankPlayer.TankPlayerReference (killer);
+			int destroyedEvents = 0;
+			victim.onDestroyed += tank => destroyedEvents++;
+			var credited = TankPlayer.TankPlayerReference.nullReference;
+			killer.onDestroyedPlayerTank += info => credited = info.player;
+
+			// A player new to the game plays its tutorial, where the shield is as large as the health.
+			victim.GiveOvershield (by, 10);
+			victim.Damage (by, 15);
+			Assert.Equal (new[] { 0, 95, 100 }, new[] { victim.overshield, victim.shield, victim.health });
+			victim.Damage (by, 105);
+			Assert.Equal (new[] { 0, 0, 90 }, new[] { victim.overshield, victim.shield, victim.health });
+			RunUntil (() => client.Call<int> ("Health") == 90, client);
+			Assert.Equal (90, client.Call<int> ("Health"));
+
+			// Destroyed: a third of its resources drop, the killer is credited, the death is played once.
+			victim.GiveResources (9);
+			victim.Damage (by, 500);
+			Assert.True (victim.destroyed);
+			Assert.Equal (2, UnityEngine.Object.FindObjectsOfType<ResourceDropItem> ().Length);
+			Assert.Equal (new TankPlayer.TankPlayerReference (Player (1)), credited);
+			Assert.True (Player (1).tank.isNullReference);
+			RunUntil (() => client.Call<int> ("Health") < 0, client, 10);
+			Assert.Equal (-1, client.Call<int> ("Health"));
+			Assert.Equal (1, destroyedEvents);
+
+			// A spawn point to watch comes back after 4 s; the respawn delay of 6 s must pass before the next spawn.
+			Assert.True (client.Call<float> ("RespawnIn") > 5f);
+			RunUntil (() => client.Call<bool> ("HasSpawnPoint"), client);
+			Assert.False (client.Call<bool> ("Spawn", 0f));
+			RunUntil (() => client.Call<float> ("RespawnIn") == 0f, client);
+			Assert.True (client.Call<bool> ("Spawn", 0f));
+			RunUntil (() => client.Call<int> ("Health") > 0, client);
+			Assert.Equal (100, client.Call<int> ("Health"));
+		});
 	}
 }
