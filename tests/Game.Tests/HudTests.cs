@@ -13,6 +13,7 @@ using Game;
 using Game.Emojis;
 using Game.TankComponents;
 using Game.UI.HUD;
+using Game.UI.HUD.TankComponents;
 using PlayFab;
 using Social;
 using Social.UI;
@@ -62,7 +63,7 @@ public class HudTests
 			if (t == typeof (Graphic)) t = typeof (Image);
 			else if (t == typeof (TweenVisibleBase)) t = typeof (TweenVisible);
 			bool engine = t.Assembly == typeof (GameObject).Assembly || t.Assembly == typeof (TextMeshProUGUI).Assembly;
-			bool widget = t == typeof (TweenVisible) || t.Namespace == "UI" || t.Namespace == "Game.UI";
+			bool widget = t == typeof (TweenVisible) || t.Namespace == "UI" || t.Namespace != null && t.Namespace.StartsWith ("Game.UI");
 			if (!(t == typeof (GameObject) || t == typeof (RectTransform) || (typeof (Component).IsAssignableFrom (t) && !t.IsAbstract && (engine || widget && depth < 2))))
 				continue;
 			var child = new GameObject (f.Name);
@@ -103,11 +104,12 @@ public class HudTests
 
 	#region HUD
 	static readonly List<GameObject> s_scene = new List<GameObject> ();
+	static RectTransform s_canvas;
 
-	/// <summary>A HUD object of the game scene's canvas: inactive until the scene wakes.</summary>
+	/// <summary>A HUD object on the game scene's canvas: inactive until the scene wakes.</summary>
 	static T Hud<T> (Action<T> set = null) where T : Component
 	{
-		var c = Make (set);
+		var c = Make (set, s_canvas);
 		s_scene.Add (c.gameObject);
 		return c;
 	}
@@ -137,6 +139,23 @@ public class HudTests
 		controller.aimAxis = "aimAxis";
 		controller.fireButtonController = "fireButtonController";
 		Host.RegisterResource ("TankPlayerControllerInput", controller);
+		var ai = Host.NewPrefab ("TankPlayerControllerAI").AddComponent<TankPlayerControllerAI> ();
+		ai.cameraPrefab = camera;
+		Host.RegisterResource ("TankPlayerControllerAI", ai);
+	}
+
+	/// <summary>A second local player (an AI controller holding still) with a tank at position.</summary>
+	static PlayerTank Rival (Vector2 position)
+	{
+		TankPlayer.CreateLocalPlayer ();
+		var player = TankPlayer.GetPlayer (TankPlayer.playerCount - 1);
+		player.CreateTeam ();
+		player.tankSettings = TankSettings.selectedSettings;
+		player.SpawnTank (position, true);
+		Host.Frame ();
+		foreach (var ai in Object.FindObjectsOfType<TankPlayerControllerAI> ())
+			ai.MoveToPoint (position);
+		return PlayerTank.GetTankForReference (player.tank);
 	}
 
 	/// <summary>A host game (server and local player in one process, on this machine): the scene holds
@@ -154,6 +173,8 @@ public class HudTests
 		RegisterController ();
 		s_scene.Clear ();
 		Host.Start ("Game", () => {
+			s_canvas = new GameObject ("Canvas").AddComponent<RectTransform> ();
+			s_canvas.sizeDelta = new Vector2 (800f, 600f);
 			if (populate != null) populate ();
 			new GameObject ("AudioListener").AddComponent<AudioListener> ();
 			new GameObject ("InputManager").AddComponent<InputManager> ().settings.allowedInputs = 6;
@@ -178,22 +199,27 @@ public class HudTests
 
 	static void Seconds (float seconds) { Host.Frames (Mathf.CeilToInt (seconds / Time.deltaTime)); }
 
-	/// <summary>Fingers on the touch screen for the given seconds, then lifted: the move stick pushed along
-	/// move from where it was touched, and the fire button held if fire.</summary>
-	static void Touch (Vector2 move, bool fire, float seconds)
+	/// <summary>Fingers on the touch screen for the given seconds, left held: the move stick pushed along
+	/// move from where it was touched, and the fire button held if fire. Lift takes them off.</summary>
+	static void Hold (Vector2 move, bool fire, float seconds)
 	{
 		var stick = new Vector2 (Screen.width * 0.1f, Screen.height * 0.2f);
 		var button = new Vector2 (Screen.width * 0.75f, Screen.height * 0.25f);
-		int frames = Mathf.CeilToInt (seconds / Time.deltaTime);
-		for (int i = 0; i <= frames; i++)
+		for (int i = 0, frames = Mathf.CeilToInt (seconds / Time.deltaTime); i < frames; i++)
 		{
-			var phase = i == 0 ? TouchPhase.Began : i == frames ? TouchPhase.Ended : TouchPhase.Moved;
+			var phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved;
 			var touches = new List<Touch> ();
 			if (move != Vector2.zero) touches.Add (new Touch { fingerId = 0, phase = phase, position = i == 0 ? stick : stick + move * Screen.dpi });
 			if (fire) touches.Add (new Touch { fingerId = 1, phase = phase, position = button });
 			HostInput.SetTouches (touches.ToArray ());
 			Host.Frame ();
 		}
+	}
+
+	static void Lift ()
+	{
+		HostInput.SetTouches (Input.touches.Select (t => new Touch { fingerId = t.fingerId, phase = TouchPhase.Ended, position = t.position }).ToArray ());
+		Host.Frame ();
 		HostInput.SetTouches ();
 		Host.Frame ();
 	}
@@ -231,7 +257,8 @@ public class HudTests
 		Assert.Same (tank, info.tank);
 		Assert.False (info.info.activeSelf);
 		Assert.Equal ("1 star", level.level.text);
-		Touch (Vector2.right, false, 0.5f);
+		Hold (Vector2.right, false, 0.5f);
+		Lift ();
 		Assert.True (info.info.activeSelf);
 		Assert.Equal (controller.player.name, info.nameText.text);
 		Assert.Equal (1f, info.healthProgressBar.fill.fillAmount);
@@ -262,6 +289,168 @@ public class HudTests
 		Assert.Same (emoji.sprite, info.emojiIcon.sprite);
 		Assert.Empty (Host.exceptions);
 	}
+	static T WeaponHud<T> (params Type[] components) where T : Game.UI.HUD.TankComponents.Weapon
+	{
+		var hud = Prefab<T> ();
+		foreach (var type in components)
+		{
+			var child = Host.NewPrefab (type.Name, hud.transform);
+			child.AddComponent<RectTransform> ();
+			Fill ((Component)child.AddComponent (type), null);
+		}
+		return hud;
+	}
+
+	[Fact]
+	public void AmmoShowsShotsReloadAndHoldTimePerWeaponAndTheAbilityButtonChargesAndUsesTheAbility ()
+	{
+		TankAmmoDisplay ammo = null;
+		Game.UI.HUD.TankComponents.WeaponCollection widgets = null;
+		TankAbilityButton button = null;
+		var controller = Game (() => {
+			// The tank's first level: a three-shot single-fire weapon and a charged one fired on release.
+			var collection = TankSettings.selectedSettings.GetWeaponCollection (0, 0);
+			var avatar = collection.avatarPrefab;
+			avatar.weapons = new[] { avatar.weapons[0], avatar.weapons[0] };
+			var single = ScriptableObject.CreateInstance<Game.TankComponents.Settings.Weapon> ();
+			single.fireType = WeaponFireType.Single;
+			single.shotsPerMagazine = 3;
+			single.reloadTime = 1f;
+			single.shotDelay.curve = new AnimationCurve (new Keyframe (0f, 0.1f));
+			single.hud = WeaponHud<WeaponHoldMagazine> (typeof (WeaponComponentShotsRemaininingIcon), typeof (WeaponComponentReloadIcon));
+			((WeaponHoldMagazine)single.hud).iconCollection.projectileIcon = new Sprite { rect = new Rect (0f, 0f, 10f, 10f) };
+			var charged = ScriptableObject.CreateInstance<Game.TankComponents.Settings.Weapon> ();
+			charged.fireType = WeaponFireType.Release;
+			charged.shotDelay.curve = new AnimationCurve (new Keyframe (0f, 0.1f));
+			charged.releaseSpread.curveType = TankTurretFireCurveType.HoldTime;
+			charged.releaseSpread.curve = new AnimationCurve (new Keyframe (0f, 0f), new Keyframe (1f, 30f));
+			charged.hud = WeaponHud<WeaponHoldInfinite> (typeof (WeaponComponentHoldTime));
+			single.projectilePrefab = charged.projectilePrefab = collection.weapons[0].projectilePrefab;
+			collection.weapons = new[] { single, charged };
+
+			var ability = Host.NewPrefab ("Ability").AddComponent<TankAbility> ();
+			ability.gameObject.AddComponent<TankAbilityPlayerProviderSolo> ();
+			ability.cost = 10;
+			ability.duration = 1f;
+			ability.icon = new Sprite ();
+			TankSettings.selectedSettings.abilityPrefab = ability;
+
+			ammo = Hud<TankAmmoDisplay> (a => a.iconPrefab = Prefab<TankAmmoIcon> ());
+			((RectTransform)ammo.transform).sizeDelta = new Vector2 (200f, 20f);
+			widgets = Hud<Game.UI.HUD.TankComponents.WeaponCollection> ();
+			button = Hud<TankAbilityButton> ();
+		});
+		var tank = controller.tank;
+		Host.Frame ();
+
+		// One ammo column per weapon: a slot per magazine shot, one for the weapon without magazine.
+		var slots = ammo.GetComponentsInChildren<TankAmmoIcon> ();
+		Assert.Equal (new[] { 0, 0, 0, 1 }, slots.Select (i => i.weapon.index));
+		var widget = widgets.weaponArea.GetComponentsInChildren<WeaponHoldMagazine> ().Single ();
+		var hold = widgets.weaponArea.GetComponentsInChildren<WeaponHoldInfinite> ().Single ();
+
+		// Fire held: the single-fire weapon spends one shot, the other charges.
+		Hold (Vector2.zero, true, 0.5f);
+		Assert.Equal (new[] { 1f, 1f, 0f }, slots.Take (3).Select (i => i.activeIcon.fillAmount));
+		Assert.Equal (2f / 3f, widget.GetComponentInChildren<WeaponComponentShotsRemaininingIcon> ().shotsRemainingImage.fillAmount, 3);
+		var holdTime = hold.GetComponentInChildren<WeaponComponentHoldTime> ();
+		Assert.InRange (holdTime.holdTimeIcon.fillAmount, 0.4f, 0.6f);
+
+		// Let go: the charged shot is fired and the magazine reloads.
+		Lift ();
+		Seconds (0.5f);
+		Assert.False (holdTime.gameObject.activeSelf);
+		var reload = widget.GetComponentInChildren<WeaponComponentReloadIcon> ();
+		Assert.True (reload.gameObject.activeSelf);
+		Assert.InRange (slots[2].reloadingIcon.fillAmount, 0.4f, 0.7f);
+		Seconds (1f);
+		Assert.Equal (new[] { 1f, 1f, 1f }, slots.Take (3).Select (i => i.activeIcon.fillAmount));
+		Assert.False (reload.gameObject.activeSelf);
+
+		// The ability button charges with the resources the tank gathers, then uses the ability.
+		Assert.False (button.interactable);
+		Assert.Equal ("0%", button.chargeLevelText.text);
+		tank.GiveResources (5);
+		Host.Frame ();
+		Assert.Equal ("50%", button.chargeLevelText.text);
+		tank.GiveResources (5);
+		Host.Frame ();
+		Assert.True (button.interactable);
+		Assert.Same (tank.abilityIcon, button.abilityIconImage.sprite);
+		button.OnPointerClick (new PointerEventData (EventSystem.current));
+		Host.Frame ();
+		Assert.True (tank.usingAbility);
+		Assert.InRange (button.chargeLevelImage.fillAmount, 0.5f, 1f);
+		Assert.Empty (Host.exceptions);
+	}
+
+	[Fact]
+	public void MessagesShowKillsThenDeathsThenPickupsAndTheOverlayShowsOnLevelUp ()
+	{
+		KillMessage message = null;
+		TankLevelUpOverlay overlay = null;
+		Game.Drops.Chest[] chests = null;
+		var controller = Game (() => {
+			var drop = Host.NewPrefab ("ChestDrop");
+			drop.AddComponent<CircleCollider2D> ();
+			var effect = drop.AddComponent<Game.Drops.InGameDrop> ();
+			effect.animationTime = effect.collectionDelay = effect.hoverDuration = 0.1f;
+			effect.collectionDuration = new FloatRange (0.1f, 0.1f);
+			chests = new[] { "Drops/WoodenChest", "Drops/SilverChest" }.Select (path => Resources.Load<Game.Drops.Chest> (path)).ToArray ();
+			foreach (var chest in chests) chest.inGameDrop = effect;
+
+			message = Hud<KillMessage> (k => {
+				k.destroyedText = Text ("Destroyed");
+				k.destroyedByText = Text ("Destroyed by");
+				k.collectedText = Text ("Collected");
+			});
+			overlay = Hud<TankLevelUpOverlay> (o => {
+				o.starTankString = Text ("{0} star tank");
+				o.stars = Make<TankLevelUpOverlayStars> (t => t.starPrefab = Prefab<RectTransform> (), o.transform);
+				o.stars.gameObject.SetActive (true);
+				o.healthBar = Make<TankLevelUpOverlayHealthBar> (null, o.transform);
+				o.healthBar.background = Make<RectTransform> (null, o.healthBar.transform);
+				o.healthBar.progressBar = Live (Fill (Make<global::UI.ProgressBar> (null, o.healthBar.transform), null));
+			});
+			Fill (overlay.healthBar, null);
+		});
+		var tank = controller.tank;
+		var player = controller.player;
+
+		// Level up: the overlay's camera, title, stars, health bar and upgrade messages show until it ends.
+		tank.GiveResources (tank.resourcesNeededForNextLevel);
+		tank.LevelUp ();
+		Seconds (0.2f);
+		Assert.True (overlay.overlayCamera.gameObject.activeSelf);
+		Assert.Equal ("2 star tank", overlay.titleText.text);
+		Assert.True (overlay.healthIncreaseMessage.visible);
+		Assert.True (overlay.weaponUpgradeMessage.visible);
+		Assert.Equal (2, overlay.stars.GetComponentsInChildren<RectTransform> ().Count (t => t.parent == overlay.stars.transform));
+		Seconds (2f);
+		Assert.Equal (1, tank.level);
+		Assert.False (overlay.overlayCamera.gameObject.activeSelf);
+
+		// A pickup shows; meanwhile another pickup, a kill and the player's death queue up.
+		var rival = Rival (new Vector2 (4f, 0f));
+		var rivalPlayer = rival.player;
+		TankPlayer.GetTankPlayerForReference (rivalPlayer).SetName ("Rival");
+		var shown = new List<string> ();
+		Action watch = () => {
+			var text = message.gameObject.activeSelf ? message.messageText.text + " " + message.nameText.text : null;
+			if (text != null && (shown.Count == 0 || shown.Last () != text)) shown.Add (text);
+		};
+		player.DropChest (chests[0], tank.transform.position);
+		for (int i = 0; i < 60 && shown.Count == 0; i++) { Host.Frame (); watch (); }
+		player.DropChest (chests[1], tank.transform.position);
+		rival.Damage (new TankPlayer.TankPlayerReference (player), 10000);
+		tank.Damage (rivalPlayer, 10000);
+		for (int i = 0; i < 600; i++) { Host.Frame (); watch (); }
+
+		Assert.Equal (new[] { "Collected Wooden Chest", "Destroyed Rival", "Destroyed by Rival", "Collected Silver Chest" }, shown);
+		Assert.False (message.gameObject.activeSelf);
+		Assert.Empty (Host.exceptions);
+	}
+
 	#endregion
 
 	#region Social UI
