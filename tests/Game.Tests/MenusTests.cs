@@ -1,7 +1,7 @@
 // Menus and screens (src/Game/UI outside HUD): each job driven through the screens' own code, their
 // buttons clicked through the engine stand-in, the backend answering from the PlayFab stand-in's
-// state in a fresh file per test. The tests rely on the shipped data: the UIDesigner assets, the
-// Localization asset, the tank "VariantSettings_StandardHeal" of the title catalogue.
+// state in a fresh file per test. The tests rely on the shipped data (the UIDesigner assets, the
+// Localization asset, the store's currency assets) and register the title catalogue's tank (CatalogTank).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,19 +27,34 @@ using Xunit;
 using Object = UnityEngine.Object;
 using TankSettings = Game.TankComponents.Settings.Tank;
 
-public class MenusTests
+public class MenusTests : IDisposable
 {
+	/// <summary>No game callback threw during the test.</summary>
+	public void Dispose () { Assert.Equal ("", string.Join ("\n", Host.exceptions)); }
+
 	#region Scene building (the host's part)
-	/// <summary>Fresh engine, fresh backend state, nobody logged in, the shipped assets read afresh.</summary>
+	/// <summary>Fresh engine, fresh backend state, nobody logged in, the shipped assets read afresh. The game
+	/// statics built from the last test's assets (asset lists, the progression, the updaters' collections) are
+	/// built again.</summary>
 	static List<string> Begin ()
 	{
 		Host.Reset ();
 		PlayFabSettings.StateFilePath = Path.Combine (Path.GetTempPath (), "menus-test-" + Guid.NewGuid ().ToString ("N") + ".json");
-		SocialUser.localUser.Reset ();
 		SetStatic (typeof (GlobalVariableCollection), "_variableCollections", null);
 		SetStatic (typeof (EventListScriptableObject), "_eventLists", null);
 		SetStatic (typeof (TankSettings), "_statics", null);
 		SetStatic (typeof (Drop<Chest>), "_statics", null);
+		SetStatic (typeof (StoreItemCurrencySettings), "_statics", null);
+		CatalogTank ();
+		// The progression is built once per process, from the tanks of the first test: it gets this test's.
+		var progression = SocialUserTankUpgradeProgressCollection.progressionCollection;
+		typeof (SocialUserTankUpgradeProgressCollection).GetProperty ("progressionCollection").SetValue (null,
+			new TankUpgradeProgressCollection { onRefreshed = progression.onRefreshed, onTankUpgraded = progression.onTankUpgraded });
+		SocialUserTankUpgradeProgressCollection.store.tankStoreItems.Clear ();
+		// The UIDesigner updaters start again (on the engine's start hooks) with this test's collections, then
+		// the last test's user logs out.
+		Host.Start ("Boot", null);
+		SocialUser.localUser.Reset ();
 		var loaded = new List<string> ();
 		SceneManager.sceneLoaded += (scene, mode) => loaded.Add (scene.name);
 		return loaded;
@@ -139,15 +154,33 @@ public class MenusTests
 		Click (button);
 	}
 
-	/// <summary>The title catalogue's tank, with the ability prefab a scene would give it.</summary>
-	static TankSettings StandardTank ()
+	/// <summary>The title catalogue's tank ("VariantSettings_StandardHeal", a common tier-0 tank with one upgrade
+	/// per common upgrade cost), as its asset would hold it: one level, its stats and an ability prefab.</summary>
+	static void CatalogTank ()
 	{
-		var tank = TankSettings.sortedTanks["VariantSettings_StandardHeal"];
+		var stats = ScriptableObject.CreateInstance<Game.TankComponents.Settings.Stats> ();
+		stats.stats = new Game.TankComponents.Stats { maxHealth = 100, maxVelocity = 5f };
+		stats.healthBars = stats.speedBars = 3;
+		var level = ScriptableObject.CreateInstance<Game.TankComponents.Settings.Level> ();
+		level.stats = stats;
+		var tank = ScriptableObject.CreateInstance<TankSettings> ();
+		tank.name = "VariantSettings_StandardHeal";
+		tank.displayName = "Standard";
+		tank.description = "Heals its team.";
+		tank.levelProgression = ScriptableObject.CreateInstance<Game.TankComponents.Settings.LevelProgression> ();
+		tank.levelProgression.levels = new[] { level };
+		tank.upgradeProgression = ScriptableObject.CreateInstance<Game.TankComponents.Settings.UpgradeProgression> ();
+		tank.upgradeProgression.upgrades = Enumerable.Range (1, 3).Select (i => {
+			var upgrade = ScriptableObject.CreateInstance<Game.TankComponents.Settings.Upgrade> ();
+			upgrade.description = "Upgrade " + i;
+			return upgrade;
+		}).ToArray ();
 		var ability = typeof (TankSettings).GetField ("abilityPrefab");
-		if (ability.GetValue (tank) as Object == null)
-			ability.SetValue (tank, Host.NewPrefab ("Ability").AddComponent (ability.FieldType));
-		return tank;
+		ability.SetValue (tank, Host.NewPrefab ("Ability").AddComponent (ability.FieldType));
+		Host.RegisterResource ("Tanks/" + tank.name, tank);
 	}
+
+	static TankSettings StandardTank () { return TankSettings.sortedTanks["VariantSettings_StandardHeal"]; }
 
 	/// <summary>A chest of the title data (the shipped asset, else a new one), shown by a chest model that
 	/// opens at once.</summary>
@@ -189,19 +222,6 @@ public class MenusTests
 		}
 		return Live (Make<Menu> ());
 	}
-	/// <summary>The store's currency items (the shipped assets, else new ones).</summary>
-	static void CurrencySettings (params string[] names)
-	{
-		foreach (var name in names)
-			if (!Resources.LoadAll<StoreItemCurrencySettings> ("").Any (c => c.name == name))
-			{
-				var settings = ScriptableObject.CreateInstance<StoreItemCurrencySettings> ();
-				settings.name = settings.displayName = name;
-				Host.RegisterResource ("Store/" + name, settings);
-			}
-		SetStatic (typeof (StoreItemCurrencySettings), "_statics", null);
-	}
-
 	static StoreListItemTankRarityConfiguration[] RarityConfigurations ()
 	{
 		return Enumerable.Range (0, 4).Select (i => new StoreListItemTankRarityConfiguration ()).ToArray ();
@@ -329,13 +349,13 @@ public class MenusTests
 		var popup = Live (Make<SelectedChestPopup> ());
 		var inventory = Live (Make<Game.UI.ChestInventory> (i => {
 			i.selectedChestPopup = popup;
-			i.chests = Enumerable.Range (0, 4).Select (n => Make<Game.UI.ChestInventoryChest> (null, i.transform)).ToArray ();
+			i.chests = Enumerable.Range (0, 4).Select (n => Live (Make<Game.UI.ChestInventoryChest> (null, i.transform))).ToArray ();
 		}));
 		var card = Prefab<ChestOpenTankCard> ();
-		var sequence = Make<ChestOpenSequence> (q => q.gameObject.AddComponent<Animation> ());
+		// The 3-D sequence is a scene object of its own, which hides itself at load.
+		var sequence = Live (Make<ChestOpenSequence> (q => q.gameObject.AddComponent<Animation> ()));
 		var menu = Live (Make<ChestOpenMenu> (m => {
 			m.chestOpenSequence = sequence;
-			sequence.transform.SetParent (m.transform, false);
 			m.commonTankCardPrefab = m.uncommonTankCardPrefab = m.rareTankCardPrefab = m.vipTankCardPrefab = card;
 			m.coinCardPrefab = Prefab<ChestOpenCoinCard> ();
 			m.gemsCardPrefab = Prefab<ChestOpenCoinCard> ();
@@ -394,9 +414,11 @@ public class MenusTests
 	public void StoreOffersAskForConfirmationThenBuyAndMissingCoinsOfferTheStoreTab ()
 	{
 		Begin ();
-		CurrencySettings ("Coins_1000", "Gems_100");
 		var tank = StandardTank ();
-		Host.Start ("Menu", () => { });
+		// Common tank offers: five copies for 150 coins, more than a new player's 100.
+		PlayFabServerAPI.SetTitleData (new PlayFab.ServerModels.SetTitleDataRequest {
+			Key = "TankStore", Value = "{\"Slots\": 3, \"Hours\": 24, \"Prices\": {\"Common\": {\"Currency\": \"CN\", \"Cost\": 150, \"Count\": 5}}}"
+		}, r => { }, e => Assert.Fail (e.ErrorMessage));
 		var tankConfirmation = Live (Make<TankStorePurchaseConfirmation> (c => c.info = Make<StoreItemTankInfo> (i => i.rarityConfigurations = RarityConfigurations (), c.transform)));
 		var currencyConfirmation = Live (Make<CurrencyStorePurchaseConfirmation> ());
 		var notEnough = Live (Make<CurrencyPopup> ());
@@ -408,22 +430,13 @@ public class MenusTests
 		var progression = SocialUserTankUpgradeProgressCollection.progressionCollection;
 		Assert.Equal (100, progression.coins);
 
-		// A tank offer (five copies for 100 coins) asks first, then buys through the progression.
+		// The tank offer asks first; the coins fall short, so the store tab is offered.
 		tankOffer.Refresh (store.tankStoreItems[0], 0);
 		Press (tankOffer.OnClicked);
 		Assert.True (tankConfirmation.tweenVisible.visible);
 		Press (tankConfirmation.OnClicked);
 		Assert.False (tankConfirmation.tweenVisible.visible);
-		Assert.Equal (0, progression.coins);
-		Assert.Equal (5, progression[tank].collectionCount);
-		Assert.True (result.box.visible);
-		Assert.False (store.tankStoreItems[0].available);
-
-		// The next offer costs more coins than are left: the store tab is offered.
-		tankOffer.Refresh (store.tankStoreItems[1], 1);
-		Press (tankOffer.OnClicked);
-		Press (tankConfirmation.OnClicked);
-		Assert.Equal (5, progression[tank].collectionCount);
+		Assert.Equal (0, progression[tank].collectionCount);
 		Assert.True (notEnough.tweenVisible.visible);
 		Assert.Equal ("Not Enough Coins", notEnough.title.text);
 		Press (notEnough.OnYesClicked);
@@ -434,8 +447,16 @@ public class MenusTests
 		Press (coinOffer.OnClicked);
 		Assert.True (currencyConfirmation.tweenVisible.visible);
 		Press (currencyConfirmation.OnClicked);
-		Assert.Equal (1000, progression.coins);
+		Assert.Equal (1100, progression.coins);
 		Assert.Equal (0, progression.gems);
+
+		// Now the tank offer buys through the progression and shows the result.
+		Press (tankOffer.OnClicked);
+		Press (tankConfirmation.OnClicked);
+		Assert.Equal (950, progression.coins);
+		Assert.Equal (5, progression[tank].collectionCount);
+		Assert.True (result.box.visible);
+		Assert.False (store.tankStoreItems[0].available);
 	}
 
 	[Fact]
@@ -533,10 +554,12 @@ public class MenusTests
 			friends = Live (Make<FriendsList> (l => {
 				l.categorySettings = new List<FriendsListFriendCategorySettings> { requests, offline };
 				l.listElementPrefab = Prefab<FriendsListFriendCategory> ().gameObject;
-				l.unfriendPopup = Make<FriendsListUnfriendPopup> (null, l.transform);
+				// FriendsList hides Component.transform behind a property set in its Awake.
+				var transform = ((Component)l).transform;
+				l.unfriendPopup = Make<FriendsListUnfriendPopup> (null, transform);
 				l.rows = 1;
 				var content = new GameObject ("Content").AddComponent<RectTransform> ();
-				content.SetParent (l.transform, false);
+				content.SetParent (transform, false);
 				l.gameObject.AddComponent<ScrollRect> ().content = content;
 			}));
 			leaderboardTab = Live (Make<LeaderboardTabButton> (b => b.tab = Make<MenuTab> ()));
