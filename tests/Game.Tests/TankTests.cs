@@ -276,7 +276,7 @@ public static class TankClientSide
 public class TankTests
 {
 	/// <summary>Runs frames of this (server) engine and of the client until done, for at most frames (1/60 s each).</summary>
-	static void RunUntil (Func<bool> done, TankClient client, int frames = 300)
+	internal static void RunUntil (Func<bool> done, TankClient client, int frames = 300)
 	{
 		for (int i = 0; i < frames && !done (); i++) {
 			Host.Frame ();
@@ -343,7 +343,7 @@ public class TankTests
 
 	/// <summary>A host with its local players, then a client of its own connected; run the test, then tear both down.</summary>
 	/// <summary>With a device name, the client is a backend player with a ticket, else a player of the local host.</summary>
-	static void WithClient (int localPlayers, Action<TankClient> test, string device = null)
+	internal static void WithClient (int localPlayers, Action<TankClient> test, string device = null)
 	{
 		ScriptedController.move = ScriptedController.aim = Vector2.zero;
 		ScriptedController.fire = ScriptedController.ability = ScriptedController.levelUp = false;

@@ -70,6 +70,8 @@ namespace Utilities.Networking
         protected bool _triedDNS;
         protected Peer _clientPeer;
         protected List<Internal.NetworkTransportMessage> _pendingMessages = new List<Internal.NetworkTransportMessage>();
+        protected int _receivedBytes;
+        protected float _receivedBytesSecondEnd;
 
         #endregion
         #region Properties
@@ -173,6 +175,7 @@ namespace Utilities.Networking
                         }
 
                         netEvent.Packet.CopyTo(_readBuffer);
+                        _receivedBytes += netEvent.Packet.Length;
 
                         NetworkTransportConnection connection;
 
@@ -198,6 +201,14 @@ namespace Utilities.Networking
                 }
 
                 _host.Service(0, out netEvent);
+            }
+
+            // The bytes received are counted over each second of play.
+            if (Time.time >= _receivedBytesSecondEnd)
+            {
+                receivedBytesLastSecond = _receivedBytes;
+                _receivedBytes = 0;
+                _receivedBytesSecondEnd = Time.time + 1f;
             }
             
             if (isServer)
