@@ -40,6 +40,7 @@ public class MenusTests : IDisposable
 	{
 		Host.Reset ();
 		PlayFabSettings.StateFilePath = Path.Combine (Path.GetTempPath (), "menus-test-" + Guid.NewGuid ().ToString ("N") + ".json");
+		PlayFabSettings.TitleDataFilePath = Path.Combine (AppContext.BaseDirectory, "PlayFab", "TitleData.json");
 		SetStatic (typeof (GlobalVariableCollection), "_variableCollections", null);
 		SetStatic (typeof (EventListScriptableObject), "_eventLists", null);
 		SetStatic (typeof (TankSettings), "_statics", null);
