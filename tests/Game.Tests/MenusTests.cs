@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using Game;
 using Game.Drops;
+using Game.TankComponents;
 using Game.TankComponents.Progression;
 using Game.UI;
 using PlayFab;
@@ -22,10 +23,12 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using Utilities.Input;
 using Utilities.Networking;
 using Xunit;
 using Object = UnityEngine.Object;
 using TankSettings = Game.TankComponents.Settings.Tank;
+using TankPlayer = Game.TankPlayer;
 
 public class MenusTests : IDisposable
 {
@@ -602,6 +605,140 @@ public class MenusTests : IDisposable
 		Assert.Equal (12, players[0].value.GetInt ("score"));
 		Assert.True (players[1].value.GetBool ("localUser"));
 	}
+	/// <summary>A finger on the touch screen: down at from, moved to to over frames, held there.</summary>
+	static void Finger (Vector2 from, Vector2 to, int frames)
+	{
+		for (int i = 0; i <= frames; i++)
+		{
+			HostInput.SetTouches (new Touch { fingerId = 0, phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved, position = Vector2.Lerp (from, to, (float)i / frames) });
+			Host.Frame ();
+		}
+	}
+
+	[Fact]
+	public void InGameTheSpawnMenuSpawnsWhereTappedTeamsFormMarkersFollowTanksAndJoysticksFollowTheInput ()
+	{
+		TankWorld.Start (NetworkTransportManagerConfiguration.GetLocalHostConfiguration ());
+		// The touch input controller (in place of TankWorld's scripted one), on the shipped input configuration.
+		var input = Host.NewPrefab ("TankPlayerControllerInput").AddComponent<TankPlayerControllerInput> ();
+		input.cameraPrefab = Resources.Load<TankPlayerController> ("TankPlayerControllerInput").cameraPrefab;
+		input.moveJoystick = "moveJoystick";
+		input.aimJoystick = "aimJoystick";
+		Host.RegisterResource ("TankPlayerControllerInput", input);
+		new GameObject ("InputManager").AddComponent<InputManager> ().settings.allowedInputs = 6;
+		// The map of this scene spans (-50, -50) to (50, 50), drawn on a 100 x 100 image: a marker's position is the world's.
+		var mapSettings = ScriptableObject.CreateInstance<MapSettings> ();
+		mapSettings.mapImage = new Texture2D (100, 100);
+		mapSettings.mapArea = new Rect (-50f, -50f, 100f, 100f);
+		Host.RegisterResource ("Map", mapSettings);
+		PlayerPrefs.SetInt (TankSettings.selectedTankSettingsPreference, Array.IndexOf (TankSettings.tanks, TankWorld.tank));
+
+		// The game scene's UI, each part a live object of the canvas (the menus hide themselves at load).
+		var teamList = Live (Make<TeamSelectionList> (l => {
+			l.listElementPrefab = Prefab<TeamSelectionListElement> (e => e.info = Make<TeamInfo> (null, e.transform)).gameObject;
+			var content = new GameObject ("Content").AddComponent<RectTransform> ();
+			content.SetParent (l.transform, false);
+			l.gameObject.AddComponent<ScrollRect> ().content = content;
+		}));
+		var teamMenu = Make<TeamManagementMenu> (t => { t.teamSelectionList = teamList; t.playerTeamInfo = Make<TeamInfo> (null, t.transform); });
+		var spawnMenu = Make<SpawnMenu> (s => {
+			s.teamArea = Live (Make<SpawnMenuTeamArea> (null, s.transform));
+			s.spawnPointSelector = Live (Make<SpawnMenuSpawnPointSelector> (p => p.playerImages = Enumerable.Range (0, 3).Select (i => Live (Make<SpawnMenuSpawnPointSelectorPlayer> (null, p.transform))).ToArray (), s.transform));
+			s.leaderboard = Live (Make<Game.UI.HUD.Leaderboard> (l => l.participantPrefab = Prefab<Game.UI.HUD.LeaderboardParticipant> ()));
+			s.teamMenu = teamMenu;
+			s.coinChestPopup = Make<CoinChestPopup> (null, s.transform);
+		});
+		teamMenu.spawnMenu = spawnMenu;
+		var map = Make<Map> (m => m.controlPointIndicatorPrefab = m.teammateIndicatorPrefab = Prefab<MapIndicator> ());
+		map.mapImage.GetComponent<RectTransform> ().sizeDelta = new Vector2 (100f, 100f);
+		var arrows = Make<TankObjectiveIndicatorManager> (a => { a.objectiveIndicatorPrefab = Prefab<Game.UI.TankObjectiveIndicator> (); a.screenRadius = 0.4f; });
+		var joysticks = Make<JoystickManager> (j => j.aimJoystick = Live (Make<Joystick> (null, j.transform)));
+		var pause = Make<PopupMenu> ();
+		foreach (var c in new Component[] { Make<SplashMenu> (), teamMenu, spawnMenu, map, arrows, joysticks, pause })
+		{
+			c.GetComponent<RectTransform> ().sizeDelta = new Vector2 (Screen.width, Screen.height);
+			Live (c);
+		}
+		Host.Frames (10);
+
+		// The splash gave the player the chosen tank; the spawn menu is up over the spawn point.
+		var controller = TankPlayerController.localPlayerController;
+		Assert.Same (TankWorld.tank, controller.player.tankSettings);
+		Assert.True (spawnMenu.gameObject.activeSelf);
+
+		// A tap beside the spawn point spawns the tank there.
+		var point = (Vector2)controller.player.currentSpectateTarget.transform.position + new Vector2 (3f, 2f);
+		var viewport = controller.cameraFollowCamera.WorldToViewportPoint (point);
+		HostInput.SetMousePosition (new Vector3 (viewport.x * Screen.width, viewport.y * Screen.height));
+		Press (spawnMenu.OnClick);
+		Assert.False (spawnMenu.gameObject.activeSelf);
+		Host.Frames (5);
+		Assert.True (Vector2.Distance (point, controller.tank.transform.position) < 0.1f);
+
+		// The joysticks show with the tank; the move stick follows the finger (screen-sized canvas: local = screen
+		// position less the centre), then rests again.
+		Assert.True (joysticks.gameObject.activeSelf);
+		var rest = joysticks.moveIndicator.localPosition;
+		var centre = new Vector2 (Screen.width, Screen.height) * 0.5f;
+		var finger = new Vector2 (Screen.width * 0.1f, Screen.height * 0.2f);
+		Finger (finger, finger + new Vector2 (10f, 5f), 5);
+		Assert.True (Vector2.Distance (finger + new Vector2 (10f, 5f) - centre, joysticks.moveIndicator.localPosition) < 0.01f);
+		HostInput.SetTouches ();
+		Host.Frames (2);
+		Assert.Equal (rest, joysticks.moveIndicator.localPosition);
+
+		// The pause popup's yes destroys the tank: the spawn menu is back with the respawn countdown, then the message.
+		Press (pause.Show);
+		Press (pause.OnYesClicked);
+		for (int i = 0; i < 600 && !spawnMenu.gameObject.activeSelf; i++)
+			Host.Frame ();
+		Assert.Null (controller.tank);
+		Assert.True (spawnMenu.gameObject.activeSelf);
+		Assert.False (joysticks.gameObject.activeSelf);
+		Host.Frame ();
+		Assert.True (spawnMenu.respawnTimer.gameObject.activeSelf);
+		Assert.False (spawnMenu.respawnMessage.activeSelf);
+		Assert.Equal (Mathf.CeilToInt (controller.player.timeUntilNextRespawn).ToString (), spawnMenu.respawnTimer.text);
+		Host.Frames (3 * 30);
+		Assert.False (spawnMenu.respawnTimer.gameObject.activeSelf);
+		Assert.True (spawnMenu.respawnMessage.activeSelf);
+
+		// A second local player (an AI) has founded a team of its own. The team menu lists both teams, the other one
+		// with a join button; its create button gives the player a team of its own, then the join button joins the AI.
+		TankPlayer.CreateLocalPlayer ();
+		var ai = TankPlayer.GetPlayer (1);
+		Press (teamMenu.Show);
+		Host.Frames (2);
+		Func<TankPlayerTeam.TankPlayerTeamReference, TeamSelectionListElement> row = team => teamList.GetComponentsInChildren<TeamSelectionListElement> ().Single (r => r.item == team);
+		Assert.Equal (2, teamList.GetComponentsInChildren<TeamSelectionListElement> ().Length);
+		Assert.False (row (controller.player.team).joinButton.gameObject.activeSelf);
+		Assert.True (row (ai.team).joinButton.gameObject.activeSelf);
+		Press (teamList.CreateTeam);
+		Host.Frames (2);
+		Assert.True (controller.player.ownsTeam);
+		Assert.Equal (2, teamList.GetComponentsInChildren<TeamSelectionListElement> ().Length);
+		Press (row (ai.team).JoinTeam);
+		Host.Frames (2);
+		Assert.Equal (ai.team, controller.player.team);
+		Press (teamMenu.Hide);
+		Assert.True (spawnMenu.gameObject.activeSelf);
+
+		// The map marks the player's tank and its teammate's (the AI's, far off); the HUD arrow points to the teammate.
+		ai.tankSettings = TankWorld.tank;
+		Assert.True (ai.SpawnTank (new Vector2 (30f, 20f), true));
+		Press (spawnMenu.OnClick);
+		Host.Frames (10);
+		Vector2 own = controller.tank.transform.position, mate = PlayerTank.GetTankForReference (ai.tank).transform.position;
+		Assert.True (Vector2.Distance (own, map.playerIndicator.localPosition) < 0.01f);
+		var markers = map.mapImage.GetComponentsInChildren<MapIndicator> ();
+		Assert.Equal (2, markers.Length);
+		Assert.Contains (markers, m => Vector2.Distance (mate, m.transform.localPosition) < 0.2f && m.controlPointNameText.text == ai.name);
+		var arrow = arrows.GetComponentsInChildren<Game.UI.TankObjectiveIndicator> ().Single ();
+		Assert.Equal (ai.name, arrow.nameText.text);
+		var direction = (mate - own).normalized * 0.4f;
+		Assert.True (Vector2.Distance (new Vector2 (direction.x * Screen.width, direction.y * Screen.height), arrow.transform.localPosition) < 5f);
+	}
+
 	[Fact]
 	public void SettingsTogglesChangeMusicSoundHighFpsAndJoystickDisplay ()
 	{

@@ -136,6 +136,10 @@ namespace Game.UI
 
             Vector2 mousePos = ray.GetPoint(distance);
 
+            // Set before the request, since on a host the tank arrives (OnControllerTankAdded)
+            // inside SpawnTank.
+            _spawnRequested = true;
+
             // The menu hides only when the spawn request is accepted. A later failure reopens it
             // through OnSpawnTankFailed.
             if (_controller.player.SpawnTank(mousePos, false) == true)
@@ -145,8 +149,11 @@ namespace Game.UI
                     spawnedAudioSource.Play();
                 }
 
-                _spawnRequested = true;
                 Hide();
+            }
+            else
+            {
+                _spawnRequested = false;
             }
         }
 
