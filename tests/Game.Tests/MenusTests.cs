@@ -213,16 +213,21 @@ public class MenusTests : IDisposable
 		SetStatic (typeof (Game.Matchmaking.Matchmaker), "_sceneListener", go.AddComponent<Game.Matchmaking.MatchmakerSceneListener> ());
 	}
 
+	/// <summary>An in-game tutorial's group of one message, shown while the conditions hold.</summary>
+	static Game.UI.Tutorial.InGame.TutorialMessageGroup Group (string text, params Game.UI.Tutorial.InGame.TutorialMessageGroupConditions[] conditions)
+	{
+		var message = ScriptableObject.CreateInstance<TutorialMessage> ();
+		message.message = text;
+		return new Game.UI.Tutorial.InGame.TutorialMessageGroup { messages = new[] { message }, conditions = conditions };
+	}
+
 	/// <summary>A menu scene: the menu, the error popup and (if tutorialScene is set) a tutorial not played yet.</summary>
 	static Menu MenuScene (string tutorialScene = null)
 	{
 		Live (Make<ErrorPopup> ());
 		if (tutorialScene != null)
 		{
-			var message = ScriptableObject.CreateInstance<TutorialMessage> ();
-			message.message = "Tap play to learn to drive";
-			var group = new Game.UI.Tutorial.InGame.TutorialMessageGroup { messages = new[] { message }, conditions = new Game.UI.Tutorial.InGame.TutorialMessageGroupConditions[0] };
-			Live (Make<Game.UI.Tutorial.InGame.Tutorial> (t => { t.tutorialScene = tutorialScene; t.messageGroups = new[] { group }; }));
+			Live (Make<Game.UI.Tutorial.InGame.Tutorial> (t => { t.tutorialScene = tutorialScene; t.messageGroups = new[] { Group ("Tap play to learn to drive") }; }));
 		}
 		return Live (Make<Menu> ());
 	}
@@ -737,6 +742,68 @@ public class MenusTests : IDisposable
 		Assert.Equal (ai.name, arrow.nameText.text);
 		var direction = (mate - own).normalized * 0.4f;
 		Assert.True (Vector2.Distance (new Vector2 (direction.x * Screen.width, direction.y * Screen.height), arrow.transform.localPosition) < 5f);
+	}
+
+	/// <summary>A trigger volume of the tutorial scene that advances the tutorial when the player's tank is in it.</summary>
+	static void AdvanceVolume (Vector2 centre, Vector2 size)
+	{
+		var volume = new GameObject ("AdvanceTutorial");
+		volume.transform.position = centre;
+		volume.AddComponent<Rigidbody2D> ().isKinematic = true;
+		var box = volume.AddComponent<BoxCollider2D> ();
+		box.isTrigger = true;
+		box.size = size;
+		volume.AddComponent<TutorialTriggerAdvanceTutorialMessage> ();
+	}
+
+	[Fact]
+	public void TutorialShowsEachGroupWhileItsConditionsHoldAndAdvancesOnItsTriggers ()
+	{
+		TankWorld.Start (NetworkTransportManagerConfiguration.GetLocalHostConfiguration ());
+		ScriptedController.move = ScriptedController.aim = Vector2.zero;
+		ScriptedController.fire = ScriptedController.ability = ScriptedController.levelUp = false;
+		// The input flags are kept for the session: this test's session starts now.
+		typeof (Game.UI.Tutorial.InGame.Tutorial).GetProperty ("playerHasMoved").SetValue (null, false);
+		var tutorial = Live (Make<Game.UI.Tutorial.InGame.Tutorial> (t => {
+			t.tutorialScene = "Map";
+			t.minimumMoveTime = 0.5f;
+			t.messageGroups = new[] {
+				Group ("Tap the map to drop your tank", Game.UI.Tutorial.InGame.TutorialMessageGroupConditions.PlayerDead),
+				Group ("Drag to drive", Game.UI.Tutorial.InGame.TutorialMessageGroupConditions.PlayerAlive, Game.UI.Tutorial.InGame.TutorialMessageGroupConditions.PlayerHasntMoved),
+				Group ("Destroyed: drop again", Game.UI.Tutorial.InGame.TutorialMessageGroupConditions.PlayerDead)
+			};
+		}));
+		// The spawn points are at (0, 0) and (10, 0): the first volume holds the drop points below them, the second
+		// lies further right.
+		AdvanceVolume (new Vector2 (5f, -6f), new Vector2 (14f, 4f));
+		AdvanceVolume (new Vector2 (16f, -6f), new Vector2 (2f, 4f));
+		Host.Frames (5);
+		Assert.True (tutorial.messageBox.activeSelf);
+		Assert.Equal ("Tap the map to drop your tank", tutorial.messageText.text);
+
+		// The tank drops into the first volume: the next group shows, since the player has not moved yet.
+		var controller = TankPlayerController.localPlayerController;
+		controller.player.tankSettings = TankWorld.tank;
+		Assert.True (controller.player.SpawnTank (controller.player.currentSpectateTarget.transform.position + new Vector3 (0f, -6f, 0f)));
+		Host.Frames (5);
+		Assert.True (tutorial.messageBox.activeSelf);
+		Assert.Equal ("Drag to drive", tutorial.messageText.text);
+
+		// Driving right long enough ends that group's condition (its message hides), then the tank reaches the second
+		// volume: the last group is current but hidden while the player is alive, and shows once the tank is gone.
+		ScriptedController.move = Vector2.right;
+		Host.Frames (20);
+		Assert.False (tutorial.messageBox.activeSelf);
+		for (int i = 0; i < 300 && Game.UI.Tutorial.Tutorial.currentInstanceMessage == tutorial.messageGroups[1].messages[0]; i++)
+			Host.Frame ();
+		ScriptedController.move = Vector2.zero;
+		Assert.Same (tutorial.messageGroups[2].messages[0], Game.UI.Tutorial.Tutorial.currentInstanceMessage);
+		Host.Frame ();
+		Assert.False (tutorial.messageBox.activeSelf);
+		controller.SelfDestructTank ();
+		Host.Frames (5);
+		Assert.True (tutorial.messageBox.activeSelf);
+		Assert.Equal ("Destroyed: drop again", tutorial.messageText.text);
 	}
 
 	[Fact]
