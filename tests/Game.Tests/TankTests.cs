@@ -70,7 +70,9 @@ public static class TankWorld
 	{
 		Host.Reset ();
 		ForgetLoadedAssets ();
-		TankPartyServerVars.InitializeServerVars (8, 8, 6f);
+		TankPartyServerVars.InitializeServerVars (new Dictionary<string, string> {
+			{ TankPartyServerVars.maxPlayersKey, "8" }, { TankPartyServerVars.maxTeamsKey, "8" },
+			{ TankPartyServerVars.respawnDelayKey, "6" }, { TankPartyServerVars.scriptPasswordKey, "local-script-password" } });
 		NetworkTransportManager.configuration = configuration;
 
 		var grid = Asset<GridVisibilitySettings> ("GridVisibilitySettings");
@@ -146,6 +148,7 @@ public static class TankWorld
 		playerTank.shieldEffect = Child<TankShield> (playerTank, "Shield");
 		playerTank.shieldEffect.gameObject.AddComponent<MeshRenderer> ().sharedMaterial = new Material (Shader.Find ("Shield"));
 		playerTank.levelUpIndicator = Child<TweenVisible> (playerTank, "LevelUp");
+		playerTank.levelUpParticle = Child<ParticleSystem> (playerTank, "LevelUpParticle");
 		playerTank.resourceDropPrefab = Prefab<ResourceDrop> ("NetworkWorldObjects/ResourceDrop");
 		playerTank.resourceDropPrefab.resourceDropIncrement = 1;
 		playerTank.resourceDropPrefab.dropPrefab = Prefab<ResourceDropItem> (null);
@@ -286,6 +289,9 @@ public static class TankClientSide
 	public static int Health () { return Tank () == null ? -1 : Tank ().health; }
 
 	public static void Press (float moveX, float moveY, bool fire) { ScriptedController.move = new Vector2 (moveX, moveY); ScriptedController.fire = fire; }
+	public static int[] Level () { return new[] { Tank ().resources, Tank ().level, Tank ().health, Stars () }; }
+	public static int AccountStars () { return Game.TankComponents.Progression.SocialUserTankUpgradeProgressCollection.dailyChests.stars; }
+	public static void PressLevelUp (bool press) { ScriptedController.levelUp = press; }
 	public static float RespawnIn () { return Local ().timeUntilNextRespawn; }
 	public static float[] Position (PlayerTank tank) { return tank == null ? null : new[] { tank.transform.position.x, tank.transform.position.y }; }
 	public static float[] TankPosition () { return Position (Tank ()); }
@@ -643,5 +649,36 @@ public class TankTests
 			RunUntil (() => client.Call<int> ("Health") > 0, client);
 			Assert.Equal (100, client.Call<int> ("Health"));
 		});
+	}
+
+	[Fact]
+	public void CollectedResourcesFillTheLevelAndLevellingUpRestoresHealthAndGivesStarsThroughTheBackend ()
+	{
+		WithClient (1, client => {
+			Buy ("climber", "TestTank");
+			SpawnClientTank (client);
+			var tank = TankOf (Player (1));
+
+			tank.GiveResources (4);
+			Assert.Equal (0.4f, tank.normalizedCurrentLevelResources);
+			Assert.False (tank.canLevelUp);
+			tank.GiveResources (100);
+			Assert.Equal (10, tank.resources);
+			Assert.True (tank.canLevelUp);
+			tank.Damage (TankPlayer.TankPlayerReference.nullReference, 130);
+			RunUntil (() => client.Call<int[]> ("Level")[0] == 10, client);
+			Assert.Equal (new[] { 10, 0, 70, 1 }, client.Call<int[]> ("Level"));
+
+			// The owner levels up: the second level's health (150) in full, two stars in the match, one more for
+			// the account.
+			client.Call ("PressLevelUp", true);
+			RunUntil (() => client.Call<int[]> ("Level")[1] == 1 && client.Call<int> ("AccountStars") == 1, client);
+			client.Call ("PressLevelUp", false);
+			Assert.Equal (1, tank.level);
+			Assert.Equal (150, tank.health);
+			Assert.Equal (2, Player (1).stars);
+			Assert.Equal (new[] { 10, 1, 150, 2 }, client.Call<int[]> ("Level"));
+			Assert.Equal (1, client.Call<int> ("AccountStars"));
+		}, "climber");
 	}
 }
