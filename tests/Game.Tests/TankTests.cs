@@ -305,7 +305,7 @@ public static class TankClientSide
 
 public class TankTests
 {
-	/// <summary>Runs frames of this (server) engine and of the client until done, for at most frames (1/60 s each).</summary>
+	/// <summary>Runs frames of this (server) engine and of the client until done, for at most frames (1/30 s each).</summary>
 	internal static void RunUntil (Func<bool> done, TankClient client, int frames = 300)
 	{
 		for (int i = 0; i < frames && !done (); i++) {
@@ -327,8 +327,10 @@ public class TankTests
 		return TankOf (player);
 	}
 
-	static void SpawnClientTank (TankClient client)
+	/// <summary>The client's player buys the test tank, chooses it and drops it at its spawn point.</summary>
+	static void SpawnClientTank (TankClient client, string device)
 	{
+		Buy (device, "TestTank");
 		client.Call ("ChooseTank");
 		RunUntil (() => client.Call<bool> ("HasSettings") && client.Call<bool> ("HasSpawnPoint"), client);
 		Assert.True (client.Call<bool> ("Spawn", 0f));
@@ -340,7 +342,16 @@ public class TankTests
 		Assert.True (Vector2.Distance (expected, new Vector2 (actual[0], actual[1])) < tolerance, expected + " vs " + actual[0] + ", " + actual[1]);
 	}
 
-	const int port = 7795;
+	static int port;
+
+	/// <summary>A port of this machine nobody listens on (other test runs may share the machine).</summary>
+	static int FreePort ()
+	{
+		using (var socket = new System.Net.Sockets.Socket (System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp)) {
+			socket.Bind (new System.Net.IPEndPoint (System.Net.IPAddress.Loopback, 0));
+			return ((System.Net.IPEndPoint)socket.LocalEndPoint).Port;
+		}
+	}
 
 	/// <summary>
 	/// A fresh backend state whose catalog and coin store also hold the test tank and two emojis; the server
@@ -348,6 +359,7 @@ public class TankTests
 	/// </summary>
 	static string StartBackend ()
 	{
+		port = FreePort ();
 		PlayFabSettings.StateFilePath = Path.Combine (Path.GetTempPath (), "tank-test-" + Guid.NewGuid ().ToString ("N") + ".json");
 		var title = JObject.Parse (File.ReadAllText (Path.Combine (AppContext.BaseDirectory, "PlayFab", "TitleData.json")));
 		foreach (var item in new[] { "TestTank", "Smile", "Frown" }) {
@@ -402,7 +414,7 @@ public class TankTests
 		ScriptedController.fire = ScriptedController.ability = ScriptedController.levelUp = false;
 		Host.Reset ();
 		StartBackend ();
-		TankWorld.Start (NetworkTransportManagerConfiguration.GetLocalHostConfiguration ());
+		TankWorld.Start (NetworkTransportManagerConfiguration.GetHostConfiguration (port));
 		Host.Frames (2);
 		try {
 			test ();
@@ -418,7 +430,11 @@ public class TankTests
 		return UnityEngine.Object.FindObjectsOfType<Projectile> ().Select (p => Mathf.Round (Mathf.Atan2 (p.direction.y, p.direction.x) * Mathf.Rad2Deg)).OrderBy (a => a).ToList ();
 	}
 
-	/// <summary>With a device name, the client is a backend player with a ticket, else a player of the local host.</summary>
+	/// <summary>
+	/// A host with its local players, then a client of its own connected; run the test, then tear both down. With a
+	/// device name the client is a backend player of that device with a ticket, on a free port; else a player of the
+	/// local host (port 7777).
+	/// </summary>
 	internal static void WithClient (int localPlayers, Action<TankClient> test, string device = null)
 	{
 		ScriptedController.move = ScriptedController.aim = Vector2.zero;
@@ -481,7 +497,7 @@ public class TankTests
 			Assert.True (remote.team.isNullReference);
 			Assert.Equal (-1, client.Call<int> ("LocalTeam"));
 			Assert.Equal (2, Player (0).team.playerCount);
-		});
+		}, "joiner");
 	}
 
 	[Fact]
@@ -523,7 +539,7 @@ public class TankTests
 	{
 		WithClient (1, client => {
 			var hostTank = SpawnHostTank (Player (0));
-			SpawnClientTank (client);
+			SpawnClientTank (client, "driver");
 			var remoteTank = TankOf (Player (1));
 			var start = client.Call<float[]> ("TankPosition");
 			var serverStart = remoteTank.transform.position;
@@ -552,7 +568,7 @@ public class TankTests
 			RunUntil (() => false, client, 60);
 			Assert.True (hostTank.transform.position.y > hostStart.y + 1f);
 			Near (hostTank.transform.position, client.Call<float[]> ("OtherTankPosition"));
-		});
+		}, "driver");
 	}
 
 	[Fact]
@@ -612,7 +628,7 @@ public class TankTests
 		WithClient (1, client => {
 			var killer = Player (0);
 			SpawnHostTank (killer);
-			SpawnClientTank (client);
+			SpawnClientTank (client, "victim");
 			var victim = TankOf (Player (1));
 			var by = new TankPlayer.TankPlayerReference (killer);
 			int destroyedEvents = 0;
@@ -648,15 +664,14 @@ public class TankTests
 			Assert.True (client.Call<bool> ("Spawn", 0f));
 			RunUntil (() => client.Call<int> ("Health") > 0, client);
 			Assert.Equal (100, client.Call<int> ("Health"));
-		});
+		}, "victim");
 	}
 
 	[Fact]
 	public void CollectedResourcesFillTheLevelAndLevellingUpRestoresHealthAndGivesStarsThroughTheBackend ()
 	{
 		WithClient (1, client => {
-			Buy ("climber", "TestTank");
-			SpawnClientTank (client);
+			SpawnClientTank (client, "climber");
 			var tank = TankOf (Player (1));
 
 			tank.GiveResources (4);
