@@ -27,6 +27,7 @@ public static class TankWorld
 {
 	public static TankSettings tank;
 	public static S.Weapon weapon;
+	public static TankBuff adder, doubler, boost;
 
 	static T Asset<T> (string path) where T : ScriptableObject
 	{
@@ -84,6 +85,25 @@ public static class TankWorld
 		Asset<Game.Emojis.EmojiSettings> ("Emojis/Frown");
 		Asset<Game.Emojis.EmojiSettings> ("Emojis/Smile");
 
+		// Buffs on the speed: add 1 (first), double (after it, stacks, lasts 1 s); the ability's boost adds 10 (last).
+		adder = Asset<TankBuff> ("Buffs/Adder");
+		adder.maxVelocity = new TankValueBuffFloat { type = TankValueBuffType.Add, buffValue = 1f };
+		doubler = Asset<TankBuff> ("Buffs/Doubler");
+		doubler.maxVelocity = new TankValueBuffFloat { type = TankValueBuffType.Multiply, buffValue = 2f };
+		doubler.order = 1;
+		doubler.stack = true;
+		doubler.duration = 1f;
+		boost = Asset<TankBuff> ("Buffs/Boost");
+		boost.maxVelocity = new TankValueBuffFloat { type = TankValueBuffType.Add, buffValue = 10f };
+		boost.order = 2;
+		var ability = Prefab<TankAbility> ("Abilities/Boost");
+		ability.cost = 5;
+		ability.duration = 1f;
+		ability.gameObject.AddComponent<TankAbilityPlayerProviderSolo> ();
+		var boostNode = ability.gameObject.AddComponent<TankAbilityNodeBuffOverTime> ();
+		boostNode.buff = boost;
+		boostNode.playerType = TankAbilityBuffPlayerType.Teammates;
+
 		// The tank: two levels (10 resources to level up), one weapon on one muzzle.
 		var avatar = Prefab<Game.TankComponents.Avatar.Tank> ("Avatars/TestAvatar");
 		var movement = avatar.gameObject.AddComponent<TankMovementWalker> ();
@@ -131,6 +151,7 @@ public static class TankWorld
 
 		tank = Asset<TankSettings> ("Tanks/TestTank");
 		tank.levelProgression = progression;
+		tank.abilityPrefab = ability;
 		tank.tankSkin = new Material (Shader.Find ("Tank"));
 		tank.upgradeProgression = Asset<S.UpgradeProgression> ("Progressions/TestUpgrades");
 		tank.upgradeProgression.upgrades = new S.Upgrade[0];
@@ -695,5 +716,44 @@ public class TankTests
 			Assert.Equal (new[] { 10, 1, 150, 2 }, client.Call<int[]> ("Level"));
 			Assert.Equal (1, client.Call<int> ("AccountStars"));
 		}, "climber");
+	}
+
+	[Fact]
+	public void BuffsApplyInTheirOrderStackAndExpireAndAChargedAbilityRunsItsNodes ()
+	{
+		WithHost (() => {
+			var tank = SpawnHostTank (Player (0));
+			Assert.Equal (5f, tank.stats.maxVelocity);
+
+			// A buff takes effect 0.15 s after it is given; the adder (order 0) comes before the doubler (order 1)
+			// whichever came first, and a second doubler stacks.
+			tank.AddBuff (TankWorld.doubler);
+			Host.Frames (6);
+			Assert.Equal (10f, tank.stats.maxVelocity);
+			tank.AddBuff (TankWorld.adder);
+			Host.Frames (6);
+			Assert.Equal (12f, tank.stats.maxVelocity);
+			tank.AddBuff (TankWorld.doubler);
+			Host.Frames (6);
+			Assert.Equal (24f, tank.stats.maxVelocity);
+
+			// The doublers last 1 s.
+			Host.Frames (30);
+			Assert.Equal (6f, tank.stats.maxVelocity);
+
+			// Resources charge the ability (cost 5); used, its node gives the boost for its second.
+			Assert.False (tank.canUseAbility);
+			tank.GiveResources (5);
+			Assert.True (tank.canUseAbility);
+			ScriptedController.ability = true;
+			Host.Frames (2);
+			ScriptedController.ability = false;
+			Assert.True (tank.usingAbility);
+			Host.Frames (6);
+			Assert.Equal (16f, tank.stats.maxVelocity);
+			Host.Frames (30);
+			Assert.False (tank.usingAbility);
+			Assert.Equal (6f, tank.stats.maxVelocity);
+		});
 	}
 }
