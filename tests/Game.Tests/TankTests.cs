@@ -313,6 +313,8 @@ public static class TankClientSide
 	public static int[] Level () { return new[] { Tank ().resources, Tank ().level, Tank ().health, Stars () }; }
 	public static int AccountStars () { return Game.TankComponents.Progression.SocialUserTankUpgradeProgressCollection.dailyChests.stars; }
 	public static void PressLevelUp (bool press) { ScriptedController.levelUp = press; }
+	public static void UseEmoji (string name) { Local ().UseEmoji (Game.Emojis.EmojiSettings.emojis.First (e => e.name == name)); }
+	public static string Emoji () { return Tank ().currentEmoji != null ? Tank ().currentEmoji.name : null; }
 	public static float RespawnIn () { return Local ().timeUntilNextRespawn; }
 	public static float[] Position (PlayerTank tank) { return tank == null ? null : new[] { tank.transform.position.x, tank.transform.position.y }; }
 	public static float[] TankPosition () { return Position (Tank ()); }
@@ -326,7 +328,7 @@ public static class TankClientSide
 
 public class TankTests
 {
-	/// <summary>Runs frames of this (server) engine and of the client until done, for at most frames (1/30 s each).</summary>
+	/// <summary>Runs frames of this (server) engine (1/30 s each) and of the client (1/60 s) until done, for at most frames.</summary>
 	internal static void RunUntil (Func<bool> done, TankClient client, int frames = 300)
 	{
 		for (int i = 0; i < frames && !done (); i++) {
@@ -755,5 +757,30 @@ public class TankTests
 			Assert.False (tank.usingAbility);
 			Assert.Equal (6f, tank.stats.maxVelocity);
 		});
+	}
+
+	[Fact]
+	public void AnOwnedEmojiReachesEveryoneForItsDurationAndAnUnownedOneIsRefused ()
+	{
+		WithClient (1, client => {
+			Buy ("smiler", "Smile");
+			SpawnClientTank (client, "smiler");
+			var tank = TankOf (Player (1));
+
+			client.Call ("UseEmoji", "Frown");
+			RunUntil (() => false, client, 10);
+			Assert.Null (tank.currentEmoji);
+			Assert.Null (client.Call ("Emoji"));
+
+			client.Call ("UseEmoji", "Smile");
+			RunUntil (() => client.Call ("Emoji") != null, client);
+			Assert.Equal ("Smile", tank.currentEmoji.name);
+			Assert.Equal ("Smile", client.Call ("Emoji"));
+
+			// Shown for the tank's emoji duration (1 s; the client runs 60 frames a second, the server 30).
+			RunUntil (() => client.Call ("Emoji") == null, client, 70);
+			Assert.Null (client.Call ("Emoji"));
+			Assert.Null (tank.currentEmoji);
+		}, "smiler");
 	}
 }
