@@ -28,6 +28,8 @@ public static class TankWorld
 	public static TankSettings tank;
 	public static S.Weapon weapon;
 	public static TankBuff adder, doubler, boost;
+	/// <summary>NPC tanks the map's spawner keeps (set before Start).</summary>
+	public static int npcs;
 
 	static T Asset<T> (string path) where T : ScriptableObject
 	{
@@ -160,23 +162,32 @@ public static class TankWorld
 		typeof (Game.TankComponents.Progression.SocialUserTankUpgradeProgressCollection).GetProperty ("progressionCollection")
 			.SetValue (null, new Game.TankComponents.Progression.TankUpgradeProgressCollection ());
 
-		// The player tank prefab.
-		var playerTank = Prefab<PlayerTank> ("NetworkWorldObjects/PlayerTank");
-		playerTank.gameObject.AddComponent<TankMovementCollision> ().radius = 1f;
-		playerTank.localCollider = Collider (playerTank, "LocalCollider", 9);
-		playerTank.remoteCollider = Collider (playerTank, "RemoteCollider", 8);
-		playerTank.deathEffectPrefab = Prefab<TankDeathEffect> (null);
-		playerTank.shieldEffect = Child<TankShield> (playerTank, "Shield");
-		playerTank.shieldEffect.gameObject.AddComponent<MeshRenderer> ().sharedMaterial = new Material (Shader.Find ("Shield"));
+		// The player tank prefab, and an NPC tank with the same weapon that looks for targets within 6 and keeps 3 away.
+		var deathEffect = Prefab<TankDeathEffect> (null);
+		var resourceDrop = Prefab<ResourceDrop> ("NetworkWorldObjects/ResourceDrop");
+		resourceDrop.resourceDropIncrement = 1;
+		resourceDrop.dropPrefab = Prefab<ResourceDropItem> (null);
+		resourceDrop.dropPrefab.gameObject.AddComponent<CircleCollider2D> ().isTrigger = true;
+		var playerTank = TankPrefab<PlayerTank> ("NetworkWorldObjects/PlayerTank", deathEffect, resourceDrop, 9, 8);
 		playerTank.levelUpIndicator = Child<TweenVisible> (playerTank, "LevelUp");
 		playerTank.levelUpParticle = Child<ParticleSystem> (playerTank, "LevelUpParticle");
-		playerTank.resourceDropPrefab = Prefab<ResourceDrop> ("NetworkWorldObjects/ResourceDrop");
-		playerTank.resourceDropPrefab.resourceDropIncrement = 1;
-		playerTank.resourceDropPrefab.dropPrefab = Prefab<ResourceDropItem> (null);
-		playerTank.resourceDropPrefab.dropPrefab.gameObject.AddComponent<CircleCollider2D> ().isTrigger = true;
 		playerTank.objectiveIndicatorPrefab = Prefab<TankObjectiveIndicator> ("NetworkWorldObjects/TankObjectiveIndicator");
 		playerTank.emojiDuration = 1f;
 		playerTank.levelUpDuration = 0.5f;
+		var npcTank = TankPrefab<NPCTank> ("NetworkWorldObjects/NPCTank", deathEffect, resourceDrop, 26, 25);
+		npcTank.triggerCollider = npcTank.gameObject.AddComponent<CircleCollider2D> ();
+		npcTank.triggerCollider.isTrigger = true;
+		npcTank.gameObject.AddComponent<Rigidbody2D> ().isKinematic = true;
+		var npc = Asset<S.NPCTank> ("NPCTanks/TestNPC");
+		npc.weaponCollection = collection;
+		npc.stats = levels[0].stats;
+		npc.tankSkin = tank.tankSkin;
+		npc.targetDetectionRadius = 6f;
+		npc.targetDisengageDistance = 12f;
+		npc.desiredTargetDistance = 3f;
+		npc.desiredTargetOffsetRadius = new FloatRange (0f, 0f);
+		npc.idleMovementInterval = new FloatRange (0.1f, 0.2f);
+		npc.projectileVelocity = 10f;
 
 		// The local players' controllers: a scripted one stands in for the touch input device; the camera rig
 		// follows, shakes and tells camera listeners before it renders.
@@ -192,12 +203,25 @@ public static class TankWorld
 		Prefab<ScriptedController> ("TankPlayerControllerInput").cameraPrefab = camera;
 		var ai = Prefab<TankPlayerControllerAI> ("TankPlayerControllerAI");
 		ai.cameraPrefab = camera;
+		ai.minPointDistance = 0.5f;
+		ai.minPlayerDistance = 3f;
+		ai.projectileSpeed = 10f;
 
 		Host.Start ("Map", () => {
 			new GameObject ("AudioListener").AddComponent<AudioListener> ();
 			new GameObject ("TankGameInitializer").AddComponent<TankGameInitializer> ();
 			for (int i = 0; i < 2; i++)
 				new GameObject ("SpawnPoint" + i).AddComponent<SpawnPoint> ().transform.position = new Vector3 (10f * i, 0f, 0f);
+			// NPC tanks roam a square of 4 about (0, 15), within one of 30.
+			var area = new GameObject ("NPCTankArea").AddComponent<NPCTankArea> ();
+			area.transform.position = new Vector3 (0f, 15f, 0f);
+			area.idleRect = new Rect (-2f, -2f, 4f, 4f);
+			area.maxRect = new Rect (-15f, -15f, 30f, 30f);
+			var spawner = new GameObject ("NPCTankSpawner").AddComponent<NPCTankSpawner> ();
+			spawner.tankArea = area;
+			spawner.tankPrefab = npcTank;
+			spawner.tankSettings = new[] { npc };
+			spawner.targetTankCount = npcs;
 			var world = new GameObject ("NetworkWorld");
 			world.SetActive (false);
 			world.AddComponent<NetworkWorldCenterProviderGrid> ().settings = grid;
@@ -206,12 +230,28 @@ public static class TankWorld
 		});
 	}
 
-	static CircleCollider2D Collider (PlayerTank tank, string name, int layer)
+	/// <summary>What a player tank and an NPC tank share: movement, colliders on their layers, shield and effects.</summary>
+	static T TankPrefab<T> (string path, TankDeathEffect deathEffect, ResourceDrop resourceDrop, int localLayer, int remoteLayer) where T : Game.TankComponents.Tank
+	{
+		var tank = Prefab<T> (path);
+		tank.gameObject.AddComponent<TankMovementCollision> ().radius = 1f;
+		tank.localCollider = Collider (tank, "LocalCollider", localLayer);
+		tank.remoteCollider = Collider (tank, "RemoteCollider", remoteLayer);
+		tank.deathEffectPrefab = deathEffect;
+		tank.resourceDropPrefab = resourceDrop;
+		tank.shieldEffect = Child<TankShield> (tank, "Shield");
+		tank.shieldEffect.gameObject.AddComponent<MeshRenderer> ().sharedMaterial = new Material (Shader.Find ("Shield"));
+		return tank;
+	}
+
+	static CircleCollider2D Collider (Game.TankComponents.Tank tank, string name, int layer)
 	{
 		var collider = Child<CircleCollider2D> (tank, name);
 		collider.gameObject.layer = layer;
 		collider.radius = 1f;
-		collider.gameObject.AddComponent<TankDamageReceiverCollision> ().damageReceiver = tank;
+		var receiver = collider.gameObject.AddComponent<TankDamageReceiverCollision> ();
+		receiver.damageReceiver = tank;
+		receiver.isNPC = layer > 20;
 		return collider;
 	}
 }
@@ -430,9 +470,10 @@ public class TankTests
 	}
 
 	/// <summary>A host with its local players, then a client of its own connected; run the test, then tear both down.</summary>
-	/// <summary>A host with its local player and no client.</summary>
-	static void WithHost (Action test)
+	/// <summary>A host with its local player and no client (and the NPC tanks of its map).</summary>
+	static void WithHost (Action test, int npcs = 0)
 	{
+		TankWorld.npcs = npcs;
 		ScriptedController.move = ScriptedController.aim = Vector2.zero;
 		ScriptedController.fire = ScriptedController.ability = ScriptedController.levelUp = false;
 		Host.Reset ();
@@ -443,6 +484,7 @@ public class TankTests
 			test ();
 			Assert.Empty (Host.exceptions);
 		} finally {
+			TankWorld.npcs = 0;
 			Host.Reset ();
 		}
 	}
@@ -782,5 +824,55 @@ public class TankTests
 			Assert.Null (client.Call ("Emoji"));
 			Assert.Null (tank.currentEmoji);
 		}, "smiler");
+	}
+
+	static int ProjectilesOf (TankPlayer player)
+	{
+		return UnityEngine.Object.FindObjectsOfType<Projectile> ().Count (p => p.player == new TankPlayer.TankPlayerReference (player));
+	}
+
+	[Fact]
+	public void AnNPCTankWandersAndChasesAndFiresAtAPlayerTankInRangeAndAnAIControllerMovesAndAttacksPerItsMode ()
+	{
+		WithHost (() => {
+			// The spawner waits five frames, then an NPC tank roams its square about (0, 15), firing at nobody.
+			Host.Frames (6);
+			var npc = UnityEngine.Object.FindObjectsOfType<NPCTank> ().Single ();
+			var visited = new HashSet<Vector2> ();
+			for (int i = 0; i < 90; i++) {
+				Host.Frame ();
+				visited.Add (npc.transform.position);
+				Assert.True (Mathf.Abs (npc.transform.position.x) <= 2.01f && Mathf.Abs (npc.transform.position.y - 15f) <= 2.01f);
+			}
+			Assert.True (visited.Count > 10);
+			Assert.Empty (UnityEngine.Object.FindObjectsOfType<Projectile> ());
+
+			// A player tank drives up within 6 of it: it closes to 3 and fires.
+			var tank = SpawnHostTank (Player (0));
+			ScriptedController.move = Vector2.up;
+			for (int i = 0; i < 150 && Vector2.Distance (tank.transform.position, npc.transform.position) > 5f; i++)
+				Host.Frame ();
+			ScriptedController.move = Vector2.zero;
+			Host.Frames (60);
+			Assert.InRange (Vector2.Distance (tank.transform.position, npc.transform.position), 2.5f, 3.5f);
+			Assert.NotEmpty (UnityEngine.Object.FindObjectsOfType<Projectile> ());
+
+			// A second local player's tank is driven by an AI controller: to a point, then at the first player.
+			TankPlayer.CreateLocalPlayer ();
+			Host.Frame ();
+			var aiTank = SpawnHostTank (Player (1), -8f);
+			var ai = UnityEngine.Object.FindObjectsOfType<TankPlayerControllerAI> ().Single ();
+			var point = (Vector2)aiTank.transform.position + new Vector2 (-6f, 0f);
+			ai.MoveToPoint (point);
+			Host.Frames (3);
+			int fired = ProjectilesOf (Player (1));
+			Host.Frames (60);
+			Assert.InRange (Vector2.Distance (aiTank.transform.position, point), 0f, 1f);
+			Assert.Equal (fired, ProjectilesOf (Player (1)));
+			ai.AttackPlayer (Player (0));
+			Host.Frames (90);
+			Assert.InRange (Vector2.Distance (aiTank.transform.position, tank.transform.position), 2f, 4f);
+			Assert.True (ProjectilesOf (Player (1)) > fired);
+		}, 1);
 	}
 }
