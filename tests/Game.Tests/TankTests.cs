@@ -14,12 +14,14 @@ using Game.TankPlayerTeamComponents;
 using Newtonsoft.Json.Linq;
 using PlayFab;
 using PlayFab.ClientModels;
+using Social;
 using StandIn;
 using UnityEngine;
 using Utilities;
 using Utilities.Networking;
 using Xunit;
 using TankSettings = Game.TankComponents.Settings.Tank;
+using P = Game.TankComponents.Progression.SocialUserTankUpgradeProgressCollection;
 using S = Game.TankComponents.Settings;
 
 /// <summary>The scene and prefabs of a small map, built the same on every peer (asset order is protocol).</summary>
@@ -66,17 +68,26 @@ public static class TankWorld
 		typeof (S.NPCTank).GetField ("_statics", statics).SetValue (null, null);
 		typeof (Game.Emojis.EmojiSettings).GetField ("_emojis", statics).SetValue (null, null);
 		typeof (UIDesigner.GlobalVariableCollection).GetField ("_variableCollections", statics).SetValue (null, null);
+		typeof (Game.Drops.Drop<Game.Drops.Chest>).GetField ("_statics", statics).SetValue (null, null);
+		typeof (Game.Drops.Drop<Game.Drops.Engram>).GetField ("_statics", statics).SetValue (null, null);
 	}
 
 	/// <summary>Resets the engine, registers the assets and loads the map scene with the network world.</summary>
 	public static void Start (NetworkTransportManagerConfiguration configuration)
 	{
 		Host.Reset ();
+		NetworkTransportManager.configuration = configuration;
+		var grid = RegisterAssets ();
+		StartMap (grid);
+	}
+
+	/// <summary>The map's assets and prefabs (and the server's variables).</summary>
+	public static GridVisibilitySettings RegisterAssets ()
+	{
 		ForgetLoadedAssets ();
 		TankPartyServerVars.InitializeServerVars (new Dictionary<string, string> {
 			{ TankPartyServerVars.maxPlayersKey, "8" }, { TankPartyServerVars.maxTeamsKey, "8" },
 			{ TankPartyServerVars.respawnDelayKey, "6" }, { TankPartyServerVars.scriptPasswordKey, "local-script-password" } });
-		NetworkTransportManager.configuration = configuration;
 
 		var grid = Asset<GridVisibilitySettings> ("GridVisibilitySettings");
 		grid.gridSpaceSize = 50f;
@@ -84,6 +95,9 @@ public static class TankWorld
 		Asset<TankPlayerTeamSettings> ("TeamSettings/Team0").teamName = "Red";
 		Asset<TankPlayerTeamSettings> ("TeamSettings/Team1").teamName = "Blue";
 
+		foreach (var chest in new[] { "TutorialChest", "WoodenChest", "SilverChest", "FreeChest", "StarChest", "VIPChest", "CoinChest" })
+			Asset<Game.Drops.Chest> ("Chests/" + chest).ignoreTier = chest == "TutorialChest";
+		Asset<Game.Drops.Engram> ("Engrams/Engram");
 		Asset<Game.Emojis.EmojiSettings> ("Emojis/Frown");
 		Asset<Game.Emojis.EmojiSettings> ("Emojis/Smile");
 
@@ -207,6 +221,15 @@ public static class TankWorld
 		ai.minPlayerDistance = 3f;
 		ai.projectileSpeed = 10f;
 
+		return grid;
+	}
+
+	/// <summary>The map scene: an audio listener, the game's initializer, two spawn points, an NPC tank area and
+	/// spawner, and the network world.</summary>
+	static void StartMap (GridVisibilitySettings grid)
+	{
+		var npcTank = Resources.Load<NPCTank> ("NetworkWorldObjects/NPCTank");
+		var npc = Resources.Load<S.NPCTank> ("NPCTanks/TestNPC");
 		Host.Start ("Map", () => {
 			new GameObject ("AudioListener").AddComponent<AudioListener> ();
 			new GameObject ("TankGameInitializer").AddComponent<TankGameInitializer> ();
@@ -361,6 +384,132 @@ public static class TankClientSide
 	public static float[] OtherTankPosition () { return Position (UnityEngine.Object.FindObjectsOfType<PlayerTank> ().FirstOrDefault (t => !t.localOwner)); }
 
 	public static void ViewTeams () { Local ().StartViewingTeamsList (); }
+
+	/// <summary>
+	/// The menus' part of progression, in a client of its own (the collection is built once per process): the local
+	/// user of this device logs in; then what the menus' buttons call, checked against what the backend answered.
+	/// </summary>
+	public static void Progression (string backendState, string titleData, string device)
+	{
+		Host.Reset ();
+		PlayFabSettings.StateFilePath = backendState;
+		PlayFabSettings.TitleDataFilePath = titleData;
+		var empty = Directory.CreateDirectory (Path.Combine (Path.GetTempPath (), "tank-test-no-resources")).FullName;
+		Environment.SetEnvironmentVariable ("UNITY_RESOURCES", empty);
+		try {
+			TankWorld.RegisterAssets ();
+			Resources.LoadAll<ScriptableObject> ("");
+		} finally {
+			Environment.SetEnvironmentVariable ("UNITY_RESOURCES", null);
+		}
+		foreach (var currency in new[] { "Coins_1000", "Gems_100" }) {
+			var settings = ScriptableObject.CreateInstance<Game.TankComponents.Progression.StoreItemCurrencySettings> ();
+			settings.name = currency;
+			Host.RegisterResource ("Store/" + currency, settings);
+		}
+		// Real money: the billing service starts (a test's call), but pays for nothing.
+		StandIn.Billing.SucceedNextInitialize ();
+		PlayerPrefs.SetString ("BackendDeviceId", device);
+		SocialUser.localUser.DeviceLogIn ();
+		Assert.True (SocialUser.localUser.loggedIn);
+		string userId = SocialUser.localUser.playerId;
+
+		var collection = P.progressionCollection;
+		var progress = collection[TankWorld.tank];
+		Func<int> coins = () => collection.coins, gems = () => collection.gems, copies = () => progress.collectionCount;
+		Host.Frames (2);
+
+		// Upgrade: three copies bought (all spare before the first upgrade), which costs 20 coins and two copies.
+		for (int i = 0; i < 3; i++)
+			PlayFabClientAPI.PurchaseItem (new PurchaseItemRequest { ItemId = "TestTank", StoreId = "ItemStore", VirtualCurrency = "CN", Price = 10 }, r => { }, e => Assert.Fail (e.ErrorMessage));
+		SocialUser.localUser.RefreshInventory ();
+		int coinsBefore = coins (), copiesBefore;
+		Assert.Equal (new[] { 0, 3 }, new[] { progress.upgradeLevel, copies () });
+		bool upgraded = false;
+		Assert.True (P.UpgradeTank (progress, ok => upgraded = ok));
+		Assert.True (upgraded);
+		Assert.Equal (1, progress.upgradeLevel);
+		// Two of the three copies are spent and one is the tank itself now, so none is spare.
+		Assert.Equal (new[] { coinsBefore - 20, 0 }, new[] { coins (), copies () });
+
+		// Slot chests: the tutorial chest is open at once; a dropped wooden chest unlocks in 15 minutes, or opens
+		// now for 2 gems.
+		var opened = new List<string> ();
+		P.chestInventory.onOpenChest += (chest, contents) => opened.Add (chest.name);
+		P.GiveTutorialChest (null);
+		Assert.Equal (Game.Drops.ChestInventoryChestState.Unlocked, P.chestInventory.GetChest (0).state);
+		coinsBefore = coins ();
+		P.OpenChest (0, false);
+		Assert.True (coins () > coinsBefore);
+		BackendPlatform.Server.BackendServerAPI.GivePlayerChest (userId, TankPartyServerVars.vars.scriptPassword, r => {
+			Assert.False (r.error);
+			P.chestInventory.RefreshChests (r.chestSlotsJson);
+		});
+		int slot = Enumerable.Range (0, 4).First (i => P.chestInventory.GetChest (i).chest != null);
+		Assert.Equal (Game.Drops.ChestInventoryChestState.Locked, P.chestInventory.GetChest (slot).state);
+		P.UnlockChest (slot);
+		Assert.Equal (Game.Drops.ChestInventoryChestState.Unlocking, P.chestInventory.GetChest (slot).state);
+		P.OpenChest (slot, false);
+		Assert.NotNull (P.chestInventory.GetChest (slot).chest);
+		int gemsBefore = gems ();
+		P.OpenChest (slot, true);
+		Assert.Null (P.chestInventory.GetChest (slot).chest);
+		Assert.Equal (gemsBefore - 2, gems ());
+		Assert.Equal (new[] { "TutorialChest", "WoodenChest" }, opened);
+
+		// Daily chests: free; star (10 stars earned in matches); VIP refused to a non-member; coin.
+		opened.Clear ();
+		int failed = 0;
+		P.dailyChests.onOpenChest += (chest, contents) => opened.Add (chest.name);
+		P.dailyChests.onOpenChestFailed += () => failed++;
+		P.OpenFreeChest ();
+		Assert.True (P.dailyChests.freeChests.Count (c => c.available) == 1);
+		int stars = 0;
+		for (int i = 0; i < 10; i++)
+			BackendPlatform.Server.BackendServerAPI.GivePlayerStars (userId, TankPartyServerVars.vars.scriptPassword, 1, r => stars = r.stars);
+		P.OnStarGiven (stars);
+		Assert.Equal (10, P.dailyChests.stars);
+		P.OpenStarChest ();
+		Assert.Equal (0, P.dailyChests.stars);
+		P.OpenVIPChest ();
+		Assert.Equal (1, failed);
+		P.RefreshCoinChestAvailable ();
+		Assert.True (P.dailyChests.coinChestAvailable);
+		P.OpenCoinChest ();
+		Assert.False (P.dailyChests.coinChestAvailable);
+		Assert.Equal (new[] { "FreeChest", "StarChest", "CoinChest" }, opened);
+
+		// Engrams picked up in a match open into coins.
+		BackendPlatform.Server.BackendServerAPI.GivePlayerEngram (userId, TankPartyServerVars.vars.scriptPassword, r => {
+			P.engramInventory.OnEngramDropped (Game.Drops.Drop<Game.Drops.Engram>.Get (r.engramName));
+		});
+		Assert.Equal (1, P.engramInventory.engrams);
+		coinsBefore = coins ();
+		P.OpenEngrams (false);
+		Assert.Equal (0, P.engramInventory.engrams);
+		Assert.True (coins () > coinsBefore);
+
+		// Stores: 1000 coins for 10 gems; the tank store's offer of the test tank; gems for real money are refused.
+		var coinItem = P.store.coinStoreItems.FindIndex (i => i.currencySettings.name == "Coins_1000");
+		coinsBefore = coins ();
+		gemsBefore = gems ();
+		P.PurchaseCoinStoreItem (coinItem);
+		Assert.Equal (new[] { coinsBefore + 1000, gemsBefore - 10 }, new[] { coins (), gems () });
+		var offer = P.store.tankStoreItems.Single ();
+		Assert.Equal (TankWorld.tank, offer.tank);
+		coinsBefore = coins ();
+		copiesBefore = copies ();
+		P.PurchaseTankStoreItem (0);
+		Assert.Equal (new[] { coinsBefore - offer.cost, copiesBefore + offer.count }, new[] { coins (), copies () });
+		Host.Frames (2);
+		gemsBefore = gems ();
+		P.PurchaseGemStoreItem (P.store.gemStoreItems.FindIndex (i => i.currencySettings.name == "Gems_100"));
+		Assert.True (P.makingPurchase);
+		Host.Frames (2);
+		Assert.False (P.makingPurchase);
+		Assert.Equal (gemsBefore, gems ());
+		Assert.Empty (StandIn.Billing.confirmedPurchases);
+	}
 	public static void CreateTeam () { Local ().CreateTeam (); }
 	public static void JoinTeam (int teamId) { Local ().JoinTeam (Team (teamId)); }
 	public static void LeaveTeam () { Local ().LeaveTeam (); }
@@ -425,11 +574,18 @@ public class TankTests
 		port = FreePort ();
 		PlayFabSettings.StateFilePath = Path.Combine (Path.GetTempPath (), "tank-test-" + Guid.NewGuid ().ToString ("N") + ".json");
 		var title = JObject.Parse (File.ReadAllText (Path.Combine (AppContext.BaseDirectory, "PlayFab", "TitleData.json")));
+		var catalog = (JArray)title["Catalog"];
+		foreach (var tank in catalog.Where (i => (string)i["ItemClass"] == "Tank").ToList ())
+			tank.Remove ();
+		var items = new JArray ();
 		foreach (var item in new[] { "TestTank", "Smile", "Frown" }) {
-			((JArray)title["Catalog"]).Add (new JObject { ["ItemId"] = item, ["ItemClass"] = item == "TestTank" ? "Tank" : "Emoji",
+			catalog.Add (new JObject { ["ItemId"] = item, ["ItemClass"] = item == "TestTank" ? "Tank" : "Emoji",
 				["CustomData"] = new JObject { ["Rarity"] = "Common", ["Tier"] = 0 } });
-			((JArray)title["Stores"]["CoinStore"]).Add (new JObject { ["ItemId"] = item, ["VirtualCurrencyPrices"] = new JObject { ["CN"] = 10 } });
+			items.Add (new JObject { ["ItemId"] = item, ["VirtualCurrencyPrices"] = new JObject { ["CN"] = 10 } });
 		}
+		title["Stores"]["ItemStore"] = items;
+		title["TitleData"]["ChestDrops"] = new JArray { new JObject { ["Chest"] = "WoodenChest", ["Weight"] = 1 } };
+		title["StartingCurrencies"]["GM"] = 40;
 		PlayFabSettings.TitleDataFilePath = PlayFabSettings.StateFilePath + ".title.json";
 		File.WriteAllText (PlayFabSettings.TitleDataFilePath, title.ToString ());
 		Environment.SetEnvironmentVariable ("SERVER_HOST_PORT", port.ToString ());
@@ -453,11 +609,11 @@ public class TankTests
 		return ticket;
 	}
 
-	/// <summary>The player of this device buys an item of the coin store.</summary>
+	/// <summary>The player of this device buys an item (a tank copy, an emoji) of the test's item store.</summary>
 	static void Buy (string device, string item)
 	{
 		LogIn (device);
-		PlayFabClientAPI.PurchaseItem (new PurchaseItemRequest { ItemId = item, StoreId = "CoinStore", VirtualCurrency = "CN", Price = 10 }, r => { }, e => Assert.Fail (e.ErrorMessage));
+		PlayFabClientAPI.PurchaseItem (new PurchaseItemRequest { ItemId = item, StoreId = "ItemStore", VirtualCurrency = "CN", Price = 10 }, r => { }, e => Assert.Fail (e.ErrorMessage));
 	}
 
 	static string TeamList ()
@@ -874,5 +1030,20 @@ public class TankTests
 			Assert.InRange (Vector2.Distance (aiTank.transform.position, tank.transform.position), 2f, 4f);
 			Assert.True (ProjectilesOf (Player (1)) > fired);
 		}, 1);
+	}
+
+	[Fact]
+	public void ProgressionUpgradesOpensChestsAndEngramsAndSellsThroughTheBackendButRefusesRealMoney ()
+	{
+		Host.Reset ();
+		StartBackend ();
+		var client = new TankClient ();
+		try {
+			client.Call ("Progression", PlayFabSettings.StateFilePath, PlayFabSettings.TitleDataFilePath, "collector");
+		} finally {
+			client.Call ("Reset");
+			client.Unload ();
+			Host.Reset ();
+		}
 	}
 }
