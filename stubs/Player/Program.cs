@@ -17,7 +17,7 @@ static class Program
 		{
 			if (args[i] == "--frames" && i + 1 < args.Length) frames = int.Parse (args[++i]);
 			else if (args[i] == "client" || args[i] == "server") mode = args[i];
-			// A setting the game reads from the command line itself, e.g. a server's --port 7778.
+			// A setting the game reads from the command line itself, e.g. a server's --server-port 7778.
 			else if (args[i].StartsWith ("--") && i + 1 < args.Length) i++;
 			else { Console.Error.WriteLine ("usage: Player [client|server] [--frames N] [--setting value]..."); return 2; }
 		}
@@ -44,6 +44,7 @@ static class Program
 			}
 			go.SetActive (true);
 		};
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (loaded, loadMode) => Console.WriteLine ("Scene loaded: " + loaded.name + " (" + loadMode + ")");
 		// A dedicated server has no graphics device: the game code tells a server by that.
 		if (!client) HostDevice.graphicsDeviceID = 0;
 		Host.Start (scene, null);

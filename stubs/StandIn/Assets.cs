@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Loader;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -92,7 +93,8 @@ namespace StandIn
 			if (string.IsNullOrEmpty (name)) return null;
 			var t = Type.GetType (name);
 			if (t != null) return t;
-			foreach (var a in AppDomain.CurrentDomain.GetAssemblies ())
+			// This engine's own load context first: a peer in a context of its own has its own game types.
+			foreach (var a in AssemblyLoadContext.GetLoadContext (typeof (Assets).Assembly).Assemblies.Concat (AppDomain.CurrentDomain.GetAssemblies ()))
 				if ((t = a.GetType (name)) != null) return t;
 			return null;
 		}

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Loader;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
@@ -142,9 +143,11 @@ namespace StandIn
 
 		static void RunInitializeHooks (RuntimeInitializeLoadType when)
 		{
-			Assembly game = AppDomain.CurrentDomain.GetAssemblies ().FirstOrDefault (a => a.GetName ().Name == "Game");
+			// The game of this engine's own load context (a peer in a context of its own has its own copy).
+			var context = AssemblyLoadContext.GetLoadContext (typeof (Host).Assembly);
+			Assembly game = context.Assemblies.FirstOrDefault (a => a.GetName ().Name == "Game");
 			if (game == null)
-				try { game = Assembly.Load ("Game"); } catch (Exception) { return; }
+				try { game = context.LoadFromAssemblyName (new AssemblyName ("Game")); } catch (Exception) { return; }
 			Type[] types;
 			try { types = game.GetTypes (); }
 			catch (ReflectionTypeLoadException e) { types = e.Types.Where (t => t != null).ToArray (); }

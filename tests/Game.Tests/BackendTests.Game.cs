@@ -1,15 +1,21 @@
 // Backend, social, matchmaking and start-up jobs, driven through the game's own code with the PlayFab
-// stand-in keeping its state in a fresh file per test. Left out of the test build (see Game.Tests.csproj)
-// until the Game group compiles; BackendTests.cs holds the part that builds now.
+// stand-in keeping its state in a fresh file per test. Each test runs in a process of its own (a load
+// context of its own, see TankClient): the game builds its statics once per process (the UI updaters
+// subscribed to the local user, the matchmaker's scene listener, the lists of loaded assets), and those
+// an earlier test built would hold its destroyed assets.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Runtime.Loader;
 using BackendPlatform.Client;
 using BackendPlatform.Server;
 using Game;
 using Game.Matchmaking;
+using Newtonsoft.Json.Linq;
 using PlayFab;
 using Social;
 using StandIn;
@@ -23,14 +29,32 @@ public partial class BackendTests
 {
 	const string _deviceIdKey = "BackendDeviceId";
 
-	/// <summary>Fresh engine, fresh backend state, nobody logged in.</summary>
-	static List<string> Begin ()
+	/// <summary>In the test runner: runs the calling test in a process of its own and returns true.</summary>
+	static bool RunElsewhere ([CallerMemberName] string test = null)
+	{
+		if (AssemblyLoadContext.GetLoadContext (typeof (BackendTests).Assembly) != AssemblyLoadContext.Default)
+			return false;
+		var process = new TankClient ();
+		try { process.Run ("BackendTests", test); }
+		finally { process.Unload (); }
+		return true;
+	}
+
+	/// <summary>
+	/// Fresh backend state and the first scene started as the player starts it. The backend's title is the
+	/// shipped one without the catalogue's tanks: this client holds no tank assets, which the store would show.
+	/// </summary>
+	static List<string> Begin (string scene = "Menu", Action populate = null)
 	{
 		Host.Reset ();
 		PlayFabSettings.StateFilePath = Path.Combine (Path.GetTempPath (), "backend-test-" + Guid.NewGuid ().ToString ("N") + ".json");
-		SocialUser.localUser.Reset ();
+		var title = JObject.Parse (File.ReadAllText (PlayFabSettings.TitleDataFilePath));
+		title["Catalog"] = new JArray (title["Catalog"].Where (item => (string)item["ItemClass"] != "Tank"));
+		PlayFabSettings.TitleDataFilePath = PlayFabSettings.StateFilePath + ".title.json";
+		File.WriteAllText (PlayFabSettings.TitleDataFilePath, title.ToString ());
 		var loaded = new List<string> ();
-		SceneManager.sceneLoaded += (scene, mode) => loaded.Add (scene.name);
+		SceneManager.sceneLoaded += (loadedScene, mode) => loaded.Add (loadedScene.name);
+		Host.Start (scene, populate ?? (() => { }));
 		return loaded;
 	}
 
@@ -51,9 +75,9 @@ public partial class BackendTests
 	[Fact]
 	public void ClientBootLoadsGarageAndMenuDropsOverlayAndReloadsOnReset ()
 	{
-		var loaded = Begin ();
+		if (RunElsewhere ()) return;
 		GameObject overlay = null;
-		Host.Start ("Main", () => {
+		var loaded = Begin ("Main", () => {
 			overlay = new GameObject ("Overlay");
 			new GameObject ("Main").AddComponent<Main> ().overlay = overlay;
 		});
@@ -69,12 +93,12 @@ public partial class BackendTests
 	[Fact]
 	public void ServerBootLoadsItsMapWithTitleDataAndTagsOnlyWhenTagged ()
 	{
-		var loaded = Begin ();
+		if (RunElsewhere ()) return;
+		var loaded = Begin ("Server", () => new GameObject ("ServerLoader").AddComponent<ServerLoader> ());
 		Environment.SetEnvironmentVariable ("SERVER_HOST_PORT", "7791");
 		Environment.SetEnvironmentVariable ("SERVER_HOST_REGION", "EUWest");
 		SetTitleData ("maps", "[\"Map_05\"]");
 		SetTitleData ("maxPlayers", "12");
-		Host.Start ("Server", () => new GameObject ("ServerLoader").AddComponent<ServerLoader> ());
 		Host.Frames (3);
 
 		Assert.Equal (12, TankPartyServerVars.vars.maxPlayers);
@@ -93,7 +117,9 @@ public partial class BackendTests
 		BackendServerAPI.DeregisterServer ();
 		loaded.Clear ();
 		NetworkTransportManager.configuration = default (NetworkTransportManagerConfiguration);
-		new GameObject ("Loader").AddComponent<TestServerLoader> ().ReceiveTitleData (new Dictionary<string, string> ());
+		var loader = new GameObject ("Loader");
+		loader.SetActive (false);
+		loader.AddComponent<TestServerLoader> ().ReceiveTitleData (new Dictionary<string, string> ());
 		Host.Frames (2);
 		Assert.Empty (loaded);
 		Assert.Equal (NetworkTransportManagerState.Unknown, NetworkTransportManager.configuration.state);
@@ -109,6 +135,7 @@ public partial class BackendTests
 	[Fact]
 	public void LoginTakesTheDevicePathWhenGooglePlayFailsAndCopiesThePlayer ()
 	{
+		if (RunElsewhere ()) return;
 		Begin ();
 		var id = LogIn ("device-1");
 		SocialUser.localUser.Reset ();
@@ -131,6 +158,7 @@ public partial class BackendTests
 	[Fact]
 	public void LoginReportsTheBackendsErrorOrAMissingAccount ()
 	{
+		if (RunElsewhere ()) return;
 		Begin ();
 		PlayerPrefs.SetString (_deviceIdKey, "unknown-device");
 		bool noAccount = false;
@@ -150,6 +178,7 @@ public partial class BackendTests
 	[Fact]
 	public void SetNameChangesTheBackendNameOrReportsWhyNot ()
 	{
+		if (RunElsewhere ()) return;
 		Begin ();
 		LogIn ("other");
 		Assert.True (SocialUser.localUser.SetName ("Taken", null));
@@ -173,6 +202,7 @@ public partial class BackendTests
 	[Fact]
 	public void FriendRequestIsReceivedAcceptedListedAndUnfriended ()
 	{
+		if (RunElsewhere ()) return;
 		Begin ();
 		var b = LogIn ("b");
 		var a = LogIn ("a");
@@ -195,6 +225,7 @@ public partial class BackendTests
 	[Fact]
 	public void LeaderboardsAreFetchedOnLogin ()
 	{
+		if (RunElsewhere ()) return;
 		Begin ();
 		var low = LogIn ("low");
 		var high = LogIn ("high");
@@ -202,11 +233,6 @@ public partial class BackendTests
 			PlayFabServerAPI.UpdatePlayerStatistics (new PFS.UpdatePlayerStatisticsRequest {
 				PlayFabId = pair.Item1, Statistics = new List<PFS.StatisticUpdate> { new PFS.StatisticUpdate { StatisticName = "Kills", Value = pair.Item2 } }
 			}, null, e => Assert.Fail (e.ErrorMessage));
-		var settings = ScriptableObject.CreateInstance<LeaderboardSettings> ();
-		settings.leaderboardName = "Kills";
-		settings.maxCount = 10;
-		Host.RegisterResource ("Leaderboards/Kills", settings);
-		Host.Start ("Menu", () => { });
 		int refreshed = 0;
 		Leaderboard.onLeaderboardsRefreshed = () => refreshed++;
 
@@ -217,18 +243,10 @@ public partial class BackendTests
 		Assert.Equal (9, board [0].score);
 	}
 
-	/// <summary>Host.Reset destroys the objects the Matchmaker made once, in its static constructor.</summary>
-	static void RestoreMatchmakerListener ()
-	{
-		var field = typeof (Matchmaker).GetField ("_sceneListener", BindingFlags.NonPublic | BindingFlags.Static);
-		var go = new GameObject ("_matchmakerSceneListener");
-		UnityEngine.Object.DontDestroyOnLoad (go);
-		field.SetValue (null, go.AddComponent<MatchmakerSceneListener> ());
-	}
-
 	[Fact]
 	public void MatchmakerTicketLeadsToTheRegisteredServerWhichAcceptsOnlyThatTicket ()
 	{
+		if (RunElsewhere ()) return;
 		Begin ();
 		SetTitleData ("MatchmakingSettings", "{\"CustomMatchmakingEnabled\": 1, \"MaxPlayersPerServer\": 64, \"MinPreferredPlayersPerServer\": 10, \"MaxPreferredPlayersPerServer\": 52, \"AvailablePlayersPaddingPerServer\": 5, \"MaxAttemptedMatches\": 3, \"MaxJoinAttempts\": 3}");
 		Environment.SetEnvironmentVariable ("SERVER_HOST_PORT", "7792");
@@ -237,8 +255,6 @@ public partial class BackendTests
 			new Dictionary<string, string> { { "Map", "Map_07" }, { "CustomRegion", "USEast" }, { "ServerHostName", "localhost" } }, ok => tagged = ok));
 		Environment.SetEnvironmentVariable ("SERVER_HOST_PORT", null);
 		Assert.True (tagged);
-		Host.Start ("Menu", () => { });
-		RestoreMatchmakerListener ();
 		var player = LogIn ("player");
 
 		Matchmaker.Ticket ticket = null;
@@ -263,14 +279,13 @@ public partial class BackendTests
 	[Fact]
 	public void MatchmakerReportsFailureWhenNoGameOfTheRegionAnswers ()
 	{
+		if (RunElsewhere ()) return;
 		Begin ();
 		PlayFabServerAPI.RegisterGame (new PFS.RegisterGameRequest {
 			Build = BuildSettings.settings.serverCompatabilityVersion, GameMode = "Standard", ServerHost = "far", ServerPort = 7794,
 			ServerIPV4Address = "unreachable.invalid", ServerPublicDNSName = "unreachable.invalid",
 			Tags = new Dictionary<string, string> { { "CustomRegion", "Far" }, { "Map", "Map_07" } }
 		}, null, e => Assert.Fail (e.ErrorMessage));
-		Host.Start ("Menu", () => { });
-		RestoreMatchmakerListener ();
 		LogIn ("player");
 		for (int i = 0; i < 600 && Matchmaker.refreshing; i++)
 			Host.Frame ();
@@ -284,4 +299,49 @@ public partial class BackendTests
 		Assert.Equal ("All games in region failed: Server Unreachable", failure);
 	}
 
+	[Fact]
+	public void ServerShutdownClosesTheServerBeforeItsHourAndDeregistersItAtTheHour ()
+	{
+		if (RunElsewhere ()) return;
+		// The restart is the next full hour (UTC), always within the hour that the server closes before it.
+		Environment.SetEnvironmentVariable ("SERVER_RESTART_TIME_UTC", ((DateTime.UtcNow.Hour + 1) % 24).ToString ());
+		int port;
+		using (var socket = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) {
+			socket.Bind (new IPEndPoint (IPAddress.Loopback, 0));
+			port = ((IPEndPoint)socket.LocalEndPoint).Port;
+		}
+		NetworkTransportManager.configuration = NetworkTransportManagerConfiguration.GetServerConfiguration (port);
+		ServerShutdown shutdown = null;
+		Begin ("Map_02", () => {
+			new GameObject ("AudioListener").AddComponent<AudioListener> ();
+			shutdown = new GameObject ("ServerShutdown").AddComponent<ServerShutdown> ();
+			shutdown.deregisterBuffer = 3660f;
+			var world = new GameObject ("NetworkWorld");
+			world.SetActive (false);
+			world.AddComponent<NetworkWorldCenterProviderGrid> ().settings = Resources.Load<GridVisibilitySettings> ("GridVisibilitySettings");
+			world.AddComponent<NetworkWorld> ();
+			world.SetActive (true);
+		});
+		BackendServerAPI.StartServer (lobby => { });
+		LogIn ("player");
+		Func<int> listed = () => {
+			int games = -1;
+			PlayFabClientAPI.GetCurrentGames (new PlayFab.ClientModels.CurrentGamesRequest (), r => games = r.Games.Count, e => Assert.Fail (e.ErrorMessage));
+			return games;
+		};
+		Assert.Equal (1, listed ());
+
+		Host.Frames (2);
+		Assert.True (shutdown.timeUntilShutdown.TotalMinutes <= 60);
+		Assert.Equal (0, listed ());
+		Assert.NotNull (BackendServerAPI.lobbyId);
+
+		// The hour comes: the clock is the real one, so the shutdown time is moved to now rather than waited for.
+		typeof (ServerShutdown).GetProperty ("shutdownTime").SetValue (shutdown, DateTime.UtcNow);
+		Host.Frame ();
+		Assert.Null (BackendServerAPI.lobbyId);
+		Assert.Empty (Host.exceptions);
+		Environment.SetEnvironmentVariable ("SERVER_RESTART_TIME_UTC", null);
+		Host.Reset ();
+	}
 }

@@ -228,6 +228,14 @@ public sealed class TankClient : AssemblyLoadContext
 	}
 
 	public T Call<T> (string method, params object[] args) { return (T)Call (method, args); }
+
+	/// <summary>Runs a test there (a method of a test class, on a new instance), failing as it fails.</summary>
+	public void Run (string type, string method)
+	{
+		var t = LoadFromAssemblyName (new AssemblyName ("Game.Tests")).GetType (type, true);
+		try { t.GetMethod (method).Invoke (Activator.CreateInstance (t), null); }
+		catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture (e.InnerException).Throw (); }
+	}
 }
 
 /// <summary>What the client process does and reads (runs inside TankClient).</summary>
@@ -237,16 +245,8 @@ public static class TankClientSide
 	{
 		failure = null;
 		PlayFabSettings.StateFilePath = backendState;
-		// The engine stand-in finds a JSON asset's type among every loaded Game assembly, so in this second copy it
-		// names the server's types: the client reads no Resources folder (its assets are the ones TankWorld makes).
-		var empty = Directory.CreateDirectory (Path.Combine (Path.GetTempPath (), "tank-test-no-resources")).FullName;
-		Environment.SetEnvironmentVariable ("UNITY_RESOURCES", empty);
-		try {
-			TankWorld.Start (ticket == null ? NetworkTransportManagerConfiguration.GetLocalClientConfiguration ()
-				: NetworkTransportManagerConfiguration.GetClientConfiguration (port, "127.0.0.1", "", "", ticket));
-		} finally {
-			Environment.SetEnvironmentVariable ("UNITY_RESOURCES", null);
-		}
+		TankWorld.Start (ticket == null ? NetworkTransportManagerConfiguration.GetLocalClientConfiguration ()
+			: NetworkTransportManagerConfiguration.GetClientConfiguration (port, "127.0.0.1", "", "", ticket));
 	}
 
 	public static void Frame () { Host.Frame (); }

@@ -3,8 +3,8 @@ using System;
 namespace BackendPlatform.Server
 {
 	/// <summary>
-	/// A dedicated server's settings, each from its command line argument ("--host", "--region", "--port",
-	/// "--restart-hour" followed by the value), else its environment variable (SERVER_HOST_NAME,
+	/// A dedicated server's settings, each from its command line argument ("--server-host", "--server-region",
+	/// "--server-port", "--restart-hour" followed by the value), else its environment variable (SERVER_HOST_NAME,
 	/// SERVER_HOST_REGION, SERVER_HOST_PORT, SERVER_RESTART_TIME_UTC), else a default for this machine.
 	/// </summary>
 	public static class ServerSettingsData
@@ -18,7 +18,7 @@ namespace BackendPlatform.Server
 		/// </summary>
 		public static string ServerHostName
 		{
-			get { return GetSetting("--host", "SERVER_HOST_NAME", defaultHostName); }
+			get { return GetSetting("--server-host", "SERVER_HOST_NAME", defaultHostName); }
 		}
 
 		/// <summary>
@@ -26,12 +26,12 @@ namespace BackendPlatform.Server
 		/// </summary>
 		public static string ServerHostRegion
 		{
-			get { return GetSetting("--region", "SERVER_HOST_REGION", defaultHostRegion); }
+			get { return GetSetting("--server-region", "SERVER_HOST_REGION", defaultHostRegion); }
 		}
 
 		public static int ServerHostPort
 		{
-			get { return int.Parse(GetSetting("--port", "SERVER_HOST_PORT", defaultHostPort.ToString())); }
+			get { return int.Parse(GetSetting("--server-port", "SERVER_HOST_PORT", defaultHostPort.ToString())); }
 		}
 
 		/// <summary>
