@@ -71,7 +71,7 @@ public static class NetworkingPeer
 
 public class NetworkingTests
 {
-	static int FreePort ()
+	internal static int FreePort ()
 	{
 		using (var socket = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) {
 			socket.Bind (new IPEndPoint (IPAddress.Loopback, 0));

@@ -334,7 +334,10 @@ public class TankTests
 		Assert.True (Vector2.Distance (expected, new Vector2 (actual[0], actual[1])) < tolerance, expected + " vs " + actual[0] + ", " + actual[1]);
 	}
 
-	const int port = 7795;
+	/// <summary>A free UDP port of this machine, so that test runs side by side don't meet.</summary>
+	static readonly int port = NetworkingTests.FreePort ();
+	/// <summary>StartBackend's title data is its own: the next test (of any class) starts from the shipped one.</summary>
+	static string defaultTitleData;
 
 	/// <summary>
 	/// A fresh backend state whose catalog and coin store also hold the test tank and two emojis; the server
@@ -349,6 +352,7 @@ public class TankTests
 				["CustomData"] = new JObject { ["Rarity"] = "Common", ["Tier"] = 0 } });
 			((JArray)title["Stores"]["CoinStore"]).Add (new JObject { ["ItemId"] = item, ["VirtualCurrencyPrices"] = new JObject { ["CN"] = 10 } });
 		}
+		defaultTitleData = defaultTitleData ?? PlayFabSettings.TitleDataFilePath;
 		PlayFabSettings.TitleDataFilePath = PlayFabSettings.StateFilePath + ".title.json";
 		File.WriteAllText (PlayFabSettings.TitleDataFilePath, title.ToString ());
 		Environment.SetEnvironmentVariable ("SERVER_HOST_PORT", port.ToString ());
@@ -403,6 +407,7 @@ public class TankTests
 			Assert.Empty (Host.exceptions);
 		} finally {
 			Host.Reset ();
+			PlayFabSettings.TitleDataFilePath = defaultTitleData;
 		}
 	}
 
@@ -435,6 +440,7 @@ public class TankTests
 			client.Call ("Reset");
 			Host.Reset ();
 			client.Unload ();
+			PlayFabSettings.TitleDataFilePath = defaultTitleData;
 		}
 	}
 
