@@ -315,6 +315,14 @@ public sealed class TankClient : AssemblyLoadContext
 	}
 
 	public T Call<T> (string method, params object[] args) { return (T)Call (method, args); }
+
+	/// <summary>Runs a test there (a method of a test class, on a new instance), failing as it fails.</summary>
+	public void Run (string type, string method)
+	{
+		var t = LoadFromAssemblyName (new AssemblyName ("Game.Tests")).GetType (type, true);
+		try { t.GetMethod (method).Invoke (Activator.CreateInstance (t), null); }
+		catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture (e.InnerException).Throw (); }
+	}
 }
 
 /// <summary>What the client process does and reads (runs inside TankClient).</summary>
@@ -324,16 +332,8 @@ public static class TankClientSide
 	{
 		failure = null;
 		PlayFabSettings.StateFilePath = backendState;
-		// The engine stand-in finds a JSON asset's type among every loaded Game assembly, so in this second copy it
-		// names the server's types: the client reads no Resources folder (its assets are the ones TankWorld makes).
-		var empty = Directory.CreateDirectory (Path.Combine (Path.GetTempPath (), "tank-test-no-resources")).FullName;
-		Environment.SetEnvironmentVariable ("UNITY_RESOURCES", empty);
-		try {
-			TankWorld.Start (ticket == null ? NetworkTransportManagerConfiguration.GetLocalClientConfiguration ()
-				: NetworkTransportManagerConfiguration.GetClientConfiguration (port, "127.0.0.1", "", "", ticket));
-		} finally {
-			Environment.SetEnvironmentVariable ("UNITY_RESOURCES", null);
-		}
+		TankWorld.Start (ticket == null ? NetworkTransportManagerConfiguration.GetLocalClientConfiguration ()
+			: NetworkTransportManagerConfiguration.GetClientConfiguration (port, "127.0.0.1", "", "", ticket));
 	}
 
 	public static void Frame () { Host.Frame (); }
@@ -394,19 +394,7 @@ public static class TankClientSide
 		Host.Reset ();
 		PlayFabSettings.StateFilePath = backendState;
 		PlayFabSettings.TitleDataFilePath = titleData;
-		var empty = Directory.CreateDirectory (Path.Combine (Path.GetTempPath (), "tank-test-no-resources")).FullName;
-		Environment.SetEnvironmentVariable ("UNITY_RESOURCES", empty);
-		try {
-			TankWorld.RegisterAssets ();
-			Resources.LoadAll<ScriptableObject> ("");
-		} finally {
-			Environment.SetEnvironmentVariable ("UNITY_RESOURCES", null);
-		}
-		foreach (var currency in new[] { "Coins_1000", "Gems_100" }) {
-			var settings = ScriptableObject.CreateInstance<Game.TankComponents.Progression.StoreItemCurrencySettings> ();
-			settings.name = currency;
-			Host.RegisterResource ("Store/" + currency, settings);
-		}
+		TankWorld.RegisterAssets ();
 		// Real money: the billing service starts (a test's call), but pays for nothing.
 		StandIn.Billing.SucceedNextInitialize ();
 		PlayerPrefs.SetString ("BackendDeviceId", device);
@@ -555,15 +543,8 @@ public class TankTests
 	}
 
 	static int port;
-
-	/// <summary>A port of this machine nobody listens on (other test runs may share the machine).</summary>
-	static int FreePort ()
-	{
-		using (var socket = new System.Net.Sockets.Socket (System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp)) {
-			socket.Bind (new System.Net.IPEndPoint (System.Net.IPAddress.Loopback, 0));
-			return ((System.Net.IPEndPoint)socket.LocalEndPoint).Port;
-		}
-	}
+	/// <summary>StartBackend's title data is its own: the next test (of any class) starts from the shipped one.</summary>
+	static string defaultTitleData;
 
 	/// <summary>
 	/// A fresh backend state whose catalog and coin store also hold the test tank and two emojis; the server
@@ -571,7 +552,8 @@ public class TankTests
 	/// </summary>
 	static string StartBackend ()
 	{
-		port = FreePort ();
+		// A free UDP port of this machine, so that test runs side by side don't meet.
+		port = NetworkingTests.FreePort ();
 		PlayFabSettings.StateFilePath = Path.Combine (Path.GetTempPath (), "tank-test-" + Guid.NewGuid ().ToString ("N") + ".json");
 		var title = JObject.Parse (File.ReadAllText (Path.Combine (AppContext.BaseDirectory, "PlayFab", "TitleData.json")));
 		var catalog = (JArray)title["Catalog"];
@@ -586,6 +568,7 @@ public class TankTests
 		title["Stores"]["ItemStore"] = items;
 		title["TitleData"]["ChestDrops"] = new JArray { new JObject { ["Chest"] = "WoodenChest", ["Weight"] = 1 } };
 		title["StartingCurrencies"]["GM"] = 40;
+		defaultTitleData = defaultTitleData ?? PlayFabSettings.TitleDataFilePath;
 		PlayFabSettings.TitleDataFilePath = PlayFabSettings.StateFilePath + ".title.json";
 		File.WriteAllText (PlayFabSettings.TitleDataFilePath, title.ToString ());
 		Environment.SetEnvironmentVariable ("SERVER_HOST_PORT", port.ToString ());
@@ -642,6 +625,7 @@ public class TankTests
 		} finally {
 			TankWorld.npcs = 0;
 			Host.Reset ();
+			PlayFabSettings.TitleDataFilePath = defaultTitleData;
 		}
 	}
 
@@ -678,6 +662,7 @@ public class TankTests
 			client.Call ("Reset");
 			Host.Reset ();
 			client.Unload ();
+			PlayFabSettings.TitleDataFilePath = defaultTitleData;
 		}
 	}
 
@@ -1044,6 +1029,7 @@ public class TankTests
 			client.Call ("Reset");
 			client.Unload ();
 			Host.Reset ();
+			PlayFabSettings.TitleDataFilePath = defaultTitleData;
 		}
 	}
 }
