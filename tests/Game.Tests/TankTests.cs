@@ -95,9 +95,6 @@ public static class TankWorld
 		Asset<TankPlayerTeamSettings> ("TeamSettings/Team0").teamName = "Red";
 		Asset<TankPlayerTeamSettings> ("TeamSettings/Team1").teamName = "Blue";
 
-		foreach (var chest in new[] { "TutorialChest", "WoodenChest", "SilverChest", "FreeChest", "StarChest", "VIPChest", "CoinChest" })
-			Asset<Game.Drops.Chest> ("Chests/" + chest).ignoreTier = chest == "TutorialChest";
-		Asset<Game.Drops.Engram> ("Engrams/Engram");
 		Asset<Game.Emojis.EmojiSettings> ("Emojis/Frown");
 		Asset<Game.Emojis.EmojiSettings> ("Emojis/Smile");
 
