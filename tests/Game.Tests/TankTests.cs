@@ -502,7 +502,7 @@ public static class TankClientSide
 
 public class TankTests
 {
-	/// <summary>Runs frames of this (server) engine (1/30 s each) and of the client (1/60 s) until done, for at most frames.</summary>
+	/// <summary>Runs frames of this (server) engine and of the client (1/30 s each) until done, for at most frames.</summary>
 	internal static void RunUntil (Func<bool> done, TankClient client, int frames = 300)
 	{
 		for (int i = 0; i < frames && !done (); i++) {
@@ -544,8 +544,9 @@ public class TankTests
 	static string defaultTitleData;
 
 	/// <summary>
-	/// A fresh backend state whose catalog and coin store also hold the test tank and two emojis; the server
-	/// registers its game there.
+	/// A fresh backend state on a free port: the catalog holds the test tank (the only tank) and two emojis, sold in an
+	/// item store of their own; slot chests drop as wooden chests; players start with 40 gems. The server registers its
+	/// game there.
 	/// </summary>
 	static string StartBackend ()
 	{
@@ -957,8 +958,8 @@ public class TankTests
 			Assert.Equal ("Smile", tank.currentEmoji.name);
 			Assert.Equal ("Smile", client.Call ("Emoji"));
 
-			// Shown for the tank's emoji duration (1 s; the client runs 60 frames a second, the server 30).
-			RunUntil (() => client.Call ("Emoji") == null, client, 70);
+			// Shown for the tank's emoji duration (1 s, 30 frames).
+			RunUntil (() => client.Call ("Emoji") == null, client, 40);
 			Assert.Null (client.Call ("Emoji"));
 			Assert.Null (tank.currentEmoji);
 		}, "smiler");
