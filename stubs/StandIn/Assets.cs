@@ -92,7 +92,7 @@ namespace StandIn
 			if (string.IsNullOrEmpty (name)) return null;
 			var t = Type.GetType (name);
 			if (t != null) return t;
-			foreach (var a in AppDomain.CurrentDomain.GetAssemblies ())
+			foreach (var a in System.Runtime.Loader.AssemblyLoadContext.GetLoadContext (typeof (Assets).Assembly).Assemblies)
 				if ((t = a.GetType (name)) != null) return t;
 			return null;
 		}

@@ -142,9 +142,11 @@ namespace StandIn
 
 		static void RunInitializeHooks (RuntimeInitializeLoadType when)
 		{
-			Assembly game = AppDomain.CurrentDomain.GetAssemblies ().FirstOrDefault (a => a.GetName ().Name == "Game");
+			// The game of this engine's own load context: a test may load a second engine and game beside it.
+			var context = System.Runtime.Loader.AssemblyLoadContext.GetLoadContext (typeof (Host).Assembly);
+			Assembly game = context.Assemblies.FirstOrDefault (a => a.GetName ().Name == "Game");
 			if (game == null)
-				try { game = Assembly.Load ("Game"); } catch (Exception) { return; }
+				try { game = context.LoadFromAssemblyName (new AssemblyName ("Game")); } catch (Exception) { return; }
 			Type[] types;
 			try { types = game.GetTypes (); }
 			catch (ReflectionTypeLoadException e) { types = e.Types.Where (t => t != null).ToArray (); }

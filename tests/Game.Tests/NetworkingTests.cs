@@ -71,7 +71,7 @@ public static class NetworkingPeer
 
 public class NetworkingTests
 {
-	static int FreePort ()
+	internal static int FreePort ()
 	{
 		using (var socket = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) {
 			socket.Bind (new IPEndPoint (IPAddress.Loopback, 0));
@@ -207,7 +207,7 @@ public class NetworkingTests
 			Assert.Equal (nearIndex, again.id.index);
 			TankTests.RunUntil (() => Same (NetworkingPeer.Describe (again), seen ()), client, 60);
 			Assert.True (Same (NetworkingPeer.Describe (again), seen ()));
-		});
+		}, "world");
 	}
 
 	[Fact]
@@ -230,11 +230,11 @@ public class NetworkingTests
 
 			// The client leaves and joins again: its new connection is sent the values anew.
 			var left = NetworkTransportManager.instance.serverConnections[0];
-			client.Call ("Start", 0, null, null);
+			client.Call ("Start", TankTests.port, TankTests.Ticket ("registry"), PlayFab.PlayFabSettings.StateFilePath);
 			TankTests.RunUntil (() => NetworkTransportManager.instance.serverConnections.Count == 1 && NetworkTransportManager.instance.serverConnections[0] != left, client);
 			writer = new BitWriter (64);
 			Assert.Equal (full - 8, send (4000, "Bo"));
 			Assert.Equal ("AB12 Bo", OnClient<string> (client, "ReadNames", writer.buffer, new[] { 4000 }));
-		});
+		}, "registry");
 	}
 }

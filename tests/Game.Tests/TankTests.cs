@@ -62,6 +62,7 @@ public static class TankWorld
 		typeof (TankSettings).GetField ("_statics", statics).SetValue (null, null);
 		typeof (S.NPCTank).GetField ("_statics", statics).SetValue (null, null);
 		typeof (Game.Emojis.EmojiSettings).GetField ("_emojis", statics).SetValue (null, null);
+		typeof (UIDesigner.GlobalVariableCollection).GetField ("_variableCollections", statics).SetValue (null, null);
 	}
 
 	/// <summary>Resets the engine, registers the assets and loads the map scene with the network world.</summary>
@@ -287,7 +288,7 @@ public class TankTests
 
 	static TankPlayer Player (int index) { return TankPlayer.GetPlayer (index); }
 
-	const int port = 7795;
+	internal static readonly int port = NetworkingTests.FreePort ();
 
 	/// <summary>
 	/// A fresh backend state whose catalog and coin store also hold the test tank and two emojis; the server
@@ -316,7 +317,7 @@ public class TankTests
 	}
 
 	/// <summary>Logs a player in on this device and gets it a ticket to the game.</summary>
-	static string Ticket (string device)
+	internal static string Ticket (string device)
 	{
 		LogIn (device);
 		string ticket = null;
