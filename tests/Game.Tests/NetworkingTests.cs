@@ -8,6 +8,8 @@ using System.Net.Sockets;
 using System.Reflection;
 using Game;
 using Game.TankComponents;
+using PlayFab;
+using PlayFab.ClientModels;
 using StandIn;
 using UnityEngine;
 using Utilities.Networking;
@@ -71,7 +73,7 @@ public static class NetworkingPeer
 
 public class NetworkingTests
 {
-	internal static int FreePort ()
+	static int FreePort ()
 	{
 		using (var socket = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) {
 			socket.Bind (new IPEndPoint (IPAddress.Loopback, 0));
@@ -230,7 +232,10 @@ public class NetworkingTests
 
 			// The client leaves and joins again: its new connection is sent the values anew.
 			var left = NetworkTransportManager.instance.serverConnections[0];
-			client.Call ("Start", TankTests.port, TankTests.Ticket ("registry"), PlayFab.PlayFabSettings.StateFilePath);
+			string ticket = null;
+			PlayFabClientAPI.Matchmake (new MatchmakeRequest { BuildVersion = BuildSettings.settings.serverCompatabilityVersion, GameMode = "Standard", Region = Region.USEast },
+				r => ticket = r.Ticket, e => Assert.Fail (e.ErrorMessage));
+			client.Call ("Start", NetworkTransportManager.configuration.port, ticket, PlayFabSettings.StateFilePath);
 			TankTests.RunUntil (() => NetworkTransportManager.instance.serverConnections.Count == 1 && NetworkTransportManager.instance.serverConnections[0] != left, client);
 			writer = new BitWriter (64);
 			Assert.Equal (full - 8, send (4000, "Bo"));

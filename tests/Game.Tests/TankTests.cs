@@ -288,7 +288,7 @@ public class TankTests
 
 	static TankPlayer Player (int index) { return TankPlayer.GetPlayer (index); }
 
-	internal static readonly int port = NetworkingTests.FreePort ();
+	const int port = 7795;
 
 	/// <summary>
 	/// A fresh backend state whose catalog and coin store also hold the test tank and two emojis; the server
@@ -317,7 +317,7 @@ public class TankTests
 	}
 
 	/// <summary>Logs a player in on this device and gets it a ticket to the game.</summary>
-	internal static string Ticket (string device)
+	static string Ticket (string device)
 	{
 		LogIn (device);
 		string ticket = null;
