@@ -9,7 +9,6 @@ using System.Reflection;
 using Game;
 using Game.TankComponents;
 using PlayFab;
-using PlayFab.ClientModels;
 using StandIn;
 using UnityEngine;
 using Utilities.Networking;
@@ -232,10 +231,7 @@ public class NetworkingTests
 
 			// The client leaves and joins again: its new connection is sent the values anew.
 			var left = NetworkTransportManager.instance.serverConnections[0];
-			string ticket = null;
-			PlayFabClientAPI.Matchmake (new MatchmakeRequest { BuildVersion = BuildSettings.settings.serverCompatabilityVersion, GameMode = "Standard", Region = Region.USEast },
-				r => ticket = r.Ticket, e => Assert.Fail (e.ErrorMessage));
-			client.Call ("Start", NetworkTransportManager.configuration.port, ticket, PlayFabSettings.StateFilePath);
+			client.Call ("Start", NetworkTransportManager.configuration.port, TankTests.Ticket ("registry"), PlayFabSettings.StateFilePath);
 			TankTests.RunUntil (() => NetworkTransportManager.instance.serverConnections.Count == 1 && NetworkTransportManager.instance.serverConnections[0] != left, client);
 			writer = new BitWriter (64);
 			Assert.Equal (full - 8, send (4000, "Bo"));

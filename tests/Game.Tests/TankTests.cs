@@ -367,7 +367,7 @@ public class TankTests
 	}
 
 	/// <summary>Logs a player in on this device and gets it a ticket to the game.</summary>
-	static string Ticket (string device)
+	internal static string Ticket (string device)
 	{
 		LogIn (device);
 		string ticket = null;
