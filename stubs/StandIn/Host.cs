@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Loader;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
@@ -142,8 +143,8 @@ namespace StandIn
 
 		static void RunInitializeHooks (RuntimeInitializeLoadType when)
 		{
-			// The game of this engine's own load context: a test may load a second engine and game beside it.
-			var context = System.Runtime.Loader.AssemblyLoadContext.GetLoadContext (typeof (Host).Assembly);
+			// The game of this engine's own load context (a peer in a context of its own has its own copy).
+			var context = AssemblyLoadContext.GetLoadContext (typeof (Host).Assembly);
 			Assembly game = context.Assemblies.FirstOrDefault (a => a.GetName ().Name == "Game");
 			if (game == null)
 				try { game = context.LoadFromAssemblyName (new AssemblyName ("Game")); } catch (Exception) { return; }
