@@ -114,6 +114,35 @@ public class HudTests
 		return c;
 	}
 
+	/// <summary>A world object of the game scene: inactive until the scene wakes.</summary>
+	static T Scene<T> () where T : Component
+	{
+		var go = new GameObject (typeof (T).Name);
+		go.SetActive (false);
+		s_scene.Add (go);
+		return go.AddComponent<T> ();
+	}
+
+	/// <summary>A network object prefab, where the network world loads them from.</summary>
+	static T NetworkPrefab<T> () where T : Component
+	{
+		var prefab = Host.NewPrefab (typeof (T).Name).AddComponent<T> ();
+		Host.RegisterResource (NetworkWorld.dynamicObjectsDirectory + "/" + typeof (T).Name, prefab);
+		return prefab;
+	}
+
+	/// <summary>The tank is destroyed by killer; its player spawns a new one where it stood.</summary>
+	static PlayerTank Kill (PlayerTank tank, TankPlayer.TankPlayerReference killer)
+	{
+		var player = TankPlayer.GetTankPlayerForReference (tank.player);
+		var position = tank.transform.position;
+		tank.Damage (killer, 100000, false);
+		Host.Frames (2);
+		player.SpawnTank (position, true);
+		Host.Frame ();
+		return PlayerTank.GetTankForReference (player.tank);
+	}
+
 	/// <summary>The input controller prefab and its camera rig, as the game's Resources hold them.</summary>
 	static void RegisterController ()
 	{
@@ -145,10 +174,11 @@ public class HudTests
 	}
 
 	/// <summary>A second local player (an AI controller holding still) with a tank at position.</summary>
-	static PlayerTank Rival (Vector2 position)
+	static PlayerTank Rival (Vector2 position, string name = "Rival")
 	{
 		TankPlayer.CreateLocalPlayer ();
 		var player = TankPlayer.GetPlayer (TankPlayer.playerCount - 1);
+		player.SetName (name);
 		player.CreateTeam ();
 		player.tankSettings = TankSettings.selectedSettings;
 		player.SpawnTank (position, true);
@@ -160,7 +190,7 @@ public class HudTests
 
 	/// <summary>A host game (server and local player in one process, on this machine): the scene holds
 	/// the HUD populate builds; the local player joins, gets the input controller and spawns its tank.</summary>
-	static TankPlayerController Game (Action populate = null)
+	static TankPlayerController HostGame (Action populate = null)
 	{
 		Host.Reset ();
 		int port;
@@ -231,7 +261,7 @@ public class HudTests
 		TankLevelDisplay level = null;
 		TankBuff buff = null;
 		EmojiSettings emoji = null;
-		var controller = Game (() => {
+		var controller = HostGame (() => {
 			buff = Asset<TankBuff> ("Buffs/Speed");
 			buff.duration = 5f;
 			emoji = Asset<EmojiSettings> ("Emojis/Smile");
@@ -307,7 +337,7 @@ public class HudTests
 		TankAmmoDisplay ammo = null;
 		Game.UI.HUD.TankComponents.WeaponCollection widgets = null;
 		TankAbilityButton button = null;
-		var controller = Game (() => {
+		var controller = HostGame (() => {
 			// The tank's first level: a three-shot single-fire weapon and a charged one fired on release.
 			var collection = TankSettings.selectedSettings.GetWeaponCollection (0, 0);
 			var avatar = collection.avatarPrefab;
@@ -390,7 +420,7 @@ public class HudTests
 		KillMessage message = null;
 		TankLevelUpOverlay overlay = null;
 		Game.Drops.Chest[] chests = null;
-		var controller = Game (() => {
+		var controller = HostGame (() => {
 			var drop = Host.NewPrefab ("ChestDrop");
 			drop.AddComponent<CircleCollider2D> ();
 			var effect = drop.AddComponent<Game.Drops.InGameDrop> ();
@@ -433,7 +463,6 @@ public class HudTests
 		// A pickup shows; meanwhile another pickup, a kill and the player's death queue up.
 		var rival = Rival (new Vector2 (4f, 0f));
 		var rivalPlayer = rival.player;
-		TankPlayer.GetTankPlayerForReference (rivalPlayer).SetName ("Rival");
 		var shown = new List<string> ();
 		Action watch = () => {
 			var text = message.gameObject.activeSelf ? message.messageText.text + " " + message.nameText.text : null;
@@ -448,6 +477,157 @@ public class HudTests
 
 		Assert.Equal (new[] { "Collected Wooden Chest", "Destroyed Rival", "Destroyed by Rival", "Collected Silver Chest" }, shown);
 		Assert.False (message.gameObject.activeSelf);
+		Assert.Empty (Host.exceptions);
+	}
+
+	[Fact]
+	public void LeaderboardPinsTheLocalPlayerAndTheTournamentPanelShowsNextActiveAndResults ()
+	{
+		Game.UI.HUD.Leaderboard board = null;
+		Game.UI.HUD.Tournament panel = null;
+		var controller = HostGame (() => {
+			var tournament = NetworkPrefab<Game.TournamentComponents.KDPlayerTournament> ();
+			tournament.displayName = "Frenzy";
+			tournament.displayDescription = "Most kills wins";
+			tournament.maxScore = 2f;
+			tournament.maxDuration = 100f;
+			var manager = Scene<Game.TournamentComponents.TournamentManager> ();
+			manager.tournamentPrefabs = new Game.TournamentComponents.Tournament[] { tournament };
+			manager.tournamentStartDelay = manager.tournamentDownTime = 3f;
+			manager.tournamentResultsTime = 5f;
+			Scene<Game.LeaderboardComponents.KillsPlayerLeaderboard> ();
+			board = Hud<Game.UI.HUD.Leaderboard> (l => l.participantPrefab = Prefab<LeaderboardParticipant> (p => p.stars = new GameObject[0]));
+			panel = Hud<Game.UI.HUD.Tournament> (t => t.participants = new[] { 0, 1, 2 }.Select (i => Make<TournamentParticipant> (null, t.transform)).ToArray ());
+		});
+		var me = controller.player;
+		Assert.True (panel.tournamentNext.gameObject.activeSelf);
+		Assert.Equal ("NEXT TOURNAMENT: Frenzy", panel.tournamentNext.tournamentName.text);
+
+		var a = Rival (new Vector2 (4f, 0f), "A");
+		var b = Rival (new Vector2 (-4f, 0f), "B");
+		var prey = Rival (new Vector2 (0f, 4f), "Prey");
+		Seconds (2f);
+		Assert.False (panel.tournamentNext.gameObject.activeSelf);
+		Assert.True (panel.tournamentActive.gameObject.activeSelf);
+		Assert.Equal ("Frenzy", panel.tournamentActive.tournamentName.text);
+		Assert.Equal ("Most kills wins", panel.tournamentActive.tournamentDescription.text);
+
+		// Two kills above the local player: with two rows, the second one is kept for the local player.
+		board.maxLeaderboardSize = 2;
+		prey = Kill (prey, a.player);
+		prey = Kill (prey, b.player);
+		var rows = board.participantsArea.GetComponentsInChildren<LeaderboardParticipant> ();
+		Assert.Equal (2, rows.Length);
+		Assert.Contains (rows[0].participantName.text, new[] { "A", "B" });
+		Assert.Equal (me.name, rows[1].participantName.text);
+		Assert.Equal (FontStyles.Bold, rows[1].participantName.fontStyle);
+		Assert.Equal (1f, rows[1].alphaGroup.alpha);
+
+		// A's second kill reaches the tournament's score: its results show, A on top.
+		Kill (prey, a.player);
+		Host.Frame ();
+		Assert.False (panel.tournamentActive.gameObject.activeSelf);
+		Assert.True (panel.tournamentResults.gameObject.activeSelf);
+		Assert.Equal ("RESULTS: Frenzy", panel.tournamentResults.tournamentName.text);
+		Assert.Equal ("A", panel.participants[0].participantName.text);
+		Assert.Equal ("2", panel.participants[0].participantScore.text);
+		Assert.Empty (Host.exceptions);
+	}
+
+	[Fact]
+	public void BattleRoyalePanelAndMessagesFollowTheMatchFromWaitingToWon ()
+	{
+		BattleRoyaleInfo info = null;
+		BattleRoyaleMessages messages = null;
+		var controller = HostGame (() => {
+			Scene<PlayerCount> ();
+			var royale = Scene<BattleRoyale> ();
+			royale.minPlayers = 2;
+			royale.startDelay = 0.5f;
+			royale.endDuration = 30f;
+			royale.arena = new BattleRoyaleCircle (Vector2.zero, 12f);
+			royale.stages = new[] { new BattleRoyale.Stage { waitTime = 5f, closeTime = 5f, radius = 10f } };
+			info = Hud<BattleRoyaleInfo> (i => {
+				i.teamPlayers = new TextMeshProUGUI[0];
+				i.waitingTitle = Text ("Waiting");
+				i.waitingInfoFormat = Text ("{0}/{1} players");
+				i.startingTitle = Text ("Starting");
+				i.startingDescriptionFormat = Text ("Starts in {0}");
+				i.killsFormat = Text ("{0} kills");
+				i.remainingTeamsFormat = Text ("{0} teams left");
+				i.closeTimerFormat = Text ("Closes in {0}");
+				i.wonTitle = Text ("Victory");
+			});
+			messages = Hud<BattleRoyaleMessages> (m => {
+				m.startingText = Text ("Get ready");
+				m.startedText = Text ("Go");
+				m.wonText = Text ("You won");
+			});
+		});
+		var shown = new List<string> ();
+		Action<int> run = frames => {
+			for (int i = 0; i < frames; i++) {
+				Host.Frame ();
+				if (messages.gameObject.activeSelf && (shown.Count == 0 || shown.Last () != messages.messageText.text)) shown.Add (messages.messageText.text);
+			}
+		};
+		Host.Frame ();
+		Assert.Equal ("Waiting", info.title.text);
+		Assert.Equal ("1/2 players", info.waitingInfo.text);
+
+		var rival = Rival (new Vector2 (5f, 0f));
+		run (2);
+		Assert.Equal ("Starting", info.title.text);
+		Assert.Equal ("Starts in 1", info.titleDescription.text);
+		run (60);
+		Assert.False (info.title.gameObject.activeSelf);
+		Assert.True (info.battleRoyaleInfo.activeSelf);
+		Assert.Equal ("2 teams left", info.remainingTeams.text);
+		Assert.Equal ("0 kills", info.kills.text);
+		Assert.StartsWith ("Closes in ", info.closingTimer.text);
+
+		rival.Damage (new TankPlayer.TankPlayerReference (controller.player), 100000, false);
+		run (2);
+		Assert.True (info.title.gameObject.activeSelf);
+		Assert.Equal ("Victory", info.title.text);
+		run (540);
+		Assert.Equal (new[] { "Get ready", "Go", "You won" }, shown);
+		Assert.Empty (Host.exceptions);
+	}
+
+	[Fact]
+	public void ControlsTutorialHidesTheHudUntilThePlayerHasMovedAndHeldFire ()
+	{
+		ControlsTutorial tutorial = null;
+		GameObject hud = null;
+		HostGame (() => {
+			hud = Hud<CanvasGroup> ().gameObject;
+			tutorial = Hud<ControlsTutorial> (t => {
+				t.deactivatedGameObjects = new[] { hud };
+				t.minMoveDistance = 1f;
+				t.minFireDuration = 0.5f;
+			});
+		});
+		Assert.True (tutorial.gameObject.activeSelf);
+		Assert.True (tutorial.moveInstructions.activeSelf);
+		Assert.False (hud.activeSelf);
+
+		// Firing first does nothing; moving far enough brings the shooting step.
+		Hold (Vector2.zero, true, 1f);
+		Lift ();
+		Assert.True (tutorial.moveInstructions.activeSelf);
+		Hold (Vector2.up, false, 1f);
+		Lift ();
+		Assert.False (tutorial.moveInstructions.activeSelf);
+		Assert.True (tutorial.shootInstructions.activeSelf);
+
+		// Fire must be held for minFireDuration in one press.
+		Hold (Vector2.zero, true, 0.3f);
+		Lift ();
+		Assert.True (tutorial.shootInstructions.activeSelf);
+		Hold (Vector2.zero, true, 0.7f);
+		Assert.False (tutorial.gameObject.activeSelf);
+		Assert.True (hud.activeSelf);
 		Assert.Empty (Host.exceptions);
 	}
 
