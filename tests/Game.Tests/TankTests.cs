@@ -1,0 +1,647 @@
+// Tank gameplay jobs (players, teams, tanks, weapons, abilities, buffs, progression), driven through the game's own
+// code: TankWorld builds what the map scene and the prefabs hold, then a host (or a server with a client of its own,
+// see TankClient) runs frames and messages over this machine's loopback.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
+using Game;
+using Game.TankComponents;
+using Game.TankPlayerComponents.Messages;
+using Game.TankPlayerTeamComponents;
+using Newtonsoft.Json.Linq;
+using PlayFab;
+using PlayFab.ClientModels;
+using StandIn;
+using UnityEngine;
+using Utilities;
+using Utilities.Networking;
+using Xunit;
+using TankSettings = Game.TankComponents.Settings.Tank;
+using S = Game.TankComponents.Settings;
+
+/// <summary>The scene and prefabs of a small map, built the same on every peer (asset order is protocol).</summary>
+public static class TankWorld
+{
+	public static TankSettings tank;
+	public static S.Weapon weapon;
+
+	static T Asset<T> (string path) where T : ScriptableObject
+	{
+		var asset = ScriptableObject.CreateInstance<T> ();
+		asset.name = path.Substring (path.LastIndexOf ('/') + 1);
+		Host.RegisterResource (path, asset);
+		return asset;
+	}
+
+	static T Prefab<T> (string path, string name = null) where T : Component
+	{
+		var component = Host.NewPrefab (name ?? typeof (T).Name).AddComponent<T> ();
+		if (path != null)
+			Host.RegisterResource (path, component);
+		return component;
+	}
+
+	/// <summary>A child object of a prefab.</summary>
+	static T Child<T> (Component parent, string name) where T : Component
+	{
+		return Host.NewPrefab (name, parent.transform).AddComponent<T> ();
+	}
+
+	public static AnimationCurve Constant (float value) { return new AnimationCurve (new Keyframe (0f, value)); }
+
+	/// <summary>
+	/// The game loads its asset lists once per process; each test builds its assets anew, so the lists of the last
+	/// test's (destroyed) assets are dropped.
+	/// </summary>
+	static void ForgetLoadedAssets ()
+	{
+		const BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
+		typeof (TankSettings).GetField ("_statics", statics).SetValue (null, null);
+		typeof (S.NPCTank).GetField ("_statics", statics).SetValue (null, null);
+		typeof (Game.Emojis.EmojiSettings).GetField ("_emojis", statics).SetValue (null, null);
+		typeof (UIDesigner.GlobalVariableCollection).GetField ("_variableCollections", statics).SetValue (null, null);
+	}
+
+	/// <summary>Resets the engine, registers the assets and loads the map scene with the network world.</summary>
+	public static void Start (NetworkTransportManagerConfiguration configuration)
+	{
+		Host.Reset ();
+		ForgetLoadedAssets ();
+		TankPartyServerVars.InitializeServerVars (8, 8, 6f);
+		NetworkTransportManager.configuration = configuration;
+
+		var grid = Asset<GridVisibilitySettings> ("GridVisibilitySettings");
+		grid.gridSpaceSize = 50f;
+		grid.updateRange = 2;
+		Asset<TankPlayerTeamSettings> ("TeamSettings/Team0").teamName = "Red";
+		Asset<TankPlayerTeamSettings> ("TeamSettings/Team1").teamName = "Blue";
+
+		Asset<Game.Emojis.EmojiSettings> ("Emojis/Frown");
+		Asset<Game.Emojis.EmojiSettings> ("Emojis/Smile");
+
+		// The tank: two levels (10 resources to level up), one weapon on one muzzle.
+		var avatar = Prefab<Game.TankComponents.Avatar.Tank> ("Avatars/TestAvatar");
+		var movement = avatar.gameObject.AddComponent<TankMovementWalker> ();
+		movement.accelerationSettings = ScriptableObject.CreateInstance<S.Acceleration> ();
+		movement.accelerationSettings.timeToMaxVelocity = 0.1f;
+		movement.accelerationSettings.timeToZeroVelocity = 0.1f;
+		movement.accelerationSettings.accelerationExponent = 1f;
+		movement.accelerationSettings.decelerationExponent = 1f;
+		var avatarWeapon = Child<Game.TankComponents.Avatar.Weapon> (avatar, "Weapon");
+		var muzzle = Child<Game.TankComponents.Avatar.Muzzle> (avatarWeapon, "Muzzle");
+		muzzle.projectileOffset = 1f;
+		avatarWeapon.muzzles = new[] { muzzle };
+		avatar.weapons = new[] { avatarWeapon };
+		avatar.turretTransforms = new[] { avatarWeapon.transform };
+		avatar.colliderRadius = 1f;
+
+		weapon = Asset<S.Weapon> ("Weapons/TestWeapon");
+		weapon.fireType = WeaponFireType.Continuous;
+		weapon.shotsPerMagazine = 3;
+		weapon.reloadTime = 0.5f;
+		weapon.shotDelay.curve = Constant (0.1f);
+		weapon.projectilesPerShot.curve = Constant (1f);
+		weapon.projectileSpreadPerShot.curve = Constant (0f);
+		weapon.randomConeAngle.curve = Constant (0f);
+		weapon.velocityInheritance.curve = Constant (0f);
+		weapon.releaseSpread.curve = Constant (0f);
+		var projectile = Prefab<Projectile> ("NetworkWorldObjects/Projectile");
+		projectile.fireVelocity.curve = Constant (10f);
+		weapon.projectilePrefab = projectile;
+		var collection = Asset<S.WeaponCollection> ("Collections/TestCollection");
+		collection.avatarPrefab = avatar;
+		collection.weapons = new[] { weapon };
+
+		var levels = new S.Level[2];
+		for (int i = 0; i < levels.Length; i++) {
+			levels[i] = Asset<S.Level> ("Levels/TestLevel" + i);
+			levels[i].stats = Asset<S.Stats> ("Stats/TestStats" + i);
+			levels[i].stats.stats = new Stats { maxHealth = 100 + 50 * i, maxShield = 20, maxOvershield = 20, damageMultiplier = 1f, maxVelocity = 5f, levelChargeMultiplier = 1f, abilityChargeMultiplier = 1f, healthPickupMultiplier = 1f };
+			levels[i].collections = new[] { collection };
+		}
+		var progression = Asset<S.LevelProgression> ("Progressions/TestProgression");
+		progression.template = Asset<S.LevelProgressionTemplate> ("Progressions/TestTemplate");
+		progression.template.levelCosts = new[] { 0, 10 };
+		progression.levels = levels;
+
+		tank = Asset<TankSettings> ("Tanks/TestTank");
+		tank.levelProgression = progression;
+		tank.tankSkin = new Material (Shader.Find ("Tank"));
+		tank.upgradeProgression = Asset<S.UpgradeProgression> ("Progressions/TestUpgrades");
+		tank.upgradeProgression.upgrades = new S.Upgrade[0];
+
+		// The local user's progression (what the host's own players spawn with) is built from the tank list once.
+		typeof (Game.TankComponents.Progression.SocialUserTankUpgradeProgressCollection).GetProperty ("progressionCollection")
+			.SetValue (null, new Game.TankComponents.Progression.TankUpgradeProgressCollection ());
+
+		// The player tank prefab.
+		var playerTank = Prefab<PlayerTank> ("NetworkWorldObjects/PlayerTank");
+		playerTank.gameObject.AddComponent<TankMovementCollision> ().radius = 1f;
+		playerTank.localCollider = Collider (playerTank, "LocalCollider", 9);
+		playerTank.remoteCollider = Collider (playerTank, "RemoteCollider", 8);
+		playerTank.deathEffectPrefab = Prefab<TankDeathEffect> (null);
+		playerTank.shieldEffect = Child<TankShield> (playerTank, "Shield");
+		playerTank.shieldEffect.gameObject.AddComponent<MeshRenderer> ().sharedMaterial = new Material (Shader.Find ("Shield"));
+		playerTank.levelUpIndicator = Child<TweenVisible> (playerTank, "LevelUp");
+		playerTank.resourceDropPrefab = Prefab<ResourceDrop> ("NetworkWorldObjects/ResourceDrop");
+		playerTank.resourceDropPrefab.resourceDropIncrement = 1;
+		playerTank.resourceDropPrefab.dropPrefab = Prefab<ResourceDropItem> (null);
+		playerTank.resourceDropPrefab.dropPrefab.gameObject.AddComponent<CircleCollider2D> ().isTrigger = true;
+		playerTank.objectiveIndicatorPrefab = Prefab<TankObjectiveIndicator> ("NetworkWorldObjects/TankObjectiveIndicator");
+		playerTank.emojiDuration = 1f;
+		playerTank.levelUpDuration = 0.5f;
+
+		// The local players' controllers: a scripted one stands in for the touch input device; the camera rig
+		// follows, shakes and tells camera listeners before it renders.
+		var camera = Prefab<TankPlayerControllerCamera> (null, "Camera");
+		camera.cameraFollow = camera.gameObject.AddComponent<Utilities.CameraFollow.CameraFollow> ();
+		camera.cameraFollow.camera = camera.gameObject.AddComponent<Camera> ();
+		camera.cameraFollow.targetRadiusScaleRange = new FloatRange (4f, 8f);
+		camera.cameraFollow.transform.position = new Vector3 (0f, 0f, -10f);
+		camera.listener = camera.gameObject.AddComponent<TankPlayerControllerCameraPreCullListener> ();
+		camera.cameraShake = camera.gameObject.AddComponent<Utilities.CameraFollow.TransformShake> ();
+		camera.tankDamagedShake = new Utilities.CameraFollow.TransformShakeSettings { duration = 0.2f, amplitude = 0.1f, frequency = 10f };
+		camera.tankDestroyedShake = new Utilities.CameraFollow.TransformShakeSettings { duration = 0.5f, amplitude = 0.3f, frequency = 10f };
+		Prefab<ScriptedController> ("TankPlayerControllerInput").cameraPrefab = camera;
+		var ai = Prefab<TankPlayerControllerAI> ("TankPlayerControllerAI");
+		ai.cameraPrefab = camera;
+
+		Host.Start ("Map", () => {
+			new GameObject ("AudioListener").AddComponent<AudioListener> ();
+			new GameObject ("TankGameInitializer").AddComponent<TankGameInitializer> ();
+			for (int i = 0; i < 2; i++)
+				new GameObject ("SpawnPoint" + i).AddComponent<SpawnPoint> ().transform.position = new Vector3 (10f * i, 0f, 0f);
+			var world = new GameObject ("NetworkWorld");
+			world.SetActive (false);
+			world.AddComponent<NetworkWorldCenterProviderGrid> ().settings = grid;
+			world.AddComponent<NetworkWorld> ();
+			world.SetActive (true);
+		});
+	}
+
+	static CircleCollider2D Collider (PlayerTank tank, string name, int layer)
+	{
+		var collider = Child<CircleCollider2D> (tank, name);
+		collider.gameObject.layer = layer;
+		collider.radius = 1f;
+		collider.gameObject.AddComponent<TankDamageReceiverCollision> ().damageReceiver = tank;
+		return collider;
+	}
+}
+
+/// <summary>The input device of the first local player: what the test presses.</summary>
+public class ScriptedController : TankPlayerController
+{
+	public static Vector2 move, aim;
+	public static bool fire, ability, levelUp;
+
+	protected override bool IsMoveInput () { return move != Vector2.zero; }
+	protected override bool IsAimInput () { return aim != Vector2.zero; }
+	protected override bool IsFiringInput () { return fire; }
+	protected override bool IsAbilityInput () { return ability; }
+	protected override bool IsLevelUpInput () { return levelUp; }
+	protected override Vector2 UpdateMoveInput (Quaternion rotation) { return move; }
+	protected override Vector2 UpdateAimInput (Quaternion rotation) { return aim; }
+}
+
+/// <summary>
+/// A client in a process of its own: its Game, Stubs, LiteNetLib and these tests load again in a context of their own,
+/// so its engine and statics are its own; Call runs a static method of TankClientSide there.
+/// </summary>
+public sealed class TankClient : AssemblyLoadContext
+{
+	static readonly string dir = Path.GetDirectoryName (typeof (TankClient).Assembly.Location);
+
+	public TankClient () : base (true) { }
+
+	protected override Assembly Load (AssemblyName name)
+	{
+		return name.Name == "Game" || name.Name == "Stubs" || name.Name == "LiteNetLib" || name.Name == "Game.Tests" ? LoadFromAssemblyPath (Path.Combine (dir, name.Name + ".dll")) : null;
+	}
+
+	public object Call (string method, params object[] args)
+	{
+		return LoadFromAssemblyName (new AssemblyName ("Game.Tests")).GetType ("TankClientSide", true).GetMethod (method).Invoke (null, args);
+	}
+
+	public T Call<T> (string method, params object[] args) { return (T)Call (method, args); }
+}
+
+/// <summary>What the client process does and reads (runs inside TankClient).</summary>
+public static class TankClientSide
+{
+	public static void Start (int port, string ticket, string backendState)
+	{
+		failure = null;
+		PlayFabSettings.StateFilePath = backendState;
+		// The engine stand-in finds a JSON asset's type among every loaded Game assembly, so in this second copy it
+		// names the server's types: the client reads no Resources folder (its assets are the ones TankWorld makes).
+		var empty = Directory.CreateDirectory (Path.Combine (Path.GetTempPath (), "tank-test-no-resources")).FullName;
+		Environment.SetEnvironmentVariable ("UNITY_RESOURCES", empty);
+		try {
+			TankWorld.Start (ticket == null ? NetworkTransportManagerConfiguration.GetLocalClientConfiguration ()
+				: NetworkTransportManagerConfiguration.GetClientConfiguration (port, "127.0.0.1", "", "", ticket));
+		} finally {
+			Environment.SetEnvironmentVariable ("UNITY_RESOURCES", null);
+		}
+	}
+
+	public static void Frame () { Host.Frame (); }
+	public static void Reset () { Host.Reset (); }
+	public static string Errors () { return string.Join ("\n", Host.exceptions); }
+	public static TankPlayer Local () { return TankPlayerController.localPlayerController != null ? TankPlayerController.localPlayerController.player : null; }
+	public static int LocalTeam () { return Local () == null ? -2 : Local ().team.teamId; }
+
+	public static TankPlayerTeam.TankPlayerTeamReference Team (int teamId)
+	{
+		for (int i = 0; i < TankPlayerTeam.teamsListCount; i++)
+			if (TankPlayerTeam.GetTeamsListItem (i).teamId == teamId)
+				return TankPlayerTeam.GetTeamsListItem (i);
+		return TankPlayerTeam.TankPlayerTeamReference.nullReference;
+	}
+
+	public static string TeamList ()
+	{
+		var ids = new List<int> ();
+		for (int i = 0; i < TankPlayerTeam.teamsListCount; i++)
+			ids.Add (TankPlayerTeam.GetTeamsListItem (i).teamId);
+		ids.Sort ();
+		return string.Join (",", ids);
+	}
+
+	public static string failure;
+	public static string Failure () { return failure; }
+	public static int Stars () { return Local ().stars; }
+	public static string Debug () { return Local ().name + " " + Local ().tankSettings + " " + Local ().id.localOwner + " " + Local ().id.localAuthority + " " + Errors (); }
+	public static int TankCount () { return TankSettings.tanks.Length; }
+	public static bool HasSettings () { return Local ().tankSettings == TankWorld.tank; }
+	public static bool HasSpawnPoint () { return Local ().currentSpectateTarget != null; }
+	public static void ChooseTank () { Local ().tankSettings = TankWorld.tank; Local ().onSpawnTankFailed += r => failure = r.ToString (); }
+	public static bool Spawn (float offset) { return Local ().SpawnTank ((Vector2)Local ().currentSpectateTarget.transform.position + new Vector2 (offset, 0f)); }
+	public static void RefreshUserData () { Local ().RefreshUserData (); }
+	public static PlayerTank Tank () { return PlayerTank.GetTankForReference (Local ().tank); }
+	public static int Health () { return Tank () == null ? -1 : Tank ().health; }
+
+	public static void Press (float moveX, float moveY, bool fire) { ScriptedController.move = new Vector2 (moveX, moveY); ScriptedController.fire = fire; }
+	public static float RespawnIn () { return Local ().timeUntilNextRespawn; }
+	public static float[] Position (PlayerTank tank) { return tank == null ? null : new[] { tank.transform.position.x, tank.transform.position.y }; }
+	public static float[] TankPosition () { return Position (Tank ()); }
+	public static float[] OtherTankPosition () { return Position (UnityEngine.Object.FindObjectsOfType<PlayerTank> ().FirstOrDefault (t => !t.localOwner)); }
+
+	public static void ViewTeams () { Local ().StartViewingTeamsList (); }
+	public static void CreateTeam () { Local ().CreateTeam (); }
+	public static void JoinTeam (int teamId) { Local ().JoinTeam (Team (teamId)); }
+	public static void LeaveTeam () { Local ().LeaveTeam (); }
+}
+
+public class TankTests
+{
+	/// <summary>Runs frames of this (server) engine and of the client until done, for at most frames (1/60 s each).</summary>
+	internal static void RunUntil (Func<bool> done, TankClient client, int frames = 300)
+	{
+		for (int i = 0; i < frames && !done (); i++) {
+			Host.Frame ();
+			client.Call ("Frame");
+			System.Threading.Thread.Sleep (1);
+		}
+	}
+
+	static TankPlayer Player (int index) { return TankPlayer.GetPlayer (index); }
+	static PlayerTank TankOf (TankPlayer player) { return PlayerTank.GetTankForReference (player.tank); }
+
+	/// <summary>The player takes the test tank and drops it near its spawn point.</summary>
+	static PlayerTank SpawnHostTank (TankPlayer player, float offsetY = -6f)
+	{
+		player.tankSettings = TankWorld.tank;
+		Assert.True (player.SpawnTank (player.currentSpectateTarget.transform.position + new Vector3 (0f, offsetY, 0f)));
+		Host.Frames (2);
+		return TankOf (player);
+	}
+
+	static void SpawnClientTank (TankClient client)
+	{
+		client.Call ("ChooseTank");
+		RunUntil (() => client.Call<bool> ("HasSettings") && client.Call<bool> ("HasSpawnPoint"), client);
+		Assert.True (client.Call<bool> ("Spawn", 0f));
+		RunUntil (() => client.Call<int> ("Health") > 0, client);
+	}
+
+	static void Near (Vector2 expected, float[] actual, float tolerance = 0.05f)
+	{
+		Assert.True (Vector2.Distance (expected, new Vector2 (actual[0], actual[1])) < tolerance, expected + " vs " + actual[0] + ", " + actual[1]);
+	}
+
+	const int port = 7795;
+
+	/// <summary>
+	/// A fresh backend state whose catalog and coin store also hold the test tank and two emojis; the server
+	/// registers its game there.
+	/// </summary>
+	static string StartBackend ()
+	{
+		PlayFabSettings.StateFilePath = Path.Combine (Path.GetTempPath (), "tank-test-" + Guid.NewGuid ().ToString ("N") + ".json");
+		var title = JObject.Parse (File.ReadAllText (Path.Combine (AppContext.BaseDirectory, "PlayFab", "TitleData.json")));
+		foreach (var item in new[] { "TestTank", "Smile", "Frown" }) {
+			((JArray)title["Catalog"]).Add (new JObject { ["ItemId"] = item, ["ItemClass"] = item == "TestTank" ? "Tank" : "Emoji",
+				["CustomData"] = new JObject { ["Rarity"] = "Common", ["Tier"] = 0 } });
+			((JArray)title["Stores"]["CoinStore"]).Add (new JObject { ["ItemId"] = item, ["VirtualCurrencyPrices"] = new JObject { ["CN"] = 10 } });
+		}
+		PlayFabSettings.TitleDataFilePath = PlayFabSettings.StateFilePath + ".title.json";
+		File.WriteAllText (PlayFabSettings.TitleDataFilePath, title.ToString ());
+		Environment.SetEnvironmentVariable ("SERVER_HOST_PORT", port.ToString ());
+		BackendPlatform.Server.BackendServerAPI.StartServer (lobby => { });
+		Environment.SetEnvironmentVariable ("SERVER_HOST_PORT", null);
+		return PlayFabSettings.StateFilePath;
+	}
+
+	static void LogIn (string device)
+	{
+		PlayFabClientAPI.LoginWithAndroidDeviceID (new LoginWithAndroidDeviceIDRequest { AndroidDeviceId = device, CreateAccount = true }, r => { }, e => Assert.Fail (e.ErrorMessage));
+	}
+
+	/// <summary>Logs a player in on this device and gets it a ticket to the game.</summary>
+	static string Ticket (string device)
+	{
+		LogIn (device);
+		string ticket = null;
+		PlayFabClientAPI.Matchmake (new MatchmakeRequest { BuildVersion = BuildSettings.settings.serverCompatabilityVersion, GameMode = "Standard", Region = Region.USEast },
+			r => ticket = r.Ticket, e => Assert.Fail (e.ErrorMessage));
+		return ticket;
+	}
+
+	/// <summary>The player of this device buys an item of the coin store.</summary>
+	static void Buy (string device, string item)
+	{
+		LogIn (device);
+		PlayFabClientAPI.PurchaseItem (new PurchaseItemRequest { ItemId = item, StoreId = "CoinStore", VirtualCurrency = "CN", Price = 10 }, r => { }, e => Assert.Fail (e.ErrorMessage));
+	}
+
+	static string TeamList ()
+	{
+		var ids = new List<int> ();
+		for (int i = 0; i < TankPlayerTeam.teamsListCount; i++)
+			ids.Add (TankPlayerTeam.GetTeamsListItem (i).teamId);
+		ids.Sort ();
+		return string.Join (",", ids);
+	}
+
+	/// <summary>A host with its local players, then a client of its own connected; run the test, then tear both down.</summary>
+	/// <summary>A host with its local player and no client.</summary>
+	static void WithHost (Action test)
+	{
+		ScriptedController.move = ScriptedController.aim = Vector2.zero;
+		ScriptedController.fire = ScriptedController.ability = ScriptedController.levelUp = false;
+		Host.Reset ();
+		StartBackend ();
+		TankWorld.Start (NetworkTransportManagerConfiguration.GetLocalHostConfiguration ());
+		Host.Frames (2);
+		try {
+			test ();
+			Assert.Empty (Host.exceptions);
+		} finally {
+			Host.Reset ();
+		}
+	}
+
+	/// <summary>The live projectiles, by the angle of their direction from the x axis.</summary>
+	static List<float> Projectiles ()
+	{
+		return UnityEngine.Object.FindObjectsOfType<Projectile> ().Select (p => Mathf.Round (Mathf.Atan2 (p.direction.y, p.direction.x) * Mathf.Rad2Deg)).OrderBy (a => a).ToList ();
+	}
+
+	/// <summary>With a device name, the client is a backend player with a ticket, else a player of the local host.</summary>
+	internal static void WithClient (int localPlayers, Action<TankClient> test, string device = null)
+	{
+		ScriptedController.move = ScriptedController.aim = Vector2.zero;
+		ScriptedController.fire = ScriptedController.ability = ScriptedController.levelUp = false;
+		Host.Reset ();
+		string state = StartBackend (), ticket = device != null ? Ticket (device) : null;
+		TankWorld.Start (device != null ? NetworkTransportManagerConfiguration.GetHostConfiguration (port) : NetworkTransportManagerConfiguration.GetLocalHostConfiguration ());
+		Host.Frames (2);
+		for (int i = 1; i < localPlayers; i++)
+			TankPlayer.CreateLocalPlayer ();
+		var client = new TankClient ();
+		try {
+			client.Call ("Start", port, ticket, state);
+			RunUntil (() => TankPlayer.playerCount == localPlayers + 1 && client.Call<int> ("LocalTeam") >= 0, client);
+			Assert.True (client.Call<int> ("LocalTeam") >= 0, "client joined: " + string.Join ("\n", Host.errors) + client.Call ("Errors"));
+			test (client);
+			Assert.Empty (Host.exceptions);
+			Assert.Equal ("\n", client.Call ("Errors") + "\n");
+		} finally {
+			client.Call ("Reset");
+			Host.Reset ();
+			client.Unload ();
+		}
+	}
+
+	[Fact]
+	public void JoiningPlayerGetsTheBestTeamAndTeamChangesReachBothSides ()
+	{
+		// Three host players: the second founds a team of its own (only one existed), the third joins the first of two
+		// equal teams, so the joining client is put on the smaller second team.
+		WithClient (3, client => {
+			var remote = Player (3);
+			Assert.Equal (Player (0).team, Player (2).team);
+			Assert.Equal (Player (1).team, remote.team);
+			Assert.Equal (remote.team.teamId, client.Call<int> ("LocalTeam"));
+
+			client.Call ("ViewTeams");
+			RunUntil (() => client.Call<string> ("TeamList") == TeamList (), client);
+			Assert.Equal (2, TankPlayerTeam.teamsListCount);
+			Assert.Equal (TeamList (), client.Call<string> ("TeamList"));
+
+			// A team of its own: both sides see the new team and the list grows.
+			client.Call ("CreateTeam");
+			RunUntil (() => TankPlayerTeam.teamsListCount == 3 && client.Call<string> ("TeamList") == TeamList (), client);
+			Assert.Equal (3, TankPlayerTeam.teamsListCount);
+			Assert.True (remote.ownsTeam);
+			Assert.Equal (remote.team.teamId, client.Call<int> ("LocalTeam"));
+			Assert.Equal (TeamList (), client.Call<string> ("TeamList"));
+
+			// Joining the first team empties (and so removes) its own.
+			client.Call ("JoinTeam", Player (0).team.teamId);
+			RunUntil (() => client.Call<int> ("LocalTeam") == Player (0).team.teamId && client.Call<string> ("TeamList") == TeamList (), client);
+			Assert.Equal (Player (0).team, remote.team);
+			Assert.Equal (3, Player (0).team.playerCount);
+			Assert.Equal (2, TankPlayerTeam.teamsListCount);
+			Assert.Equal (TeamList (), client.Call<string> ("TeamList"));
+
+			client.Call ("LeaveTeam");
+			RunUntil (() => client.Call<int> ("LocalTeam") == -1, client);
+			Assert.True (remote.team.isNullReference);
+			Assert.Equal (-1, client.Call<int> ("LocalTeam"));
+			Assert.Equal (2, Player (0).team.playerCount);
+		});
+	}
+
+	[Fact]
+	public void ChosenTankReplicatesAndSpawnsOnlyWhenOwnedAndNearASpawnPoint ()
+	{
+		WithClient (1, client => {
+			var remote = Player (1);
+			client.Call ("ChooseTank");
+			RunUntil (() => client.Call<bool> ("HasSettings") && client.Call<bool> ("HasSpawnPoint"), client);
+			Assert.Equal (TankWorld.tank, remote.tankSettings);
+			Assert.True (client.Call<bool> ("HasSettings"));
+
+			// Too far from the spawn point: refused before any request.
+			Assert.False (client.Call<bool> ("Spawn", 30f));
+
+			// Not owned yet.
+			Assert.True (client.Call<bool> ("Spawn", 0f));
+			RunUntil (() => client.Call ("Failure") != null, client);
+			Assert.Equal (SpawnTankFailedReason.TankNotOwned.ToString (), client.Call ("Failure"));
+			Assert.True (remote.tank.isNullReference);
+
+			// Bought: the server fetches the inventory again and spawns the tank with its first level.
+			Buy ("spawner", "TestTank");
+			client.Call ("RefreshUserData");
+			RunUntil (() => false, client, 10);
+			Assert.True (client.Call<bool> ("Spawn", 0f));
+			RunUntil (() => client.Call<int> ("Health") > 0 && client.Call<int> ("Stars") == 1, client);
+			var tank = PlayerTank.GetTankForReference (remote.tank);
+			Assert.Equal (100, tank.health);
+			Assert.Equal (100, client.Call<int> ("Health"));
+			Assert.Equal (TankWorld.weapon, tank.weaponCollection.settings.weapons[0]);
+			Assert.Equal (1, remote.stars);
+			Assert.Equal (1, client.Call<int> ("Stars"));
+		}, "spawner");
+	}
+
+	[Fact]
+	public void DrivingMovesTheOwnTankAtOnceTheServerAgreesAndOthersFollow ()
+	{
+		WithClient (1, client => {
+			var hostTank = SpawnHostTank (Player (0));
+			SpawnClientTank (client);
+			var remoteTank = TankOf (Player (1));
+			var start = client.Call<float[]> ("TankPosition");
+			var serverStart = remoteTank.transform.position;
+
+			// The owner's tank moves with the input (the controller adds it after this frame's tank update, so the next
+			// frame applies it), before the server hears of it.
+			client.Call ("Press", 1f, 0f, false);
+			client.Call ("Frame");
+			client.Call ("Frame");
+			Assert.True (client.Call<float[]> ("TankPosition")[0] > start[0] + 0.01f);
+			Assert.Equal (serverStart, remoteTank.transform.position);
+
+			// The server replays the same inputs and ends where the owner predicted.
+			RunUntil (() => false, client, 30);
+			client.Call ("Press", 0f, 0f, false);
+			RunUntil (() => false, client, 60);
+			var moved = client.Call<float[]> ("TankPosition");
+			Assert.True (moved[0] > start[0] + 1f);
+			Near (remoteTank.transform.position, moved);
+
+			// The host drives its own tank; the client sees it follow.
+			var hostStart = hostTank.transform.position;
+			ScriptedController.move = Vector2.up;
+			Host.Frames (30);
+			ScriptedController.move = Vector2.zero;
+			RunUntil (() => false, client, 60);
+			Assert.True (hostTank.transform.position.y > hostStart.y + 1f);
+			Near (hostTank.transform.position, client.Call<float[]> ("OtherTankPosition"));
+		});
+	}
+
+	[Fact]
+	public void HeldFireShootsAtTheWeaponsRateSpreadAndMagazineReloadsAndEachFireTypeKeepsItsWord ()
+	{
+		WithHost (() => {
+			var tank = SpawnHostTank (Player (0));
+			var weapon = tank.weaponCollection[0];
+			TankWorld.weapon.projectilesPerShot.curve = TankWorld.Constant (2f);
+			TankWorld.weapon.projectileSpreadPerShot.curve = TankWorld.Constant (20f);
+			ScriptedController.aim = Vector2.right;
+
+			// Continuous (frames of 1/30 s): a shot of two projectiles, 20 degrees apart about the aim, every 0.1 s until
+			// the magazine of three is spent, then a reload of 0.5 s, after which it fires on.
+			ScriptedController.fire = true;
+			Host.Frames (11);
+			Assert.Equal (new List<float> { -10f, -10f, -10f, 10f, 10f, 10f }, Projectiles ());
+			Assert.Equal (WeaponState.Reloading, weapon.state);
+			Host.Frames (14);
+			Assert.Equal (6, Projectiles ().Count);
+			Host.Frames (3);
+			Assert.Equal (8, Projectiles ().Count);
+
+			// Single: one shot per press, however long it is held.
+			ScriptedController.fire = false;
+			TankWorld.weapon.fireType = WeaponFireType.Single;
+			Host.Frames (30);
+			Assert.Equal (WeaponState.Ready, weapon.state);
+			int before = Projectiles ().Count;
+			ScriptedController.fire = true;
+			Host.Frames (30);
+			Assert.Equal (before + 2, Projectiles ().Count);
+			ScriptedController.fire = false;
+			Host.Frames (2);
+			ScriptedController.fire = true;
+			Host.Frames (5);
+			Assert.Equal (before + 4, Projectiles ().Count);
+
+			// Release: held, it charges a shot every 0.1 s and fires none; let go, it fires them all at once.
+			ScriptedController.fire = false;
+			TankWorld.weapon.fireType = WeaponFireType.Release;
+			Host.Frames (30);
+			before = Projectiles ().Count;
+			ScriptedController.fire = true;
+			Host.Frames (11);
+			Assert.Equal (before, Projectiles ().Count);
+			Assert.Equal (3, weapon.shotNumber);
+			ScriptedController.fire = false;
+			Host.Frames (2);
+			Assert.Equal (before + 6, Projectiles ().Count);
+		});
+	}
+
+	[Fact]
+	public void DamageTakesOvershieldShieldThenHealthAndAKillDropsCreditsTheKillerAndAllowsRespawnAfterTheDelay ()
+	{
+		WithClient (1, client => {
+			var killer = Player (0);
+			SpawnHostTank (killer);
+			SpawnClientTank (client);
+			var victim = TankOf (Player (1));
+			var by = new TankPlayer.TankPlayerReference (killer);
+			int destroyedEvents = 0;
+			victim.onDestroyed += tank => destroyedEvents++;
+			var credited = TankPlayer.TankPlayerReference.nullReference;
+			killer.onDestroyedPlayerTank += info => credited = info.player;
+
+			// A player new to the game plays its tutorial, where the shield is as large as the health.
+			victim.GiveOvershield (by, 10);
+			victim.Damage (by, 15);
+			Assert.Equal (new[] { 0, 95, 100 }, new[] { victim.overshield, victim.shield, victim.health });
+			victim.Damage (by, 105);
+			Assert.Equal (new[] { 0, 0, 90 }, new[] { victim.overshield, victim.shield, victim.health });
+			RunUntil (() => client.Call<int> ("Health") == 90, client);
+			Assert.Equal (90, client.Call<int> ("Health"));
+
+			// Destroyed: a third of its resources drop, the killer is credited, the death is played once.
+			victim.GiveResources (9);
+			victim.Damage (by, 500);
+			Assert.True (victim.destroyed);
+			Assert.Equal (2, UnityEngine.Object.FindObjectsOfType<ResourceDropItem> ().Length);
+			Assert.Equal (new TankPlayer.TankPlayerReference (Player (1)), credited);
+			Assert.True (Player (1).tank.isNullReference);
+			RunUntil (() => client.Call<int> ("Health") < 0, client, 10);
+			Assert.Equal (-1, client.Call<int> ("Health"));
+			Assert.Equal (1, destroyedEvents);
+
+			// A spawn point to watch comes back after 4 s; the respawn delay of 6 s must pass before the next spawn.
+			Assert.True (client.Call<float> ("RespawnIn") > 5f);
+			RunUntil (() => client.Call<bool> ("HasSpawnPoint"), client);
+			Assert.False (client.Call<bool> ("Spawn", 0f));
+			RunUntil (() => client.Call<float> ("RespawnIn") == 0f, client);
+			Assert.True (client.Call<bool> ("Spawn", 0f));
+			RunUntil (() => client.Call<int> ("Health") > 0, client);
+			Assert.Equal (100, client.Call<int> ("Health"));
+		});
+	}
+}
