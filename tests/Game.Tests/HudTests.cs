@@ -1,7 +1,7 @@
 // HUD and social UI (issue 11): each job driven through the project's own code. The HUD tests run a host
 // game (server and local player in one process): the local player gets the input controller and a tank,
-// frames are run, and what the HUD shows is read back. Player tanks come from the tank area's test fixture
-// (TankFixture.Register). The social tests log in to the PlayFab stand-in with a fresh state file.
+// frames are run, and what the HUD shows is read back. The map, its tank and prefabs are the tank area's
+// (TankWorld, TankTests.cs). The social tests log in to the PlayFab stand-in with a fresh state file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,8 +12,10 @@ using System.Reflection;
 using Game;
 using Game.Emojis;
 using Game.TankComponents;
+using Game.TankComponents.Progression;
 using Game.UI.HUD;
 using Game.UI.HUD.TankComponents;
+using Newtonsoft.Json.Linq;
 using PlayFab;
 using Social;
 using Social.UI;
@@ -23,16 +25,18 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Utilities;
-using Utilities.CameraFollow;
 using Utilities.Input;
 using Utilities.Networking;
 using Xunit;
 using Object = UnityEngine.Object;
 using PFS = PlayFab.ServerModels;
-using TankSettings = Game.TankComponents.Settings.Tank;
 
-public class HudTests
+public class HudTests : IDisposable
 {
+	static readonly string s_titleData = Path.Combine (AppContext.BaseDirectory, "PlayFab", "TitleData.json");
+
+	public void Dispose () { PlayFabSettings.TitleDataFilePath = s_titleData; }
+
 	#region Scene building (the host's part)
 	/// <summary>A component on a new inactive UI object (under parent if given); set fills what the test
 	/// cares about, then each empty engine-UI or GameObject field gets a child object of its own.</summary>
@@ -81,6 +85,15 @@ public class HudTests
 	{
 		c.gameObject.SetActive (true);
 		return c;
+	}
+
+	/// <summary>The game's lists of loaded assets outlive Host.Reset: they are dropped (and the local user's
+	/// progression, built from the tank list, built again) so the game reads this test's assets.</summary>
+	static void ClearCaches ()
+	{
+		foreach (var cache in new[] { typeof (UIDesigner.GlobalVariableCollection), typeof (Game.Drops.Drop<Game.Drops.Chest>), typeof (Game.TankComponents.Settings.Tank), typeof (StoreItemCurrencySettings) })
+			cache.GetField (cache == typeof (UIDesigner.GlobalVariableCollection) ? "_variableCollections" : "_statics", BindingFlags.NonPublic | BindingFlags.Static).SetValue (null, null);
+		typeof (SocialUserTankUpgradeProgressCollection).GetProperty ("progressionCollection").SetValue (null, new TankUpgradeProgressCollection ());
 	}
 
 	static LocalizedString Text (string text) { return new LocalizedString { defaultText = text }; }
@@ -143,22 +156,13 @@ public class HudTests
 		return PlayerTank.GetTankForReference (player.tank);
 	}
 
-	/// <summary>The input controller prefab and its camera rig, as the game's Resources hold them.</summary>
-	static void RegisterController ()
+	/// <summary>The touch input controller the game ships (the tutorial reads its fire input), following
+	/// the tank world's camera rig.</summary>
+	static void RegisterInputController ()
 	{
-		var rig = Host.NewPrefab ("TankPlayerControllerCamera");
-		var cameraObject = new GameObject ("Camera");
-		cameraObject.tag = "MainCamera";
-		cameraObject.transform.SetParent (rig.transform, false);
-		var camera = rig.AddComponent<TankPlayerControllerCamera> ();
-		camera.cameraFollow = rig.AddComponent<CameraFollow> ();
-		camera.cameraFollow.camera = cameraObject.AddComponent<Camera> ();
-		camera.cameraFollow.camera.orthographic = true;
-		camera.cameraFollow.targetRadiusScaleRange = new FloatRange (5f, 10f);
-		camera.listener = cameraObject.AddComponent<TankPlayerControllerCameraPreCullListener> ();
-		camera.cameraShake = rig.AddComponent<TransformShake> ();
 		var controller = Host.NewPrefab ("TankPlayerControllerInput").AddComponent<TankPlayerControllerInput> ();
-		controller.cameraPrefab = camera;
+		controller.cameraPrefab = Resources.Load<TankPlayerControllerAI> ("TankPlayerControllerAI").cameraPrefab;
+		controller.cameraPrefab.cameraFollow.camera.gameObject.tag = "MainCamera";
 		controller.moveJoystick = "moveJoystick";
 		controller.aimJoystick = "aimJoystick";
 		controller.fireButton = "fireButton";
@@ -168,9 +172,6 @@ public class HudTests
 		controller.aimAxis = "aimAxis";
 		controller.fireButtonController = "fireButtonController";
 		Host.RegisterResource ("TankPlayerControllerInput", controller);
-		var ai = Host.NewPrefab ("TankPlayerControllerAI").AddComponent<TankPlayerControllerAI> ();
-		ai.cameraPrefab = camera;
-		Host.RegisterResource ("TankPlayerControllerAI", ai);
 	}
 
 	/// <summary>A second local player (an AI controller holding still) with a tank at position.</summary>
@@ -180,7 +181,7 @@ public class HudTests
 		var player = TankPlayer.GetPlayer (TankPlayer.playerCount - 1);
 		player.SetName (name);
 		player.CreateTeam ();
-		player.tankSettings = TankSettings.selectedSettings;
+		player.tankSettings = TankWorld.tank;
 		player.SpawnTank (position, true);
 		Host.Frame ();
 		foreach (var ai in Object.FindObjectsOfType<TankPlayerControllerAI> ())
@@ -188,39 +189,40 @@ public class HudTests
 		return PlayerTank.GetTankForReference (player.tank);
 	}
 
-	/// <summary>A host game (server and local player in one process, on this machine): the scene holds
-	/// the HUD populate builds; the local player joins, gets the input controller and spawns its tank.</summary>
+	/// <summary>A host game (server and local player in one process, on this machine) on the tank area's
+	/// map, its scene also holding the touch input and what populate builds (the HUD, mode objects);
+	/// the local player joins, gets the input controller and spawns its tank.</summary>
 	static TankPlayerController HostGame (Action populate = null)
 	{
-		Host.Reset ();
 		int port;
 		using (var socket = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) {
 			socket.Bind (new IPEndPoint (IPAddress.Loopback, 0));
 			port = ((IPEndPoint)socket.LocalEndPoint).Port;
 		}
-		NetworkTransportManager.configuration = NetworkTransportManagerConfiguration.GetHostConfiguration (port);
-		TankFixture.Register ();
-		RegisterController ();
-		s_scene.Clear ();
-		Host.Start ("Game", () => {
-			s_canvas = new GameObject ("Canvas").AddComponent<RectTransform> ();
-			s_canvas.sizeDelta = new Vector2 (800f, 600f);
-			if (populate != null) populate ();
-			new GameObject ("AudioListener").AddComponent<AudioListener> ();
-			new GameObject ("InputManager").AddComponent<InputManager> ().settings.allowedInputs = 6;
-			new GameObject ("TankGameInitializer").AddComponent<TankGameInitializer> ();
-			foreach (var go in s_scene) go.SetActive (true);
-			new GameObject ("SpawnPoint").AddComponent<SpawnPoint> ();
-			var world = new GameObject ("NetworkWorld");
-			world.SetActive (false);
-			world.AddComponent<NetworkWorldCenterProviderGrid> ().settings = Resources.Load<GridVisibilitySettings> ("GridVisibilitySettings");
-			world.AddComponent<NetworkWorld> ();
-			world.SetActive (true);
-		});
+		// Built as the map scene loads, before its network world wakes (TankWorld.Start resets the engine first).
+		Action building = null;
+		building = () => {
+			Hooks.reset -= building;
+			Host.sceneLoading = scene => {
+				Host.sceneLoading = null;
+				RegisterInputController ();
+				// The player tank prefab's level-up particle.
+				var tank = Resources.Load<PlayerTank> ("NetworkWorldObjects/PlayerTank");
+				tank.levelUpParticle = Host.NewPrefab ("LevelUpParticle", tank.transform).AddComponent<ParticleSystem> ();
+				s_scene.Clear ();
+				new GameObject ("InputManager").AddComponent<InputManager> ().settings.allowedInputs = 6;
+				s_canvas = new GameObject ("Canvas").AddComponent<RectTransform> ();
+				s_canvas.sizeDelta = new Vector2 (800f, 600f);
+				if (populate != null) populate ();
+				foreach (var go in s_scene) go.SetActive (true);
+			};
+		};
+		Hooks.reset += building;
+		TankWorld.Start (NetworkTransportManagerConfiguration.GetHostConfiguration (port));
 		Host.Frame ();
-		// As the splash and spawn menus do: the selected tank, then a spawn.
+		// As the splash and spawn menus do: the tank, then a spawn.
 		var controller = TankPlayerController.localPlayerController;
-		controller.player.tankSettings = TankSettings.selectedSettings;
+		controller.player.tankSettings = TankWorld.tank;
 		Assert.True (controller.player.SpawnTank (Vector2.zero, true));
 		Seconds (1f);
 		Assert.NotNull (controller.tank);
@@ -262,9 +264,10 @@ public class HudTests
 		TankBuff buff = null;
 		EmojiSettings emoji = null;
 		var controller = HostGame (() => {
+			// A buff of the map and an emoji with its sprite.
 			buff = Asset<TankBuff> ("Buffs/Speed");
 			buff.duration = 5f;
-			emoji = Asset<EmojiSettings> ("Emojis/Smile");
+			emoji = Resources.Load<EmojiSettings> ("Emojis/Smile");
 			emoji.sprite = new Sprite ();
 			labels = Hud<TankInfoManager> (m => m.tankInfoPrefab = Prefab<TankInfo> (i => {
 				i.tankNameFadeDuration = 5f;
@@ -312,6 +315,15 @@ public class HudTests
 		Seconds (0.5f);
 		Assert.Single (info.buffs.GetComponentsInChildren<Game.UI.TankInfoBuffIcon> ());
 
+		// Another tank on screen gets a label of its own, in the enemy colour, once it moves.
+		var rival = Rival (new Vector2 (4f, 0f));
+		Object.FindObjectOfType<TankPlayerControllerAI> ().MoveToPoint (new Vector2 (8f, 0f));
+		Seconds (1f);
+		var other = labels.GetComponentsInChildren<TankInfo> ().Single (l => l.tank == rival);
+		Assert.True (other.info.activeSelf);
+		Assert.Equal ("Rival", other.nameText.text);
+		Assert.Equal (TankPlayerTeam.enemyColor, other.nameText.color);
+
 		tank.UseEmoji (emoji);
 		Host.Frame ();
 		Assert.True (info.emoji.activeSelf);
@@ -319,6 +331,7 @@ public class HudTests
 		Assert.Same (emoji.sprite, info.emojiIcon.sprite);
 		Assert.Empty (Host.exceptions);
 	}
+
 	static T WeaponHud<T> (params Type[] components) where T : Game.UI.HUD.TankComponents.Weapon
 	{
 		var hud = Prefab<T> ();
@@ -339,7 +352,7 @@ public class HudTests
 		TankAbilityButton button = null;
 		var controller = HostGame (() => {
 			// The tank's first level: a three-shot single-fire weapon and a charged one fired on release.
-			var collection = TankSettings.selectedSettings.GetWeaponCollection (0, 0);
+			var collection = TankWorld.tank.GetWeaponCollection (0, 0);
 			var avatar = collection.avatarPrefab;
 			avatar.weapons = new[] { avatar.weapons[0], avatar.weapons[0] };
 			var single = ScriptableObject.CreateInstance<Game.TankComponents.Settings.Weapon> ();
@@ -363,7 +376,7 @@ public class HudTests
 			ability.cost = 10;
 			ability.duration = 1f;
 			ability.icon = new Sprite ();
-			TankSettings.selectedSettings.abilityPrefab = ability;
+			TankWorld.tank.abilityPrefab = ability;
 
 			ammo = Hud<TankAmmoDisplay> (a => a.iconPrefab = Prefab<TankAmmoIcon> ());
 			((RectTransform)ammo.transform).sizeDelta = new Vector2 (200f, 20f);
@@ -447,14 +460,15 @@ public class HudTests
 		var tank = controller.tank;
 		var player = controller.player;
 
-		// Level up: the overlay's camera, title, stars, health bar and upgrade messages show until it ends.
+		// Level up: the overlay's camera, title, stars, health bar and health message show until it ends (both
+		// levels have the same weapons).
 		tank.GiveResources (tank.resourcesNeededForNextLevel);
 		tank.LevelUp ();
 		Seconds (0.2f);
 		Assert.True (overlay.overlayCamera.gameObject.activeSelf);
 		Assert.Equal ("2 star tank", overlay.titleText.text);
 		Assert.True (overlay.healthIncreaseMessage.visible);
-		Assert.True (overlay.weaponUpgradeMessage.visible);
+		Assert.False (overlay.weaponUpgradeMessage.visible);
 		Assert.Equal (2, overlay.stars.GetComponentsInChildren<RectTransform> ().Count (t => t.parent == overlay.stars.transform));
 		Seconds (2f);
 		Assert.Equal (1, tank.level);
@@ -506,7 +520,7 @@ public class HudTests
 		var a = Rival (new Vector2 (4f, 0f), "A");
 		var b = Rival (new Vector2 (-4f, 0f), "B");
 		var prey = Rival (new Vector2 (0f, 4f), "Prey");
-		Seconds (2f);
+		Seconds (3f);
 		Assert.False (panel.tournamentNext.gameObject.activeSelf);
 		Assert.True (panel.tournamentActive.gameObject.activeSelf);
 		Assert.Equal ("Frenzy", panel.tournamentActive.tournamentName.text);
@@ -634,11 +648,21 @@ public class HudTests
 	#endregion
 
 	#region Social UI
-	/// <summary>Fresh engine, fresh backend state, nobody logged in.</summary>
-	static void BeginSocial ()
+	/// <summary>Fresh engine and backend state, the menu scene loaded (after assets registers the menu's
+	/// assets), nobody logged in.</summary>
+	static void BeginSocial (Action assets = null)
 	{
 		Host.Reset ();
+		ClearCaches ();
 		PlayFabSettings.StateFilePath = Path.Combine (Path.GetTempPath (), "hud-test-" + Guid.NewGuid ().ToString ("N") + ".json");
+		// The shipped title data less its tanks: the social UI shows none, and their assets are the tank area's.
+		var title = JObject.Parse (File.ReadAllText (s_titleData));
+		foreach (var tank in title["Catalog"].Where (item => (string)item["ItemClass"] == "Tank").ToList ())
+			tank.Remove ();
+		PlayFabSettings.TitleDataFilePath = PlayFabSettings.StateFilePath + ".title.json";
+		File.WriteAllText (PlayFabSettings.TitleDataFilePath, title.ToString ());
+		if (assets != null) assets ();
+		Host.Start ("Menu", () => { });
 		SocialUser.localUser.Reset ();
 	}
 
@@ -654,7 +678,13 @@ public class HudTests
 	[Fact]
 	public void LeaderboardListShowsEachLeaderboardsUsersWithTheLocalUserMarked ()
 	{
-		BeginSocial ();
+		BeginSocial (() => {
+			var settings = ScriptableObject.CreateInstance<LeaderboardSettings> ();
+			settings.leaderboardName = "Kills";
+			settings.displayName = Text ("Top killers");
+			settings.maxCount = 10;
+			Host.RegisterResource ("Leaderboards/Kills", settings);
+		});
 		var low = LogIn ("low");
 		var high = LogIn ("high");
 		SocialUser.localUser.SetName ("Ace", null);
@@ -662,12 +692,6 @@ public class HudTests
 			PlayFabServerAPI.UpdatePlayerStatistics (new PFS.UpdatePlayerStatisticsRequest {
 				PlayFabId = pair.Item1, Statistics = new List<PFS.StatisticUpdate> { new PFS.StatisticUpdate { StatisticName = "Kills", Value = pair.Item2 } }
 			}, null, e => Assert.Fail (e.ErrorMessage));
-		var settings = ScriptableObject.CreateInstance<LeaderboardSettings> ();
-		settings.leaderboardName = "Kills";
-		settings.displayName = Text ("Top killers");
-		settings.maxCount = 10;
-		Host.RegisterResource ("Leaderboards/Kills", settings);
-		Host.Start ("Menu", () => { });
 
 		var element = Prefab<LeaderboardListLeaderboard> (e => e.users = new[] { 0, 1, 2 }.Select (i => Make<LeaderboardListUser> (u => {
 			u.you = Text ("you");
@@ -676,7 +700,7 @@ public class HudTests
 		}, e.transform)).ToArray ());
 		foreach (var user in element.users) user.gameObject.SetActive (true);
 		var list = Make<LeaderboardList> (l => l.listElementPrefab = element.gameObject);
-		list.gameObject.AddComponent<ScrollRect> ().content = Make<RectTransform> (null, list.transform);
+		list.gameObject.AddComponent<ScrollRect> ().content = Live (Make<RectTransform> (null, list.transform));
 		Live (list);
 		LogIn ("low");
 
