@@ -147,14 +147,14 @@ namespace Game.UI.HUD
             messageText.text = message;
             gameObject.SetActive(true);
             _rectTransform.localScale = Vector3.zero;
-            // Scales from zero to full over 1 second, then OnShow starts the hide.
+            // Scales from zero to full over 0.2 s after a 1 s delay, then OnShow starts the hide.
             _tweenReference = SingletonMonoBehaviour<Tweening>.instance.ScaleTo(_rectTransform, 0.2f, Vector3.one, 1.0f, TweenEasing.Back.EaseOut).SetCompletionHandler(OnShow).GetReference();
         }
 
         protected void OnShow()
         {
-            // Shrinks back to zero over 3.5 seconds; the whole message lasts about 4.5 seconds
-            // plus delays.
+            // Holds for 3.5 s, then shrinks back to zero over 0.2 s; the whole message lasts about
+            // 4.9 seconds.
             _tweenReference = SingletonMonoBehaviour<Tweening>.instance.ScaleTo(_rectTransform, 0.2f, Vector3.zero, 3.5f, TweenEasing.Quadratic.EaseIn).SetCompletionHandler(OnHide).GetReference();
         }
 
