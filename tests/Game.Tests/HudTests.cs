@@ -93,7 +93,10 @@ public class HudTests : IDisposable
 	{
 		foreach (var cache in new[] { typeof (UIDesigner.GlobalVariableCollection), typeof (Game.Drops.Drop<Game.Drops.Chest>), typeof (Game.TankComponents.Settings.Tank), typeof (StoreItemCurrencySettings) })
 			cache.GetField (cache == typeof (UIDesigner.GlobalVariableCollection) ? "_variableCollections" : "_statics", BindingFlags.NonPublic | BindingFlags.Static).SetValue (null, null);
-		typeof (SocialUserTankUpgradeProgressCollection).GetProperty ("progressionCollection").SetValue (null, new TankUpgradeProgressCollection ());
+		var progression = SocialUserTankUpgradeProgressCollection.progressionCollection;
+		typeof (SocialUserTankUpgradeProgressCollection).GetProperty ("progressionCollection").SetValue (null,
+			new TankUpgradeProgressCollection { onRefreshed = progression.onRefreshed, onTankUpgraded = progression.onTankUpgraded });
+		SocialUserTankUpgradeProgressCollection.store.tankStoreItems.Clear ();
 	}
 
 	static LocalizedString Text (string text) { return new LocalizedString { defaultText = text }; }

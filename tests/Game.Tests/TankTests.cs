@@ -228,6 +228,14 @@ public sealed class TankClient : AssemblyLoadContext
 	}
 
 	public T Call<T> (string method, params object[] args) { return (T)Call (method, args); }
+
+	/// <summary>Runs a test there (a method of a test class, on a new instance), failing as it fails.</summary>
+	public void Run (string type, string method)
+	{
+		var t = LoadFromAssemblyName (new AssemblyName ("Game.Tests")).GetType (type, true);
+		try { t.GetMethod (method).Invoke (Activator.CreateInstance (t), null); }
+		catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture (e.InnerException).Throw (); }
+	}
 }
 
 /// <summary>What the client process does and reads (runs inside TankClient).</summary>
@@ -237,16 +245,8 @@ public static class TankClientSide
 	{
 		failure = null;
 		PlayFabSettings.StateFilePath = backendState;
-		// The engine stand-in finds a JSON asset's type among every loaded Game assembly, so in this second copy it
-		// names the server's types: the client reads no Resources folder (its assets are the ones TankWorld makes).
-		var empty = Directory.CreateDirectory (Path.Combine (Path.GetTempPath (), "tank-test-no-resources")).FullName;
-		Environment.SetEnvironmentVariable ("UNITY_RESOURCES", empty);
-		try {
-			TankWorld.Start (ticket == null ? NetworkTransportManagerConfiguration.GetLocalClientConfiguration ()
-				: NetworkTransportManagerConfiguration.GetClientConfiguration (port, "127.0.0.1", "", "", ticket));
-		} finally {
-			Environment.SetEnvironmentVariable ("UNITY_RESOURCES", null);
-		}
+		TankWorld.Start (ticket == null ? NetworkTransportManagerConfiguration.GetLocalClientConfiguration ()
+			: NetworkTransportManagerConfiguration.GetClientConfiguration (port, "127.0.0.1", "", "", ticket));
 	}
 
 	public static void Frame () { Host.Frame (); }
@@ -334,7 +334,10 @@ public class TankTests
 		Assert.True (Vector2.Distance (expected, new Vector2 (actual[0], actual[1])) < tolerance, expected + " vs " + actual[0] + ", " + actual[1]);
 	}
 
-	const int port = 7795;
+	/// <summary>A free UDP port of this machine, so that test runs side by side don't meet.</summary>
+	static readonly int port = NetworkingTests.FreePort ();
+	/// <summary>StartBackend's title data is its own: the next test (of any class) starts from the shipped one.</summary>
+	static string defaultTitleData;
 
 	/// <summary>
 	/// A fresh backend state whose catalog and coin store also hold the test tank and two emojis; the server
@@ -349,6 +352,7 @@ public class TankTests
 				["CustomData"] = new JObject { ["Rarity"] = "Common", ["Tier"] = 0 } });
 			((JArray)title["Stores"]["CoinStore"]).Add (new JObject { ["ItemId"] = item, ["VirtualCurrencyPrices"] = new JObject { ["CN"] = 10 } });
 		}
+		defaultTitleData = defaultTitleData ?? PlayFabSettings.TitleDataFilePath;
 		PlayFabSettings.TitleDataFilePath = PlayFabSettings.StateFilePath + ".title.json";
 		File.WriteAllText (PlayFabSettings.TitleDataFilePath, title.ToString ());
 		Environment.SetEnvironmentVariable ("SERVER_HOST_PORT", port.ToString ());
@@ -363,7 +367,7 @@ public class TankTests
 	}
 
 	/// <summary>Logs a player in on this device and gets it a ticket to the game.</summary>
-	static string Ticket (string device)
+	internal static string Ticket (string device)
 	{
 		LogIn (device);
 		string ticket = null;
@@ -403,6 +407,7 @@ public class TankTests
 			Assert.Empty (Host.exceptions);
 		} finally {
 			Host.Reset ();
+			PlayFabSettings.TitleDataFilePath = defaultTitleData;
 		}
 	}
 
@@ -435,6 +440,7 @@ public class TankTests
 			client.Call ("Reset");
 			Host.Reset ();
 			client.Unload ();
+			PlayFabSettings.TitleDataFilePath = defaultTitleData;
 		}
 	}
 
