@@ -1,7 +1,7 @@
 // HUD and social UI (issue 11): each job driven through the project's own code. The HUD tests run a host
 // game (server and local player in one process): the local player gets the input controller and a tank,
-// frames are run, and what the HUD shows is read back. Player tanks come from the tank area's test fixture
-// (TankFixture.Register). The social tests log in to the PlayFab stand-in with a fresh state file.
+// frames are run, and what the HUD shows is read back. The map, its tank and prefabs are the tank area's
+// (TankWorld, TankTests.cs). The social tests log in to the PlayFab stand-in with a fresh state file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,8 +12,10 @@ using System.Reflection;
 using Game;
 using Game.Emojis;
 using Game.TankComponents;
+using Game.TankComponents.Progression;
 using Game.UI.HUD;
 using Game.UI.HUD.TankComponents;
+using Newtonsoft.Json.Linq;
 using PlayFab;
 using Social;
 using Social.UI;
@@ -23,16 +25,18 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Utilities;
-using Utilities.CameraFollow;
 using Utilities.Input;
 using Utilities.Networking;
 using Xunit;
 using Object = UnityEngine.Object;
 using PFS = PlayFab.ServerModels;
-using TankSettings = Game.TankComponents.Settings.Tank;
 
-public class HudTests
+public class HudTests : IDisposable
 {
+	static readonly string s_titleData = Path.Combine (AppContext.BaseDirectory, "PlayFab", "TitleData.json");
+
+	public void Dispose () { PlayFabSettings.TitleDataFilePath = s_titleData; }
+
 	#region Scene building (the host's part)
 	/// <summary>A component on a new inactive UI object (under parent if given); set fills what the test
 	/// cares about, then each empty engine-UI or GameObject field gets a child object of its own.</summary>
@@ -83,6 +87,18 @@ public class HudTests
 		return c;
 	}
 
+	/// <summary>The game's lists of loaded assets outlive Host.Reset: they are dropped (and the local user's
+	/// progression, built from the tank list, built again) so the game reads this test's assets.</summary>
+	static void ClearCaches ()
+	{
+		foreach (var cache in new[] { typeof (UIDesigner.GlobalVariableCollection), typeof (Game.Drops.Drop<Game.Drops.Chest>), typeof (Game.TankComponents.Settings.Tank), typeof (StoreItemCurrencySettings) })
+			cache.GetField (cache == typeof (UIDesigner.GlobalVariableCollection) ? "_variableCollections" : "_statics", BindingFlags.NonPublic | BindingFlags.Static).SetValue (null, null);
+		var progression = SocialUserTankUpgradeProgressCollection.progressionCollection;
+		typeof (SocialUserTankUpgradeProgressCollection).GetProperty ("progressionCollection").SetValue (null,
+			new TankUpgradeProgressCollection { onRefreshed = progression.onRefreshed, onTankUpgraded = progression.onTankUpgraded });
+		SocialUserTankUpgradeProgressCollection.store.tankStoreItems.Clear ();
+	}
+
 	static LocalizedString Text (string text) { return new LocalizedString { defaultText = text }; }
 
 	static T Asset<T> (string path) where T : ScriptableObject
@@ -114,22 +130,42 @@ public class HudTests
 		return c;
 	}
 
-	/// <summary>The input controller prefab and its camera rig, as the game's Resources hold them.</summary>
-	static void RegisterController ()
+	/// <summary>A world object of the game scene: inactive until the scene wakes.</summary>
+	static T Scene<T> () where T : Component
 	{
-		var rig = Host.NewPrefab ("TankPlayerControllerCamera");
-		var cameraObject = new GameObject ("Camera");
-		cameraObject.tag = "MainCamera";
-		cameraObject.transform.SetParent (rig.transform, false);
-		var camera = rig.AddComponent<TankPlayerControllerCamera> ();
-		camera.cameraFollow = rig.AddComponent<CameraFollow> ();
-		camera.cameraFollow.camera = cameraObject.AddComponent<Camera> ();
-		camera.cameraFollow.camera.orthographic = true;
-		camera.cameraFollow.targetRadiusScaleRange = new FloatRange (5f, 10f);
-		camera.listener = cameraObject.AddComponent<TankPlayerControllerCameraPreCullListener> ();
-		camera.cameraShake = rig.AddComponent<TransformShake> ();
+		var go = new GameObject (typeof (T).Name);
+		go.SetActive (false);
+		s_scene.Add (go);
+		return go.AddComponent<T> ();
+	}
+
+	/// <summary>A network object prefab, where the network world loads them from.</summary>
+	static T NetworkPrefab<T> () where T : Component
+	{
+		var prefab = Host.NewPrefab (typeof (T).Name).AddComponent<T> ();
+		Host.RegisterResource (NetworkWorld.dynamicObjectsDirectory + "/" + typeof (T).Name, prefab);
+		return prefab;
+	}
+
+	/// <summary>The tank is destroyed by killer; its player spawns a new one where it stood.</summary>
+	static PlayerTank Kill (PlayerTank tank, TankPlayer.TankPlayerReference killer)
+	{
+		var player = TankPlayer.GetTankPlayerForReference (tank.player);
+		var position = tank.transform.position;
+		tank.Damage (killer, 100000, false);
+		Host.Frames (2);
+		player.SpawnTank (position, true);
+		Host.Frame ();
+		return PlayerTank.GetTankForReference (player.tank);
+	}
+
+	/// <summary>The touch input controller the game ships (the tutorial reads its fire input), following
+	/// the tank world's camera rig.</summary>
+	static void RegisterInputController ()
+	{
 		var controller = Host.NewPrefab ("TankPlayerControllerInput").AddComponent<TankPlayerControllerInput> ();
-		controller.cameraPrefab = camera;
+		controller.cameraPrefab = Resources.Load<TankPlayerControllerAI> ("TankPlayerControllerAI").cameraPrefab;
+		controller.cameraPrefab.cameraFollow.camera.gameObject.tag = "MainCamera";
 		controller.moveJoystick = "moveJoystick";
 		controller.aimJoystick = "aimJoystick";
 		controller.fireButton = "fireButton";
@@ -139,18 +175,16 @@ public class HudTests
 		controller.aimAxis = "aimAxis";
 		controller.fireButtonController = "fireButtonController";
 		Host.RegisterResource ("TankPlayerControllerInput", controller);
-		var ai = Host.NewPrefab ("TankPlayerControllerAI").AddComponent<TankPlayerControllerAI> ();
-		ai.cameraPrefab = camera;
-		Host.RegisterResource ("TankPlayerControllerAI", ai);
 	}
 
 	/// <summary>A second local player (an AI controller holding still) with a tank at position.</summary>
-	static PlayerTank Rival (Vector2 position)
+	static PlayerTank Rival (Vector2 position, string name = "Rival")
 	{
 		TankPlayer.CreateLocalPlayer ();
 		var player = TankPlayer.GetPlayer (TankPlayer.playerCount - 1);
+		player.SetName (name);
 		player.CreateTeam ();
-		player.tankSettings = TankSettings.selectedSettings;
+		player.tankSettings = TankWorld.tank;
 		player.SpawnTank (position, true);
 		Host.Frame ();
 		foreach (var ai in Object.FindObjectsOfType<TankPlayerControllerAI> ())
@@ -158,39 +192,40 @@ public class HudTests
 		return PlayerTank.GetTankForReference (player.tank);
 	}
 
-	/// <summary>A host game (server and local player in one process, on this machine): the scene holds
-	/// the HUD populate builds; the local player joins, gets the input controller and spawns its tank.</summary>
-	static TankPlayerController Game (Action populate = null)
+	/// <summary>A host game (server and local player in one process, on this machine) on the tank area's
+	/// map, its scene also holding the touch input and what populate builds (the HUD, mode objects);
+	/// the local player joins, gets the input controller and spawns its tank.</summary>
+	static TankPlayerController HostGame (Action populate = null)
 	{
-		Host.Reset ();
 		int port;
 		using (var socket = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) {
 			socket.Bind (new IPEndPoint (IPAddress.Loopback, 0));
 			port = ((IPEndPoint)socket.LocalEndPoint).Port;
 		}
-		NetworkTransportManager.configuration = NetworkTransportManagerConfiguration.GetHostConfiguration (port);
-		TankFixture.Register ();
-		RegisterController ();
-		s_scene.Clear ();
-		Host.Start ("Game", () => {
-			s_canvas = new GameObject ("Canvas").AddComponent<RectTransform> ();
-			s_canvas.sizeDelta = new Vector2 (800f, 600f);
-			if (populate != null) populate ();
-			new GameObject ("AudioListener").AddComponent<AudioListener> ();
-			new GameObject ("InputManager").AddComponent<InputManager> ().settings.allowedInputs = 6;
-			new GameObject ("TankGameInitializer").AddComponent<TankGameInitializer> ();
-			foreach (var go in s_scene) go.SetActive (true);
-			new GameObject ("SpawnPoint").AddComponent<SpawnPoint> ();
-			var world = new GameObject ("NetworkWorld");
-			world.SetActive (false);
-			world.AddComponent<NetworkWorldCenterProviderGrid> ().settings = Resources.Load<GridVisibilitySettings> ("GridVisibilitySettings");
-			world.AddComponent<NetworkWorld> ();
-			world.SetActive (true);
-		});
+		// Built as the map scene loads, before its network world wakes (TankWorld.Start resets the engine first).
+		Action building = null;
+		building = () => {
+			Hooks.reset -= building;
+			Host.sceneLoading = scene => {
+				Host.sceneLoading = null;
+				RegisterInputController ();
+				// The player tank prefab's level-up particle.
+				var tank = Resources.Load<PlayerTank> ("NetworkWorldObjects/PlayerTank");
+				tank.levelUpParticle = Host.NewPrefab ("LevelUpParticle", tank.transform).AddComponent<ParticleSystem> ();
+				s_scene.Clear ();
+				new GameObject ("InputManager").AddComponent<InputManager> ().settings.allowedInputs = 6;
+				s_canvas = new GameObject ("Canvas").AddComponent<RectTransform> ();
+				s_canvas.sizeDelta = new Vector2 (800f, 600f);
+				if (populate != null) populate ();
+				foreach (var go in s_scene) go.SetActive (true);
+			};
+		};
+		Hooks.reset += building;
+		TankWorld.Start (NetworkTransportManagerConfiguration.GetHostConfiguration (port));
 		Host.Frame ();
-		// As the splash and spawn menus do: the selected tank, then a spawn.
+		// As the splash and spawn menus do: the tank, then a spawn.
 		var controller = TankPlayerController.localPlayerController;
-		controller.player.tankSettings = TankSettings.selectedSettings;
+		controller.player.tankSettings = TankWorld.tank;
 		Assert.True (controller.player.SpawnTank (Vector2.zero, true));
 		Seconds (1f);
 		Assert.NotNull (controller.tank);
@@ -231,10 +266,11 @@ public class HudTests
 		TankLevelDisplay level = null;
 		TankBuff buff = null;
 		EmojiSettings emoji = null;
-		var controller = Game (() => {
+		var controller = HostGame (() => {
+			// A buff of the map and an emoji with its sprite.
 			buff = Asset<TankBuff> ("Buffs/Speed");
 			buff.duration = 5f;
-			emoji = Asset<EmojiSettings> ("Emojis/Smile");
+			emoji = Resources.Load<EmojiSettings> ("Emojis/Smile");
 			emoji.sprite = new Sprite ();
 			labels = Hud<TankInfoManager> (m => m.tankInfoPrefab = Prefab<TankInfo> (i => {
 				i.tankNameFadeDuration = 5f;
@@ -282,6 +318,15 @@ public class HudTests
 		Seconds (0.5f);
 		Assert.Single (info.buffs.GetComponentsInChildren<Game.UI.TankInfoBuffIcon> ());
 
+		// Another tank on screen gets a label of its own, in the enemy colour, once it moves.
+		var rival = Rival (new Vector2 (4f, 0f));
+		Object.FindObjectOfType<TankPlayerControllerAI> ().MoveToPoint (new Vector2 (8f, 0f));
+		Seconds (1f);
+		var other = labels.GetComponentsInChildren<TankInfo> ().Single (l => l.tank == rival);
+		Assert.True (other.info.activeSelf);
+		Assert.Equal ("Rival", other.nameText.text);
+		Assert.Equal (TankPlayerTeam.enemyColor, other.nameText.color);
+
 		tank.UseEmoji (emoji);
 		Host.Frame ();
 		Assert.True (info.emoji.activeSelf);
@@ -289,6 +334,7 @@ public class HudTests
 		Assert.Same (emoji.sprite, info.emojiIcon.sprite);
 		Assert.Empty (Host.exceptions);
 	}
+
 	static T WeaponHud<T> (params Type[] components) where T : Game.UI.HUD.TankComponents.Weapon
 	{
 		var hud = Prefab<T> ();
@@ -307,9 +353,9 @@ public class HudTests
 		TankAmmoDisplay ammo = null;
 		Game.UI.HUD.TankComponents.WeaponCollection widgets = null;
 		TankAbilityButton button = null;
-		var controller = Game (() => {
+		var controller = HostGame (() => {
 			// The tank's first level: a three-shot single-fire weapon and a charged one fired on release.
-			var collection = TankSettings.selectedSettings.GetWeaponCollection (0, 0);
+			var collection = TankWorld.tank.GetWeaponCollection (0, 0);
 			var avatar = collection.avatarPrefab;
 			avatar.weapons = new[] { avatar.weapons[0], avatar.weapons[0] };
 			var single = ScriptableObject.CreateInstance<Game.TankComponents.Settings.Weapon> ();
@@ -333,7 +379,7 @@ public class HudTests
 			ability.cost = 10;
 			ability.duration = 1f;
 			ability.icon = new Sprite ();
-			TankSettings.selectedSettings.abilityPrefab = ability;
+			TankWorld.tank.abilityPrefab = ability;
 
 			ammo = Hud<TankAmmoDisplay> (a => a.iconPrefab = Prefab<TankAmmoIcon> ());
 			((RectTransform)ammo.transform).sizeDelta = new Vector2 (200f, 20f);
@@ -390,7 +436,7 @@ public class HudTests
 		KillMessage message = null;
 		TankLevelUpOverlay overlay = null;
 		Game.Drops.Chest[] chests = null;
-		var controller = Game (() => {
+		var controller = HostGame (() => {
 			var drop = Host.NewPrefab ("ChestDrop");
 			drop.AddComponent<CircleCollider2D> ();
 			var effect = drop.AddComponent<Game.Drops.InGameDrop> ();
@@ -417,14 +463,15 @@ public class HudTests
 		var tank = controller.tank;
 		var player = controller.player;
 
-		// Level up: the overlay's camera, title, stars, health bar and upgrade messages show until it ends.
+		// Level up: the overlay's camera, title, stars, health bar and health message show until it ends (both
+		// levels have the same weapons).
 		tank.GiveResources (tank.resourcesNeededForNextLevel);
 		tank.LevelUp ();
 		Seconds (0.2f);
 		Assert.True (overlay.overlayCamera.gameObject.activeSelf);
 		Assert.Equal ("2 star tank", overlay.titleText.text);
 		Assert.True (overlay.healthIncreaseMessage.visible);
-		Assert.True (overlay.weaponUpgradeMessage.visible);
+		Assert.False (overlay.weaponUpgradeMessage.visible);
 		Assert.Equal (2, overlay.stars.GetComponentsInChildren<RectTransform> ().Count (t => t.parent == overlay.stars.transform));
 		Seconds (2f);
 		Assert.Equal (1, tank.level);
@@ -433,7 +480,6 @@ public class HudTests
 		// A pickup shows; meanwhile another pickup, a kill and the player's death queue up.
 		var rival = Rival (new Vector2 (4f, 0f));
 		var rivalPlayer = rival.player;
-		TankPlayer.GetTankPlayerForReference (rivalPlayer).SetName ("Rival");
 		var shown = new List<string> ();
 		Action watch = () => {
 			var text = message.gameObject.activeSelf ? message.messageText.text + " " + message.nameText.text : null;
@@ -451,14 +497,175 @@ public class HudTests
 		Assert.Empty (Host.exceptions);
 	}
 
+	[Fact]
+	public void LeaderboardPinsTheLocalPlayerAndTheTournamentPanelShowsNextActiveAndResults ()
+	{
+		Game.UI.HUD.Leaderboard board = null;
+		Game.UI.HUD.Tournament panel = null;
+		var controller = HostGame (() => {
+			var tournament = NetworkPrefab<Game.TournamentComponents.KDPlayerTournament> ();
+			tournament.displayName = "Frenzy";
+			tournament.displayDescription = "Most kills wins";
+			tournament.maxScore = 2f;
+			tournament.maxDuration = 100f;
+			var manager = Scene<Game.TournamentComponents.TournamentManager> ();
+			manager.tournamentPrefabs = new Game.TournamentComponents.Tournament[] { tournament };
+			manager.tournamentStartDelay = manager.tournamentDownTime = 3f;
+			manager.tournamentResultsTime = 5f;
+			Scene<Game.LeaderboardComponents.KillsPlayerLeaderboard> ();
+			board = Hud<Game.UI.HUD.Leaderboard> (l => l.participantPrefab = Prefab<LeaderboardParticipant> (p => p.stars = new GameObject[0]));
+			panel = Hud<Game.UI.HUD.Tournament> (t => t.participants = new[] { 0, 1, 2 }.Select (i => Make<TournamentParticipant> (null, t.transform)).ToArray ());
+		});
+		var me = controller.player;
+		Assert.True (panel.tournamentNext.gameObject.activeSelf);
+		Assert.Equal ("NEXT TOURNAMENT: Frenzy", panel.tournamentNext.tournamentName.text);
+
+		var a = Rival (new Vector2 (4f, 0f), "A");
+		var b = Rival (new Vector2 (-4f, 0f), "B");
+		var prey = Rival (new Vector2 (0f, 4f), "Prey");
+		Seconds (3f);
+		Assert.False (panel.tournamentNext.gameObject.activeSelf);
+		Assert.True (panel.tournamentActive.gameObject.activeSelf);
+		Assert.Equal ("Frenzy", panel.tournamentActive.tournamentName.text);
+		Assert.Equal ("Most kills wins", panel.tournamentActive.tournamentDescription.text);
+
+		// Two kills above the local player: with two rows, the second one is kept for the local player.
+		board.maxLeaderboardSize = 2;
+		prey = Kill (prey, a.player);
+		prey = Kill (prey, b.player);
+		var rows = board.participantsArea.GetComponentsInChildren<LeaderboardParticipant> ();
+		Assert.Equal (2, rows.Length);
+		Assert.Contains (rows[0].participantName.text, new[] { "A", "B" });
+		Assert.Equal (me.name, rows[1].participantName.text);
+		Assert.Equal (FontStyles.Bold, rows[1].participantName.fontStyle);
+		Assert.Equal (1f, rows[1].alphaGroup.alpha);
+
+		// A's second kill reaches the tournament's score: its results show, A on top.
+		Kill (prey, a.player);
+		Host.Frame ();
+		Assert.False (panel.tournamentActive.gameObject.activeSelf);
+		Assert.True (panel.tournamentResults.gameObject.activeSelf);
+		Assert.Equal ("RESULTS: Frenzy", panel.tournamentResults.tournamentName.text);
+		Assert.Equal ("A", panel.participants[0].participantName.text);
+		Assert.Equal ("2", panel.participants[0].participantScore.text);
+		Assert.Empty (Host.exceptions);
+	}
+
+	[Fact]
+	public void BattleRoyalePanelAndMessagesFollowTheMatchFromWaitingToWon ()
+	{
+		BattleRoyaleInfo info = null;
+		BattleRoyaleMessages messages = null;
+		var controller = HostGame (() => {
+			Scene<PlayerCount> ();
+			var royale = Scene<BattleRoyale> ();
+			royale.minPlayers = 2;
+			royale.startDelay = 0.5f;
+			royale.endDuration = 30f;
+			royale.arena = new BattleRoyaleCircle (Vector2.zero, 12f);
+			royale.stages = new[] { new BattleRoyale.Stage { waitTime = 5f, closeTime = 5f, radius = 10f } };
+			info = Hud<BattleRoyaleInfo> (i => {
+				i.teamPlayers = new TextMeshProUGUI[0];
+				i.waitingTitle = Text ("Waiting");
+				i.waitingInfoFormat = Text ("{0}/{1} players");
+				i.startingTitle = Text ("Starting");
+				i.startingDescriptionFormat = Text ("Starts in {0}");
+				i.killsFormat = Text ("{0} kills");
+				i.remainingTeamsFormat = Text ("{0} teams left");
+				i.closeTimerFormat = Text ("Closes in {0}");
+				i.wonTitle = Text ("Victory");
+			});
+			messages = Hud<BattleRoyaleMessages> (m => {
+				m.startingText = Text ("Get ready");
+				m.startedText = Text ("Go");
+				m.wonText = Text ("You won");
+			});
+		});
+		var shown = new List<string> ();
+		Action<int> run = frames => {
+			for (int i = 0; i < frames; i++) {
+				Host.Frame ();
+				if (messages.gameObject.activeSelf && (shown.Count == 0 || shown.Last () != messages.messageText.text)) shown.Add (messages.messageText.text);
+			}
+		};
+		Host.Frame ();
+		Assert.Equal ("Waiting", info.title.text);
+		Assert.Equal ("1/2 players", info.waitingInfo.text);
+
+		var rival = Rival (new Vector2 (5f, 0f));
+		run (2);
+		Assert.Equal ("Starting", info.title.text);
+		Assert.Equal ("Starts in 1", info.titleDescription.text);
+		run (60);
+		Assert.False (info.title.gameObject.activeSelf);
+		Assert.True (info.battleRoyaleInfo.activeSelf);
+		Assert.Equal ("2 teams left", info.remainingTeams.text);
+		Assert.Equal ("0 kills", info.kills.text);
+		Assert.StartsWith ("Closes in ", info.closingTimer.text);
+
+		rival.Damage (new TankPlayer.TankPlayerReference (controller.player), 100000, false);
+		run (2);
+		Assert.True (info.title.gameObject.activeSelf);
+		Assert.Equal ("Victory", info.title.text);
+		run (540);
+		Assert.Equal (new[] { "Get ready", "Go", "You won" }, shown);
+		Assert.Empty (Host.exceptions);
+	}
+
+	[Fact]
+	public void ControlsTutorialHidesTheHudUntilThePlayerHasMovedAndHeldFire ()
+	{
+		ControlsTutorial tutorial = null;
+		GameObject hud = null;
+		HostGame (() => {
+			hud = Hud<CanvasGroup> ().gameObject;
+			tutorial = Hud<ControlsTutorial> (t => {
+				t.deactivatedGameObjects = new[] { hud };
+				t.minMoveDistance = 1f;
+				t.minFireDuration = 0.5f;
+			});
+		});
+		Assert.True (tutorial.gameObject.activeSelf);
+		Assert.True (tutorial.moveInstructions.activeSelf);
+		Assert.False (hud.activeSelf);
+
+		// Firing first does nothing; moving far enough brings the shooting step.
+		Hold (Vector2.zero, true, 1f);
+		Lift ();
+		Assert.True (tutorial.moveInstructions.activeSelf);
+		Hold (Vector2.up, false, 1f);
+		Lift ();
+		Assert.False (tutorial.moveInstructions.activeSelf);
+		Assert.True (tutorial.shootInstructions.activeSelf);
+
+		// Fire must be held for minFireDuration in one press.
+		Hold (Vector2.zero, true, 0.3f);
+		Lift ();
+		Assert.True (tutorial.shootInstructions.activeSelf);
+		Hold (Vector2.zero, true, 0.7f);
+		Assert.False (tutorial.gameObject.activeSelf);
+		Assert.True (hud.activeSelf);
+		Assert.Empty (Host.exceptions);
+	}
+
 	#endregion
 
 	#region Social UI
-	/// <summary>Fresh engine, fresh backend state, nobody logged in.</summary>
-	static void BeginSocial ()
+	/// <summary>Fresh engine and backend state, the menu scene loaded (after assets registers the menu's
+	/// assets), nobody logged in.</summary>
+	static void BeginSocial (Action assets = null)
 	{
 		Host.Reset ();
+		ClearCaches ();
 		PlayFabSettings.StateFilePath = Path.Combine (Path.GetTempPath (), "hud-test-" + Guid.NewGuid ().ToString ("N") + ".json");
+		// The shipped title data less its tanks: the social UI shows none, and their assets are the tank area's.
+		var title = JObject.Parse (File.ReadAllText (s_titleData));
+		foreach (var tank in title["Catalog"].Where (item => (string)item["ItemClass"] == "Tank").ToList ())
+			tank.Remove ();
+		PlayFabSettings.TitleDataFilePath = PlayFabSettings.StateFilePath + ".title.json";
+		File.WriteAllText (PlayFabSettings.TitleDataFilePath, title.ToString ());
+		if (assets != null) assets ();
+		Host.Start ("Menu", () => { });
 		SocialUser.localUser.Reset ();
 	}
 
@@ -474,7 +681,13 @@ public class HudTests
 	[Fact]
 	public void LeaderboardListShowsEachLeaderboardsUsersWithTheLocalUserMarked ()
 	{
-		BeginSocial ();
+		BeginSocial (() => {
+			var settings = ScriptableObject.CreateInstance<LeaderboardSettings> ();
+			settings.leaderboardName = "Kills";
+			settings.displayName = Text ("Top killers");
+			settings.maxCount = 10;
+			Host.RegisterResource ("Leaderboards/Kills", settings);
+		});
 		var low = LogIn ("low");
 		var high = LogIn ("high");
 		SocialUser.localUser.SetName ("Ace", null);
@@ -482,12 +695,6 @@ public class HudTests
 			PlayFabServerAPI.UpdatePlayerStatistics (new PFS.UpdatePlayerStatisticsRequest {
 				PlayFabId = pair.Item1, Statistics = new List<PFS.StatisticUpdate> { new PFS.StatisticUpdate { StatisticName = "Kills", Value = pair.Item2 } }
 			}, null, e => Assert.Fail (e.ErrorMessage));
-		var settings = ScriptableObject.CreateInstance<LeaderboardSettings> ();
-		settings.leaderboardName = "Kills";
-		settings.displayName = Text ("Top killers");
-		settings.maxCount = 10;
-		Host.RegisterResource ("Leaderboards/Kills", settings);
-		Host.Start ("Menu", () => { });
 
 		var element = Prefab<LeaderboardListLeaderboard> (e => e.users = new[] { 0, 1, 2 }.Select (i => Make<LeaderboardListUser> (u => {
 			u.you = Text ("you");
@@ -496,7 +703,7 @@ public class HudTests
 		}, e.transform)).ToArray ());
 		foreach (var user in element.users) user.gameObject.SetActive (true);
 		var list = Make<LeaderboardList> (l => l.listElementPrefab = element.gameObject);
-		list.gameObject.AddComponent<ScrollRect> ().content = Make<RectTransform> (null, list.transform);
+		list.gameObject.AddComponent<ScrollRect> ().content = Live (Make<RectTransform> (null, list.transform));
 		Live (list);
 		LogIn ("low");
 

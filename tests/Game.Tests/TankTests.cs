@@ -14,12 +14,14 @@ using Game.TankPlayerTeamComponents;
 using Newtonsoft.Json.Linq;
 using PlayFab;
 using PlayFab.ClientModels;
+using Social;
 using StandIn;
 using UnityEngine;
 using Utilities;
 using Utilities.Networking;
 using Xunit;
 using TankSettings = Game.TankComponents.Settings.Tank;
+using P = Game.TankComponents.Progression.SocialUserTankUpgradeProgressCollection;
 using S = Game.TankComponents.Settings;
 
 /// <summary>The scene and prefabs of a small map, built the same on every peer (asset order is protocol).</summary>
@@ -27,6 +29,9 @@ public static class TankWorld
 {
 	public static TankSettings tank;
 	public static S.Weapon weapon;
+	public static TankBuff adder, doubler, boost;
+	/// <summary>NPC tanks the map's spawner keeps (set before Start).</summary>
+	public static int npcs;
 
 	static T Asset<T> (string path) where T : ScriptableObject
 	{
@@ -63,15 +68,26 @@ public static class TankWorld
 		typeof (S.NPCTank).GetField ("_statics", statics).SetValue (null, null);
 		typeof (Game.Emojis.EmojiSettings).GetField ("_emojis", statics).SetValue (null, null);
 		typeof (UIDesigner.GlobalVariableCollection).GetField ("_variableCollections", statics).SetValue (null, null);
+		typeof (Game.Drops.Drop<Game.Drops.Chest>).GetField ("_statics", statics).SetValue (null, null);
+		typeof (Game.Drops.Drop<Game.Drops.Engram>).GetField ("_statics", statics).SetValue (null, null);
 	}
 
 	/// <summary>Resets the engine, registers the assets and loads the map scene with the network world.</summary>
 	public static void Start (NetworkTransportManagerConfiguration configuration)
 	{
 		Host.Reset ();
-		ForgetLoadedAssets ();
-		TankPartyServerVars.InitializeServerVars (8, 8, 6f);
 		NetworkTransportManager.configuration = configuration;
+		var grid = RegisterAssets ();
+		StartMap (grid);
+	}
+
+	/// <summary>The map's assets and prefabs (and the server's variables).</summary>
+	public static GridVisibilitySettings RegisterAssets ()
+	{
+		ForgetLoadedAssets ();
+		TankPartyServerVars.InitializeServerVars (new Dictionary<string, string> {
+			{ TankPartyServerVars.maxPlayersKey, "8" }, { TankPartyServerVars.maxTeamsKey, "8" },
+			{ TankPartyServerVars.respawnDelayKey, "6" }, { TankPartyServerVars.scriptPasswordKey, "local-script-password" } });
 
 		var grid = Asset<GridVisibilitySettings> ("GridVisibilitySettings");
 		grid.gridSpaceSize = 50f;
@@ -81,6 +97,25 @@ public static class TankWorld
 
 		Asset<Game.Emojis.EmojiSettings> ("Emojis/Frown");
 		Asset<Game.Emojis.EmojiSettings> ("Emojis/Smile");
+
+		// Buffs on the speed: add 1 (first), double (after it, stacks, lasts 1 s); the ability's boost adds 10 (last).
+		adder = Asset<TankBuff> ("Buffs/Adder");
+		adder.maxVelocity = new TankValueBuffFloat { type = TankValueBuffType.Add, buffValue = 1f };
+		doubler = Asset<TankBuff> ("Buffs/Doubler");
+		doubler.maxVelocity = new TankValueBuffFloat { type = TankValueBuffType.Multiply, buffValue = 2f };
+		doubler.order = 1;
+		doubler.stack = true;
+		doubler.duration = 1f;
+		boost = Asset<TankBuff> ("Buffs/Boost");
+		boost.maxVelocity = new TankValueBuffFloat { type = TankValueBuffType.Add, buffValue = 10f };
+		boost.order = 2;
+		var ability = Prefab<TankAbility> ("Abilities/Boost");
+		ability.cost = 5;
+		ability.duration = 1f;
+		ability.gameObject.AddComponent<TankAbilityPlayerProviderSolo> ();
+		var boostNode = ability.gameObject.AddComponent<TankAbilityNodeBuffOverTime> ();
+		boostNode.buff = boost;
+		boostNode.playerType = TankAbilityBuffPlayerType.Teammates;
 
 		// The tank: two levels (10 resources to level up), one weapon on one muzzle.
 		var avatar = Prefab<Game.TankComponents.Avatar.Tank> ("Avatars/TestAvatar");
@@ -129,6 +164,7 @@ public static class TankWorld
 
 		tank = Asset<TankSettings> ("Tanks/TestTank");
 		tank.levelProgression = progression;
+		tank.abilityPrefab = ability;
 		tank.tankSkin = new Material (Shader.Find ("Tank"));
 		tank.upgradeProgression = Asset<S.UpgradeProgression> ("Progressions/TestUpgrades");
 		tank.upgradeProgression.upgrades = new S.Upgrade[0];
@@ -137,22 +173,32 @@ public static class TankWorld
 		typeof (Game.TankComponents.Progression.SocialUserTankUpgradeProgressCollection).GetProperty ("progressionCollection")
 			.SetValue (null, new Game.TankComponents.Progression.TankUpgradeProgressCollection ());
 
-		// The player tank prefab.
-		var playerTank = Prefab<PlayerTank> ("NetworkWorldObjects/PlayerTank");
-		playerTank.gameObject.AddComponent<TankMovementCollision> ().radius = 1f;
-		playerTank.localCollider = Collider (playerTank, "LocalCollider", 9);
-		playerTank.remoteCollider = Collider (playerTank, "RemoteCollider", 8);
-		playerTank.deathEffectPrefab = Prefab<TankDeathEffect> (null);
-		playerTank.shieldEffect = Child<TankShield> (playerTank, "Shield");
-		playerTank.shieldEffect.gameObject.AddComponent<MeshRenderer> ().sharedMaterial = new Material (Shader.Find ("Shield"));
+		// The player tank prefab, and an NPC tank with the same weapon that looks for targets within 6 and keeps 3 away.
+		var deathEffect = Prefab<TankDeathEffect> (null);
+		var resourceDrop = Prefab<ResourceDrop> ("NetworkWorldObjects/ResourceDrop");
+		resourceDrop.resourceDropIncrement = 1;
+		resourceDrop.dropPrefab = Prefab<ResourceDropItem> (null);
+		resourceDrop.dropPrefab.gameObject.AddComponent<CircleCollider2D> ().isTrigger = true;
+		var playerTank = TankPrefab<PlayerTank> ("NetworkWorldObjects/PlayerTank", deathEffect, resourceDrop, 9, 8);
 		playerTank.levelUpIndicator = Child<TweenVisible> (playerTank, "LevelUp");
-		playerTank.resourceDropPrefab = Prefab<ResourceDrop> ("NetworkWorldObjects/ResourceDrop");
-		playerTank.resourceDropPrefab.resourceDropIncrement = 1;
-		playerTank.resourceDropPrefab.dropPrefab = Prefab<ResourceDropItem> (null);
-		playerTank.resourceDropPrefab.dropPrefab.gameObject.AddComponent<CircleCollider2D> ().isTrigger = true;
+		playerTank.levelUpParticle = Child<ParticleSystem> (playerTank, "LevelUpParticle");
 		playerTank.objectiveIndicatorPrefab = Prefab<TankObjectiveIndicator> ("NetworkWorldObjects/TankObjectiveIndicator");
 		playerTank.emojiDuration = 1f;
 		playerTank.levelUpDuration = 0.5f;
+		var npcTank = TankPrefab<NPCTank> ("NetworkWorldObjects/NPCTank", deathEffect, resourceDrop, 26, 25);
+		npcTank.triggerCollider = npcTank.gameObject.AddComponent<CircleCollider2D> ();
+		npcTank.triggerCollider.isTrigger = true;
+		npcTank.gameObject.AddComponent<Rigidbody2D> ().isKinematic = true;
+		var npc = Asset<S.NPCTank> ("NPCTanks/TestNPC");
+		npc.weaponCollection = collection;
+		npc.stats = levels[0].stats;
+		npc.tankSkin = tank.tankSkin;
+		npc.targetDetectionRadius = 6f;
+		npc.targetDisengageDistance = 12f;
+		npc.desiredTargetDistance = 3f;
+		npc.desiredTargetOffsetRadius = new FloatRange (0f, 0f);
+		npc.idleMovementInterval = new FloatRange (0.1f, 0.2f);
+		npc.projectileVelocity = 10f;
 
 		// The local players' controllers: a scripted one stands in for the touch input device; the camera rig
 		// follows, shakes and tells camera listeners before it renders.
@@ -168,12 +214,34 @@ public static class TankWorld
 		Prefab<ScriptedController> ("TankPlayerControllerInput").cameraPrefab = camera;
 		var ai = Prefab<TankPlayerControllerAI> ("TankPlayerControllerAI");
 		ai.cameraPrefab = camera;
+		ai.minPointDistance = 0.5f;
+		ai.minPlayerDistance = 3f;
+		ai.projectileSpeed = 10f;
 
+		return grid;
+	}
+
+	/// <summary>The map scene: an audio listener, the game's initializer, two spawn points, an NPC tank area and
+	/// spawner, and the network world.</summary>
+	static void StartMap (GridVisibilitySettings grid)
+	{
+		var npcTank = Resources.Load<NPCTank> ("NetworkWorldObjects/NPCTank");
+		var npc = Resources.Load<S.NPCTank> ("NPCTanks/TestNPC");
 		Host.Start ("Map", () => {
 			new GameObject ("AudioListener").AddComponent<AudioListener> ();
 			new GameObject ("TankGameInitializer").AddComponent<TankGameInitializer> ();
 			for (int i = 0; i < 2; i++)
 				new GameObject ("SpawnPoint" + i).AddComponent<SpawnPoint> ().transform.position = new Vector3 (10f * i, 0f, 0f);
+			// NPC tanks roam a square of 4 about (0, 15), within one of 30.
+			var area = new GameObject ("NPCTankArea").AddComponent<NPCTankArea> ();
+			area.transform.position = new Vector3 (0f, 15f, 0f);
+			area.idleRect = new Rect (-2f, -2f, 4f, 4f);
+			area.maxRect = new Rect (-15f, -15f, 30f, 30f);
+			var spawner = new GameObject ("NPCTankSpawner").AddComponent<NPCTankSpawner> ();
+			spawner.tankArea = area;
+			spawner.tankPrefab = npcTank;
+			spawner.tankSettings = new[] { npc };
+			spawner.targetTankCount = npcs;
 			var world = new GameObject ("NetworkWorld");
 			world.SetActive (false);
 			world.AddComponent<NetworkWorldCenterProviderGrid> ().settings = grid;
@@ -182,12 +250,28 @@ public static class TankWorld
 		});
 	}
 
-	static CircleCollider2D Collider (PlayerTank tank, string name, int layer)
+	/// <summary>What a player tank and an NPC tank share: movement, colliders on their layers, shield and effects.</summary>
+	static T TankPrefab<T> (string path, TankDeathEffect deathEffect, ResourceDrop resourceDrop, int localLayer, int remoteLayer) where T : Game.TankComponents.Tank
+	{
+		var tank = Prefab<T> (path);
+		tank.gameObject.AddComponent<TankMovementCollision> ().radius = 1f;
+		tank.localCollider = Collider (tank, "LocalCollider", localLayer);
+		tank.remoteCollider = Collider (tank, "RemoteCollider", remoteLayer);
+		tank.deathEffectPrefab = deathEffect;
+		tank.resourceDropPrefab = resourceDrop;
+		tank.shieldEffect = Child<TankShield> (tank, "Shield");
+		tank.shieldEffect.gameObject.AddComponent<MeshRenderer> ().sharedMaterial = new Material (Shader.Find ("Shield"));
+		return tank;
+	}
+
+	static CircleCollider2D Collider (Game.TankComponents.Tank tank, string name, int layer)
 	{
 		var collider = Child<CircleCollider2D> (tank, name);
 		collider.gameObject.layer = layer;
 		collider.radius = 1f;
-		collider.gameObject.AddComponent<TankDamageReceiverCollision> ().damageReceiver = tank;
+		var receiver = collider.gameObject.AddComponent<TankDamageReceiverCollision> ();
+		receiver.damageReceiver = tank;
+		receiver.isNPC = layer > 20;
 		return collider;
 	}
 }
@@ -228,6 +312,14 @@ public sealed class TankClient : AssemblyLoadContext
 	}
 
 	public T Call<T> (string method, params object[] args) { return (T)Call (method, args); }
+
+	/// <summary>Runs a test there (a method of a test class, on a new instance), failing as it fails.</summary>
+	public void Run (string type, string method)
+	{
+		var t = LoadFromAssemblyName (new AssemblyName ("Game.Tests")).GetType (type, true);
+		try { t.GetMethod (method).Invoke (Activator.CreateInstance (t), null); }
+		catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture (e.InnerException).Throw (); }
+	}
 }
 
 /// <summary>What the client process does and reads (runs inside TankClient).</summary>
@@ -237,16 +329,8 @@ public static class TankClientSide
 	{
 		failure = null;
 		PlayFabSettings.StateFilePath = backendState;
-		// The engine stand-in finds a JSON asset's type among every loaded Game assembly, so in this second copy it
-		// names the server's types: the client reads no Resources folder (its assets are the ones TankWorld makes).
-		var empty = Directory.CreateDirectory (Path.Combine (Path.GetTempPath (), "tank-test-no-resources")).FullName;
-		Environment.SetEnvironmentVariable ("UNITY_RESOURCES", empty);
-		try {
-			TankWorld.Start (ticket == null ? NetworkTransportManagerConfiguration.GetLocalClientConfiguration ()
-				: NetworkTransportManagerConfiguration.GetClientConfiguration (port, "127.0.0.1", "", "", ticket));
-		} finally {
-			Environment.SetEnvironmentVariable ("UNITY_RESOURCES", null);
-		}
+		TankWorld.Start (ticket == null ? NetworkTransportManagerConfiguration.GetLocalClientConfiguration ()
+			: NetworkTransportManagerConfiguration.GetClientConfiguration (port, "127.0.0.1", "", "", ticket));
 	}
 
 	public static void Frame () { Host.Frame (); }
@@ -286,12 +370,131 @@ public static class TankClientSide
 	public static int Health () { return Tank () == null ? -1 : Tank ().health; }
 
 	public static void Press (float moveX, float moveY, bool fire) { ScriptedController.move = new Vector2 (moveX, moveY); ScriptedController.fire = fire; }
+	public static int[] Level () { return new[] { Tank ().resources, Tank ().level, Tank ().health, Stars () }; }
+	public static int AccountStars () { return Game.TankComponents.Progression.SocialUserTankUpgradeProgressCollection.dailyChests.stars; }
+	public static void PressLevelUp (bool press) { ScriptedController.levelUp = press; }
+	public static void UseEmoji (string name) { Local ().UseEmoji (Game.Emojis.EmojiSettings.emojis.First (e => e.name == name)); }
+	public static string Emoji () { return Tank ().currentEmoji != null ? Tank ().currentEmoji.name : null; }
 	public static float RespawnIn () { return Local ().timeUntilNextRespawn; }
 	public static float[] Position (PlayerTank tank) { return tank == null ? null : new[] { tank.transform.position.x, tank.transform.position.y }; }
 	public static float[] TankPosition () { return Position (Tank ()); }
 	public static float[] OtherTankPosition () { return Position (UnityEngine.Object.FindObjectsOfType<PlayerTank> ().FirstOrDefault (t => !t.localOwner)); }
 
 	public static void ViewTeams () { Local ().StartViewingTeamsList (); }
+
+	/// <summary>
+	/// The menus' part of progression, in a client of its own (the collection is built once per process): the local
+	/// user of this device logs in; then what the menus' buttons call, checked against what the backend answered.
+	/// </summary>
+	public static void Progression (string backendState, string titleData, string device)
+	{
+		Host.Reset ();
+		PlayFabSettings.StateFilePath = backendState;
+		PlayFabSettings.TitleDataFilePath = titleData;
+		TankWorld.RegisterAssets ();
+		// Real money: the billing service starts (a test's call), but pays for nothing.
+		StandIn.Billing.SucceedNextInitialize ();
+		PlayerPrefs.SetString ("BackendDeviceId", device);
+		SocialUser.localUser.DeviceLogIn ();
+		Assert.True (SocialUser.localUser.loggedIn);
+		string userId = SocialUser.localUser.playerId;
+
+		var collection = P.progressionCollection;
+		var progress = collection[TankWorld.tank];
+		Func<int> coins = () => collection.coins, gems = () => collection.gems, copies = () => progress.collectionCount;
+		Host.Frames (2);
+
+		// Upgrade: three copies bought (all spare before the first upgrade), which costs 20 coins and two copies.
+		for (int i = 0; i < 3; i++)
+			PlayFabClientAPI.PurchaseItem (new PurchaseItemRequest { ItemId = "TestTank", StoreId = "ItemStore", VirtualCurrency = "CN", Price = 10 }, r => { }, e => Assert.Fail (e.ErrorMessage));
+		SocialUser.localUser.RefreshInventory ();
+		int coinsBefore = coins (), copiesBefore;
+		Assert.Equal (new[] { 0, 3 }, new[] { progress.upgradeLevel, copies () });
+		bool upgraded = false;
+		Assert.True (P.UpgradeTank (progress, ok => upgraded = ok));
+		Assert.True (upgraded);
+		Assert.Equal (1, progress.upgradeLevel);
+		// Two of the three copies are spent and one is the tank itself now, so none is spare.
+		Assert.Equal (new[] { coinsBefore - 20, 0 }, new[] { coins (), copies () });
+
+		// Slot chests: the tutorial chest is open at once; a dropped wooden chest unlocks in 15 minutes, or opens
+		// now for 2 gems.
+		var opened = new List<string> ();
+		P.chestInventory.onOpenChest += (chest, contents) => opened.Add (chest.name);
+		P.GiveTutorialChest (null);
+		Assert.Equal (Game.Drops.ChestInventoryChestState.Unlocked, P.chestInventory.GetChest (0).state);
+		coinsBefore = coins ();
+		P.OpenChest (0, false);
+		Assert.True (coins () > coinsBefore);
+		BackendPlatform.Server.BackendServerAPI.GivePlayerChest (userId, TankPartyServerVars.vars.scriptPassword, r => {
+			Assert.False (r.error);
+			P.chestInventory.RefreshChests (r.chestSlotsJson);
+		});
+		int slot = Enumerable.Range (0, 4).First (i => P.chestInventory.GetChest (i).chest != null);
+		Assert.Equal (Game.Drops.ChestInventoryChestState.Locked, P.chestInventory.GetChest (slot).state);
+		P.UnlockChest (slot);
+		Assert.Equal (Game.Drops.ChestInventoryChestState.Unlocking, P.chestInventory.GetChest (slot).state);
+		P.OpenChest (slot, false);
+		Assert.NotNull (P.chestInventory.GetChest (slot).chest);
+		int gemsBefore = gems ();
+		P.OpenChest (slot, true);
+		Assert.Null (P.chestInventory.GetChest (slot).chest);
+		Assert.Equal (gemsBefore - 2, gems ());
+		Assert.Equal (new[] { "TutorialChest", "WoodenChest" }, opened);
+
+		// Daily chests: free; star (10 stars earned in matches); VIP refused to a non-member; coin.
+		opened.Clear ();
+		int failed = 0;
+		P.dailyChests.onOpenChest += (chest, contents) => opened.Add (chest.name);
+		P.dailyChests.onOpenChestFailed += () => failed++;
+		P.OpenFreeChest ();
+		Assert.True (P.dailyChests.freeChests.Count (c => c.available) == 1);
+		int stars = 0;
+		for (int i = 0; i < 10; i++)
+			BackendPlatform.Server.BackendServerAPI.GivePlayerStars (userId, TankPartyServerVars.vars.scriptPassword, 1, r => stars = r.stars);
+		P.OnStarGiven (stars);
+		Assert.Equal (10, P.dailyChests.stars);
+		P.OpenStarChest ();
+		Assert.Equal (0, P.dailyChests.stars);
+		P.OpenVIPChest ();
+		Assert.Equal (1, failed);
+		P.RefreshCoinChestAvailable ();
+		Assert.True (P.dailyChests.coinChestAvailable);
+		P.OpenCoinChest ();
+		Assert.False (P.dailyChests.coinChestAvailable);
+		Assert.Equal (new[] { "FreeChest", "StarChest", "CoinChest" }, opened);
+
+		// Engrams picked up in a match open into coins.
+		BackendPlatform.Server.BackendServerAPI.GivePlayerEngram (userId, TankPartyServerVars.vars.scriptPassword, r => {
+			P.engramInventory.OnEngramDropped (Game.Drops.Drop<Game.Drops.Engram>.Get (r.engramName));
+		});
+		Assert.Equal (1, P.engramInventory.engrams);
+		coinsBefore = coins ();
+		P.OpenEngrams (false);
+		Assert.Equal (0, P.engramInventory.engrams);
+		Assert.True (coins () > coinsBefore);
+
+		// Stores: 1000 coins for 10 gems; the tank store's offer of the test tank; gems for real money are refused.
+		var coinItem = P.store.coinStoreItems.FindIndex (i => i.currencySettings.name == "Coins_1000");
+		coinsBefore = coins ();
+		gemsBefore = gems ();
+		P.PurchaseCoinStoreItem (coinItem);
+		Assert.Equal (new[] { coinsBefore + 1000, gemsBefore - 10 }, new[] { coins (), gems () });
+		var offer = P.store.tankStoreItems.Single ();
+		Assert.Equal (TankWorld.tank, offer.tank);
+		coinsBefore = coins ();
+		copiesBefore = copies ();
+		P.PurchaseTankStoreItem (0);
+		Assert.Equal (new[] { coinsBefore - offer.cost, copiesBefore + offer.count }, new[] { coins (), copies () });
+		Host.Frames (2);
+		gemsBefore = gems ();
+		P.PurchaseGemStoreItem (P.store.gemStoreItems.FindIndex (i => i.currencySettings.name == "Gems_100"));
+		Assert.True (P.makingPurchase);
+		Host.Frames (2);
+		Assert.False (P.makingPurchase);
+		Assert.Equal (gemsBefore, gems ());
+		Assert.Empty (StandIn.Billing.confirmedPurchases);
+	}
 	public static void CreateTeam () { Local ().CreateTeam (); }
 	public static void JoinTeam (int teamId) { Local ().JoinTeam (Team (teamId)); }
 	public static void LeaveTeam () { Local ().LeaveTeam (); }
@@ -299,7 +502,7 @@ public static class TankClientSide
 
 public class TankTests
 {
-	/// <summary>Runs frames of this (server) engine and of the client until done, for at most frames (1/60 s each).</summary>
+	/// <summary>Runs frames of this (server) engine and of the client (1/30 s each) until done, for at most frames.</summary>
 	internal static void RunUntil (Func<bool> done, TankClient client, int frames = 300)
 	{
 		for (int i = 0; i < frames && !done (); i++) {
@@ -321,8 +524,10 @@ public class TankTests
 		return TankOf (player);
 	}
 
-	static void SpawnClientTank (TankClient client)
+	/// <summary>The client's player buys the test tank, chooses it and drops it at its spawn point.</summary>
+	static void SpawnClientTank (TankClient client, string device)
 	{
+		Buy (device, "TestTank");
 		client.Call ("ChooseTank");
 		RunUntil (() => client.Call<bool> ("HasSettings") && client.Call<bool> ("HasSpawnPoint"), client);
 		Assert.True (client.Call<bool> ("Spawn", 0f));
@@ -334,21 +539,34 @@ public class TankTests
 		Assert.True (Vector2.Distance (expected, new Vector2 (actual[0], actual[1])) < tolerance, expected + " vs " + actual[0] + ", " + actual[1]);
 	}
 
-	const int port = 7795;
+	static int port;
+	/// <summary>StartBackend's title data is its own: the next test (of any class) starts from the shipped one.</summary>
+	static string defaultTitleData;
 
 	/// <summary>
-	/// A fresh backend state whose catalog and coin store also hold the test tank and two emojis; the server
-	/// registers its game there.
+	/// A fresh backend state on a free port: the catalog holds the test tank (the only tank) and two emojis, sold in an
+	/// item store of their own; slot chests drop as wooden chests; players start with 40 gems. The server registers its
+	/// game there.
 	/// </summary>
 	static string StartBackend ()
 	{
+		// A free UDP port of this machine, so that test runs side by side don't meet.
+		port = NetworkingTests.FreePort ();
 		PlayFabSettings.StateFilePath = Path.Combine (Path.GetTempPath (), "tank-test-" + Guid.NewGuid ().ToString ("N") + ".json");
 		var title = JObject.Parse (File.ReadAllText (Path.Combine (AppContext.BaseDirectory, "PlayFab", "TitleData.json")));
+		var catalog = (JArray)title["Catalog"];
+		foreach (var tank in catalog.Where (i => (string)i["ItemClass"] == "Tank").ToList ())
+			tank.Remove ();
+		var items = new JArray ();
 		foreach (var item in new[] { "TestTank", "Smile", "Frown" }) {
-			((JArray)title["Catalog"]).Add (new JObject { ["ItemId"] = item, ["ItemClass"] = item == "TestTank" ? "Tank" : "Emoji",
+			catalog.Add (new JObject { ["ItemId"] = item, ["ItemClass"] = item == "TestTank" ? "Tank" : "Emoji",
 				["CustomData"] = new JObject { ["Rarity"] = "Common", ["Tier"] = 0 } });
-			((JArray)title["Stores"]["CoinStore"]).Add (new JObject { ["ItemId"] = item, ["VirtualCurrencyPrices"] = new JObject { ["CN"] = 10 } });
+			items.Add (new JObject { ["ItemId"] = item, ["VirtualCurrencyPrices"] = new JObject { ["CN"] = 10 } });
 		}
+		title["Stores"]["ItemStore"] = items;
+		title["TitleData"]["ChestDrops"] = new JArray { new JObject { ["Chest"] = "WoodenChest", ["Weight"] = 1 } };
+		title["StartingCurrencies"]["GM"] = 40;
+		defaultTitleData = defaultTitleData ?? PlayFabSettings.TitleDataFilePath;
 		PlayFabSettings.TitleDataFilePath = PlayFabSettings.StateFilePath + ".title.json";
 		File.WriteAllText (PlayFabSettings.TitleDataFilePath, title.ToString ());
 		Environment.SetEnvironmentVariable ("SERVER_HOST_PORT", port.ToString ());
@@ -363,7 +581,7 @@ public class TankTests
 	}
 
 	/// <summary>Logs a player in on this device and gets it a ticket to the game.</summary>
-	static string Ticket (string device)
+	internal static string Ticket (string device)
 	{
 		LogIn (device);
 		string ticket = null;
@@ -372,11 +590,11 @@ public class TankTests
 		return ticket;
 	}
 
-	/// <summary>The player of this device buys an item of the coin store.</summary>
+	/// <summary>The player of this device buys an item (a tank copy, an emoji) of the test's item store.</summary>
 	static void Buy (string device, string item)
 	{
 		LogIn (device);
-		PlayFabClientAPI.PurchaseItem (new PurchaseItemRequest { ItemId = item, StoreId = "CoinStore", VirtualCurrency = "CN", Price = 10 }, r => { }, e => Assert.Fail (e.ErrorMessage));
+		PlayFabClientAPI.PurchaseItem (new PurchaseItemRequest { ItemId = item, StoreId = "ItemStore", VirtualCurrency = "CN", Price = 10 }, r => { }, e => Assert.Fail (e.ErrorMessage));
 	}
 
 	static string TeamList ()
@@ -389,20 +607,23 @@ public class TankTests
 	}
 
 	/// <summary>A host with its local players, then a client of its own connected; run the test, then tear both down.</summary>
-	/// <summary>A host with its local player and no client.</summary>
-	static void WithHost (Action test)
+	/// <summary>A host with its local player and no client (and the NPC tanks of its map).</summary>
+	static void WithHost (Action test, int npcs = 0)
 	{
+		TankWorld.npcs = npcs;
 		ScriptedController.move = ScriptedController.aim = Vector2.zero;
 		ScriptedController.fire = ScriptedController.ability = ScriptedController.levelUp = false;
 		Host.Reset ();
 		StartBackend ();
-		TankWorld.Start (NetworkTransportManagerConfiguration.GetLocalHostConfiguration ());
+		TankWorld.Start (NetworkTransportManagerConfiguration.GetHostConfiguration (port));
 		Host.Frames (2);
 		try {
 			test ();
 			Assert.Empty (Host.exceptions);
 		} finally {
+			TankWorld.npcs = 0;
 			Host.Reset ();
+			PlayFabSettings.TitleDataFilePath = defaultTitleData;
 		}
 	}
 
@@ -412,7 +633,11 @@ public class TankTests
 		return UnityEngine.Object.FindObjectsOfType<Projectile> ().Select (p => Mathf.Round (Mathf.Atan2 (p.direction.y, p.direction.x) * Mathf.Rad2Deg)).OrderBy (a => a).ToList ();
 	}
 
-	/// <summary>With a device name, the client is a backend player with a ticket, else a player of the local host.</summary>
+	/// <summary>
+	/// A host with its local players, then a client of its own connected; run the test, then tear both down. With a
+	/// device name the client is a backend player of that device with a ticket, on a free port; else a player of the
+	/// local host (port 7777).
+	/// </summary>
 	internal static void WithClient (int localPlayers, Action<TankClient> test, string device = null)
 	{
 		ScriptedController.move = ScriptedController.aim = Vector2.zero;
@@ -435,6 +660,7 @@ public class TankTests
 			client.Call ("Reset");
 			Host.Reset ();
 			client.Unload ();
+			PlayFabSettings.TitleDataFilePath = defaultTitleData;
 		}
 	}
 
@@ -475,7 +701,7 @@ public class TankTests
 			Assert.True (remote.team.isNullReference);
 			Assert.Equal (-1, client.Call<int> ("LocalTeam"));
 			Assert.Equal (2, Player (0).team.playerCount);
-		});
+		}, "joiner");
 	}
 
 	[Fact]
@@ -517,7 +743,7 @@ public class TankTests
 	{
 		WithClient (1, client => {
 			var hostTank = SpawnHostTank (Player (0));
-			SpawnClientTank (client);
+			SpawnClientTank (client, "driver");
 			var remoteTank = TankOf (Player (1));
 			var start = client.Call<float[]> ("TankPosition");
 			var serverStart = remoteTank.transform.position;
@@ -546,7 +772,7 @@ public class TankTests
 			RunUntil (() => false, client, 60);
 			Assert.True (hostTank.transform.position.y > hostStart.y + 1f);
 			Near (hostTank.transform.position, client.Call<float[]> ("OtherTankPosition"));
-		});
+		}, "driver");
 	}
 
 	[Fact]
@@ -606,7 +832,7 @@ public class TankTests
 		WithClient (1, client => {
 			var killer = Player (0);
 			SpawnHostTank (killer);
-			SpawnClientTank (client);
+			SpawnClientTank (client, "victim");
 			var victim = TankOf (Player (1));
 			var by = new TankPlayer.TankPlayerReference (killer);
 			int destroyedEvents = 0;
@@ -642,6 +868,166 @@ public class TankTests
 			Assert.True (client.Call<bool> ("Spawn", 0f));
 			RunUntil (() => client.Call<int> ("Health") > 0, client);
 			Assert.Equal (100, client.Call<int> ("Health"));
+		}, "victim");
+	}
+
+	[Fact]
+	public void CollectedResourcesFillTheLevelAndLevellingUpRestoresHealthAndGivesStarsThroughTheBackend ()
+	{
+		WithClient (1, client => {
+			SpawnClientTank (client, "climber");
+			var tank = TankOf (Player (1));
+
+			tank.GiveResources (4);
+			Assert.Equal (0.4f, tank.normalizedCurrentLevelResources);
+			Assert.False (tank.canLevelUp);
+			tank.GiveResources (100);
+			Assert.Equal (10, tank.resources);
+			Assert.True (tank.canLevelUp);
+			tank.Damage (TankPlayer.TankPlayerReference.nullReference, 130);
+			RunUntil (() => client.Call<int[]> ("Level")[0] == 10, client);
+			Assert.Equal (new[] { 10, 0, 70, 1 }, client.Call<int[]> ("Level"));
+
+			// The owner levels up: the second level's health (150) in full, two stars in the match, one more for
+			// the account.
+			client.Call ("PressLevelUp", true);
+			RunUntil (() => client.Call<int[]> ("Level")[1] == 1 && client.Call<int> ("AccountStars") == 1, client);
+			client.Call ("PressLevelUp", false);
+			Assert.Equal (1, tank.level);
+			Assert.Equal (150, tank.health);
+			Assert.Equal (2, Player (1).stars);
+			Assert.Equal (new[] { 10, 1, 150, 2 }, client.Call<int[]> ("Level"));
+			Assert.Equal (1, client.Call<int> ("AccountStars"));
+		}, "climber");
+	}
+
+	[Fact]
+	public void BuffsApplyInTheirOrderStackAndExpireAndAChargedAbilityRunsItsNodes ()
+	{
+		WithHost (() => {
+			var tank = SpawnHostTank (Player (0));
+			Assert.Equal (5f, tank.stats.maxVelocity);
+
+			// A buff takes effect 0.15 s after it is given; the adder (order 0) comes before the doubler (order 1)
+			// whichever came first, and a second doubler stacks.
+			tank.AddBuff (TankWorld.doubler);
+			Host.Frames (6);
+			Assert.Equal (10f, tank.stats.maxVelocity);
+			tank.AddBuff (TankWorld.adder);
+			Host.Frames (6);
+			Assert.Equal (12f, tank.stats.maxVelocity);
+			tank.AddBuff (TankWorld.doubler);
+			Host.Frames (6);
+			Assert.Equal (24f, tank.stats.maxVelocity);
+
+			// The doublers last 1 s.
+			Host.Frames (30);
+			Assert.Equal (6f, tank.stats.maxVelocity);
+
+			// Resources charge the ability (cost 5); used, its node gives the boost for its second.
+			Assert.False (tank.canUseAbility);
+			tank.GiveResources (5);
+			Assert.True (tank.canUseAbility);
+			ScriptedController.ability = true;
+			Host.Frames (2);
+			ScriptedController.ability = false;
+			Assert.True (tank.usingAbility);
+			Host.Frames (6);
+			Assert.Equal (16f, tank.stats.maxVelocity);
+			Host.Frames (30);
+			Assert.False (tank.usingAbility);
+			Assert.Equal (6f, tank.stats.maxVelocity);
 		});
+	}
+
+	[Fact]
+	public void AnOwnedEmojiReachesEveryoneForItsDurationAndAnUnownedOneIsRefused ()
+	{
+		WithClient (1, client => {
+			Buy ("smiler", "Smile");
+			SpawnClientTank (client, "smiler");
+			var tank = TankOf (Player (1));
+
+			client.Call ("UseEmoji", "Frown");
+			RunUntil (() => false, client, 10);
+			Assert.Null (tank.currentEmoji);
+			Assert.Null (client.Call ("Emoji"));
+
+			client.Call ("UseEmoji", "Smile");
+			RunUntil (() => client.Call ("Emoji") != null, client);
+			Assert.Equal ("Smile", tank.currentEmoji.name);
+			Assert.Equal ("Smile", client.Call ("Emoji"));
+
+			// Shown for the tank's emoji duration (1 s, 30 frames).
+			RunUntil (() => client.Call ("Emoji") == null, client, 40);
+			Assert.Null (client.Call ("Emoji"));
+			Assert.Null (tank.currentEmoji);
+		}, "smiler");
+	}
+
+	static int ProjectilesOf (TankPlayer player)
+	{
+		return UnityEngine.Object.FindObjectsOfType<Projectile> ().Count (p => p.player == new TankPlayer.TankPlayerReference (player));
+	}
+
+	[Fact]
+	public void AnNPCTankWandersAndChasesAndFiresAtAPlayerTankInRangeAndAnAIControllerMovesAndAttacksPerItsMode ()
+	{
+		WithHost (() => {
+			// The spawner waits five frames, then an NPC tank roams its square about (0, 15), firing at nobody.
+			Host.Frames (6);
+			var npc = UnityEngine.Object.FindObjectsOfType<NPCTank> ().Single ();
+			var visited = new HashSet<Vector2> ();
+			for (int i = 0; i < 90; i++) {
+				Host.Frame ();
+				visited.Add (npc.transform.position);
+				Assert.True (Mathf.Abs (npc.transform.position.x) <= 2.01f && Mathf.Abs (npc.transform.position.y - 15f) <= 2.01f);
+			}
+			Assert.True (visited.Count > 10);
+			Assert.Empty (UnityEngine.Object.FindObjectsOfType<Projectile> ());
+
+			// A player tank drives up within 6 of it: it closes to 3 and fires.
+			var tank = SpawnHostTank (Player (0));
+			ScriptedController.move = Vector2.up;
+			for (int i = 0; i < 150 && Vector2.Distance (tank.transform.position, npc.transform.position) > 5f; i++)
+				Host.Frame ();
+			ScriptedController.move = Vector2.zero;
+			Host.Frames (60);
+			Assert.InRange (Vector2.Distance (tank.transform.position, npc.transform.position), 2.5f, 3.5f);
+			Assert.NotEmpty (UnityEngine.Object.FindObjectsOfType<Projectile> ());
+
+			// A second local player's tank is driven by an AI controller: to a point, then at the first player.
+			TankPlayer.CreateLocalPlayer ();
+			Host.Frame ();
+			var aiTank = SpawnHostTank (Player (1), -8f);
+			var ai = UnityEngine.Object.FindObjectsOfType<TankPlayerControllerAI> ().Single ();
+			var point = (Vector2)aiTank.transform.position + new Vector2 (-6f, 0f);
+			ai.MoveToPoint (point);
+			Host.Frames (3);
+			int fired = ProjectilesOf (Player (1));
+			Host.Frames (60);
+			Assert.InRange (Vector2.Distance (aiTank.transform.position, point), 0f, 1f);
+			Assert.Equal (fired, ProjectilesOf (Player (1)));
+			ai.AttackPlayer (Player (0));
+			Host.Frames (90);
+			Assert.InRange (Vector2.Distance (aiTank.transform.position, tank.transform.position), 2f, 4f);
+			Assert.True (ProjectilesOf (Player (1)) > fired);
+		}, 1);
+	}
+
+	[Fact]
+	public void ProgressionUpgradesOpensChestsAndEngramsAndSellsThroughTheBackendButRefusesRealMoney ()
+	{
+		Host.Reset ();
+		StartBackend ();
+		var client = new TankClient ();
+		try {
+			client.Call ("Progression", PlayFabSettings.StateFilePath, PlayFabSettings.TitleDataFilePath, "collector");
+		} finally {
+			client.Call ("Reset");
+			client.Unload ();
+			Host.Reset ();
+			PlayFabSettings.TitleDataFilePath = defaultTitleData;
+		}
 	}
 }
