@@ -420,6 +420,70 @@ public class MenusTests : IDisposable
 	static int m_finished;
 	static void OnFinishOpenChest () { m_finished++; }
 	[Fact]
+	public void EngramsDropThenOpenWhereTappedEachShowingItsCard ()
+	{
+		Begin ();
+		// The engram model: a sphere to tap and the pieces it bursts into.
+		var engram = Drop<Engram>.Get ("Engram_Tier0");
+		engram.openModel = Prefab<EngramOpenModel> (m => {
+			m.gameObject.AddComponent<SphereCollider> ();
+			// EngramOpenModel hides Component.transform behind a property set in its Awake.
+			m.openExplosion = Host.NewPrefab ("Explosion", ((Component)m).transform).AddComponent<RigidbodyExplosion> ();
+		});
+		var player = LogIn ("engrams");
+		for (int i = 0; i < 2; i++)
+			BackendPlatform.Server.BackendServerAPI.GivePlayerEngram (player, "local-script-password", r => { });
+		LogIn ("engrams");
+		Assert.Equal (2, SocialUserTankUpgradeProgressCollection.engramInventory.engrams);
+		var menu = Live (Make<EngramOpenMenu> (m => {
+			m.engramArea = new Rect (-2f, -1f, 4f, 2f);
+			m.engramDistance = 10f;
+			m.engramDropTime = 0.2f;
+			m.engramDropDelay = 0.1f;
+			m.commonTankCardPrefab = m.uncommonTankCardPrefab = m.rareTankCardPrefab = Prefab<ChestOpenTankCard> ();
+			m.coinCardPrefab = Prefab<ChestOpenCoinCard> ();
+		}));
+		int finished = 0;
+		Action onFinish = () => finished++;
+		EngramOpenMenu.onFinishOpenEngrams += onFinish;
+
+		// As the spawn menu does: the engrams drop, then the double prompt; declining opens them as they are.
+		EngramOpenMenu.instance.OpenEngrams ();
+		Assert.True (EngramOpenMenu.openingEngrams);
+		Host.Frames (30);
+		Press (menu.OnDenyDoubleEngrams);
+		Host.Frames (30);
+		var models = menu.GetComponentsInChildren<EngramOpenModel> ();
+		Assert.Equal (2, models.Length);
+		Assert.Equal (0, SocialUserTankUpgradeProgressCollection.engramInventory.engrams);
+
+		// A tap on each engram opens it and puts its card (the tank it held) in its place.
+		HostInput.SetMouseButton (0, true);
+		foreach (var model in models)
+		{
+			var viewport = menu.engramOpenCamera.WorldToViewportPoint (model.transform.position);
+			HostInput.SetMousePosition (new Vector3 (viewport.x * Screen.width, viewport.y * Screen.height));
+			Host.Frame ();
+			Assert.True (model.opened);
+			Assert.Contains (Object.FindObjectsOfType<ChestOpenTankCard> (), c => c.transform.position == model.transform.position);
+		}
+		HostInput.SetMouseButton (0, false);
+		Host.Frame ();
+		Assert.Equal (2, Object.FindObjectsOfType<ChestOpenTankCard> ().Length);
+		Assert.Equal (2, SocialUserTankUpgradeProgressCollection.progressionCollection[StandardTank ()].collectionCount);
+
+		// Continue closes the screen (neither card brought the whole collection, so no tank counts as new).
+		Assert.True (menu.continueButton.enabled);
+		Press (menu.Continue);
+		Assert.False (menu.newTankPopup.gameObject.activeSelf);
+		Host.Frames (60);
+		Assert.False (EngramOpenMenu.openingEngrams);
+		Assert.False (menu.gameObject.activeSelf);
+		Assert.Equal (1, finished);
+		EngramOpenMenu.onFinishOpenEngrams -= onFinish;
+	}
+
+	[Fact]
 	public void StoreOffersAskForConfirmationThenBuyAndMissingCoinsOfferTheStoreTab ()
 	{
 		Begin ();
