@@ -48,6 +48,7 @@ public class MenusTests : IDisposable
 		SetStatic (typeof (EventListScriptableObject), "_eventLists", null);
 		SetStatic (typeof (TankSettings), "_statics", null);
 		SetStatic (typeof (Drop<Chest>), "_statics", null);
+		SetStatic (typeof (Drop<Engram>), "_statics", null);
 		SetStatic (typeof (StoreItemCurrencySettings), "_statics", null);
 		CatalogTank ();
 		// The progression is built once per process, from the tanks of the first test: it gets this test's.
