@@ -1,7 +1,7 @@
 // Tests of the world area (issue 9): shots, mines, explosions, control points, red zone, battle royale,
-// tournaments and leaderboards, drops, destructibles and switches, NPC spawners. Each builds a server network
-// world holding the scene objects it needs. Player and NPC tanks come from the tank area's test fixture
-// (TankFixture.Register: the PlayerTank and NPCTank prefabs and tank settings under Resources).
+// tournaments and leaderboards, drops, destructibles and switches, NPC and AI spawners, tutorial triggers. Each
+// runs the tank area's map (TankWorld: network world, tank prefabs and settings) on a server, or on a host where
+// a local player is needed, with the scene objects the test builds.
 using System;
 using System.Linq;
 using System.Net;
@@ -16,29 +16,39 @@ using UnityEngine;
 using Utilities.Networking;
 using Xunit;
 
-public class WorldTests
+public class WorldTests : IDisposable
 {
+	/// <summary>No test may leave an exception thrown inside the game's callbacks.</summary>
+	public void Dispose () { Assert.Empty (StandIn.Host.exceptions); }
+
 	#region Helpers
 	static readonly System.Collections.Generic.List<GameObject> s_scene = new System.Collections.Generic.List<GameObject> ();
 
-	/// <summary>A server network world; populate builds the scene objects (inactive until it is done, as
-	/// a scene's are before they wake) and registers the network prefabs.</summary>
-	static void Server (Action populate = null)
+	/// <summary>TankWorld's map on a server (or a host); populate builds this test's scene objects (inactive until it
+	/// is done, as a scene's are before they wake) and registers its network prefabs before the network world wakes.</summary>
+	static void Server (Action populate = null, bool host = false)
 	{
-		StandIn.Host.Reset ();
 		int port;
 		using (var socket = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) {
 			socket.Bind (new IPEndPoint (IPAddress.Loopback, 0));
 			port = ((IPEndPoint)socket.LocalEndPoint).Port;
 		}
-		NetworkTransportManager.configuration = NetworkTransportManagerConfiguration.GetServerConfiguration (port);
-		TankFixture.Register ();
-		s_scene.Clear ();
-		if (populate != null) populate ();
-		foreach (var go in s_scene) go.SetActive (true);
-		var world = new GameObject ("NetworkWorld");
-		world.AddComponent<NetworkWorldCenterProviderGrid> ();
-		world.AddComponent<NetworkWorld> ();
+		Action reset = null;
+		reset = () => {
+			StandIn.Hooks.reset -= reset;
+			StandIn.Host.sceneLoading = scene => {
+				if (scene != "Map") return;
+				// A moving tank is a kinematic body, so the triggers it crosses hear of it; floors moving under it move it.
+				var tank = Resources.Load<PlayerTank> ("NetworkWorldObjects/PlayerTank");
+				tank.gameObject.AddComponent<Rigidbody2D> ().isKinematic = true;
+				tank.localCollider.gameObject.AddComponent<TankFloorMovementReceiverCollision> ();
+				s_scene.Clear ();
+				if (populate != null) populate ();
+				foreach (var go in s_scene) go.SetActive (true);
+			};
+		};
+		StandIn.Hooks.reset += reset;
+		TankWorld.Start (host ? NetworkTransportManagerConfiguration.GetHostConfiguration (port) : NetworkTransportManagerConfiguration.GetServerConfiguration (port));
 		StandIn.Host.Frame ();
 	}
 
@@ -82,6 +92,7 @@ public class WorldTests
 	{
 		TankPlayer.CreateLocalPlayer ();
 		var player = TankPlayer.GetPlayer (TankPlayer.playerCount - 1);
+		player.tankSettings = TankWorld.tank;
 		if (TankPlayer.playerCount > 1 && player.team == TankPlayer.GetPlayer (0).team)
 			player.CreateTeam ();
 		player.SpawnTank (position, true);
@@ -93,27 +104,47 @@ public class WorldTests
 	{
 		var barrier = Object<BoxCollider2D> ("Barrier", position, layer).gameObject.AddComponent<DestructibleBarrier> ();
 		barrier.maxHealth = maxHealth;
+		barrier.materialSwap = barrier.gameObject.AddComponent<MaterialSwap> ();
 		barrier.gameObject.AddComponent<DestructibleStaticObjectDamageReceiverCollision> ().damageReceiver = barrier;
 		return barrier;
 	}
 
-	static ResourceDrop ResourceDropPrefab ()
+	/// <summary>A switch's call of a triggerable object's method, as the inspector sets it.</summary>
+	static TriggerableStaticObjectReference Listener (TriggerableStaticObject target, int methodId)
 	{
-		var item = StandIn.Host.NewPrefab ("ResourceDropItem").AddComponent<ResourceDropItem> ();
-		item.gameObject.AddComponent<CircleCollider2D> ().isTrigger = true;
+		var listener = new TriggerableStaticObjectReference ();
+		Set (listener, "_triggerableObject", target);
+		Set (listener, "_methodId", methodId);
+		Set (listener, "_progressIndicators", new TriggerableStaticObjectProgressIndicator[0]);
+		return listener;
+	}
+
+	/// <summary>A drop prefab scattering items that can be picked up 0.4 s after they fall.</summary>
+	static TDrop DropPrefab<TDrop, TItem> (string name) where TDrop : ItemDrop<TItem> where TItem : ItemDropItem<TItem>
+	{
+		var item = StandIn.Host.NewPrefab (name + "Item").AddComponent<TItem> ();
+		item.GetComponent<CircleCollider2D> ().isTrigger = true;
 		item.gameObject.AddComponent<Rigidbody2D> ().isKinematic = true;
-		item.rotateTransform = item.bounceTransform = item.highlightTransform = StandIn.Host.NewPrefab ("Model", item.transform).transform;
-		item.pickupDelay = 0.2f;
+		var model = StandIn.Host.NewPrefab ("Model", item.transform).transform;
+		foreach (var field in new[] { "rotateTransform", "bounceTransform", "highlightTransform" })
+			Set (item, field, model);
+		item.pickupDelay = 0.4f;
 		item.pickupDuration = 0.2f;
-		var drop = Prefab<ResourceDrop> ("ResourceDrop");
+		var drop = Prefab<TDrop> (name);
 		drop.dropPrefab = item;
-		drop.resourceDropIncrement = 10;
 		drop.radiusRange = new FloatRange (0.2f, 0.4f);
 		drop.animationTimeRange = new FloatRange (0.5f, 0.5f);
 		drop.gravity = 20f;
 		drop.bouncePercentage = 0.5f;
 		drop.maxBounces = 2;
 		drop.duration = 30f;
+		return drop;
+	}
+
+	static ResourceDrop ResourceDropPrefab ()
+	{
+		var drop = DropPrefab<ResourceDrop, ResourceDropItem> ("WorldResourceDrop");
+		drop.resourceDropIncrement = 2;
 		return drop;
 	}
 	#endregion
@@ -130,10 +161,10 @@ public class WorldTests
 			prefab = Prefab<Projectile> ("Shot");
 			prefab.fireVelocity = Constant<TankTurretFireCurve> (20f);
 			var damage = prefab.gameObject.AddComponent<Game.ProjectileNodes.Damage> ();
-			damage.collisionFlags = DamageReceiverCollisionFlags.DestructibleBarrier;
+			damage.collisionFlags = DamageReceiverCollisionFlags.DestructibleBarrier | DamageReceiverCollisionFlags.TankEnemy;
 			damage.damageAmount = Constant<TankSpawnedItemCurve> (40f);
 			var destroy = prefab.gameObject.AddComponent<Game.ProjectileNodes.DestroyOnContact> ();
-			destroy.collisionFlags = DamageReceiverCollisionFlags.None;
+			destroy.collisionFlags = DamageReceiverCollisionFlags.TankEnemy;
 			destroy.destroyOnHitWall = true;
 		});
 
@@ -145,37 +176,62 @@ public class WorldTests
 		Assert.False (explosive.destroyed);
 		Assert.False (shot.gameObject.activeSelf);
 		Assert.InRange (shot.transform.position.x, 7f, 7.6f);
+
+		// A tank's shot passes its own tank and a teammate's, and damages and stops at an enemy's.
+		var owner = Tank (new Vector2 (0f, 10f));
+		var mate = Tank (new Vector2 (3f, 10f));
+		TankPlayer.GetTankPlayerForReference (mate.player).JoinTeam (owner.player.team);
+		var enemy = Tank (new Vector2 (6f, 10f));
+		StandIn.Host.Frame ();
+		int mateHealth = mate.health + mate.shield, enemyHealth = enemy.health + enemy.shield;
+		shot = (Projectile)NetworkWorldDynamicMonoBehaviour.CreateNetworkObjectServer (prefab, null, new Vector3 (0f, 10f, 0f));
+		shot.SetInitialValues (owner.player, Vector2.right, Vector2.zero, 0f, 0, 0f, 1f, 0);
+		Seconds (1f);
+
+		Assert.Equal (mateHealth, mate.health + mate.shield);
+		Assert.Equal (enemyHealth - 40, enemy.health + enemy.shield);
+		Assert.False (shot.gameObject.activeSelf);
+		Assert.InRange (shot.transform.position.x, 4f, 5.4f);
 	}
 
 	[Fact]
-	public void MineSitsOnTheFloorIsRefusedOnBlockedLayersAndGoesOffOnContact ()
+	public void MineSitsOnTheFloorIsRefusedOnBlockedLayersGoesOffUnderAnEnemyAndExpires ()
 	{
-		DestructibleBarrier barrier = null;
 		Mine prefab = null;
 		Server (() => {
 			Object<BoxCollider2D> ("Floor", new Vector3 (0f, 0f, -0.5f), 11).size = new Vector2 (20f, 20f);
 			Object<BoxCollider2D> ("Blocker", new Vector3 (-5f, 0f, 0f), 22);
-			barrier = Barrier (new Vector2 (4f, 0f), 17, 30);
 			prefab = Prefab<Mine> ("Mine");
 			prefab.gameObject.AddComponent<CircleCollider2D> ().isTrigger = true;
-			prefab.gameObject.AddComponent<Rigidbody2D> ().isKinematic = true;
 			prefab.gameObject.AddComponent<Game.MineNodes.DamageTank> ().damageAmount = Constant<TankSpawnedItemCurve> (30f);
 			prefab.gameObject.AddComponent<Game.MineNodes.DestroyOnContact> ();
+			prefab.gameObject.AddComponent<Game.MineNodes.DestroyAfterTime> ().destroyTime = Constant<TankTurretFireCurve> (1f);
 		});
+		var owner = Tank (new Vector2 (0f, -5f));
+		var enemy = Tank (new Vector2 (8f, 0f));
+		int ownerHealth = owner.health + owner.shield, enemyHealth = enemy.health + enemy.shield;
 
-		var idle = (Mine)NetworkWorldDynamicMonoBehaviour.CreateNetworkObjectServer (prefab, null, new Vector3 (0f, 3f, 0f));
+		var idle = (Mine)NetworkWorldDynamicMonoBehaviour.CreateNetworkObjectServer (prefab, null, new Vector3 (0f, 5f, 0f));
 		Assert.False (idle.CanBeCreatedAtLocation (new Vector2 (-5f, 0f)));
-		Assert.True (idle.CanBeCreatedAtLocation (Vector2.zero));
-		idle.SetInitialValues (TankPlayer.TankPlayerReference.nullReference, Vector2.up, Vector2.zero, 0f, 0, 0f, 1f, 0);
+		Assert.True (idle.CanBeCreatedAtLocation (new Vector2 (0f, 5f)));
+		idle.SetInitialValues (owner.player, Vector2.up, Vector2.zero, 0f, 0, 0f, 1f, 0);
 		Assert.Equal (-0.5f, idle.transform.position.z);
 
+		// Its layer's own tank crosses it unharmed; the enemy's sets it off.
 		var mine = (Mine)NetworkWorldDynamicMonoBehaviour.CreateNetworkObjectServer (prefab, null, new Vector3 (4f, 0f, 0f));
-		mine.SetInitialValues (TankPlayer.TankPlayerReference.nullReference, Vector2.up, Vector2.zero, 0f, 0, 0f, 1f, 0);
+		mine.SetInitialValues (owner.player, Vector2.up, Vector2.zero, 0f, 0, 0f, 1f, 0);
+		owner.transform.position = mine.transform.position;
+		StandIn.Host.Frames (3);
+		Assert.True (mine.gameObject.activeSelf);
+		enemy.transform.position = mine.transform.position;
 		StandIn.Host.Frames (3);
 
-		Assert.True (barrier.destroyed);
 		Assert.False (mine.gameObject.activeSelf);
+		Assert.Equal (ownerHealth, owner.health + owner.shield);
+		Assert.Equal (enemyHealth - 30, enemy.health + enemy.shield);
 		Assert.True (idle.gameObject.activeSelf);
+		Seconds (1f);
+		Assert.False (idle.gameObject.activeSelf);
 	}
 
 	[Fact]
@@ -191,7 +247,9 @@ public class WorldTests
 			explosion.duration = 1f;
 		});
 		var tank = Tank (new Vector2 (0f, 6f));
-		tank.Damage (TankPlayer.TankPlayerReference.nullReference, 50, false);
+		var enemy = Tank (new Vector2 (0f, -6f));
+		foreach (var hurt in new[] { tank, enemy })
+			hurt.Damage (TankPlayer.TankPlayerReference.nullReference, hurt.shield + hurt.overshield + 50, false);
 		int damagedHealth = tank.health;
 
 		var blast = (Explosion)NetworkWorldDynamicMonoBehaviour.CreateNetworkObjectServer (explosion, null, Vector3.zero);
@@ -204,6 +262,7 @@ public class WorldTests
 		Assert.False (far.destroyed);
 		Assert.False (outside.destroyed);
 		Assert.InRange (tank.health - damagedHealth, 10, 30);
+		Assert.Equal (damagedHealth, enemy.health);
 	}
 
 	[Fact]
@@ -221,12 +280,11 @@ public class WorldTests
 				points[i].resourceDropPrefab = drop;
 				points[i].objectiveIndicatorPrefab = indicator;
 				points[i].maxResourceDrops = 2;
+				points[i].resourceDropAmount = 4;
 				points[i].resourceDropInterval = 0.5f;
 				points[i].displayName = "Point " + i;
 			}
 		});
-		ControlPoint.OnTankGameManagerCreated ();
-		ControlPoint.InitializeControlPoints ();
 		int captures = 0;
 		Action onCaptured = () => captures++;
 		ControlPoint.onControlPointCaptured += onCaptured;
@@ -252,6 +310,7 @@ public class WorldTests
 		SpawnPoint[] spawns = new SpawnPoint[3];
 		Server (() => {
 			var point = Object<PolygonCollider2D> ("ControlPoint", new Vector3 (0f, 0f, 0f)).gameObject.AddComponent<ControlPoint> ();
+			point.objectiveIndicatorPrefab = Prefab<ControlPointObjectiveIndicator> ("ControlPointIndicator");
 			var centre = point.gameObject.AddComponent<ControlPointRedzoneSector> ();
 			centre.controlPoint = point;
 			centre.playAreaSectorIndices = new byte[] { 0, 1, 2 };
@@ -281,13 +340,13 @@ public class WorldTests
 		StandIn.Host.Frame ();
 		Assert.Equal (RedzoneSectorState.Open, sectors[2].state);
 		Assert.False (spawns[2].unavailable);
-		int health = tank.health;
+		int health = tank.health + tank.shield;
 
 		// Sized for ten players, one player keeps a third: the outer sectors close one per sectorCloseTime.
 		UnityEngine.Object.FindObjectOfType<Redzone> ().maxPlayers = 10;
 		Seconds (0.3f);
 		Assert.Equal (RedzoneSectorState.Closing, sectors[2].state);
-		Assert.Equal (health, tank.health);
+		Assert.Equal (health, tank.health + tank.shield);
 		Seconds (0.5f);
 		Assert.Equal (RedzoneSectorState.Closed, sectors[2].state);
 		Assert.Equal (RedzoneSectorState.Closing, sectors[1].state);
@@ -295,7 +354,7 @@ public class WorldTests
 
 		Assert.Equal (RedzoneSectorState.Open, sectors[0].state);
 		Assert.Equal (RedzoneSectorState.Closed, sectors[1].state);
-		Assert.True (tank.health < health);
+		Assert.True (tank.health + tank.shield < health);
 		Assert.True (spawns[1].unavailable && spawns[2].unavailable);
 		Assert.Same (spawns[0], SpawnPoint.GetRandomSpawnPoint (null));
 	}
@@ -310,11 +369,12 @@ public class WorldTests
 			royale.startDelay = 0.5f;
 			royale.endDuration = 5f;
 			royale.arena = new BattleRoyaleCircle (Vector2.zero, 12f);
-			royale.stages = new[] { new BattleRoyale.Stage { waitTime = 0.5f, closeTime = 0.5f, radius = 10f } };
+			royale.stages = new[] { new BattleRoyale.Stage { waitTime = 0.5f, closeTime = 0.5f, radius = 4f } };
 		});
 		var winner = Tank (new Vector2 (0f, 0f));
 		Assert.Equal (BattleRoyaleState.Waiting, BattleRoyale.state);
 		var loser = Tank (new Vector2 (5f, 0f));
+		Assert.Equal (BattleRoyaleState.Starting, BattleRoyale.state);
 		int eliminatedPlace = -1;
 		Action<TankPlayerTeam.TankPlayerTeamReference, int> onEliminated = (team, place) => eliminatedPlace = place;
 		BattleRoyale.onTeamEliminated += onEliminated;
@@ -322,8 +382,15 @@ public class WorldTests
 		Assert.Equal (BattleRoyaleState.Running, BattleRoyale.state);
 		Assert.Equal (2, BattleRoyale.startingTeams);
 
+		// The winner waits in the circle the stage closes to; the loser stays in the arena outside it and is hurt.
+		var end = BattleRoyale.endCircle;
+		winner.transform.position = end.position;
+		loser.transform.position = end.position.sqrMagnitude > 0.01f ? end.position.normalized * -11f : new Vector2 (-11f, 0f);
+		int winnerHealth = winner.health + winner.shield, loserHealth = loser.health + loser.shield;
 		Seconds (1.2f);
-		Assert.Equal (10f, royale.currentCircle.radius, 3);
+		Assert.Equal (4f, royale.currentCircle.radius, 3);
+		Assert.Equal (winnerHealth, winner.health + winner.shield);
+		Assert.True (loser.health + loser.shield < loserHealth);
 		loser.Damage (winner.player, 100000, false);
 		StandIn.Host.Frames (2);
 		BattleRoyale.onTeamEliminated -= onEliminated;
@@ -374,14 +441,19 @@ public class WorldTests
 	public void DropsScatterAlikeForTheSameSeedAndTanksCollectThemAfterThePickupDelay ()
 	{
 		ResourceDrop prefab = null;
-		Server (() => prefab = ResourceDropPrefab ());
+		HealthDrop healthPrefab = null;
+		Server (() => {
+			prefab = ResourceDropPrefab ();
+			healthPrefab = DropPrefab<HealthDrop, HealthDropItem> ("WorldHealthDrop");
+			healthPrefab.healthDropIncrement = 10;
+		});
 		var tank = Tank (new Vector2 (0f, 0f));
 		int resources = tank.resources;
 		var drops = new ResourceDrop[2];
 		for (int i = 0; i < 2; i++) {
 			UnityEngine.Random.InitState (7);
 			drops[i] = (ResourceDrop)NetworkWorldDynamicMonoBehaviour.CreateNetworkObjectServer (prefab, null, new Vector3 (100f, 0f, 0f));
-			drops[i].Drop (20);
+			drops[i].Drop (4);
 		}
 		Seconds (1f);
 		var items = UnityEngine.Object.FindObjectsOfType<ResourceDropItem> ().Select (item => (Vector2)item.transform.position).OrderBy (p => p.x).ThenBy (p => p.y).ToArray ();
@@ -391,19 +463,31 @@ public class WorldTests
 
 		tank.transform.position = drops[0].transform.position;
 		Seconds (1f);
-		Assert.Equal (resources + 40, tank.resources);
+		// Under the 10 the test tank's next level costs, so none is capped.
+		Assert.Equal (resources + 8, tank.resources);
+
+		// Health dropped under the tank waits out the pickup delay.
+		tank.Damage (TankPlayer.TankPlayerReference.nullReference, tank.shield + tank.overshield + 30, false);
+		int health = tank.health;
+		var healthDrop = (HealthDrop)NetworkWorldDynamicMonoBehaviour.CreateNetworkObjectServer (healthPrefab, null, tank.transform.position);
+		healthDrop.Drop (20);
+		Seconds (0.3f);
+		Assert.Equal (health, tank.health);
+		Seconds (1f);
+		Assert.Equal (health + 20, tank.health);
 
 		var chest = StandIn.Host.NewPrefab ("ChestDrop").AddComponent<InGameDrop> ();
-		chest.gameObject.AddComponent<CircleCollider2D> ().isTrigger = true;
+		chest.GetComponent<CircleCollider2D> ().isTrigger = true;
 		bool collected = false;
 		var effect = (InGameDrop)EffectsManager.instance.CreateEffect (EffectsManager.instance.GetEffectId (chest), new Vector3 (3f, 0f, 0f));
 		effect.Drop (tank.transform, () => collected = true);
-		Seconds (6f);
+		// It bounces out, waits, spirals in, hovers over the tank and shrinks into it.
+		for (int frame = 0; frame < 600 && !collected; frame++) StandIn.Host.Frame ();
 		Assert.True (collected);
 	}
 
 	[Fact]
-	public void BarriersBreakAndRespawnWhenClearAndPressurePlatesCloseDoors ()
+	public void BarriersBreakAndRespawnWhenClearAndPressurePlatesCloseDoorsOnTanks ()
 	{
 		DestructibleBarrier barrier = null;
 		Door door = null;
@@ -423,10 +507,8 @@ public class WorldTests
 			plateCollider.isTrigger = true;
 			plate = plateCollider.gameObject.AddComponent<PressureSwitch> ();
 			plate.pressurePlate = Node ("PlateModel", new Vector3 (0f, 10f, 0f));
-			var listener = new TriggerableStaticObjectReference ();
-			Set (listener, "_triggerableObject", door);
-			Set (listener, "_methodId", 0);
-			plate.switchOnListeners = new[] { listener };
+			plate.switchOnListeners = new[] { Listener (door, 0) };
+			plate.switchOffListeners = new[] { Listener (door, 1) };
 		});
 		var tank = Tank (new Vector2 (10f, 0f));
 		barrier.Damage (tank.player, 20, false);
@@ -438,31 +520,144 @@ public class WorldTests
 		Seconds (1f);
 		Assert.True (barrier.destroyed);
 
+		// Leaving the area lets the barrier back; on the plate, the door (open by default) closes on the tank under it.
+		var crushed = Tank (new Vector2 (-10f, 0f));
 		tank.transform.position = new Vector3 (0f, 10f, 0f);
 		Seconds (1f);
 		Assert.False (barrier.destroyed);
 		Assert.True (plate.on);
 		Assert.True (door.active);
+		Assert.True (crushed.destroyed);
+
+		// Off the plate, the door opens again.
+		tank.transform.position = new Vector3 (0f, 30f, 0f);
+		Seconds (1f);
+		Assert.False (plate.on);
+		Assert.False (door.active);
+	}
+
+	[Fact]
+	public void ConveyorsMoveTanksAndDamageVolumesHurtTanksInside ()
+	{
+		Server (() => {
+			var belt = Object<BoxCollider2D> ("Belt", new Vector3 (0f, 0f, 0f));
+			belt.isTrigger = true;
+			belt.size = new Vector2 (4f, 20f);
+			belt.gameObject.AddComponent<ConveyorBelt> ().inactiveSpeed = 3f;
+			var volume = Object<PolygonCollider2D> ("DamageVolume", new Vector3 (20f, 0f, 0f));
+			volume.isTrigger = true;
+			volume.points = new[] { new Vector2 (-3f, -3f), new Vector2 (3f, -3f), new Vector2 (3f, 3f), new Vector2 (-3f, 3f) };
+			var damage = volume.gameObject.AddComponent<DamageVolume> ();
+			damage.damageAmount = 10;
+			damage.damageInterval = 0.5f;
+		});
+		var carried = Tank (new Vector2 (0f, -5f));
+		var hurt = Tank (new Vector2 (20f, 0f));
+		int health = hurt.health + hurt.shield;
+		Seconds (1f);
+
+		Assert.InRange (carried.transform.position.y, -2.5f, -1.5f);
+		Assert.Equal (0f, carried.transform.position.x, 3);
+		Assert.InRange (health - hurt.health - hurt.shield, 20, 30);
 	}
 
 	[Fact]
 	public void NPCTankSpawnerKeepsItsTanksInPlay ()
 	{
-		NPCTankSpawner spawner = null;
-		Server (() => {
-			spawner = Object<NPCTankSpawner> ("Spawner", Vector3.zero);
-			spawner.tankArea = TankFixture.NPCTankArea (Vector2.zero);
-			spawner.tankPrefab = TankFixture.npcTankPrefab;
-			spawner.tankSettings = TankFixture.npcTankSettings;
-			spawner.targetTankCount = 2;
-			spawner.respawnDelay = 0.5f;
-		});
+		// The map's spawner keeps two in its area.
+		TankWorld.npcs = 2;
+		try {
+			Server ();
+		} finally {
+			TankWorld.npcs = 0;
+		}
+		UnityEngine.Object.FindObjectOfType<NPCTankSpawner> ().respawnDelay = 0.5f;
 		StandIn.Host.Frames (6);
 		var tanks = UnityEngine.Object.FindObjectsOfType<NPCTank> ();
 		Assert.Equal (2, tanks.Length);
 
 		tanks[0].Damage (TankPlayer.TankPlayerReference.nullReference, 100000, false);
-		Seconds (1f);
-		Assert.Equal (2, UnityEngine.Object.FindObjectsOfType<NPCTank> ().Count (t => t.gameObject.activeSelf));
+		Seconds (0.3f);
+		Assert.Single (UnityEngine.Object.FindObjectsOfType<NPCTank> ());
+		Seconds (0.5f);
+		Assert.Equal (2, UnityEngine.Object.FindObjectsOfType<NPCTank> ().Length);
+	}
+
+	/// <summary>A host's map with the local player's tank at position (the test's input pressing nothing).</summary>
+	static PlayerTank HostTank (Action populate, Vector2 position)
+	{
+		ScriptedController.move = ScriptedController.aim = Vector2.zero;
+		ScriptedController.fire = ScriptedController.ability = ScriptedController.levelUp = false;
+		Server (populate, true);
+		var player = TankPlayerController.localPlayerController.player;
+		player.tankSettings = TankWorld.tank;
+		player.SpawnTank (position, true);
+		StandIn.Host.Frame ();
+		return PlayerTank.GetTankForReference (player.tank);
+	}
+
+	[Fact]
+	public void AISpawnPointPutsAnEnemyAttackerHereAndReusesItsPlayerWhenTheTankIsLost ()
+	{
+		AISpawnPointAttack point = null;
+		var local = HostTank (() => {
+			point = Object<AISpawnPointAttack> ("AISpawnPoint", new Vector3 (5f, 5f, 0f));
+			point.tankType = TankWorld.tank;
+			point.team = AISpawnPointTeam.Enemy;
+			point.level = 1;
+			point.playerName = "Bot";
+			point.spawnOnAwake = true;
+		}, Vector2.zero);
+		StandIn.Host.Frames (3);
+
+		var bot = point.controller.player;
+		Assert.Equal (2, TankPlayer.playerCount);
+		Assert.Equal ("Bot", bot.name);
+		Assert.NotEqual (local.player.team, bot.team);
+		Assert.Same (TankPlayer.GetTankPlayerForReference (local.player), point.controller.targetPlayer);
+		var tank = PlayerTank.GetTankForReference (bot.tank);
+		Assert.InRange (Vector2.Distance (new Vector2 (5f, 5f), tank.transform.position), 0f, 0.5f);
+		Assert.Equal (1, tank.level);
+
+		// The lost tank frees the point; asked again, it gives its idle player a new tank rather than a new player.
+		tank.Damage (local.player, 100000, false);
+		StandIn.Host.Frames (2);
+		Assert.Null (point.controller);
+		point.RequestController ();
+		StandIn.Host.Frame ();
+		Assert.Equal (2, TankPlayer.playerCount);
+		Assert.Same (bot, point.controller.player);
+		Assert.NotNull (PlayerTank.GetTankForReference (bot.tank));
+	}
+
+	[Fact]
+	public void TutorialTriggerFiresOnceWhenTheLocalTankIsInsideAtTheLevelAsked ()
+	{
+		TutorialTriggerSpawnAITank trigger = null;
+		var tank = HostTank (() => {
+			var point = Object<AISpawnPoint> ("AISpawnPoint", new Vector3 (-10f, 0f, 0f));
+			point.tankType = TankWorld.tank;
+			point.team = AISpawnPointTeam.Enemy;
+			var volume = Object<BoxCollider2D> ("TutorialTrigger", new Vector3 (0f, 10f, 0f));
+			volume.isTrigger = true;
+			volume.size = new Vector2 (4f, 4f);
+			trigger = volume.gameObject.AddComponent<TutorialTriggerSpawnAITank> ();
+			trigger.spawnPoint = point;
+			trigger.minPlayerLevel = 1;
+		}, new Vector2 (0f, 10f));
+		StandIn.Host.Frames (3);
+		Assert.Equal (1, TankPlayer.playerCount);
+
+		tank.ForceLevelUp (1);
+		StandIn.Host.Frames (3);
+		Assert.Equal (2, TankPlayer.playerCount);
+		Assert.NotNull (trigger.spawnPoint.controller);
+
+		// Out and in again: it has fired.
+		tank.transform.position = new Vector3 (0f, 30f, 0f);
+		StandIn.Host.Frames (2);
+		tank.transform.position = new Vector3 (0f, 10f, 0f);
+		StandIn.Host.Frames (3);
+		Assert.Equal (2, TankPlayer.playerCount);
 	}
 }
