@@ -24,15 +24,10 @@ public class WorldTests : IDisposable
 	#region Helpers
 	static readonly System.Collections.Generic.List<GameObject> s_scene = new System.Collections.Generic.List<GameObject> ();
 
-	/// <summary>TankWorld's map on a server (or a host); populate builds this test's scene objects (inactive until it
+	/// <summary>TankWorld's map under the configuration; populate builds this test's scene objects (inactive until it
 	/// is done, as a scene's are before they wake) and registers its network prefabs before the network world wakes.</summary>
-	static void Server (Action populate = null, bool host = false)
+	public static void Map (NetworkTransportManagerConfiguration configuration, Action populate)
 	{
-		int port;
-		using (var socket = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) {
-			socket.Bind (new IPEndPoint (IPAddress.Loopback, 0));
-			port = ((IPEndPoint)socket.LocalEndPoint).Port;
-		}
 		Action reset = null;
 		reset = () => {
 			StandIn.Hooks.reset -= reset;
@@ -48,7 +43,18 @@ public class WorldTests : IDisposable
 			};
 		};
 		StandIn.Hooks.reset += reset;
-		TankWorld.Start (host ? NetworkTransportManagerConfiguration.GetHostConfiguration (port) : NetworkTransportManagerConfiguration.GetServerConfiguration (port));
+		TankWorld.Start (configuration);
+	}
+
+	/// <summary>The map on a server (or a host) of a free port, one frame on.</summary>
+	static void Server (Action populate = null, bool host = false)
+	{
+		int port;
+		using (var socket = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) {
+			socket.Bind (new IPEndPoint (IPAddress.Loopback, 0));
+			port = ((IPEndPoint)socket.LocalEndPoint).Port;
+		}
+		Map (host ? NetworkTransportManagerConfiguration.GetHostConfiguration (port) : NetworkTransportManagerConfiguration.GetServerConfiguration (port), populate);
 		StandIn.Host.Frame ();
 	}
 
@@ -195,6 +201,52 @@ public class WorldTests : IDisposable
 	}
 
 	[Fact]
+	public void ShotNodesBounceOffWallsSplitAfterTimeAndExplodeWhenDestroyed ()
+	{
+		DestructibleBarrier below = null, above = null;
+		Projectile prefab = null;
+		Server (() => {
+			Object<BoxCollider2D> ("Wall", new Vector3 (5f, 0f, 0f), 13).size = new Vector2 (1f, 10f);
+			below = Barrier (new Vector2 (2f, -3f), 17, 30);
+			above = Barrier (new Vector2 (2f, 4f), 17, 30);
+			var explosion = Prefab<Explosion> ("Explosion");
+			explosion.duration = 1f;
+			// A bomb drifts for 0.2 s, then blows up (radius 2).
+			var bomb = Prefab<Projectile> ("Bomb");
+			bomb.fireVelocity = Constant<TankTurretFireCurve> (5f);
+			bomb.gameObject.AddComponent<Game.ProjectileNodes.DestroyAfterTime> ().destroyTime = Constant<TankTurretFireCurve> (0.2f);
+			var blast = bomb.gameObject.AddComponent<Game.ProjectileNodes.CreateExplosionOnDestroy> ();
+			blast.prefab = explosion;
+			blast.explosionRadius = Constant<TankSpawnedItemCurve> (2f);
+			blast.damageSettings = new[] { new CreateExplosionNodeDamageSettings { explosionCenterDamage = Constant<TankSpawnedItemCurve> (50f),
+				explosionEdgeDamage = Constant<TankSpawnedItemCurve> (50f), collisionFlags = DamageReceiverCollisionFlags.DestructibleBarrier } };
+			// The carrier bounces off the wall and at 0.8 s gives way to two bombs, across its firing direction.
+			prefab = Prefab<Projectile> ("Carrier");
+			prefab.fireVelocity = Constant<TankTurretFireCurve> (10f);
+			prefab.gameObject.AddComponent<Game.ProjectileNodes.Bounce> ().bounceOffWalls = true;
+			var split = prefab.gameObject.AddComponent<Game.ProjectileNodes.CreateTankSpawnedItemsAfterTime> ();
+			split.prefab = bomb;
+			split.creationTime = Constant<TankTurretFireCurve> (0.8f);
+			split.createdProjectiles = Constant<TankSpawnedItemCurve> (2f);
+			split.coneAngle = Constant<TankSpawnedItemCurve> (180f);
+			prefab.gameObject.AddComponent<Game.ProjectileNodes.DestroyAfterTime> ().destroyTime = Constant<TankTurretFireCurve> (0.8f);
+		});
+
+		var shot = (Projectile)NetworkWorldDynamicMonoBehaviour.CreateNetworkObjectServer (prefab, null, Vector3.zero);
+		shot.SetInitialValues (TankPlayer.TankPlayerReference.nullReference, Vector2.right, Vector2.zero, 0f, 0, 0f, 1f, 0);
+		Seconds (0.7f);
+		Assert.True (shot.velocity.x < 0f);
+		Seconds (0.5f);
+
+		// Back at x = 1 after the bounce, it split; the bombs blew up at (1, -1) and (1, 1): one barrier is in reach.
+		Assert.False (shot.gameObject.activeSelf);
+		Assert.InRange (shot.transform.position.x, 0.5f, 1.5f);
+		Assert.Equal (2, UnityEngine.Object.FindObjectsOfType<Explosion> ().Length);
+		Assert.True (below.destroyed);
+		Assert.False (above.destroyed);
+	}
+
+	[Fact]
 	public void MineSitsOnTheFloorIsRefusedOnBlockedLayersGoesOffUnderAnEnemyAndExpires ()
 	{
 		Mine prefab = null;
@@ -294,7 +346,7 @@ public class WorldTests : IDisposable
 
 		tank.transform.position = active.transform.position;
 		Seconds (0.3f);
-		Assert.Equal (1, UnityEngine.Object.FindObjectsOfType<ResourceDrop> ().Length);
+		Assert.Single (UnityEngine.Object.FindObjectsOfType<ResourceDrop> ());
 		Seconds (1f);
 		ControlPoint.onControlPointCaptured -= onCaptured;
 
@@ -660,4 +712,70 @@ public class WorldTests : IDisposable
 		StandIn.Host.Frames (3);
 		Assert.Equal (2, TankPlayer.playerCount);
 	}
+
+	/// <summary>What both peers of the client test build: a kills leaderboard and a resource drop.</summary>
+	public static void LeaderboardScene ()
+	{
+		Object<KillsPlayerLeaderboard> ("Leaderboard", Vector3.right);
+		ResourceDropPrefab ();
+	}
+
+	/// <summary>The leaderboard's leader as "player:score" and the resource items where they lie ("x y" each), on this peer.</summary>
+	public static string[] Seen ()
+	{
+		var leader = Leaderboard.GetLeaderboard (0).topParticipants[0];
+		return new[] { leader == null ? "-" : leader.index + ":" + leader.score }.Concat (UnityEngine.Object.FindObjectsOfType<ResourceDropItem> ()
+			.Select (item => item.transform.position).OrderBy (p => p.x).Select (p => p.x + " " + p.y)).ToArray ();
+	}
+
+	[Fact]
+	public void ClientsSeeTheLeaderboardTopAndDropsScatteredAsOnTheServer ()
+	{
+		Map (NetworkTransportManagerConfiguration.GetLocalHostConfiguration (), LeaderboardScene);
+		StandIn.Host.Frames (2);
+		var client = new TankClient ();
+		var side = client.LoadFromAssemblyName (new AssemblyName ("Game.Tests")).GetType ("WorldClientSide", true);
+		Action run = () => { StandIn.Host.Frame (); client.Call ("Frame"); System.Threading.Thread.Sleep (1); };
+		try {
+			side.GetMethod ("Start").Invoke (null, null);
+			for (int frame = 0; frame < 3000 && TankPlayer.playerCount < 2; frame++) run ();
+			var hunter = TankPlayerController.localPlayerController.player;
+			var prey = TankPlayer.GetPlayer (0) == hunter ? TankPlayer.GetPlayer (1) : TankPlayer.GetPlayer (0);
+			foreach (var player in new[] { hunter, prey }) {
+				player.tankSettings = TankWorld.tank;
+				player.SpawnTank (new Vector2 (player == hunter ? 0f : 5f, 0f), true);
+			}
+			run ();
+			PlayerTank.GetTankForReference (prey.tank).Damage (new TankPlayer.TankPlayerReference (hunter), 100000, false);
+			UnityEngine.Random.InitState (3);
+			var drop = Resources.Load<ResourceDrop> ("NetworkWorldObjects/WorldResourceDrop");
+			((ResourceDrop)NetworkWorldDynamicMonoBehaviour.CreateNetworkObjectServer (drop, null, new Vector3 (20f, 0f, 0f))).Drop (4);
+			for (int frame = 0; frame < 90; frame++) run ();
+
+			// The leader and its score reach the client; the items lie where the server's do (but for the drop's
+			// position, sent to a few hundredths).
+			string[] server = Seen (), seen = (string[])side.GetMethod ("Seen").Invoke (null, null);
+			Assert.Equal (new TankPlayer.TankPlayerReference (hunter).playerId + ":1", server[0]);
+			Assert.Equal (server[0], seen[0]);
+			Assert.Equal (3, seen.Length);
+			for (int i = 1; i < server.Length; i++)
+				Assert.All (server[i].Split (' ').Zip (seen[i].Split (' '), (a, b) => Math.Abs (float.Parse (a) - float.Parse (b))), d => Assert.InRange (d, 0f, 0.05f));
+			Assert.Equal ("\n", client.Call ("Errors") + "\n");
+		} finally {
+			client.Call ("Reset");
+			StandIn.Host.Reset ();
+			client.Unload ();
+		}
+	}
+}
+
+/// <summary>The client of the world's client test (runs inside TankClient, a process of its own).</summary>
+public static class WorldClientSide
+{
+	public static void Start ()
+	{
+		WorldTests.Map (NetworkTransportManagerConfiguration.GetLocalClientConfiguration (), WorldTests.LeaderboardScene);
+	}
+
+	public static string[] Seen () { return WorldTests.Seen (); }
 }
