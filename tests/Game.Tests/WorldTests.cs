@@ -269,7 +269,7 @@ public class WorldTests : IDisposable
 		idle.SetInitialValues (owner.player, Vector2.up, Vector2.zero, 0f, 0, 0f, 1f, 0);
 		Assert.Equal (-0.5f, idle.transform.position.z);
 
-		// Its layer's own tank crosses it unharmed; the enemy's sets it off.
+		// The owner's tank crosses it unharmed; the enemy's sets it off.
 		var mine = (Mine)NetworkWorldDynamicMonoBehaviour.CreateNetworkObjectServer (prefab, null, new Vector3 (4f, 0f, 0f));
 		mine.SetInitialValues (owner.player, Vector2.up, Vector2.zero, 0f, 0, 0f, 1f, 0);
 		owner.transform.position = mine.transform.position;
