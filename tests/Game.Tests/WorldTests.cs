@@ -462,7 +462,8 @@ public class WorldTests : IDisposable
 			tournament.maxDuration = 100f;
 			var manager = Object<TournamentManager> ("Tournaments", Vector3.zero);
 			manager.tournamentPrefabs = new Tournament[] { tournament };
-			manager.tournamentDownTime = 0.5f;
+			manager.tournamentStartDelay = 0.5f;
+			manager.tournamentDownTime = 100f;
 			manager.tournamentResultsTime = 5f;
 			Object<KillsPlayerLeaderboard> ("Leaderboard", Vector3.right);
 		});
@@ -487,6 +488,10 @@ public class WorldTests : IDisposable
 		var leader = Leaderboard.GetLeaderboard (0).topParticipants[0];
 		Assert.Equal (hunter.player.playerId, leader.index);
 		Assert.Equal (2, leader.score);
+
+		// Torn down with its world while showing its results, it no longer hears of players leaving the next one.
+		Server ();
+		Assert.DoesNotContain (TankPlayer.onPlayerRemoved.GetInvocationList (), handler => handler.Target is Tournament);
 	}
 
 	[Fact]

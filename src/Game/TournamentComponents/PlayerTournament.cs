@@ -67,6 +67,21 @@ namespace Game.TournamentComponents
         }
 
         /// <summary>
+        /// A tournament destroyed with its world (the scene unloading) lets go of the static events
+        /// it listens to, which would otherwise call it from the next world.
+        /// </summary>
+        protected void OnDestroy()
+        {
+            TankPlayer.onPlayerAdded -= OnPlayerAdded;
+            TankPlayer.onPlayerRemoved -= OnPlayerRemoved;
+
+            TournamentPlayerData<T>.onParticipantScoreChangedServer -= OnTournamentPlayerDataScoreChangedServer;
+            TournamentPlayerData<T>.onParticipantDataCreatedClient -= OnTournamentPlayerDataCreatedClient;
+            TournamentPlayerData<T>.onParticipantDataDestroyedClient -= OnTournamentPlayerDataDestroyedClient;
+            TournamentPlayerData<T>.onParticipantRankUpdatedClient -= OnTournamentPlayerDataRankUpdatedClient;
+        }
+
+        /// <summary>
         /// Subscribing before the loop means a player joining during setup is still seen; existing
         /// players are then added one by one by index.
         /// </summary>

@@ -69,6 +69,21 @@ namespace Game.TournamentComponents
         }
 
         /// <summary>
+        /// A tournament destroyed with its world (the scene unloading) lets go of the static events
+        /// it listens to, which would otherwise call it from the next world.
+        /// </summary>
+        protected void OnDestroy()
+        {
+            TankPlayerTeam.onTeamAdded -= OnTeamAdded;
+            TankPlayerTeam.onTeamRemoved -= OnTeamRemoved;
+
+            TournamentTeamData<T>.onParticipantScoreChangedServer -= OnTournamentTeamDataScoreChangedServer;
+            TournamentTeamData<T>.onParticipantDataCreatedClient -= OnTournamentTeamDataCreatedClient;
+            TournamentTeamData<T>.onParticipantDataDestroyedClient -= OnTournamentTeamDataDestroyedClient;
+            TournamentTeamData<T>.onParticipantRankUpdatedClient -= OnTournamentTeamDataRankUpdatedClient;
+        }
+
+        /// <summary>
         /// Subscribing before the loop catches teams added during setup; existing teams are then
         /// added by index.
         /// </summary>
