@@ -442,7 +442,7 @@ public static class TankClientSide
 		Assert.Equal (gemsBefore - 2, gems ());
 		Assert.Equal (new[] { "TutorialChest", "WoodenChest" }, opened);
 
-		// Daily chests: free; star (10 stars earned in matches); VIP refused to a non-member; coin.
+		// Daily chests: free; star (10 stars earned in matches); VIP refused to a non-member, opened by a member; coin.
 		opened.Clear ();
 		int failed = 0;
 		P.dailyChests.onOpenChest += (chest, contents) => opened.Add (chest.name);
@@ -458,11 +458,18 @@ public static class TankClientSide
 		Assert.Equal (0, P.dailyChests.stars);
 		P.OpenVIPChest ();
 		Assert.Equal (1, failed);
+		// Membership comes from no run: the test's own call makes the player a member, then the VIP chest opens.
+		PlayFab.Internal.Backend.Run (s => { s.Player (userId).Memberships.Add (new MembershipModel { MembershipId = "VIP", MembershipExpiration = DateTime.UtcNow.AddDays (1) }); return 0; });
+		coinsBefore = coins ();
+		gemsBefore = gems ();
+		P.OpenVIPChest ();
+		Assert.True (coins () > coinsBefore && gems () > gemsBefore);
+		Assert.True (P.dailyChests.vipChestAvailableTime > DateTime.UtcNow);
 		P.RefreshCoinChestAvailable ();
 		Assert.True (P.dailyChests.coinChestAvailable);
 		P.OpenCoinChest ();
 		Assert.False (P.dailyChests.coinChestAvailable);
-		Assert.Equal (new[] { "FreeChest", "StarChest", "CoinChest" }, opened);
+		Assert.Equal (new[] { "FreeChest", "StarChest", "VIPChest", "CoinChest" }, opened);
 
 		// Engrams picked up in a match open into coins.
 		BackendPlatform.Server.BackendServerAPI.GivePlayerEngram (userId, TankPartyServerVars.vars.scriptPassword, r => {
