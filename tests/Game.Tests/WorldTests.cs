@@ -287,7 +287,7 @@ public class WorldTests : IDisposable
 	}
 
 	[Fact]
-	public void ExplosionDamageFallsFromCentreToEdgeAndHealsTeammates ()
+	public void ExplosionDamageFallsFromCentreToEdgeAndHealsOnlyTheFlaggedTanks ()
 	{
 		DestructibleBarrier near = null, far = null, outside = null;
 		Explosion explosion = null;
