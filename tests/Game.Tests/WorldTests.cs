@@ -204,7 +204,7 @@ public class WorldTests : IDisposable
 	public void ShotNodesBounceOffWallsSplitAfterTimeAndExplodeWhenDestroyed ()
 	{
 		DestructibleBarrier below = null, above = null;
-		Projectile prefab = null;
+		Projectile prefab = null, seeker = null, lob = null;
 		Server (() => {
 			Object<BoxCollider2D> ("Wall", new Vector3 (5f, 0f, 0f), 13).size = new Vector2 (1f, 10f);
 			below = Barrier (new Vector2 (2f, -3f), 17, 30);
@@ -230,6 +230,16 @@ public class WorldTests : IDisposable
 			split.createdProjectiles = Constant<TankSpawnedItemCurve> (2f);
 			split.coneAngle = Constant<TankSpawnedItemCurve> (180f);
 			prefab.gameObject.AddComponent<Game.ProjectileNodes.DestroyAfterTime> ().destroyTime = Constant<TankTurretFireCurve> (0.8f);
+			// A seeker turns up to 90°/s toward an enemy within 10 ahead; a lob falls from its height to the floor in 1 s.
+			seeker = Prefab<Projectile> ("Seeker");
+			seeker.fireVelocity = Constant<TankTurretFireCurve> (2f);
+			var homing = seeker.gameObject.AddComponent<Game.ProjectileNodes.Homing> ();
+			homing.homingRadius = Constant<TankSpawnedItemCurve> (10f);
+			homing.homingConeAngle = Constant<TankSpawnedItemCurve> (0f);
+			homing.maxRotationSpeed = Constant<TankSpawnedItemCurve> (90f);
+			lob = Prefab<Projectile> ("Lob");
+			lob.fireVelocity = Constant<TankTurretFireCurve> (2f);
+			lob.gameObject.AddComponent<Game.ProjectileNodes.Gravity> ().fallTime = Constant<TankTurretFireCurve> (1f);
 		});
 
 		var shot = (Projectile)NetworkWorldDynamicMonoBehaviour.CreateNetworkObjectServer (prefab, null, Vector3.zero);
@@ -244,6 +254,25 @@ public class WorldTests : IDisposable
 		Assert.Equal (2, UnityEngine.Object.FindObjectsOfType<Explosion> ().Length);
 		Assert.True (below.destroyed);
 		Assert.False (above.destroyed);
+
+		// The seeker, fired right (270°), turns left toward the enemy up ahead at 90°/s.
+		var owner = Tank (new Vector2 (0f, 20f));
+		var enemy = Tank (new Vector2 (3f, 23f));
+		shot = (Projectile)NetworkWorldDynamicMonoBehaviour.CreateNetworkObjectServer (seeker, null, new Vector3 (0f, 20f, 0f));
+		shot.SetInitialValues (owner.player, Vector2.right, Vector2.zero, 0f, 0, 0f, 1f, 0);
+		Seconds (0.3f);
+		Assert.InRange (shot.transform.eulerAngles.z, 290f, 300f);
+		Assert.True (shot.velocity.y > 0f);
+		Assert.True (shot.transform.position.y > 20f);
+
+		// The lob, made 2 above the floor, is at 2 − ½·4·t² at t = 0.5 and reaches 0 at 1 s, still moving across.
+		shot = (Projectile)NetworkWorldDynamicMonoBehaviour.CreateNetworkObjectServer (lob, null, new Vector3 (0f, -20f, 2f));
+		shot.SetInitialValues (owner.player, Vector2.right, Vector2.zero, 0f, 0, 0f, 1f, 0);
+		Seconds (0.5f);
+		Assert.InRange (shot.transform.position.z, 1.45f, 1.55f);
+		Seconds (0.5f);
+		Assert.InRange (shot.transform.position.z, -0.05f, 0.05f);
+		Assert.InRange (shot.transform.position.x, 1.9f, 2.1f);
 	}
 
 	[Fact]
