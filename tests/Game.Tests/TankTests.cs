@@ -325,12 +325,20 @@ public sealed class TankClient : AssemblyLoadContext
 /// <summary>What the client process does and reads (runs inside TankClient).</summary>
 public static class TankClientSide
 {
-	public static void Start (int port, string ticket, string backendState)
+	public static void Start (int port, string ticket, string backendState) { StartMap (port, ticket, backendState, null); }
+
+	/// <summary>Loads the map (TankWorld's, or the one the static method map, "Type.Method", loads) as a client.</summary>
+	public static void StartMap (int port, string ticket, string backendState, string map)
 	{
 		failure = null;
 		PlayFabSettings.StateFilePath = backendState;
-		TankWorld.Start (ticket == null ? NetworkTransportManagerConfiguration.GetLocalClientConfiguration ()
-			: NetworkTransportManagerConfiguration.GetClientConfiguration (port, "127.0.0.1", "", "", ticket));
+		var configuration = ticket == null ? NetworkTransportManagerConfiguration.GetLocalClientConfiguration ()
+			: NetworkTransportManagerConfiguration.GetClientConfiguration (port, "127.0.0.1", "", "", ticket);
+		if (map == null)
+			TankWorld.Start (configuration);
+		else
+			typeof (TankClientSide).Assembly.GetType (map.Remove (map.LastIndexOf ('.')), true)
+				.GetMethod (map.Substring (map.LastIndexOf ('.') + 1), BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke (null, new object[] { configuration });
 	}
 
 	public static void Frame () { Host.Frame (); }
@@ -525,7 +533,7 @@ public class TankTests
 	}
 
 	/// <summary>The client's player buys the test tank, chooses it and drops it at its spawn point.</summary>
-	static void SpawnClientTank (TankClient client, string device)
+	internal static void SpawnClientTank (TankClient client, string device)
 	{
 		Buy (device, "TestTank");
 		client.Call ("ChooseTank");
@@ -636,21 +644,21 @@ public class TankTests
 	/// <summary>
 	/// A host with its local players, then a client of its own connected; run the test, then tear both down. With a
 	/// device name the client is a backend player of that device with a ticket, on a free port; else a player of the
-	/// local host (port 7777).
+	/// local host (port 7777). start, a static method, loads the map on both sides (TankWorld.Start unless given).
 	/// </summary>
-	internal static void WithClient (int localPlayers, Action<TankClient> test, string device = null)
+	internal static void WithClient (int localPlayers, Action<TankClient> test, string device = null, Action<NetworkTransportManagerConfiguration> start = null)
 	{
 		ScriptedController.move = ScriptedController.aim = Vector2.zero;
 		ScriptedController.fire = ScriptedController.ability = ScriptedController.levelUp = false;
 		Host.Reset ();
 		string state = StartBackend (), ticket = device != null ? Ticket (device) : null;
-		TankWorld.Start (device != null ? NetworkTransportManagerConfiguration.GetHostConfiguration (port) : NetworkTransportManagerConfiguration.GetLocalHostConfiguration ());
+		(start ?? TankWorld.Start) (device != null ? NetworkTransportManagerConfiguration.GetHostConfiguration (port) : NetworkTransportManagerConfiguration.GetLocalHostConfiguration ());
 		Host.Frames (2);
 		for (int i = 1; i < localPlayers; i++)
 			TankPlayer.CreateLocalPlayer ();
 		var client = new TankClient ();
 		try {
-			client.Call ("Start", port, ticket, state);
+			client.Call ("StartMap", port, ticket, state, start == null ? null : start.Method.DeclaringType.FullName + "." + start.Method.Name);
 			RunUntil (() => TankPlayer.playerCount == localPlayers + 1 && client.Call<int> ("LocalTeam") >= 0, client);
 			Assert.True (client.Call<int> ("LocalTeam") >= 0, "client joined: " + string.Join ("\n", Host.errors) + client.Call ("Errors"));
 			test (client);

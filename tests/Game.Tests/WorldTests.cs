@@ -3,6 +3,7 @@
 // runs the tank area's map (TankWorld: network world, tank prefabs and settings) on a server, or on a host where
 // a local player is needed, with the scene objects the test builds.
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -12,6 +13,7 @@ using Game.Drops;
 using Game.LeaderboardComponents;
 using Game.TankComponents;
 using Game.TournamentComponents;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Utilities.Networking;
 using Xunit;
@@ -480,6 +482,50 @@ public class WorldTests : IDisposable
 		Assert.Equal (BattleRoyaleState.Ending, BattleRoyale.state);
 		Assert.True (BattleRoyale.results.winningTeam == winner.player.team);
 		Assert.Contains (winner.player, BattleRoyale.results.winningPlayers);
+	}
+
+	/// <summary>TankWorld's map with a battle royale over a circle of 12 about the origin, held back until a test
+	/// lowers its player count, and the engram's drop effect (on a server and on its client alike).</summary>
+	static void BattleRoyaleMap (NetworkTransportManagerConfiguration configuration)
+	{
+		Map (configuration, () => {
+			var drop = StandIn.Host.NewPrefab ("EngramDrop").AddComponent<InGameDrop> ();
+			drop.GetComponent<CircleCollider2D> ().isTrigger = true;
+			Resources.Load<Engram> ("Drops/Engram").inGameDrop = drop;
+			var royale = Object<BattleRoyale> ("BattleRoyale", Vector3.zero);
+			royale.minPlayers = 3;
+			royale.startDelay = 0.5f;
+			royale.endDuration = 5f;
+			royale.arena = new BattleRoyaleCircle (Vector2.zero, 12f);
+			royale.stages = new[] { new BattleRoyale.Stage { waitTime = 5f, closeTime = 5f, radius = 4f } };
+		});
+	}
+
+	[Fact]
+	public void BattleRoyaleWonByABackendPlayerGivesItsRewardEngram ()
+	{
+		TankTests.WithClient (1, client => {
+			TankPlayer host = TankPlayer.GetPlayer (0), remote = TankPlayer.GetPlayer (1);
+			TankTests.SpawnClientTank (client, "royal");
+			if (host.team == remote.team)
+				host.CreateTeam ();
+			host.tankSettings = TankWorld.tank;
+			host.SpawnTank (new Vector2 (5f, 5f), true);
+			// Both tanks are in the arena before it waits for two players.
+			UnityEngine.Object.FindObjectsOfType<BattleRoyale> ().Single ().minPlayers = 2;
+			TankTests.RunUntil (() => BattleRoyale.state == BattleRoyaleState.Running, client);
+			Assert.Equal (2, BattleRoyale.startingTeams);
+
+			// The host's tank is destroyed (by no player, as the closing circle would): the client's team is the last.
+			PlayerTank.GetTankForReference (host.tank).Damage (TankPlayer.TankPlayerReference.nullReference, 100000, false);
+			TankTests.RunUntil (() => false, client, 10);
+			Assert.Equal (BattleRoyaleState.Ending, BattleRoyale.state);
+			Assert.Contains (new TankPlayer.TankPlayerReference (remote), BattleRoyale.results.winningPlayers);
+			// The winner, a backend player, holds the reward engram the title data names ("Engram") at its tier (0).
+			var players = JObject.Parse (File.ReadAllText (PlayFab.PlayFabSettings.StateFilePath))["Players"].Children<JProperty> ().Select (p => p.Value);
+			var winner = players.Single (p => p["DeviceIds"].Any (d => (string)d == "royal"));
+			Assert.Equal (new[] { "Engram_Tier0" }, JArray.Parse ((string)winner["Data"]["UnopenedPickups"]).Select (t => (string)t));
+		}, "royal", BattleRoyaleMap);
 	}
 
 	[Fact]
