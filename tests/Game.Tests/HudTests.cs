@@ -6,8 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using Game;
 using Game.Emojis;
@@ -197,11 +195,7 @@ public class HudTests : IDisposable
 	/// the local player joins, gets the input controller and spawns its tank.</summary>
 	static TankPlayerController HostGame (Action populate = null)
 	{
-		int port;
-		using (var socket = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) {
-			socket.Bind (new IPEndPoint (IPAddress.Loopback, 0));
-			port = ((IPEndPoint)socket.LocalEndPoint).Port;
-		}
+		int port = NetworkingTests.FreePort ();
 		// Built as the map scene loads, before its network world wakes (TankWorld.Start resets the engine first).
 		Action building = null;
 		building = () => {
@@ -669,14 +663,7 @@ public class HudTests : IDisposable
 		SocialUser.localUser.Reset ();
 	}
 
-	static string LogIn (string device)
-	{
-		PlayerPrefs.SetString ("BackendDeviceId", device);
-		SocialUser.localUser.Reset ();
-		SocialUser.localUser.DeviceLogIn ();
-		Assert.True (SocialUser.localUser.loggedIn);
-		return SocialUser.localUser.playerId;
-	}
+	static string LogIn (string device) { return MenusTests.LogIn (device); }
 
 	[Fact]
 	public void LeaderboardListShowsEachLeaderboardsUsersWithTheLocalUserMarked ()

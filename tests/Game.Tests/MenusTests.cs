@@ -70,7 +70,7 @@ public class MenusTests : IDisposable
 		type.GetField (field, BindingFlags.NonPublic | BindingFlags.Static).SetValue (null, value);
 	}
 
-	static string LogIn (string device)
+	internal static string LogIn (string device)
 	{
 		PlayerPrefs.SetString ("BackendDeviceId", device);
 		SocialUser.localUser.Reset ();

@@ -5,8 +5,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using Game;
 using Game.Drops;
@@ -51,11 +49,7 @@ public class WorldTests : IDisposable
 	/// <summary>The map on a server (or a host) of a free port, one frame on.</summary>
 	static void Server (Action populate = null, bool host = false)
 	{
-		int port;
-		using (var socket = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) {
-			socket.Bind (new IPEndPoint (IPAddress.Loopback, 0));
-			port = ((IPEndPoint)socket.LocalEndPoint).Port;
-		}
+		int port = NetworkingTests.FreePort ();
 		Map (host ? NetworkTransportManagerConfiguration.GetHostConfiguration (port) : NetworkTransportManagerConfiguration.GetServerConfiguration (port), populate);
 		StandIn.Host.Frame ();
 	}
