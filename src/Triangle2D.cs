@@ -10,8 +10,7 @@ public struct Triangle2D
 
     /// <summary>
     /// Finds the two edges the line crosses, edges 0 then 1 then 2, and reports them in that order.
-    /// The fraction along each edge is computed from x alone, so on an edge with equal x ends
-    /// InverseLerp returns 0.
+    /// The fraction along each edge is measured along the edge's longer axis.
     /// </summary>
     public static bool GetIntersectingPoints(Line2D line, Vector2 point0, Vector2 point1, Vector2 point2,
         out Triangle2DIntersection intersection0, out Triangle2DIntersection intersection1)
@@ -28,8 +27,8 @@ public struct Triangle2D
         // test in the common case.
         if (hasIntersectionWithLine0 && hasIntersectionWithLine1)
         {
-            intersection0 = new Triangle2DIntersection(Triangle2DIntersectionSide.Side0, intersection, Mathf.InverseLerp(point0.x, point1.x, intersection.x));
-            intersection1 = new Triangle2DIntersection(Triangle2DIntersectionSide.Side1, lineIntersection1, Mathf.InverseLerp(point1.x, point2.x, lineIntersection1.x));
+            intersection0 = new Triangle2DIntersection(Triangle2DIntersectionSide.Side0, intersection, InverseLerpAlongEdge(point0, point1, intersection));
+            intersection1 = new Triangle2DIntersection(Triangle2DIntersectionSide.Side1, lineIntersection1, InverseLerpAlongEdge(point1, point2, lineIntersection1));
             return true;
         }
 
@@ -39,14 +38,14 @@ public struct Triangle2D
         {
             if (hasIntersectionWithLine0)
             {
-                intersection0 = new Triangle2DIntersection(Triangle2DIntersectionSide.Side0, intersection, Mathf.InverseLerp(point0.x, point1.x, intersection.x));
-                intersection1 = new Triangle2DIntersection(Triangle2DIntersectionSide.Side2, intersection2, Mathf.InverseLerp(point2.x, point0.x, intersection2.x));
+                intersection0 = new Triangle2DIntersection(Triangle2DIntersectionSide.Side0, intersection, InverseLerpAlongEdge(point0, point1, intersection));
+                intersection1 = new Triangle2DIntersection(Triangle2DIntersectionSide.Side2, intersection2, InverseLerpAlongEdge(point2, point0, intersection2));
                 return true;
             }
             if (hasIntersectionWithLine1)
             {
-                intersection0 = new Triangle2DIntersection(Triangle2DIntersectionSide.Side1, lineIntersection1, Mathf.InverseLerp(point1.x, point2.x, lineIntersection1.x));
-                intersection1 = new Triangle2DIntersection(Triangle2DIntersectionSide.Side2, intersection2, Mathf.InverseLerp(point2.x, point0.x, intersection2.x));
+                intersection0 = new Triangle2DIntersection(Triangle2DIntersectionSide.Side1, lineIntersection1, InverseLerpAlongEdge(point1, point2, lineIntersection1));
+                intersection1 = new Triangle2DIntersection(Triangle2DIntersectionSide.Side2, intersection2, InverseLerpAlongEdge(point2, point0, intersection2));
                 return true;
             }
         }
@@ -56,6 +55,13 @@ public struct Triangle2D
         intersection0 = default;
         intersection1 = default;
         return false;
+    }
+
+    static float InverseLerpAlongEdge(Vector2 start, Vector2 end, Vector2 point)
+    {
+        if (Mathf.Abs(end.x - start.x) >= Mathf.Abs(end.y - start.y))
+            return Mathf.InverseLerp(start.x, end.x, point.x);
+        return Mathf.InverseLerp(start.y, end.y, point.y);
     }
 
     public Triangle2D(Vector2 point0, Vector2 point1, Vector2 point2)

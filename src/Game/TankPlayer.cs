@@ -1509,10 +1509,9 @@ namespace Game
                 _droppingTutorialChest = true;
                 BackendServerAPI.GivePlayerTutorialChest(id.owner.userId, result =>
                 {
-                    // On error the flag is never reset, so no further tutorial chest is requested
-                    // for this player.
                     if (result.error)
                     {
+                        _droppingTutorialChest = false;
                         return;
                     }
                     

@@ -27,15 +27,15 @@ namespace UI
                 return;
             }
 
-            // Defaults to the last color; the first entry whose maxPercentage is below the value
-            // picks the color before it. Example: bounds 0.3, 0.6, 1.0 with value 0.5 gives the
-            // second color. Entry 0's bound is never read.
+            // Defaults to the last color; the first entry whose maxPercentage is at or above the
+            // value picks its color. Example: bounds 0.3, 0.6, 1.0 with value 0.5 gives the
+            // second color.
             Color computedColor = colors[colors.Length - 1].color;
-            for (int i = 1; i < colors.Length; i++)
+            for (int i = 0; i < colors.Length; i++)
             {
-                if (colors[i].maxPercentage < value)
+                if (colors[i].maxPercentage >= value)
                 {
-                    computedColor = colors[i - 1].color;
+                    computedColor = colors[i].color;
                     break;
                 }
             }

@@ -175,14 +175,14 @@ public class LevelTests
 	[Fact]
 	public void SubdivideMeshCutsAlongGrid()
 	{
-		// A 2x2 square off the grid, with z = x so cut points must take z from the edge they cut.
-		var vertices = new List<Vector3> { new Vector3(0.5f, 0.5f, 0.5f), new Vector3(2.5f, 0.5f, 2.5f), new Vector3(2.5f, 2.5f, 2.5f), new Vector3(0.5f, 2.5f, 0.5f) };
+		// A 2x2 square off the grid, with z = 2y so cut points must take z from the edge they cut, also along equal-x edges.
+		var vertices = new List<Vector3> { new Vector3(0.5f, 0.5f, 1f), new Vector3(2.5f, 0.5f, 1f), new Vector3(2.5f, 2.5f, 5f), new Vector3(0.5f, 2.5f, 5f) };
 		var triangles = new List<int> { 0, 1, 2, 0, 2, 3 };
 
 		MeshSubdivision.SubdivideMesh(vertices, triangles, 1f, 0.001f);
 
 		Assert.Equal(4f, Area(vertices.ToArray(), triangles.ToArray()), 4);
-		Assert.Contains(vertices, v => Vector3.Distance(v, new Vector3(2f, 2f, 2f)) < 1e-4f);
+		Assert.Contains(vertices, v => Vector3.Distance(v, new Vector3(2f, 2f, 4f)) < 1e-4f);
 		for (int i = 0; i < triangles.Count; i += 3)
 		{
 			Vector3 a = vertices[triangles[i]], b = vertices[triangles[i + 1]], c = vertices[triangles[i + 2]];
@@ -193,7 +193,7 @@ public class LevelTests
 				Assert.False(new[] { a.y, b.y, c.y }.Min() < line - 1e-4f && new[] { a.y, b.y, c.y }.Max() > line + 1e-4f);
 			}
 		}
-		Assert.All(vertices, v => Assert.Equal(v.x, v.z, 4));
+		Assert.All(vertices, v => Assert.Equal(2f * v.y, v.z, 4));
 	}
 
 	[Fact]

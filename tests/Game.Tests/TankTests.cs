@@ -403,6 +403,15 @@ public static class TankClientSide
 		// Real money: the billing service starts (a test's call), but pays for nothing.
 		StandIn.Billing.SucceedNextInitialize ();
 		PlayerPrefs.SetString ("BackendDeviceId", device);
+		// The first login meets a backend without the gem store and subscriptions; the next login loads them.
+		var title = JObject.Parse (File.ReadAllText (titleData));
+		foreach (var store in new[] { "GemStore", "Subscriptions" })
+			((JObject)title["Stores"]).Remove (store);
+		PlayFabSettings.TitleDataFilePath = titleData + ".first.json";
+		File.WriteAllText (PlayFabSettings.TitleDataFilePath, title.ToString ());
+		SocialUser.localUser.DeviceLogIn ();
+		SocialUser.localUser.Reset ();
+		PlayFabSettings.TitleDataFilePath = titleData;
 		SocialUser.localUser.DeviceLogIn ();
 		Assert.True (SocialUser.localUser.loggedIn);
 		string userId = SocialUser.localUser.playerId;
@@ -884,6 +893,27 @@ public class TankTests
 			RunUntil (() => client.Call<int> ("Health") > 0, client);
 			Assert.Equal (100, client.Call<int> ("Health"));
 		}, "victim");
+	}
+
+	[Fact]
+	public void AHitByABackendPlayerDropsItsTutorialChestAskedForAgainAfterABackendError ()
+	{
+		WithClient (1, client => {
+			var target = SpawnHostTank (Player (0));
+			SpawnClientTank (client, "hitter");
+			var hitter = Player (1);
+			string userId = hitter.id.owner.userId;
+
+			// The backend refuses the first request (it holds the tutorial as ended); once it agrees, the next hit asks again.
+			PlayFab.Internal.Backend.Run (s => s.Player (userId).Data["TutorialIndex"] = "2");
+			target.Damage (new TankPlayer.TankPlayerReference (hitter), 1);
+			Host.Frames (2);
+			Assert.Equal (0, hitter.chestInventory.chestCount);
+			PlayFab.Internal.Backend.Run (s => s.Player (userId).Data["TutorialIndex"] = "1");
+			target.Damage (new TankPlayer.TankPlayerReference (hitter), 1);
+			RunUntil (() => hitter.chestInventory.chestCount == 1, client);
+			Assert.Equal ("TutorialChest", hitter.chestInventory.GetChest (0).chest?.name);
+		}, "hitter");
 	}
 
 	[Fact]

@@ -218,7 +218,12 @@ namespace Game.TankComponents.Progression
 
         protected void OnGemStoreItemsRefreshed(GetStoreItemsResult result)
         {
-            // Marked loaded before the error check, so a failed first request is never retried.
+            // Leaves gemStoreItemsLoaded false so the next RefreshCurrencyStores tries again.
+            if (result.error)
+            {
+                return;
+            }
+
             this.gemStoreItemsLoaded = true;
             RefreshStoreItemCurrencies(this.gemStoreItems, result);
             for (int i = 0; i < this.gemStoreItems.Count; i++)
@@ -238,7 +243,12 @@ namespace Game.TankComponents.Progression
 
         protected void OnSubscriptionsRefreshed(GetStoreItemsResult result)
         {
-            // Set without checking result.error, so a failed request also stops later retries.
+            // Leaves subscriptionsLoaded false so the next RefreshCurrencyStores tries again.
+            if (result.error)
+            {
+                return;
+            }
+
             this.subscriptionsLoaded = true;
 
             subscriptions.Clear();
