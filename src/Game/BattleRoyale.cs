@@ -251,7 +251,7 @@ namespace Game
 			switch (_state)
 			{
 				case BattleRoyaleState.Waiting:
-					if (TankPlayer.playerCount >= minPlayers)
+					if (TankPlayer.playerCount >= minPlayers && CountTeamsInArena() >= 2)
 					{
 						SetState(BattleRoyaleState.Starting, 0);
 					}
@@ -309,10 +309,34 @@ namespace Game
 		}
 
 		/// <summary>
-		/// The field is every player whose tank is in the arena now.
+		/// The teams of the players whose tanks are in the arena now.
+		/// </summary>
+		protected int CountTeamsInArena()
+		{
+			HashSet<TankPlayerTeam.TankPlayerTeamReference> teams = new HashSet<TankPlayerTeam.TankPlayerTeamReference>();
+			for (int i = 0; i < TankPlayer.playerCount; i++)
+			{
+				PlayerTank tank = PlayerTank.GetTankForReference(TankPlayer.GetPlayer(i).tank);
+				if (tank != null && PositionInBattleRoyale(tank.transform.position))
+				{
+					teams.Add(TankPlayer.GetPlayer(i).team);
+				}
+			}
+			return teams.Count;
+		}
+
+		/// <summary>
+		/// The field is every player whose tank is in the arena now; with fewer than two teams
+		/// there, no round starts and the mode goes on waiting.
 		/// </summary>
 		protected void StartRound()
 		{
+			if (CountTeamsInArena() < 2)
+			{
+				SetState(BattleRoyaleState.Waiting, 0);
+				return;
+			}
+
 			_participants.Clear();
 			_teamPlaces.Clear();
 			_results = null;
@@ -340,11 +364,6 @@ namespace Game
 
 			_startingTeams = _remainingTeams = teams.Count;
 			SetState(BattleRoyaleState.Running, 0);
-
-			if (_remainingTeams <= 1)
-			{
-				EndRound();
-			}
 		}
 
 		protected void SetState(BattleRoyaleState state, int stage)

@@ -192,7 +192,8 @@ namespace PlayFab.Internal
 
 		#region Upgrades
 		/// <summary>Spends the coins and spare copies listed in "UpgradeCosts" for the tank's rarity and level, and
-		/// adds that entry's XP.</summary>
+		/// adds that entry's XP. As the client reads it, the count is the spare copies at level 0, and the tank itself
+		/// plus its spare copies once upgraded.</summary>
 		static JObject UpgradeTank (TitleState state, PlayerState player, string tankId)
 		{
 			var tank = Backend.title.Item (tankId);
@@ -205,11 +206,11 @@ namespace PlayFab.Internal
 				throw Refuse ("No further upgrade for " + tankId);
 			var cost = costs [level];
 			int coins = (int)cost ["Coins"], tankCount = (int)cost ["TankCount"];
-			int copies = instance.RemainingUses ?? 0;
-			if (copies - (level > 0 ? 1 : 0) < tankCount || player.Currency ("CN") < coins)
+			int spare = (instance.RemainingUses ?? 0) - (level > 0 ? 1 : 0);
+			if (spare < tankCount || player.Currency ("CN") < coins)
 				throw Refuse ("Not enough copies or coins");
 			player.AddCurrency ("CN", -coins);
-			instance.RemainingUses = copies - tankCount;
+			instance.RemainingUses = spare - tankCount + 1;
 			instance.CustomData ["UpgradeLevel"] = (level + 1).ToString ();
 			int xp = int.Parse (player.GetData ("XP") ?? "0") + ((int?)cost ["XP"] ?? 0);
 			player.Data ["XP"] = xp.ToString ();

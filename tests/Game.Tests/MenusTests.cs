@@ -597,6 +597,7 @@ public class MenusTests : IDisposable
 		Click (popup.upgradeTankButton);
 		Assert.Equal (1, SocialUserTankUpgradeProgressCollection.progressionCollection[tank].upgradeLevel);
 		Assert.Equal (100, SocialUserTankUpgradeProgressCollection.progressionCollection.coins);
+		Assert.Equal (0, SocialUserTankUpgradeProgressCollection.progressionCollection[tank].collectionCount);
 		Assert.Equal ("1/" + tank.upgradeProgression.upgrades.Length, popup.installedUpgrades.text);
 	}
 	[Fact]

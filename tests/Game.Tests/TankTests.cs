@@ -431,8 +431,8 @@ public static class TankClientSide
 		Assert.True (P.UpgradeTank (progress, ok => upgraded = ok));
 		Assert.True (upgraded);
 		Assert.Equal (1, progress.upgradeLevel);
-		// Two of the three copies are spent and one is the tank itself now, so none is spare.
-		Assert.Equal (new[] { coinsBefore - 20, 0 }, new[] { coins (), copies () });
+		// Two of the three copies are spent; the third stays spare beside the upgraded tank itself.
+		Assert.Equal (new[] { coinsBefore - 20, 1 }, new[] { coins (), copies () });
 
 		// Slot chests: the tutorial chest is open at once; a dropped wooden chest unlocks in 15 minutes, or opens
 		// now for 2 gems.

@@ -515,6 +515,9 @@ public class WorldTests : IDisposable
 			TankTests.RunUntil (() => false, client, 10);
 			Assert.Equal (BattleRoyaleState.Ending, BattleRoyale.state);
 			Assert.Contains (new TankPlayer.TankPlayerReference (remote), BattleRoyale.results.winningPlayers);
+			// Past the end, the lone survivor's team starts no round of its own: the mode waits again.
+			TankTests.RunUntil (() => false, client, 400);
+			Assert.Equal (BattleRoyaleState.Waiting, BattleRoyale.state);
 			// The winner, a backend player, holds the reward engram the title data names ("Engram") at its tier (0).
 			var players = JObject.Parse (File.ReadAllText (PlayFab.PlayFabSettings.StateFilePath))["Players"].Children<JProperty> ().Select (p => p.Value);
 			var winner = players.Single (p => p["DeviceIds"].Any (d => (string)d == "royal"));
