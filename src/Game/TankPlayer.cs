@@ -1143,9 +1143,9 @@ namespace Game
                 return;
             }
 
-            // The ownership check runs only on the authority, where emojiInventory was refreshed
-            // from the backend.
-            if (!emojiInventory.emojis[emoji.index].owned)
+            // The ownership check runs on the authority and applies only to backend users, whose
+            // emojiInventory was refreshed from the backend.
+            if (id.owner != null && !string.IsNullOrEmpty(id.owner.userId) && !emojiInventory.emojis[emoji.index].owned)
             {
                 return;
             }

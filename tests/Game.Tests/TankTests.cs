@@ -387,8 +387,15 @@ public static class TankClientSide
 	public static float[] Position (PlayerTank tank) { return tank == null ? null : new[] { tank.transform.position.x, tank.transform.position.y }; }
 	public static float[] TankPosition () { return Position (Tank ()); }
 	public static float[] OtherTankPosition () { return Position (UnityEngine.Object.FindObjectsOfType<PlayerTank> ().FirstOrDefault (t => !t.localOwner)); }
+	/// <summary>Another player's tank as seen here: its avatar shown, its overshield bubble shown, the bubble's fill.</summary>
+	public static string OtherTankLook ()
+	{
+		var tank = UnityEngine.Object.FindObjectsOfType<PlayerTank> ().FirstOrDefault (t => !t.localOwner);
+		return tank == null ? null : tank.avatar.gameObject.activeSelf + " " + tank.shieldEffect.visible + " " + tank.shieldEffect.normalizedHealth;
+	}
 
 	public static void ViewTeams () { Local ().StartViewingTeamsList (); }
+	public static int[] Counts () { return new[] { PlayerCount.players, PlayerCount.teams }; }
 
 	/// <summary>
 	/// The menus' part of progression, in a client of its own (the collection is built once per process): the local
@@ -679,6 +686,12 @@ public class TankTests
 		}
 	}
 
+	/// <summary>TankWorld's map with the player count its scene holds (what the count texts read).</summary>
+	static void CountedMap (NetworkTransportManagerConfiguration configuration)
+	{
+		WorldTests.Map (configuration, () => new GameObject ("PlayerCount").AddComponent<PlayerCount> ());
+	}
+
 	[Fact]
 	public void JoiningPlayerGetsTheBestTeamAndTeamChangesReachBothSides ()
 	{
@@ -716,7 +729,16 @@ public class TankTests
 			Assert.True (remote.team.isNullReference);
 			Assert.Equal (-1, client.Call<int> ("LocalTeam"));
 			Assert.Equal (2, Player (0).team.playerCount);
-		}, "joiner");
+
+			// Host players up to 80, the first ones each in a team of its own up to 64: both counts reach the client.
+			while (TankPlayer.playerCount < 80) {
+				TankPlayer.CreateLocalPlayer ();
+				if (TankPlayerTeam.teamCount < 64)
+					Player (TankPlayer.playerCount - 1).CreateTeam ();
+			}
+			RunUntil (() => client.Call<int[]> ("Counts")[0] == 80 && client.Call<int[]> ("Counts")[1] == 64, client);
+			Assert.Equal (new[] { 80, 64 }, client.Call<int[]> ("Counts"));
+		}, "joiner", CountedMap);
 	}
 
 	[Fact]
@@ -847,9 +869,20 @@ public class TankTests
 		WithClient (1, client => {
 			var killer = Player (0);
 			SpawnHostTank (killer);
+			var by = new TankPlayer.TankPlayerReference (killer);
+
+			// The client joins again after the killer's tank turned invisible and took a 10 overshield (of 20): the
+			// tank's state arrives fresh, and shows it hidden in a half-full bubble.
+			TankOf (killer).invisible = true;
+			TankOf (killer).GiveOvershield (by, 10);
+			var left = NetworkTransportManager.instance.serverConnections[0];
+			client.Call ("Start", port, Ticket ("victim"), PlayFabSettings.StateFilePath);
+			RunUntil (() => NetworkTransportManager.instance.serverConnections.Count == 1 && NetworkTransportManager.instance.serverConnections[0] != left
+				&& TankPlayer.playerCount == 2 && client.Call<int> ("LocalTeam") >= 0 && client.Call ("OtherTankLook") != null, client);
+			Assert.Equal ("False True 0.5", client.Call ("OtherTankLook"));
+
 			SpawnClientTank (client, "victim");
 			var victim = TankOf (Player (1));
-			var by = new TankPlayer.TankPlayerReference (killer);
 			int destroyedEvents = 0;
 			victim.onDestroyed += tank => destroyedEvents++;
 			var credited = TankPlayer.TankPlayerReference.nullReference;
@@ -977,6 +1010,12 @@ public class TankTests
 			RunUntil (() => client.Call ("Emoji") == null, client, 40);
 			Assert.Null (client.Call ("Emoji"));
 			Assert.Null (tank.currentEmoji);
+
+			// The host's own player has no backend user, so no ownership check holds its emoji back.
+			var hostTank = SpawnHostTank (Player (0));
+			var smile = Game.Emojis.EmojiSettings.emojis.First (e => e.name == "Smile");
+			Player (0).UseEmoji (smile);
+			Assert.Same (smile, hostTank.currentEmoji);
 		}, "smiler");
 	}
 

@@ -12,11 +12,11 @@ namespace Game.Messages
         protected override void WriteData(BitWriter writer, NetworkTransportConnection connection)
         {
             // Counts are expected from 0 to 100; anything larger does not fit the bit width.
-            writer.Write(players, maxBits: BitUtilities.GetBitsForValue(100));
+            writer.Write(players, maxBits: BitUtilities.GetBitsForValue(100), writeSign: false);
         }
         protected override void ReadData(BitReader reader, NetworkTransportConnection connection, float messageDelay)
         {
-            players = reader.ReadInt(maxBits: BitUtilities.GetBitsForValue(100));
+            players = reader.ReadInt(maxBits: BitUtilities.GetBitsForValue(100), readSign: false);
         }
     }
 }

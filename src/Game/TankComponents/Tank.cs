@@ -659,8 +659,9 @@ namespace Game.TankComponents
             else
                 _specialState = TankSpecialState.None;
 
-            // Assigned through the property so the avatar's look updates; localAuthority is false
-            // on the receiving side, so no message is sent back.
+            // Assigned through the property so an existing avatar's look updates; localAuthority is
+            // false on the receiving side, so no message is sent back. A player tank builds its
+            // avatar and stats after this, and applies the flag and the bubble below again then.
             invisible = reader.ReadBool();
 
             // A zero maximum overshield would divide by zero, so the ratio is only set when it is
