@@ -219,10 +219,14 @@ namespace ENet
 			events.Clear ();
 		}
 
+		/// <summary>
+		/// A step is charged at most half the silence limit, so that a long pause of the host times out no peer
+		/// by itself: one accepted or heard from in the receive just before is kept, a silent one times out later.
+		/// </summary>
 		void Pump ()
 		{
 			manager.PollEvents ();
-			manager.ManualUpdate (clock.ElapsedMilliseconds);
+			manager.ManualUpdate (Math.Min (clock.ElapsedMilliseconds, manager.DisconnectTimeout / 2));
 			clock.Restart ();
 		}
 

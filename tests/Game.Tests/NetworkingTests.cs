@@ -139,9 +139,13 @@ public class NetworkingTests
 			RunFor (() => destroyed == 1, client);
 			Assert.Equal (1, destroyed);
 
-			// A client whose server falls silent times out.
+			// A client that connects while the server goes unserviced for 5.3 s is kept once it resumes; then the
+			// server falls silent and the client times out.
 			OnClient<object> (client, "StartTransport", 0, null);
-			RunFor (() => events () == "2 Leaving", client);
+			RunFor (() => false, client, false, 5.3);
+			int frames = 0;
+			RunFor (() => ++frames > 20, client);
+			Assert.Equal ("2 1 2 Leaving", created + " " + destroyed + " " + events ());
 			RunFor (() => events () != "2 Leaving", client, false, 8);
 			Assert.Equal ("2 Connection Timed Out", events ());
 		} finally {
