@@ -172,10 +172,16 @@ public class NetworkingTests
 				return created;
 			};
 
-			// A drop near the players and one far outside the client's grid range: only the near one reaches the
-			// client, where its pickups land as on the server.
+			// 500 drops near the players in one frame (more than one 4096-byte message holds) and one far outside the
+			// client's grid range: only the near ones reach the client, where the first one's pickups land as on the
+			// server once the other 499 are gone.
 			var near = create (new Vector2 (5f, 5f), 300);
+			var crowd = Enumerable.Range (0, 499).Select (i => create (new Vector2 (-5f, -5f), 0)).ToArray ();
 			var far = create (new Vector2 (1000f, 0f), 0);
+			TankTests.RunUntil (() => seen ().Length == 2 * (500 + 3), client, 30);
+			Assert.Equal (2 * (500 + 3), seen ().Length);
+			foreach (var drop in crowd)
+				NetworkWorldDynamicMonoBehaviour.DestroyNetworkObjectServer (drop);
 			TankTests.RunUntil (() => Same (NetworkingPeer.Describe (near), seen ()), client, 120);
 			TankTests.RunUntil (() => false, client, 20);
 			var three = NetworkingPeer.Describe (near);

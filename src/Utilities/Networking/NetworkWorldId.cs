@@ -394,11 +394,12 @@ namespace Utilities.Networking
                         _removeVisibleObjectsMessage.Send(info.connection);
                         _removeVisibleObjectsMessage.removedIds.Clear();
                     }
-                    if (_addVisibleObjectsMessage.addedIds.Count > 0)
+                    for (int i = 0; i < _addVisibleObjectsMessage.addedIds.Count; i += NetworkWorldAddVisibleIdsMessage.idsPerPart)
                     {
+                        _addVisibleObjectsMessage.partStart = i;
                         _addVisibleObjectsMessage.Send(info.connection);
-                        _addVisibleObjectsMessage.addedIds.Clear();
                     }
+                    _addVisibleObjectsMessage.addedIds.Clear();
                     _reliableUpdateMessage.SampleData(info);
                     if (_reliableUpdateMessage.shouldWriteData)
                     {
@@ -1285,6 +1286,10 @@ namespace Utilities.Networking
         private class NetworkWorldAddVisibleIdsMessage : NetworkTransportMessageReceiveClient
         {
             public FiniteList<NetworkWorldId> addedIds { get; protected set; }
+            // A Send writes the added ids from partStart on, at most idsPerPart of them, so that
+            // their ids and states fit the transport's 4096-byte write buffer.
+            public const int idsPerPart = 32;
+            public int partStart;
 
             public NetworkWorldAddVisibleIdsMessage()
             {
@@ -1294,8 +1299,9 @@ namespace Utilities.Networking
             protected override void WriteValues(BitWriter writer, NetworkTransportConnection connection)
             {
                 _manager.WriteMessageDelay(writer, connection);
-                writer.Write(addedIds.Count, 12);
-                for (int i = 0; i < addedIds.Count; i++)
+                int partEnd = Mathf.Min(addedIds.Count, partStart + idsPerPart);
+                writer.Write(partEnd - partStart, 12);
+                for (int i = partStart; i < partEnd; i++)
                 {
                     if (addedIds[i]._index < 0)
                     {
@@ -1306,7 +1312,7 @@ namespace Utilities.Networking
                 // The bit position is written after the id list and after each object's state. The
                 // reader compares these values to spot read/write mismatches per object.
                 writer.Write(writer.bitIndex);
-                for (int i = 0; i < addedIds.Count; i++)
+                for (int i = partStart; i < partEnd; i++)
                 {
                     addedIds[i].SerializeNetworkState(writer, connection);
                     writer.Write(writer.bitIndex);
