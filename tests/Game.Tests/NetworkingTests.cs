@@ -139,9 +139,13 @@ public class NetworkingTests
 			RunFor (() => destroyed == 1, client);
 			Assert.Equal (1, destroyed);
 
-			// A client whose server falls silent times out.
+			// A client that connects while the server goes unserviced for 5.3 s is kept once it resumes; then the
+			// server falls silent and the client times out.
 			OnClient<object> (client, "StartTransport", 0, null);
-			RunFor (() => events () == "2 Leaving", client);
+			RunFor (() => false, client, false, 5.3);
+			int frames = 0;
+			RunFor (() => ++frames > 20, client);
+			Assert.Equal ("2 1 2 Leaving", created + " " + destroyed + " " + events ());
 			RunFor (() => events () != "2 Leaving", client, false, 8);
 			Assert.Equal ("2 Connection Timed Out", events ());
 		} finally {
@@ -168,10 +172,16 @@ public class NetworkingTests
 				return created;
 			};
 
-			// A drop near the players and one far outside the client's grid range: only the near one reaches the
-			// client, where its pickups land as on the server.
+			// 500 drops near the players in one frame (more than one 4096-byte message holds) and one far outside the
+			// client's grid range: only the near ones reach the client, where the first one's pickups land as on the
+			// server once the other 499 are gone.
 			var near = create (new Vector2 (5f, 5f), 300);
+			var crowd = Enumerable.Range (0, 499).Select (i => create (new Vector2 (-5f, -5f), 0)).ToArray ();
 			var far = create (new Vector2 (1000f, 0f), 0);
+			TankTests.RunUntil (() => seen ().Length == 2 * (500 + 3), client, 30);
+			Assert.Equal (2 * (500 + 3), seen ().Length);
+			foreach (var drop in crowd)
+				NetworkWorldDynamicMonoBehaviour.DestroyNetworkObjectServer (drop);
 			TankTests.RunUntil (() => Same (NetworkingPeer.Describe (near), seen ()), client, 120);
 			TankTests.RunUntil (() => false, client, 20);
 			var three = NetworkingPeer.Describe (near);
