@@ -139,10 +139,10 @@ public class NetworkingTests
 			RunFor (() => destroyed == 1, client);
 			Assert.Equal (1, destroyed);
 
-			// A client that connects while the server goes unserviced for 5.3 s is kept once it resumes; then the
-			// server falls silent and the client times out.
+			// A client that connects while the server goes unserviced for 5.1 s (past its 5 s limit) is kept once it
+			// resumes; then the server falls silent and the client times out.
 			OnClient<object> (client, "StartTransport", 0, null);
-			RunFor (() => false, client, false, 5.3);
+			RunFor (() => false, client, false, 5.1);
 			int frames = 0;
 			RunFor (() => ++frames > 20, client);
 			Assert.Equal ("2 1 2 Leaving", created + " " + destroyed + " " + events ());
