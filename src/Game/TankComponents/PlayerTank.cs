@@ -1049,9 +1049,7 @@ namespace Game.TankComponents
             // The base state found neither the avatar nor the stats, so the invisibility and the
             // overshield bubble it read are applied now that both exist.
             avatar.invisible = invisible;
-            shieldEffect.visible = overshield > 0 && stats.maxOvershield > 0;
-            if (stats.maxOvershield > 0)
-                shieldEffect.normalizedHealth = (float)overshield / stats.maxOvershield;
+            ShowReceivedOvershield();
 
             // A full state load resets the prediction base to the loaded transform with zero
             // velocity. Later replays then start from this snapshot.

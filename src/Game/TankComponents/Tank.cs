@@ -664,6 +664,11 @@ namespace Game.TankComponents
             // avatar and stats after this, and applies the flag and the bubble below again then.
             invisible = reader.ReadBool();
 
+            ShowReceivedOvershield();
+        }
+
+        protected void ShowReceivedOvershield()
+        {
             // A zero maximum overshield would divide by zero, so the ratio is only set when it is
             // positive.
             shieldEffect.visible = overshield > 0 && stats.maxOvershield > 0;
