@@ -338,7 +338,7 @@ public class ArcSplinePathPoint<T> : PathPoint<T>
 				}
 				else
 				{
-					info.normal = Vector3.Cross(Vector3.up, info.tangent).normalized;
+					info.normal = Vector3.Cross(info.tangent, Vector3.up).normalized;
 				}
 				return info;
 			}
@@ -357,7 +357,7 @@ public class ArcSplinePathPoint<T> : PathPoint<T>
 		}
 		if(NearestDistanceAlongSegment(_segment1, position, true, out distance))
 		{
-			return distance;
+			return this.distance - distance;
 		}
 		return 0f;
 	}
@@ -604,7 +604,7 @@ public class ArcSplinePathPoint<T> : PathPoint<T>
 			else
 			{
 				Vector3 nearest = NearestPointOnLine(p0, p1, position);
-				distance = Vector3.Distance(nearest, p0);
+				distance = Vector3.Distance(nearest, p1);
 			}
 
 			// Projections at or beyond either end count as outside.
