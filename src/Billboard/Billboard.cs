@@ -57,8 +57,8 @@ namespace Billboard
                     rightVector = transform.right;
                     // The two cross products drop the part of the direction along the right axis,
                     // so the visual only turns about X.
-                    upVector = Vector3.Cross(rightVector, cameraDirection);
-                    cameraDirection = Vector3.Cross(upVector, rightVector);
+                    upVector = Vector3.Cross(cameraDirection, rightVector);
+                    cameraDirection = Vector3.Cross(rightVector, upVector);
                     break;
                 case BillboardAxis.Y:
                     upVector = transform.up;
