@@ -44,7 +44,7 @@ namespace Billboard
                 {
                     // In orthographic views every billboard gets the same direction, taken from
                     // the camera axis instead of positions.
-                    cameraDirection = _camera.cameraToWorldMatrix.MultiplyVector(Vector3.back);
+                    cameraDirection = _camera.cameraToWorldMatrix.MultiplyVector(Vector3.forward);
                 }
                 else
                 {
