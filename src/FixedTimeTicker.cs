@@ -5,6 +5,7 @@ public class FixedTimeTicker {
 	
 	protected float _tickInterval;
 	protected Action<float, float> _tickCallback;
+	private float _pendingTime;
 
 	public FixedTimeTicker(float tickInterval, Action<float, float> callback) {
 		_tickInterval = tickInterval;
@@ -16,12 +17,17 @@ public class FixedTimeTicker {
 	/// For example, an interval of 0.02 and a delta of 0.05 give 2 ticks of 0.025 each.
 	/// </summary>
 	public void Tick(float time, float deltaTime) {
-		var start = time - deltaTime;
+		_pendingTime += deltaTime;
+		var start = time - _pendingTime;
 
-		var tickCount = (int)(deltaTime / _tickInterval);
-		// When deltaTime is shorter than one interval, tickCount is 0; the loop then runs no
-		// ticks.
-		var tickDelta = deltaTime / tickCount;
+		var tickCount = (int)(_pendingTime / _tickInterval);
+		// When the pending time is shorter than one interval, tickCount is 0; the time is kept
+		// for the next call.
+		if(tickCount == 0) {
+			return;
+		}
+		var tickDelta = _pendingTime / tickCount;
+		_pendingTime = 0f;
 
 		for(var i = 0; i < tickCount; ++i) {
 			_tickCallback(start + i * tickDelta, tickDelta);
