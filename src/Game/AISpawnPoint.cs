@@ -251,6 +251,7 @@ namespace Game
         }
 
         private static Statics _statics;
+        private static int _instanceCount;
 
         public TankComponents.Settings.Tank tankType;
         public int level = -1;
@@ -267,6 +268,7 @@ namespace Game
             {
                 _statics = new Statics();
             }
+            ++_instanceCount;
         }
 
         protected IEnumerator Start()
@@ -282,12 +284,12 @@ namespace Game
         }
 
         /// <summary>
-        /// Any spawn point being destroyed tears down the shared state for all of them. The next
+        /// The last spawn point being destroyed tears down the shared state for all of them. The next
         /// Awake creates it again.
         /// </summary>
         protected void OnDestroy()
         {
-            if (_statics != null)
+            if (--_instanceCount <= 0 && _statics != null)
             {
                 _statics.OnDestroy();
                 _statics = null;
@@ -307,9 +309,12 @@ namespace Game
         {
             this.controller = controller;
             this.controller.player.tankSettings = tankType;
-            // A null local user controller makes this throw. A SoloGame point can reach this line
-            // before the local user controller exists.
-            this.controller.targetPlayer = _statics.localUserController.player;
+            // A SoloGame point can reach this line before the local user controller exists, and
+            // then no target player is set.
+            if (_statics.localUserController != null)
+            {
+                this.controller.targetPlayer = _statics.localUserController.player;
+            }
             this.controller.player.SetName(playerName);
             this.controller.player.SpawnTank((Vector2)transform.position, true);
             this.controller.player.onTankDestroyedByPlayer += OnControllerTankDestroyedByPlayer;
