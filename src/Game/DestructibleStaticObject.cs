@@ -377,9 +377,9 @@ namespace Game
             this.OnPendingHealthChanged();
             
             // Whatever part of the delay the message spent in transit is subtracted. If it arrived
-            // after more than damageDelay, the value is negative and the reset happens on the next
+            // after more than resetDelay, the value is negative and the reset happens on the next
             // frame.
-            CoroutineHelper.StartCoroutineOnInstance(this.DelayedReset(this.damageDelay - (Time.time - message.resetTime)));
+            CoroutineHelper.StartCoroutineOnInstance(this.DelayedReset(this.resetDelay - (Time.time - message.resetTime)));
         }
         #endregion
         
