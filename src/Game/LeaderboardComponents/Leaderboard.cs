@@ -106,19 +106,21 @@ namespace Game.LeaderboardComponents
 		}
 		protected void RemoveLeaderboardParticipant(ILeaderboardParticipant participant)
 		{
-			// A rank outside the list means the participant is not present, so nothing is removed.
-			if (participant.rank < 0 ||
-				participant.rank >= _participants.Count)
+			// Linear search, because ranks may be stale until LateUpdate; a participant that is not
+			// present is not removed.
+			var index = _participants.IndexOf(participant);
+			if (index < 0 ||
+				index >= _participants.Count)
 			{
 				return;
 			}
 
-			_participants.RemoveAt(participant.rank);
+			_participants.RemoveAt(index);
 			// Entries after the removed one shift up by one, so their ranks drop to match their
 			// new index.
-			for (int i = participant.rank; i < _participants.Count; i++)
+			for (int i = index; i < _participants.Count; i++)
 			{
-				_participants[i].rank--;
+				_participants[i].rank = i;
 			}
 
 			RefreshTopRankedParticipants();
