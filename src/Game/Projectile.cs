@@ -424,8 +424,11 @@ namespace Game
             float magnitude = _velocity.magnitude;
             // Adds the carrier's velocity without letting it slow the shot below the curve speed.
             // The direction is kept and the magnitude raised to at least the curve value. A zero
-            // sum divides by zero.
-            _velocity = (_velocity / magnitude) * Mathf.Max(magnitude, velocity);
+            // sum is left at zero.
+            if (magnitude > 0.0f)
+            {
+                _velocity = (_velocity / magnitude) * Mathf.Max(magnitude, velocity);
+            }
 
             _acceleration = fireAcceleration.Evaluate(holdTime, shotNumber);
 
