@@ -394,8 +394,9 @@ namespace Game
             
             for (int i = 0; i < controlPointSectors.Length; i++)
             {
-                if (controlPointSectors[i] != controlPointSector && controlPointSectors[i].controlPoint.active)
-                    targetSectorCount = Mathf.Max(Mathf.Min(controlPointSector.playAreaSectorOrders[controlPointSectors[i].index] + 1, controlPointSector.playAreaSectorIndices.Length), targetSectorCount);
+                if (controlPointSectors[i] != controlPointSector && controlPointSectors[i].controlPoint.active &&
+                    controlPointSector.playAreaSectorOrders.TryGetValue(controlPointSectors[i].index, out byte order))
+                    targetSectorCount = Mathf.Max(Mathf.Min(order + 1, controlPointSector.playAreaSectorIndices.Length), targetSectorCount);
             }
 
             return targetSectorCount;
