@@ -48,7 +48,7 @@ namespace Game
                 int stepsPassed = Mathf.FloorToInt(_tankSpawnedItem.time / interpolationTime + 0.5f);
                 int steps = Mathf.FloorToInt(time / interpolationTime + 0.5f);
 
-                if (stepsPassed != steps)
+                if ((steps - stepsPassed) % 2 != 0)
                     rotation = steps % 2 == 0 ? -angularRange : angularRange;
                 else
                     rotation = 0f;
