@@ -39,7 +39,7 @@ namespace Game
         /// </summary>
         public static SpawnPoint GetRandomSpawnPoint(SpawnPoint currentSpawnPoint)
         {
-            if (currentSpawnPoint == null)
+            if (currentSpawnPoint == null || currentSpawnPoint.unavailable)
             {
                 return _activeSpawnPoints[UnityEngine.Random.Range(0, _activeSpawnPoints.Count)];
             }
