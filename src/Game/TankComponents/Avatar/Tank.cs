@@ -211,9 +211,12 @@ namespace Game.TankComponents.Avatar
 				teamCompareFunction = CompareFunction.LessEqual;
 			}
 			
-			_skinMaterial.SetColor("_Color", teamColor);
-			// Material properties are floats, so the enum is stored as its integer value.
-			_skinMaterial.SetFloat("_OutlineZTest", (int)teamCompareFunction);
+			if(_skinMaterial != null)
+			{
+				_skinMaterial.SetColor("_Color", teamColor);
+				// Material properties are floats, so the enum is stored as its integer value.
+				_skinMaterial.SetFloat("_OutlineZTest", (int)teamCompareFunction);
+			}
 			
 			for(int i = 0; i < _extraMaterials.Count; ++i)
 			{
