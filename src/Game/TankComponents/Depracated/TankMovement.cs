@@ -53,9 +53,9 @@ namespace Game.TankComponents.Depracated
 			}
 			else
 			{
-				// Gravity pushes fall velocity negative, so z goes down while the tank is in the
-				// air.
-				fallVelocity += -gravity * Time.deltaTime;
+				// Gravity pushes fall velocity positive, so z goes up (toward the floor) while the
+				// tank is in the air.
+				fallVelocity += gravity * Time.deltaTime;
 			}
 		}
 
