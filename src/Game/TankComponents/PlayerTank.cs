@@ -801,7 +801,10 @@ namespace Game.TankComponents
                     5 : 0;
 
                 levelUpIndicator.gameObject.layer = changeLayer;
-                levelUpParticle.gameObject.layer = changeLayer;
+                if (levelUpParticle != null)
+                {
+                    levelUpParticle.gameObject.layer = changeLayer;
+                }
             }
         }
 
