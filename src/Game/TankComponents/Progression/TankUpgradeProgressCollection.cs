@@ -138,8 +138,9 @@ namespace Game.TankComponents.Progression
             this.coins = result.newCoins;
             this.gems = result.newGems;
 
-            // Available upgrades are not recalculated here, so that count may lag until another
-            // refresh.
+            // Available upgrades are recalculated here so that count stays current.
+            RefreshAvailableUpgrades();
+
             onRefreshed?.Invoke();
         }
 
