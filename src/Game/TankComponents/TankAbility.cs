@@ -101,6 +101,9 @@ namespace Game.TankComponents
 			// list.
 			tankProvider.Initialize();
 			
+			// Sorted here as well, since Use can run before Start on a freshly pooled ability.
+			_nodes.Sort();
+			
 			for(int i = 0; i < _nodes.Count; ++i)
 				_nodes[i].OnUsed();
 		}
