@@ -159,6 +159,10 @@ namespace Game.TankComponents
 			if(tank.player != null)
 			{
 				ActivateAbility();
+				if(ability.duration > 0f)
+				{
+					_abilityTickCoroutine = CoroutineHelper.StartCoroutineOnInstance(DelayedStopAbility());
+				}
 			}
 		}
 		
