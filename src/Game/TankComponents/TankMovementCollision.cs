@@ -116,6 +116,7 @@ namespace Game.TankComponents
 				Vector2 collisionPosition = (Vector2)planeMatrix.MultiplyPoint(flatSubjectPosition);
 				// Remaining travel is what's left after reaching the contact point.
 				length -= Vector2.Distance(position, collisionPosition);
+				position = collisionPosition;
 				
 				// if we don't have any legnth to move, we're done
 				if (length <= 0f)
