@@ -1255,6 +1255,11 @@ namespace Game
 
         public void GiveBattleRoyaleReward()
         {
+            if (id.owner == null || string.IsNullOrEmpty(id.owner.userId))
+            {
+                return;
+            }
+
             BackendServerAPI.GivePlayerBattleRoyaleReward(id.owner.userId, TankPartyServerVars.vars.scriptPassword, result =>
             {
                 if (result.error)
@@ -1805,7 +1810,7 @@ namespace Game
         {
             var playerReference = new TankPlayerReference(this);
             // playerReference.isNull also covers a player already removed from the id lookup.
-            if (_tankSettings == null || playerReference.isNull || playerReference.tankSettings == null)
+            if (_tankSettings == null || !_tank.isNullReference || playerReference.isNull || playerReference.tankSettings == null)
             {
                 SendTankSpawnFailedMessage(SpawnTankFailedReason.None);
                 return;
