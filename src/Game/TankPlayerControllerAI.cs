@@ -180,7 +180,7 @@ namespace Game
 					// Holds still when farther than maxDistanceFromTargetPlayer from the target
 					// player and the target point is farther from that player than this tank is,
 					// so it does not move away from the target player.
-					if (selfMagnitudeSqr > maxDistanceFromTargetPlayer * maxDistanceFromTargetPlayer && targetMagnitudeSqr > Vector2.SqrMagnitude(tank.localPosition - targetPoint))
+					if (selfMagnitudeSqr > maxDistanceFromTargetPlayer * maxDistanceFromTargetPlayer && targetMagnitudeSqr > selfMagnitudeSqr)
 					{
 						return Vector2.zero;
 					}
