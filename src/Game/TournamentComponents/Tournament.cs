@@ -332,7 +332,8 @@ namespace Game.TournamentComponents
 
 			protected void OnDestroy()
 			{
-				Tournament.DestroyStaticVariables();
+				if (Tournament._manager == this)
+					Tournament.DestroyStaticVariables();
 			}
 
 			protected void Update()
