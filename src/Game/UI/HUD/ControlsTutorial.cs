@@ -35,6 +35,12 @@ namespace Game.UI.HUD
         {
             TankPlayerController.onControllerAdded -= OnControllerAdded;
             TankPlayerController.onControllerRemoved -= OnControllerRemoved;
+
+            if (_controller != null)
+            {
+                _controller.onTankAdded -= OnControllerTankAdded;
+                _controller.onTankRemoved -= OnControllerTankRemoved;
+            }
         }
 
         protected void Update()
@@ -90,9 +96,15 @@ namespace Game.UI.HUD
 
         private void OnControllerAdded(TankPlayerController controller)
         {
-            // Throws if the controller is not a TankPlayerControllerInput, since the input flag is
+            // Ignores controllers that are not a TankPlayerControllerInput, since the input flag is
             // read from it in Update.
-            _controller = (TankPlayerControllerInput)controller;
+            TankPlayerControllerInput inputController = controller as TankPlayerControllerInput;
+            if (inputController == null)
+            {
+                return;
+            }
+
+            _controller = inputController;
 
             controller.onTankAdded += OnControllerTankAdded;
             controller.onTankRemoved += OnControllerTankRemoved;
@@ -100,7 +112,10 @@ namespace Game.UI.HUD
 
         private void OnControllerRemoved(TankPlayerController controller)
         {
-            _controller = null;
+            if (controller == _controller)
+            {
+                _controller = null;
+            }
 
             controller.onTankAdded -= OnControllerTankAdded;
             controller.onTankRemoved -= OnControllerTankRemoved;
