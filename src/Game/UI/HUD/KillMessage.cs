@@ -73,6 +73,11 @@ namespace Game.UI.HUD
 
             TankPlayerController.onControllerAdded -= OnControllerAdded;
             TankPlayerController.onControllerRemoved -= OnControllerRemoved;
+
+            if (_controller != null)
+            {
+                OnControllerRemoved(_controller);
+            }
         }
 
         public void LogTerms(Dictionary<string, string> terms)
@@ -86,6 +91,11 @@ namespace Game.UI.HUD
 
         protected void OnControllerAdded(TankPlayerController controller)
         {
+            if (_controller != null)
+            {
+                OnControllerRemoved(_controller);
+            }
+
             _controller = controller;
             _controller.player.onDestroyedPlayerTank += OnDestroyedPlayerTank;
             _controller.player.onTankDestroyedByPlayer += OnTankDestroyedByPlayer;
@@ -95,11 +105,14 @@ namespace Game.UI.HUD
         }
 
         /// <summary>
-        /// Unsubscribes through the stored controller, so the argument is assumed to be the same
-        /// one added earlier.
+        /// Unsubscribes through the stored controller; any other controller argument is ignored.
         /// </summary>
         protected void OnControllerRemoved(TankPlayerController controller)
         {
+            if (controller != _controller)
+            {
+                return;
+            }
             _controller.player.onDestroyedPlayerTank -= OnDestroyedPlayerTank;
             _controller.player.onTankDestroyedByPlayer -= OnTankDestroyedByPlayer;
 
