@@ -1,11 +1,12 @@
 // Stand-in for UnityEngine.Transform and RectTransform: hierarchy, local/world placement and the
 // rectangle layout of UI elements (anchors, pivot, size).
+using System.Collections;
 using System.Collections.Generic;
 using StandIn;
 
 namespace UnityEngine
 {
-	public class Transform : Component
+	public class Transform : Component, IEnumerable
 	{
 		internal Transform m_parent;
 		internal readonly List<Transform> m_children = new List<Transform> ();
@@ -45,6 +46,7 @@ namespace UnityEngine
 		public Transform root { get { var t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
 		public int childCount { get { return m_children.Count; } }
 		public Transform GetChild (int index) { return m_children[index]; }
+		public IEnumerator GetEnumerator () { return m_children.ToArray ().GetEnumerator (); }
 		public int GetSiblingIndex () { return m_parent == null ? 0 : m_parent.m_children.IndexOf (this); }
 		public void SetSiblingIndex (int index)
 		{

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UI;
 using Game.TournamentComponents;
 using UnityEngine;
@@ -15,6 +16,9 @@ namespace Game.UI.HUD {
     public TournamentParticipant[] participants;
 
     protected TankPlayerController _controller;
+
+    private bool _contentVisible = true;
+    private readonly List<GameObject> _hiddenContent = new List<GameObject>();
 
     protected override void Awake() {
       base.Awake();
@@ -39,11 +43,22 @@ namespace Game.UI.HUD {
     protected void Update() {
       if (!Application.isPlaying) { return; }
 
-      // This component toggles its own GameObject. Update therefore keeps running only while the
-      // object is active.
+      // This component hides its active child objects rather than its own GameObject, and shows
+      // those same ones again, so Update keeps running while the content is hidden.
       var tournamentsEnabled = Game.TournamentComponents.Tournament.tournamentsEnabled;
-      if (tournamentsEnabled != gameObject.activeSelf) {
-        gameObject.SetActive(tournamentsEnabled);
+      if (tournamentsEnabled != _contentVisible) {
+        _contentVisible = tournamentsEnabled;
+        if (tournamentsEnabled) {
+          foreach (var content in _hiddenContent) { content.SetActive(true); }
+          _hiddenContent.Clear();
+        } else {
+          foreach (Transform child in transform) {
+            if (child.gameObject.activeSelf) {
+              _hiddenContent.Add(child.gameObject);
+              child.gameObject.SetActive(false);
+            }
+          }
+        }
       }
       if (!tournamentsEnabled || _controller == null) { return; }
 
