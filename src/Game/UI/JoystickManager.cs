@@ -146,8 +146,8 @@ namespace Game.UI
             else
             {
                 // Turning joysticks on only shows them while the controller has a tank.
-                // _controller must be non-null here.
-                gameObject.SetActive(_controller.tank != null);
+                // With no controller the joysticks stay hidden.
+                gameObject.SetActive(_controller != null && _controller.tank != null);
             }
         }
     }
