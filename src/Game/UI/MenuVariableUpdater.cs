@@ -464,14 +464,13 @@ namespace Game.UI {
         }
 
         /// <summary>
-        /// Only the switch to true acts. Note that this refreshes the default region, not
-        /// _selectedRegion.
+        /// Only the switch to true acts. Note that this refreshes _selectedRegion.
         /// </summary>
         private static void OnViewingAvailableGamesChanged() {
             if(!_viewingAvailableGames.value) return;
 
             Matchmaker.Region region;
-            if(string.IsNullOrEmpty(Matchmaker.defaultRegionName) || !Matchmaker.regions.TryGetValue(Matchmaker.defaultRegionName, out region)) {
+            if(string.IsNullOrEmpty(_selectedRegion) || !Matchmaker.regions.TryGetValue(_selectedRegion, out region)) {
                 _menuVariables.Set(_gamesRefreshingVariable, Matchmaker.refreshing);
             }
             else {
