@@ -50,16 +50,15 @@ namespace Game.UI
 		}
 
 		/// <summary>
-		/// Waits one frame before reading the cursor lock after regaining focus, then frees the
-		/// cursor and records the lock to restore on Hide.
+		/// Waits one frame after regaining focus, then frees the cursor again if the popup is
+		/// shown, keeping the lock recorded by Show for Hide.
 		/// </summary>
 		protected IEnumerator OnApplicationFocus(bool focus)
 		{
 			yield return 0;
 
-			if(focus)
+			if(focus && shown)
 			{
-				_initializedLockMode = Cursor.lockState;
 				Cursor.lockState = CursorLockMode.None;
 			}
 		}
