@@ -197,6 +197,12 @@ namespace Game.UI
 
             int selectedIndex = GetSelectedPlayerIndex(players);
 
+            // With nothing selected, the backward search starts at the last slot.
+            if (selectedIndex < 0)
+            {
+                selectedIndex = players.Count;
+            }
+
             for (int i = 1; i <= players.Count; i++)
             {
                 // Wraps below zero, e.g. selected 0 in a team of 4 checks 3, 2, 1 and then 0.
