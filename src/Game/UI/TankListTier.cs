@@ -144,6 +144,7 @@ namespace Game.UI
                 }
                 _tanks.Clear();
             }
+            _collection = null;
         }
     }
 }
