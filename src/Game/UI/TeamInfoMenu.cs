@@ -37,6 +37,11 @@ namespace Game.UI
 
         protected void Update()
         {
+            if (_controller == null)
+            {
+                return;
+            }
+
             Refresh();
         }
 
