@@ -67,8 +67,8 @@ namespace Game.UI
 
             // The XP before the gain, so the bar starts where the player was.
             int xp = SocialUserTankUpgradeProgressCollection.playerProgress.tierXP - _earnedXP.value;
-            // The +2 offset sets the variable from the tier the player was in before the gain.
-            _currentTier.SetValue(((int)SocialUserTankUpgradeProgressCollection.tierCostCollection.GetCurrentTier(xp)) + 2);
+            // The +1 offset sets the variable from the tier the player was in before the gain.
+            _currentTier.SetValue(((int)SocialUserTankUpgradeProgressCollection.tierCostCollection.GetCurrentTier(xp)) + 1);
             _xpBarProgress.SetValue(SocialUserTankUpgradeProgressCollection.tierCostCollection.GetCurrentTierPercent(xp));
             _xpBarVisible.SetValue(true);
         }
