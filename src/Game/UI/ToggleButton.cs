@@ -30,7 +30,7 @@ namespace Game.UI
 
         public override void OnPointerClick(PointerEventData eventData)
         {
-            if (Application.isPlaying)
+            if (Application.isPlaying && eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
             {
                 // Flips the state before the base click, so onClick listeners see the new value.
                 _on = !_on;

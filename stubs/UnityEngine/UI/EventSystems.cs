@@ -11,6 +11,7 @@ namespace UnityEngine.EventSystems
 		protected virtual void Start () { }
 		protected virtual void OnDisable () { }
 		protected virtual void OnDestroy () { }
+		public virtual bool IsActive () { return isActiveAndEnabled; }
 	}
 
 	public class EventSystem : UIBehaviour
@@ -40,6 +41,9 @@ namespace UnityEngine.EventSystems
 	{
 		public PointerEventData (EventSystem eventSystem) { }
 
+		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+
 		public Vector2 position { get; set; }
+		public InputButton button { get; set; }
 	}
 }

@@ -48,6 +48,7 @@ namespace UnityEngine.UI
 		public SpriteState spriteState { get; set; }
 
 		internal bool IsActiveAndInteractable () { return m_Interactable && enabled && gameObject.activeInHierarchy; }
+		public virtual bool IsInteractable () { return m_Interactable; }
 	}
 
 	public class Button : Selectable, IPointerClickHandler
@@ -61,7 +62,7 @@ namespace UnityEngine.UI
 
 		public virtual void OnPointerClick (PointerEventData eventData)
 		{
-			if (IsActiveAndInteractable ()) onClick.Invoke ();
+			if (eventData.button == PointerEventData.InputButton.Left && IsActiveAndInteractable ()) onClick.Invoke ();
 		}
 	}
 
