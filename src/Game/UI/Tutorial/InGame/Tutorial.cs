@@ -45,7 +45,7 @@ namespace Game.UI.Tutorial.InGame
         /// </summary>
         protected override void Update()
         {
-            if (!_controller) return;
+            if (!_controller) { base.Update(); return; }
 
             if (!playerHasMoved)
             {
