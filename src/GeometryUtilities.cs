@@ -354,9 +354,16 @@ public class Triangulator
         List<int> indices = new List<int>();
         // Create a list of all verts, and define them all to go clockwise
         int[] vertexIndices = new int[points.Count];
-        // Indices are stored reversed, which is undone by reversing the output at the end.
+        // Indices are ordered so the outline winds counter-clockwise; the output is reversed at the end.
+        float area = 0;
+        for (int p = pointCount - 1, q = 0; q < pointCount; p = q++)
+        {
+            Vector2 pv = (Vector2)points[p];
+            Vector2 qv = (Vector2)points[q];
+            area += pv.x * qv.y - qv.x * pv.y;
+        }
         for (int i = 0; i < vertexIndices.Length; i++)
-            vertexIndices[i] = vertexIndices.Length - i - 1;
+            vertexIndices[i] = area > 0 ? i : vertexIndices.Length - i - 1;
         // Iterate through the rest of the points and create triangles from them
         int vertexCount = pointCount;
         // Ear-clipping guard: if no ear is found in 2*n tries the polygon is treated as
@@ -516,8 +523,11 @@ public class Triangulator
         }
         // Create a list of all verts, and define them all to go clockwise
         int[] vertexIndices = new int[points.Count];
+        float area = 0;
+        for (int p = pointCount - 1, q = 0; q < pointCount; p = q++)
+            area += points[p].x * points[q].y - points[q].x * points[p].y;
         for (int i = 0; i < vertexIndices.Length; i++)
-            vertexIndices[i] = vertexIndices.Length - i - 1;
+            vertexIndices[i] = area > 0 ? i : vertexIndices.Length - i - 1;
         // Iterate through the rest of the points and create triangles from them
         int vertexCount = pointCount;
         int iterations = 2 * vertexCount;
