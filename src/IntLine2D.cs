@@ -237,8 +237,8 @@ public struct IntLine2D
 
         Vector2 slopeIntercept = GetSlopeIntercept();
         Vector2 slopeIntercept1 = line.GetSlopeIntercept();
-        // Equal or opposite slopes both count as parallel.
-        return Mathf.Approximately(slopeIntercept.x, slopeIntercept1.x) || Mathf.Approximately(slopeIntercept.x, -slopeIntercept1.x);
+        // Equal slopes count as parallel.
+        return Mathf.Approximately(slopeIntercept.x, slopeIntercept1.x);
     }
 
     public bool Overlaps(IntLine2D line, bool ignoreDirection = false)
@@ -267,7 +267,10 @@ public struct IntLine2D
                     return false;
             }
 
-            return Contains(line, false);
+            if (point0.x != line.point0.x)
+                return false;
+
+            return Mathf.Max(Mathf.Min(point0.y, point1.y), Mathf.Min(line.point0.y, line.point1.y)) < Mathf.Min(Mathf.Max(point0.y, point1.y), Mathf.Max(line.point0.y, line.point1.y));
         }
 
         if (point0.y == point1.y)
@@ -283,7 +286,10 @@ public struct IntLine2D
                     return false;
             }
 
-            return Contains(line, false);
+            if (point0.y != line.point0.y)
+                return false;
+
+            return Mathf.Max(Mathf.Min(point0.x, point1.x), Mathf.Min(line.point0.x, line.point1.x)) < Mathf.Min(Mathf.Max(point0.x, point1.x), Mathf.Max(line.point0.x, line.point1.x));
         }
 
         var slopeIntercept0 = GetSlopeIntercept();
@@ -294,12 +300,7 @@ public struct IntLine2D
         if (!Mathf.Approximately(slopeIntercept0.y, slopeIntercept1.y))
             return false;
 
-        // Taking absolute slopes makes a mirrored slope with the same intercept match as well.
-        if (ignoreDirection)
-        {
-            slopeIntercept0.x = Mathf.Abs(slopeIntercept0.x);
-            slopeIntercept1.x = Mathf.Abs(slopeIntercept1.x);
-        }
+        // A segment's slope is the same in either direction, so ignoreDirection needs no adjustment here.
 
         if (!Mathf.Approximately(slopeIntercept0.x, slopeIntercept1.x))
             return false;
