@@ -265,8 +265,8 @@ public class Path<T> : PathInternal<T>, ISerializationCallbackReceiver where T: 
     }
 
     /// <summary>
-    /// A path never drops below two points; invalid indices are ignored. No Refresh runs here, so
-    /// the cached distance stays until the next Refresh.
+    /// A path never drops below two points; invalid indices are ignored. Refresh runs after the
+    /// removal, so the cached distance stays current.
     /// </summary>
     public virtual void RemovePoint(int index)
     {
@@ -286,6 +286,8 @@ public class Path<T> : PathInternal<T>, ISerializationCallbackReceiver where T: 
         {
             SetPointIndex(_points[i], i);
         }
+
+        Refresh();
     }
 
     public virtual void RemovePoints(List<int> indices)
@@ -296,6 +298,11 @@ public class Path<T> : PathInternal<T>, ISerializationCallbackReceiver where T: 
         }
 
         if (indices.Count == 0)
+        {
+            return;
+        }
+
+        if (_points.Count - indices.Count < 2)
         {
             return;
         }
@@ -320,6 +327,8 @@ public class Path<T> : PathInternal<T>, ISerializationCallbackReceiver where T: 
         {
             SetPointIndex(_points[i], i);
         }
+
+        Refresh();
     }
 
     /// <summary>
