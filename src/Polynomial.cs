@@ -35,16 +35,24 @@ public static class Polynomial
         // The resolvent cubic gives z = u^2, which splits the depressed quartic into (y^2 + u y +
         // w)(y^2 - u y + t).
         float z = SolveCubic(1.0f, p + p, p * p - 4.0f * r, -q * q);
-        // A z near zero or below it gives no real split, and u would be zero in q / u below, so no
-        // root is reported.
+        // A z near zero or below it leaves u at zero, where q / u cannot be used, so the quartic is
+        // treated as biquadratic: w and t then satisfy w + t = p and w t = r.
+        float u, w, t;
         if (z < lowFloatValue)
         {
-            return -1.0f;
+            if (!SolveQuadratic(1.0f, -p, r, out w, out t))
+            {
+                return -1.0f;
+            }
+            u = 0.0f;
         }
-        float u = Mathf.Sqrt(z);
+        else
+        {
+            u = Mathf.Sqrt(z);
+            w = (p + z - q / u) * 0.5f;
+            t = (p + z + q / u) * 0.5f;
+        }
         float v = -u;
-        float w = (p + z - q / u) * 0.5f;
-        float t = (p + z + q / u) * 0.5f;
         float subresult0, subresult1;
         float result0 = -1.0f;
         float result1 = -1.0f;
