@@ -75,8 +75,11 @@ public class PositionFollower : MonoBehaviour
         //Sometime target can be removed without sending words, just stop tweening if so
         if (_target == null || !_target.gameObject.activeSelf)
         {
+            bool wasTracking = !_targetIsNull;
             Snap(null);
             _tweenReference.Stop(false);
+            if (wasTracking && onTargetLost != null)
+                onTargetLost();
             return;
         }
 
