@@ -26,7 +26,7 @@ public static class Quadratic
 
         if (result0 < 0.0f)
         {
-            return result1;
+            return result1 < 0.0f ? -1.0f : result1;
         }
         if (result1 < 0.0f)
         {
