@@ -35,6 +35,10 @@ public class RandomTileManager
 
     public void UpdateTiles(Vector3 centerPosition)
     {
+        if (_tiles == null)
+        {
+            Awake();
+        }
         // Tiles are only repositioned when the center's tile index changes.
         int xTileCenter = Mathf.RoundToInt(centerPosition.x / tileSize);
         int yTileCenter = Mathf.RoundToInt(centerPosition.y / tileSize);
