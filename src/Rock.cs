@@ -910,7 +910,7 @@ public class Rock : LinearPathMonoBehaviour
 					firstClippingPointInIntersection = j - i;
 					if( firstClippingPointInIntersection < 0 )
 					{
-						firstClippingPointInIntersection = clippingShape.Count + firstClippingPointInIntersection;
+						firstClippingPointInIntersection = intersectionPoints.Count + firstClippingPointInIntersection;
 					}
 					break;
 				}
