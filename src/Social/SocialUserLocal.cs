@@ -249,6 +249,8 @@ namespace Social
 						}
 						else
 						{
+							_gotServerAuthCode = true;
+
 							BackendClientAPI.LogInWithGooglePlayGames(
 								GooglePlayGames.PlayGamesPlatform.Instance.GetServerAuthCode(),
 								true,
