@@ -16,7 +16,7 @@ namespace Utilities.Animators
         protected void Update()
         {
             // Speed is degrees per second; deltaTime keeps it frame-rate independent.
-            _transform.eulerAngles += rotationSpeed * Time.deltaTime;
+            _transform.Rotate(rotationSpeed * Time.deltaTime, Space.World);
         }
     }
 }

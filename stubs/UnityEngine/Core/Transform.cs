@@ -6,6 +6,8 @@ using StandIn;
 
 namespace UnityEngine
 {
+	public enum Space { World = 0, Self = 1 }
+
 	public class Transform : Component, IEnumerable
 	{
 		internal Transform m_parent;
@@ -130,6 +132,7 @@ namespace UnityEngine
 
 		public void Rotate (Vector3 eulers) { m_localRotation = m_localRotation * Quaternion.Euler (eulers); }
 		public void Rotate (Vector3 axis, float angle) { m_localRotation = m_localRotation * Quaternion.AngleAxis (angle, axis); }
+		public void Rotate (Vector3 eulers, Space relativeTo) { if (relativeTo == Space.Self) Rotate (eulers); else rotation = Quaternion.Euler (eulers) * rotation; }
 		#endregion
 
 		internal virtual void CopyFrom (Transform t)
