@@ -56,8 +56,8 @@ namespace Utilities.Input
 	            }
 	        }
 	        
-	        // A radius of 0 divides by zero.
-	        Vector2 axis = (position - _center) / radius;
+	        // A radius of 0 gives a zero axis.
+	        Vector2 axis = radius > 0f ? (position - _center) / radius : Vector2.zero;
 	        
         	_axis = axis;
 
