@@ -7,6 +7,7 @@ namespace Utilities.Input
     {
         protected   JoystickInputConfigurationMouse          _mouseConfiguration;
         protected   Vector2                                  _mousePosition;
+        private     bool                                     _mouseHeld;
         
         protected override  JoystickInputConfiguration                  _configuration { get { return _mouseConfiguration; } }
         public    override  Vector2                                     defaultCenter
@@ -67,12 +68,13 @@ namespace Utilities.Input
                 _mousePosition = mousePosition;
                 UpdateVirtualJoystick(_mousePosition);
                 input = mousePositionChanged;
+                _mouseHeld = true;
                 
                 return;
             }
 
             // Release handling runs once, the first frame no button qualifies.
-            if (input)
+            if (input || _mouseHeld)
             {
                 switch (_configuration.axisType)
             	{
@@ -94,6 +96,7 @@ namespace Utilities.Input
             	}
              
                 input = false;   
+                _mouseHeld = false;
             }
         }
     }
