@@ -190,7 +190,7 @@ namespace Utilities.Input
             // whole lifetime.
             if(EventSystem.current != null) {
                 if (EventSystem.current.currentSelectedGameObject != null ||
-                    EventSystem.current.IsPointerOverGameObject(touchIndex)) {
+                    EventSystem.current.IsPointerOverGameObject(fingerId)) {
                     _canAcceptInput = false;
                     return;
                 }
