@@ -53,6 +53,7 @@ namespace Utilities.Networking
         protected Host _host;
         protected Dictionary<uint, NetworkTransportConnection> _idSortedServerConnections;
         protected HashSet<long> _removedServerConnectionIds; 
+        protected HashSet<long> _pendingTicketIds;
         protected Dictionary<Type, Internal.NetworkTransportMessageInfo> _messageInfo;
         protected Internal.NetworkTransportMessage[] _receivedMessages;
         protected int _sentMessageIdBits;
@@ -301,6 +302,7 @@ namespace Utilities.Networking
                 serverConnections = new List<NetworkTransportConnection>(maxConnections);
                 _idSortedServerConnections = new Dictionary<uint, NetworkTransportConnection>();
                 _removedServerConnectionIds = new HashSet<long>();
+                _pendingTicketIds = new HashSet<long>();
                 _removedServerConnections = new List<NetworkTransportConnection>(10);
 
                 Address address = new Address();
@@ -419,6 +421,12 @@ namespace Utilities.Networking
             // lost link sooner.
             peer.ConfigureThrottle(5000, 32, 0);
             peer.Timeout(32, 5000, 60000);
+            // A reused slot drops the mark of its last peer, unless that peer's ticket is still
+            // being checked.
+            if (!_pendingTicketIds.Contains(peer.ID))
+            {
+                _removedServerConnectionIds.Remove(peer.ID);
+            }
 
             // Only a local-host setup skips the ticket check and creates the connection right
             // away.
@@ -624,6 +632,7 @@ namespace Utilities.Networking
             Action<BackendPlatform.ServerModels.AddPlayerResult> callback =
                 (result) =>
                 {
+                    _pendingTicketIds.Remove(peer.ID);
                     // The peer left before the backend answered, so a valid player is removed
                     // again and no connection is made.
                     if (_removedServerConnectionIds.Contains(peer.ID))
@@ -646,6 +655,7 @@ namespace Utilities.Networking
                     CreateConnectionServer(peer, result.playerId, result.displayName);
                 };
 
+            _pendingTicketIds.Add(peer.ID);
             BackendServerAPI.AddPlayer(ticket, callback);
         }
 
