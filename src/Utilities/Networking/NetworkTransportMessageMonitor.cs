@@ -92,20 +92,20 @@ namespace Utilities.Networking
             // the channel.
             channel = config.AddChannel(QosType.Unreliable);
 
-            // Both setups assign socketId, so the client host added second replaces the server
-            // socket and Update polls only the client host.
+            // Both setups assign socketId, so it ends up holding the client host; Update receives
+            // events from every host.
             this.SetupServer(config);
             this.SetupClient(config);
         }
 
         protected void Update()
         {
-            int connectionId, channelId, receivedBufferSize;
+            int hostId, connectionId, channelId, receivedBufferSize;
             byte error;
 
             // Drains every pending event in one frame; the loop ends only when the transport
             // reports Nothing.
-            NetworkEventType type = NetworkTransport.ReceiveFromHost(socketId, out connectionId, out channelId,
+            NetworkEventType type = NetworkTransport.Receive(out hostId, out connectionId, out channelId,
                 _buffer, _buffer.Length, out receivedBufferSize, out error);
 
             while (type != NetworkEventType.Nothing)
@@ -121,7 +121,7 @@ namespace Utilities.Networking
                     this.UpdateClient(type, connectionId, channelId,
                         receivedBufferSize);
                 }
-                type = NetworkTransport.ReceiveFromHost(socketId, out connectionId, out channelId,
+                type = NetworkTransport.Receive(out hostId, out connectionId, out channelId,
                     _buffer, _buffer.Length, out receivedBufferSize, out error);
             }
         }

@@ -28,6 +28,12 @@ namespace UnityEngine.Networking
 		public static int AddHost (HostTopology topology) { return _hosts++; }
 		public static int AddHost (HostTopology topology, int port) { return _hosts++; }
 
+		public static NetworkEventType Receive (out int hostId, out int connectionId, out int channelId, byte[] buffer, int bufferSize, out int receivedSize, out byte error)
+		{
+			hostId = -1;
+			return ReceiveFromHost (hostId, out connectionId, out channelId, buffer, bufferSize, out receivedSize, out error);
+		}
+
 		public static NetworkEventType ReceiveFromHost (int hostId, out int connectionId, out int channelId, byte[] buffer, int bufferSize, out int receivedSize, out byte error)
 		{
 			connectionId = channelId = receivedSize = 0;
