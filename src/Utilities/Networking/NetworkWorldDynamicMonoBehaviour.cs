@@ -177,6 +177,8 @@ namespace Utilities.Networking
 					return null;
 				
 				NetworkWorldDynamicMonoBehaviour dynamicObject = _loader.GetObject(prefab);
+				if (dynamicObject == null)
+					return null;
 				// No index is assigned here. ValidateDynamicMonoBehaviour later adds the index
 				// from the server's validation data.
 				SetIdOwner(dynamicObject.id, SingletonMonoBehaviour<NetworkTransportManager>.instance.clientConnection);
