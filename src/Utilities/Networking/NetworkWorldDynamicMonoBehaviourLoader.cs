@@ -22,8 +22,8 @@ namespace Utilities.Networking
             // Enough bits to hold the highest recycler index; for example 5 recyclers give a
             // maximum index of 4, which needs 3 bits. Writer and reader must agree on this width.
             networkWorldObjectRecyclerIndexBits = BitUtilities.GetBitsForValue(_objectRecyclers.Length - 1);
-            // Capacity equals the recycler count, and a recycler is added only when it goes from
-            // idle to busy, so it is never listed twice.
+            // Capacity equals the recycler count, and a recycler is added only when it is not
+            // already listed, so it is never listed twice.
             _activeRecyclers = new FiniteList<NetworkWorldDynamicMonoBehaviourRecycler>(_objectRecyclers.Length);
         }
 
@@ -67,7 +67,7 @@ namespace Utilities.Networking
 
             // Register the recycler before adding the object, because once the object is added
             // hasObjectsToUpdate is true and the idle check would no longer fire.
-            if (!_objectRecyclers[recyclerIndex].hasObjectsToUpdate)
+            if (!_objectRecyclers[recyclerIndex].hasObjectsToUpdate && _activeRecyclers.IndexOf(_objectRecyclers[recyclerIndex]) < 0)
             {
                 _activeRecyclers.Add(_objectRecyclers[recyclerIndex]);
             }
@@ -83,7 +83,7 @@ namespace Utilities.Networking
                 return null;
             }
 
-            if (!_objectRecyclers[recyclerIndex].hasObjectsToUpdate)
+            if (!_objectRecyclers[recyclerIndex].hasObjectsToUpdate && _activeRecyclers.IndexOf(_objectRecyclers[recyclerIndex]) < 0)
             {
                 _activeRecyclers.Add(_objectRecyclers[recyclerIndex]);
             }
