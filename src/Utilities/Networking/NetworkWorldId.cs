@@ -1540,6 +1540,12 @@ namespace Utilities.Networking
             protected override bool ReadNetworkObject(BitReader reader, float messageDelay)
             {
                 NetworkWorldId networkObject = NetworkWorldId.DeserializeReference(reader);
+                // An unknown index ends the read, because that object's message bits cannot be
+                // skipped.
+                if (networkObject == null)
+                {
+                    return false;
+                }
                 // The connection is null because a client reads server messages, and the read side
                 // ignores ownership.
                 networkObject.DeserializeNetworkMessages(reader, null, NetworkDeliveryType.ReliableSequenced, messageDelay);
