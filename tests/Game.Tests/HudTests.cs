@@ -1,4 +1,4 @@
-// HUD and social UI (issue 11): each job driven through the project's own code. The HUD tests run a host
+// HUD and social UI: each job driven through the project's own code. The HUD tests run a host
 // game (server and local player in one process): the local player gets the input controller and a tank,
 // frames are run, and what the HUD shows is read back. The map, its tank and prefabs are the tank area's
 // (TankWorld, TankTests.cs). The social tests log in to the PlayFab stand-in with a fresh state file.

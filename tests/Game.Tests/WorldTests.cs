@@ -1,4 +1,4 @@
-// Tests of the world area (issue 9): shots, mines, explosions, control points, red zone, battle royale,
+// Tests of the world area: shots, mines, explosions, control points, red zone, battle royale,
 // tournaments and leaderboards, drops, destructibles and switches, NPC and AI spawners, tutorial triggers. Each
 // runs the tank area's map (TankWorld: network world, tank prefabs and settings) on a server, or on a host where
 // a local player is needed, with the scene objects the test builds.
