@@ -36,10 +36,12 @@ namespace UI
 
         public override void OnPointerClick(PointerEventData eventData)
         {
+            bool clicked = eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable();
             base.OnPointerClick(eventData);
             // Set after the base click, so onClick listeners still see the button as not yet
             // clicked.
-            hasBeenClicked = true;
+            if (clicked)
+                hasBeenClicked = true;
         }
     }
 }
