@@ -188,6 +188,13 @@ public class UtilitiesTests
 		Assert.False (move.input);
 		Assert.Equal (Vector2.zero, move.axis);
 		Near (move.defaultCenter, move.center);
+
+		// A finger over UI is rejected by its fingerId, not its place in Input.touches.
+		new GameObject ("Events").AddComponent<UnityEngine.EventSystems.EventSystem> ();
+		HostInput.SetPointerOverUI (7, true);
+		HostInput.SetTouches (Finger (7, TouchPhase.Began, 300f, 300f));
+		Host.Frame ();
+		Assert.False (move.input);
 	}
 
 	[Fact]
