@@ -254,6 +254,9 @@ public class UtilitiesTests
 		Host.Reset ();
 		new GameObject ("Camera").AddComponent<Camera> ().transform.position = new Vector3 (10f, 0f, 0f);
 		var board = new GameObject ("Board").AddComponent<global::Billboard.Billboard> ();
+		var xBoard = new GameObject ("XBoard").AddComponent<global::Billboard.Billboard> ();
+		xBoard.axis = global::Billboard.BillboardAxis.X;
+		xBoard.transform.position = new Vector3 (10f, 0f, -5f);
 		var spinner = new GameObject ("Spinner").AddComponent<Rotator> ();
 		spinner.rotationSpeed = new Vector3 (0f, 90f, 0f);
 		var turner = new GameObject ("Turner").AddComponent<RotateOverTime> ();
@@ -263,6 +266,10 @@ public class UtilitiesTests
 		Near (Vector3.right, board.transform.forward);
 		Assert.Equal (45f, spinner.transform.eulerAngles.y, 1);
 		Assert.Equal (22.5f, turner.transform.eulerAngles.z, 1);
+		// An X-locked board stays upright on every frame.
+		Near (Vector3.up, xBoard.transform.up);
+		Host.Frame ();
+		Near (Vector3.up, xBoard.transform.up);
 	}
 
 	[Fact]
