@@ -229,7 +229,7 @@ public static class Polynomial
         }
         if (result0 < 0.0f)
         {
-            return result1;
+            return result1 < 0.0f ? -1.0f : result1;
         }
         if (result1 < 0.0f)
         {
