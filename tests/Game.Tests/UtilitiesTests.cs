@@ -135,6 +135,9 @@ public class UtilitiesTests
 		Assert.Equal (12f, line.distance, 3);
 		Near (new Vector3 (1.5f, 2f, 0f), line.PositionAtDistance (2.5f));
 		Near (new Vector3 (3f, 4f, 0f), line.PositionAtTime (1f));
+		// Removing a point shortens the path at once.
+		line.RemovePoint (2);
+		Assert.Equal (6f, line.distance, 3);
 
 		// Tangents +x at (0,0) and +y at (4,4): a quarter circle of radius 4 about (0,4).
 		var arc = new ArcSplinePath ();
