@@ -668,6 +668,7 @@ public class WorldTests : IDisposable
 	[Fact]
 	public void ConveyorsMoveTanksAndDamageVolumesHurtTanksInside ()
 	{
+		MeshFilter clockwise = null;
 		Server (() => {
 			var belt = Object<BoxCollider2D> ("Belt", new Vector3 (0f, 0f, 0f));
 			belt.isTrigger = true;
@@ -679,7 +680,13 @@ public class WorldTests : IDisposable
 			var damage = volume.gameObject.AddComponent<DamageVolume> ();
 			damage.damageAmount = 10;
 			damage.damageInterval = 0.5f;
+			// A volume outlined clockwise gets its mesh too.
+			var outline = Object<PolygonCollider2D> ("ClockwiseVolume", new Vector3 (40f, 0f, 0f));
+			outline.points = new[] { new Vector2 (-3f, -3f), new Vector2 (-3f, 3f), new Vector2 (3f, 3f), new Vector2 (3f, -3f) };
+			clockwise = outline.gameObject.AddComponent<MeshFilter> ();
+			outline.gameObject.AddComponent<DamageVolume> ();
 		});
+		Assert.Equal (6, clockwise.sharedMesh.triangles.Length);
 		var carried = Tank (new Vector2 (0f, -5f));
 		var hurt = Tank (new Vector2 (20f, 0f));
 		int health = hurt.health + hurt.shield;
