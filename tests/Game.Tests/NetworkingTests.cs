@@ -108,6 +108,7 @@ public class NetworkingTests
 		Host.Reset ();
 		var client = new TankClient ();
 		int created = 0, destroyed = 0;
+		string titleData = PlayFabSettings.TitleDataFilePath;
 		Action<NetworkTransportConnection> onCreated = c => created++;
 		Action<NetworkTransportConnection, string> onDestroyed = (c, e) => destroyed++;
 		NetworkTransportManager.onConnectionCreatedServer += onCreated;
@@ -148,7 +149,21 @@ public class NetworkingTests
 			Assert.Equal ("2 1 2 Leaving", created + " " + destroyed + " " + events ());
 			RunFor (() => events () != "2 Leaving", client, false, 8);
 			Assert.Equal ("2 Connection Timed Out", events ());
+
+			// Tickets checked by a backend's game: a valid one is accepted on the slot that a refused one left (the
+			// stand-in frees a slot 5 s after its peer left).
+			Host.Reset ();
+			TankTests.StartBackend ();
+			string ticket = TankTests.Ticket ("transport");
+			NetworkTransportManager.configuration = NetworkTransportManagerConfiguration.GetServerConfiguration (port);
+			NetworkTransportManager.instance.Initialize (4, TankPartyServerVars.vars);
+			OnClient<object> (client, "StartTransport", port, "no such ticket");
+			RunFor (() => false, client, true, 5.5);
+			OnClient<object> (client, "StartTransport", port, ticket);
+			RunFor (() => events () == "3 null", client);
+			Assert.Equal ("3 3 null", created + " " + events ());
 		} finally {
+			PlayFabSettings.TitleDataFilePath = titleData;
 			NetworkTransportManager.onConnectionCreatedServer -= onCreated;
 			NetworkTransportManager.onConnectionDestroyedServer -= onDestroyed;
 			TankPartyServerVars.InitializeServerVars ();

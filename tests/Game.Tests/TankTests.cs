@@ -579,7 +579,7 @@ public class TankTests
 	/// item store of their own; slot chests drop as wooden chests; players start with 40 gems. The server registers its
 	/// game there.
 	/// </summary>
-	static string StartBackend ()
+	internal static string StartBackend ()
 	{
 		// A free UDP port of this machine, so that test runs side by side don't meet.
 		port = NetworkingTests.FreePort ();
