@@ -757,6 +757,10 @@ public class MenusTests : IDisposable
 		HostInput.SetTouches ();
 		Host.Frames (2);
 		Assert.Equal (rest, joysticks.moveIndicator.localPosition);
+		// Regaining focus mid-game keeps the cursor confined: the closed pause popup leaves it alone.
+		Host.SendApplicationFocus (true);
+		Host.Frames (2);
+		Assert.Equal (CursorLockMode.Confined, Cursor.lockState);
 
 		// The pause popup's yes destroys the tank: the spawn menu is back with the respawn countdown, then the message.
 		Press (pause.Show);
