@@ -434,6 +434,7 @@ public class WorldTests : IDisposable
 		Assert.True (tank.health + tank.shield < health);
 		Assert.True (spawns[1].unavailable && spawns[2].unavailable);
 		Assert.Same (spawns[0], SpawnPoint.GetRandomSpawnPoint (null));
+		Assert.Same (spawns[0], SpawnPoint.GetRandomSpawnPoint (spawns[2]));
 	}
 
 	[Fact]
