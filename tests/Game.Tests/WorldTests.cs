@@ -686,6 +686,7 @@ public class WorldTests : IDisposable
 			outline.points = new[] { new Vector2 (-3f, -3f), new Vector2 (-3f, 3f), new Vector2 (3f, 3f), new Vector2 (3f, -3f) };
 			clockwise = outline.gameObject.AddComponent<MeshFilter> ();
 			outline.gameObject.AddComponent<DamageVolume> ();
+			Object<BoxCollider2D> ("Wall", new Vector3 (0f, 3f, 0f), 13).size = new Vector2 (20f, 1f);
 		});
 		Assert.Equal (6, clockwise.sharedMesh.triangles.Length);
 		var carried = Tank (new Vector2 (0f, -5f));
@@ -696,6 +697,10 @@ public class WorldTests : IDisposable
 		Assert.InRange (carried.transform.position.y, -2.5f, -1.5f);
 		Assert.Equal (0f, carried.transform.position.x, 3);
 		Assert.InRange (health - hurt.health - hurt.shield, 20, 30);
+
+		// Carried on, it stops touching the wall across the belt.
+		Seconds (1.5f);
+		Assert.Equal (1.5f, carried.transform.position.y, 3);
 	}
 
 	[Fact]
