@@ -1096,6 +1096,11 @@ public class TankTests
 			Host.Frames (90);
 			Assert.InRange (Vector2.Distance (aiTank.transform.position, tank.transform.position), 2f, 4f);
 			Assert.True (ProjectilesOf (Player (1)) > fired);
+			// Sent 1 towards the player it follows, it goes there.
+			point = (Vector2)aiTank.transform.position + ((Vector2)(tank.transform.position - aiTank.transform.position)).normalized;
+			ai.MoveToPoint (point);
+			Host.Frames (30);
+			Assert.InRange (Vector2.Distance (aiTank.transform.position, point), 0f, 0.6f);
 		}, 1);
 	}
 
