@@ -383,8 +383,11 @@ namespace Game.UI.HUD
 
       protected void OnControllerRemoved(TankPlayerController controller)
       {
-         // Assumes the removed controller is the one stored in _controller; only one controller is
-         // tracked at a time.
+         // Unsubscribes through the stored controller; any other controller argument is ignored.
+         if (controller != _controller)
+         {
+            return;
+         }
          _controller.onProjectileHitTeammateTank -= OnProjectileHitTeammateTank;
          _controller = null;
       }
