@@ -93,7 +93,8 @@ namespace Game.UI.HUD.TankComponents {
 
     protected void OnPlayerControllerRemoved(TankPlayerController controller) {
       // Unsubscribes from the controller that is currently stored, before that reference is
-      // cleared.
+      // cleared; any other controller argument is ignored.
+      if (controller != _controller) { return; }
       _controller.onTankAdded -= OnControllerTankAdded;
       _controller.onTankRemoved -= OnControllerTankRemoved;
       _controller = null;
