@@ -562,6 +562,18 @@ public class WorldTests : IDisposable
 		Assert.Equal (hunter.player.playerId, leader.index);
 		Assert.Equal (2, leader.score);
 
+		// Two players join: the one that never picks a tank is dropped after 15 s, in the frame after the other spawns
+		// (its stars lift it above the first): only the dropped one leaves the leaderboard.
+		TankPlayer.CreateLocalPlayer ();
+		TankPlayer.CreateLocalPlayer ();
+		var late = TankPlayer.GetPlayer (TankPlayer.playerCount - 1);
+		var stay = new[] { hunter.player.playerId, prey.player.playerId, new TankPlayer.TankPlayerReference (late).playerId };
+		for (float joined = Time.time; Time.time - joined < 15f - 1.5f * Time.deltaTime; ) StandIn.Host.Frame ();
+		late.tankSettings = TankWorld.tank;
+		late.SpawnTank (new Vector2 (-5f, 0f), true);
+		StandIn.Host.Frame ();
+		Assert.Equal (stay.OrderBy (i => i), Leaderboard.GetLeaderboard (0).topParticipants.Where (p => p != null).Select (p => p.index).OrderBy (i => i));
+
 		// Torn down with its world while showing its results, it no longer hears of players leaving the next one.
 		Server ();
 		Assert.DoesNotContain (TankPlayer.onPlayerRemoved.GetInvocationList (), handler => handler.Target is Tournament);
