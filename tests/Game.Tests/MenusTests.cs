@@ -328,6 +328,9 @@ public class MenusTests : IDisposable
 		MenuVariableUpdater.LoadMenu ();
 		Host.Frame ();
 		Assert.Equal ("Menu", loaded.Last ());
+		var tutorial = Object.FindObjectOfType<Game.UI.Tutorial.InGame.Tutorial> ();
+		Assert.True (tutorial.messageBox.activeSelf);
+		Assert.Equal ("Tap play to learn to drive", tutorial.messageText.text);
 		Press (menu.OnPlayButtonClicked);
 		Host.Frames (40);
 		Assert.Equal ("Tutorial", loaded.Last ());
