@@ -60,11 +60,16 @@ namespace Game.UI
         }
 
         /// <summary>
-        /// Update runs only while the menu is active, and it needs a controller, since it
-        /// dereferences _controller without a check.
+        /// Update runs only while the menu is active, and does nothing while no controller is
+        /// set.
         /// </summary>
         protected void Update()
         {
+            if (_controller == null)
+            {
+                return;
+            }
+
             TankPlayerTeam.TankPlayerTeamPlayersList players = _controller.player.team.players;
 
             teamArea.UpdateTeam(_controller.player);
@@ -199,8 +204,12 @@ namespace Game.UI
 
         protected void OnControllerRemoved(TankPlayerController controller)
         {
-            // This uses the stored _controller, not the argument, so it assumes the same
-            // controller that was added is being removed.
+            // Unsubscribes through the stored _controller; any other controller argument is
+            // ignored.
+            if (controller != _controller)
+            {
+                return;
+            }
             _controller.player.onSpectateTargetChanged -= OnPlayerSpectateTargetChanged;
             _controller.player.onSpawnTankFailed -= OnSpawnTankFailed;
             _controller.onTankAdded -= OnControllerTankAdded;
