@@ -59,6 +59,10 @@ namespace Game.UI
 
 		protected void OnControllerRemoved(TankPlayerController controller)
 		{
+			if (controller != _controller)
+			{
+				return;
+			}
 			_controller.player.onTeamChanged -= OnPlayerTeamChanged;
 			_controller = null;
 		}
