@@ -254,6 +254,10 @@ namespace Game.UI
 
 		protected void OnControllerRemoved(TankPlayerController controller)
 		{
+			if (controller != this.controller)
+			{
+				return;
+			}
 			this.controller.player.onTeamChanged -= OnPlayerTeamChanged;
 			this.controller = null;
 		}
