@@ -47,7 +47,6 @@ namespace UnityEngine.UI
 		public Image image { get; set; }
 		public SpriteState spriteState { get; set; }
 
-		internal bool IsActiveAndInteractable () { return m_Interactable && enabled && gameObject.activeInHierarchy; }
 		public virtual bool IsInteractable () { return m_Interactable; }
 	}
 
@@ -62,7 +61,7 @@ namespace UnityEngine.UI
 
 		public virtual void OnPointerClick (PointerEventData eventData)
 		{
-			if (eventData.button == PointerEventData.InputButton.Left && IsActiveAndInteractable ()) onClick.Invoke ();
+			if (eventData.button == PointerEventData.InputButton.Left && IsActive () && IsInteractable ()) onClick.Invoke ();
 		}
 	}
 
