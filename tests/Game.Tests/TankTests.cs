@@ -376,6 +376,7 @@ public static class TankClientSide
 	public static void RefreshUserData () { Local ().RefreshUserData (); }
 	public static PlayerTank Tank () { return PlayerTank.GetTankForReference (Local ().tank); }
 	public static int Health () { return Tank () == null ? -1 : Tank ().health; }
+	public static float Speed () { return Tank ().stats.maxVelocity; }
 
 	public static void Press (float moveX, float moveY, bool fire) { ScriptedController.move = new Vector2 (moveX, moveY); ScriptedController.fire = fire; }
 	public static int[] Level () { return new[] { Tank ().resources, Tank ().level, Tank ().health, Stars () }; }
@@ -906,6 +907,9 @@ public class TankTests
 			RunUntil (() => client.Call<int> ("Health") == 90, client);
 			Assert.Equal (90, client.Call<int> ("Health"));
 
+			// A buff's handle kept past the kill.
+			var kept = victim.AddBuff (TankWorld.adder);
+
 			// Destroyed: a third of its resources drop, the killer is credited, the death is played once.
 			victim.GiveResources (9);
 			victim.Damage (by, 500);
@@ -925,6 +929,13 @@ public class TankTests
 			Assert.True (client.Call<bool> ("Spawn", 0f));
 			RunUntil (() => client.Call<int> ("Health") > 0, client);
 			Assert.Equal (100, client.Call<int> ("Health"));
+
+			// Removing the old tank's buff by that handle leaves the new tank's buffs as they are.
+			TankOf (Player (1)).AddBuff (TankWorld.adder);
+			RunUntil (() => client.Call<float> ("Speed") == 6f, client);
+			victim.RemoveBuff (kept);
+			RunUntil (() => false, client, 20);
+			Assert.Equal (6f, client.Call<float> ("Speed"));
 		}, "victim");
 	}
 

@@ -349,6 +349,7 @@ namespace Game.TankComponents
             
             _buffs.Clear();
             _buffRemovalTimes.Clear();
+            _addedBuffIds.Clear();
             
             _unstackableBuffs.Clear();
         }
