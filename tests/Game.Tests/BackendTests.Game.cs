@@ -281,11 +281,14 @@ public partial class BackendTests
 	{
 		if (RunElsewhere ()) return;
 		Begin ();
-		PlayFabServerAPI.RegisterGame (new PFS.RegisterGameRequest {
-			Build = BuildSettings.settings.serverCompatabilityVersion, GameMode = "Standard", ServerHost = "far", ServerPort = 7794,
-			ServerIPV4Address = "unreachable.invalid", ServerPublicDNSName = "unreachable.invalid",
-			Tags = new Dictionary<string, string> { { "CustomRegion", "Far" }, { "Map", "Map_07" } }
-		}, null, e => Assert.Fail (e.ErrorMessage));
+		// Settings that leave the limits out keep their defaults: both games are tried.
+		SetTitleData ("MatchmakingSettings", "{\"CustomMatchmakingEnabled\": 1}");
+		foreach (var port in new[] { 7794, 7795 })
+			PlayFabServerAPI.RegisterGame (new PFS.RegisterGameRequest {
+				Build = BuildSettings.settings.serverCompatabilityVersion, GameMode = "Standard", ServerHost = "far", ServerPort = port,
+				ServerIPV4Address = "unreachable.invalid", ServerPublicDNSName = "unreachable.invalid",
+				Tags = new Dictionary<string, string> { { "CustomRegion", "Far" }, { "Map", "Map_07" } }
+			}, null, e => Assert.Fail (e.ErrorMessage));
 		LogIn ("player");
 		for (int i = 0; i < 600 && Matchmaker.refreshing; i++)
 			Host.Frame ();

@@ -308,13 +308,13 @@ namespace Game.Matchmaking
 
             /// <summary>
             /// Rebuilds this region's games from the full games list, dropping servers tagged for
-            /// another region or carrying no region tag.
+            /// another region or carrying no region tag. A null games list leaves the region empty.
             /// </summary>
             void OnRefresh(CurrentGamesResult result)
             {
                 games.Clear();
 
-                for (int i = 0; i < result.Games.Count; i++)
+                for (int i = 0; result.Games != null && i < result.Games.Count; i++)
                 {
                     string region;
 
@@ -802,14 +802,25 @@ namespace Game.Matchmaking
 
                     customMatchmakingEnabled = (enabled != 0);
 
-                    // TryGetValue writes 0 into the field when the key is absent, so a partial
-                    // settings object zeroes the limits it leaves out.
-                    apiData.TryGetValue("MaxPlayersPerServer", out _maxPlayersPerServer);
-                    apiData.TryGetValue("MinPreferredPlayersPerServer", out _minPreferredPlayersPerServer);
-                    apiData.TryGetValue("MaxPreferredPlayersPerServer", out _maxPreferredPlayersPerServer);
-                    apiData.TryGetValue("AvailablePlayersPaddingPerServer", out _availablePlayersPaddingPerServer);
-                    apiData.TryGetValue("MaxAttemptedMatches", out _maxAttemptedMatches);
-                    apiData.TryGetValue("MaxJoinAttempts", out _maxJoinAttempts);
+                    int value;
+
+                    if (apiData.TryGetValue("MaxPlayersPerServer", out value))
+                        _maxPlayersPerServer = value;
+
+                    if (apiData.TryGetValue("MinPreferredPlayersPerServer", out value))
+                        _minPreferredPlayersPerServer = value;
+
+                    if (apiData.TryGetValue("MaxPreferredPlayersPerServer", out value))
+                        _maxPreferredPlayersPerServer = value;
+
+                    if (apiData.TryGetValue("AvailablePlayersPaddingPerServer", out value))
+                        _availablePlayersPaddingPerServer = value;
+
+                    if (apiData.TryGetValue("MaxAttemptedMatches", out value))
+                        _maxAttemptedMatches = value;
+
+                    if (apiData.TryGetValue("MaxJoinAttempts", out value))
+                        _maxJoinAttempts = value;
                 }
             }
 
