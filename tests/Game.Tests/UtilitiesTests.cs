@@ -198,6 +198,21 @@ public class UtilitiesTests
 		HostInput.SetTouches (Finger (7, TouchPhase.Began, 300f, 300f));
 		Host.Frame ();
 		Assert.False (move.input);
+
+		// A touch over a collider goes to the camera whose layers hold it, though another comes first.
+		var first = new GameObject ("First", typeof (Camera)).AddComponent<InputCamera> ();
+		first.depth = 1;
+		first.collisionLayers = 1 << 8;
+		var second = new GameObject ("Second", typeof (Camera)).AddComponent<InputCamera> ();
+		second.collisionLayers = 1 << 9;
+		var ball = new GameObject ("Ball").AddComponent<SphereCollider> ();
+		ball.gameObject.layer = 9;
+		ball.transform.position = new Vector3 (0f, 0f, 10f);
+		HostInput.SetTouches (Finger (7, TouchPhase.Ended, 300f, 300f));
+		Host.Frame ();
+		HostInput.SetTouches (Finger (8, TouchPhase.Began, Screen.width / 2f, Screen.height / 2f));
+		Host.Frame ();
+		Assert.Same (second, manager.inputs.Single (i => i.fingerId == 8).camera);
 	}
 
 	[Fact]

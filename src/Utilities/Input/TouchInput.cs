@@ -214,8 +214,8 @@ namespace Utilities.Input
         }
 
         /// <summary>
-        /// A catch-all camera claims without a raycast. Otherwise any collider within 1000 units on
-        /// the default raycast layers counts, not only the camera's collisionLayers.
+        /// A catch-all camera claims without a raycast. Otherwise a collider within 1000 units on the
+        /// camera's collisionLayers counts.
         /// </summary>
         protected bool CheckInput(InputCamera cam) {
             if (!cam.inputEnabled)
@@ -224,7 +224,7 @@ namespace Utilities.Input
             if (cam.catchAllInputs)
                 return true;
 
-            return Physics.Raycast(cam.attachedCamera.ScreenPointToRay(position), 1000f);
+            return Physics.Raycast(cam.attachedCamera.ScreenPointToRay(position), 1000f, cam.collisionLayers.value);
         }
 
         /// <summary>
