@@ -496,6 +496,7 @@ public class HudTests : IDisposable
 	{
 		Game.UI.HUD.Leaderboard board = null;
 		Game.UI.HUD.Tournament panel = null;
+		Game.UI.Deprecated.Scoreboard scoreboard = null;
 		var controller = HostGame (() => {
 			var tournament = NetworkPrefab<Game.TournamentComponents.KDPlayerTournament> ();
 			tournament.displayName = "Frenzy";
@@ -509,8 +510,11 @@ public class HudTests : IDisposable
 			Scene<Game.LeaderboardComponents.KillsPlayerLeaderboard> ();
 			board = Hud<Game.UI.HUD.Leaderboard> (l => l.participantPrefab = Prefab<LeaderboardParticipant> (p => p.stars = new GameObject[0]));
 			panel = Hud<Game.UI.HUD.Tournament> (t => t.participants = new[] { 0, 1, 2 }.Select (i => Make<TournamentParticipant> (null, t.transform)).ToArray ());
+			scoreboard = Hud<Game.UI.Deprecated.Scoreboard> ();
 		});
 		var me = controller.player;
+		// The scoreboard, hidden at start, shows once the local player has a tank.
+		Assert.True (scoreboard.gameObject.activeSelf);
 		Assert.True (panel.tournamentNext.gameObject.activeSelf);
 		Assert.Equal ("NEXT TOURNAMENT: Frenzy", panel.tournamentNext.tournamentName.text);
 

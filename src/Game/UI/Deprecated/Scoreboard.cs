@@ -42,23 +42,27 @@ namespace Game.UI.Deprecated {
     protected void OnControllerAdded(TankPlayerController controller) {
       // Only the local player is kept, for highlighting rows.
       _localPlayer = controller.player;
+      controller.onTankAdded += OnPlayerAddTank;
+      controller.onTankRemoved += OnPlayerRemoveTank;
     }
 
     protected void OnControllerRemoved(TankPlayerController controller) {
       _localPlayer = null;
+      controller.onTankAdded -= OnPlayerAddTank;
+      controller.onTankRemoved -= OnPlayerRemoveTank;
     }
 
     /// <summary>
     /// Shows the board when the player gets a tank.
     /// </summary>
-    protected void OnPlayerAddTank(Game.TankPlayer player) {
+    protected void OnPlayerAddTank(Game.TankComponents.PlayerTank tank) {
       gameObject.SetActive(true);
     }
 
     /// <summary>
     /// Hides the board again when the player's tank is removed.
     /// </summary>
-    protected void OnPlayerRemoveTank(Game.TankPlayer player) {
+    protected void OnPlayerRemoveTank(Game.TankComponents.PlayerTank tank) {
       gameObject.SetActive(false);
     }
   }
