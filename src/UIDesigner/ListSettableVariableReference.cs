@@ -6,7 +6,15 @@ namespace UIDesigner
 	{
 		public void SetValue(T value)
 		{
-			_targetVariable.SetValue(value);
+			if (!_initialized)
+			{
+				Initialize();
+			}
+
+			if (_targetVariable != null)
+			{
+				_targetVariable.SetValue(value);
+			}
 		}
 	}
 }
