@@ -38,6 +38,17 @@ namespace UIDesigner
 			RefreshTargetVariable();
 		}
 
+		public override void Destroy()
+		{
+			base.Destroy();
+			_index.RemoveValueChangedListener(OnIndexValueChanged);
+
+			if (_targetVariable != null)
+			{
+				_targetVariable.RemoveValueChangeListener(NotifyListeners);
+			}
+		}
+
 		protected void OnIndexValueChanged()
 		{
 			RefreshTargetVariable();

@@ -86,8 +86,8 @@ namespace UIDesigner
 		/// </summary>
 		public virtual void Destroy()
 		{
-			// Only the context subscription is removed here; listeners added to this reference
-			// stay.
+			// Only the context subscription is removed here (the derived references remove their
+			// variables'); listeners added to this reference stay.
 			if (_contextProvider != null)
 			{
 				_contextProvider.RemoveValueChangedListener(RefreshVariable);

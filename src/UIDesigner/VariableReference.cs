@@ -79,6 +79,16 @@ namespace UIDesigner
 			NotifyListeners();
 		}
 
+		public override void Destroy()
+		{
+			base.Destroy();
+
+			if (_cachedVariable != null)
+			{
+				_cachedVariable.RemoveValueChangeListener(OnVariableUpdated);
+			}
+		}
+
 		public override VariableTypeCollection GetVariableTypeCollection(VariableCollection collection)
 		{
 			return GetGenericVariableTypeCollection(collection);
