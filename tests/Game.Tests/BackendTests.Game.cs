@@ -72,6 +72,16 @@ public partial class BackendTests
 		PlayFabServerAPI.SetTitleData (new PFS.SetTitleDataRequest { Key = key, Value = value }, null, e => Assert.Fail (e.ErrorMessage));
 	}
 
+	/// <summary>An empty game of the region whose server no ping reaches.</summary>
+	static void RegisterUnreachableGame (int port, string region)
+	{
+		PlayFabServerAPI.RegisterGame (new PFS.RegisterGameRequest {
+			Build = BuildSettings.settings.serverCompatabilityVersion, GameMode = "Standard", ServerHost = "far", ServerPort = port,
+			ServerIPV4Address = "unreachable.invalid", ServerPublicDNSName = "unreachable.invalid",
+			Tags = new Dictionary<string, string> { { "CustomRegion", region }, { "Map", "Map_07" } }
+		}, null, e => Assert.Fail (e.ErrorMessage));
+	}
+
 	[Fact]
 	public void ClientBootLoadsGarageAndMenuDropsOverlayAndReloadsOnReset ()
 	{
@@ -251,8 +261,9 @@ public partial class BackendTests
 		SetTitleData ("MatchmakingSettings", "{\"CustomMatchmakingEnabled\": 1, \"MaxPlayersPerServer\": 64, \"MinPreferredPlayersPerServer\": 10, \"MaxPreferredPlayersPerServer\": 52, \"AvailablePlayersPaddingPerServer\": 5, \"MaxAttemptedMatches\": 3, \"MaxJoinAttempts\": 3}");
 		Environment.SetEnvironmentVariable ("SERVER_HOST_PORT", "7792");
 		bool tagged = false;
+		string lobbyId = null;
 		BackendServerAPI.StartServer (lobby => BackendServerAPI.SetGameServerInstanceTags (
-			new Dictionary<string, string> { { "Map", "Map_07" }, { "CustomRegion", "USEast" }, { "ServerHostName", "localhost" } }, ok => tagged = ok));
+			new Dictionary<string, string> { { "Map", "Map_07" }, { "CustomRegion", "USEast" }, { "ServerHostName", "localhost" } }, ok => { tagged = ok; lobbyId = lobby; }));
 		Environment.SetEnvironmentVariable ("SERVER_HOST_PORT", null);
 		Assert.True (tagged);
 		var player = LogIn ("player");
@@ -273,6 +284,19 @@ public partial class BackendTests
 		Assert.False (made.validPlayer);
 		Assert.True (real.validPlayer);
 		Assert.Equal (player, real.playerId);
+
+		// Three emptier games take the region's pings; the game a friend plays in, never pinged, is still joined.
+		foreach (var port in new[] { 7794, 7795, 7796 })
+			RegisterUnreachableGame (port, "USEast");
+		LogIn ("friend");
+		for (int i = 0; i < 600 && Matchmaker.refreshing; i++)
+			Host.Frame ();
+		ticket = null;
+		Matchmaker.games[lobbyId].GetTicket (t => ticket = t, e => failure = e);
+		for (int i = 0; i < 2000 && ticket == null && failure == null; i++)
+			Host.Frame ();
+		Assert.Null (failure);
+		Assert.Equal (7792, ticket.port);
 		BackendServerAPI.DeregisterServer ();
 	}
 
@@ -283,12 +307,8 @@ public partial class BackendTests
 		Begin ();
 		// Settings that leave the limits out keep their defaults: both games are tried.
 		SetTitleData ("MatchmakingSettings", "{\"CustomMatchmakingEnabled\": 1}");
-		foreach (var port in new[] { 7794, 7795 })
-			PlayFabServerAPI.RegisterGame (new PFS.RegisterGameRequest {
-				Build = BuildSettings.settings.serverCompatabilityVersion, GameMode = "Standard", ServerHost = "far", ServerPort = port,
-				ServerIPV4Address = "unreachable.invalid", ServerPublicDNSName = "unreachable.invalid",
-				Tags = new Dictionary<string, string> { { "CustomRegion", "Far" }, { "Map", "Map_07" } }
-			}, null, e => Assert.Fail (e.ErrorMessage));
+		RegisterUnreachableGame (7794, "Far");
+		RegisterUnreachableGame (7795, "Far");
 		LogIn ("player");
 		for (int i = 0; i < 600 && Matchmaker.refreshing; i++)
 			Host.Frame ();

@@ -414,7 +414,7 @@ namespace Game.Matchmaking
 
         /// <summary>
         /// One server lobby. ping is the best of several attempts in milliseconds, or -1 if
-        /// unreachable.
+        /// unreachable or not pinged yet.
         /// </summary>
         public class Game
         {
@@ -431,6 +431,7 @@ namespace Game.Matchmaking
             public List<string> playerIds;
 
             int _remainingJoinAttempts;
+            bool _pinged;
 
             public List<SocialUserFriend> friends
             {
@@ -485,11 +486,12 @@ namespace Game.Matchmaking
             }
 
             /// <summary>
-            /// Unreachable games report failure at once, so the caller can move on to the next game.
+            /// Games that no ping reached report failure at once, so the caller can move on to the next
+            /// game; a game not pinged yet, or being pinged, is tried.
             /// </summary>
             public void GetTicket(Action<Ticket> successCallback, Action<string> failureCallback)
             {
-                if (!valid)
+                if (_pinged && !calculatingPing && !valid)
                 {
                     if (failureCallback != null)
                         failureCallback("Server Unreachable");
@@ -513,6 +515,7 @@ namespace Game.Matchmaking
                     yield break;
 
                 calculatingPing = true;
+                _pinged = true;
 
                 ping = -1;
 
